@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace Activity.Configs
+{
+    [System.Serializable]
+    public enum WalkAmountPerDay
+    {
+        LessThanOneHour,
+        OneToTwoHours,
+        TwoToFourHours,
+        MoreThanFourHours,
+    }
+}

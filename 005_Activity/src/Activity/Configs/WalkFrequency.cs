@@ -1,0 +1,13 @@
+using System;
+
+namespace Activity.Configs
+{
+    [Serializable]
+    public enum WalkFrequency
+    {
+        Never,
+        Seldom,
+        Sometimes,
+        Often,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Activity.Temple
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum PuzzleType
+    {
+        Sequence,
+        OddOneOut,
+        Position,
+        Pattern
+    }
+}

@@ -1,0 +1,12 @@
+namespace Activity.Temple
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum TempleSpawnableType
+    {
+        Standard,
+        Falling,
+        Collectible
+    }
+}

@@ -1,0 +1,13 @@
+namespace Auth
+{
+    /// <summary>
+    /// Implicit values from zero in declared order.
+    /// </summary>
+    public enum AuthType
+    {
+        Apple,
+        Google,
+        Microsoft,
+        BraleRix
+    }
+}

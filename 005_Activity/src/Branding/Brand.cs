@@ -1,0 +1,11 @@
+namespace Branding
+{
+    /// <summary>
+    /// Default is zero.
+    /// </summary>
+    public enum Brand
+    {
+        Default,
+        BraleRix
+    }
+}

@@ -1,0 +1,12 @@
+namespace General.Attributes
+{
+    /// <summary>
+    /// Default is zero and searches neither children nor parents.
+    /// </summary>
+    public enum GetComponentMode
+    {
+        Default,
+        IncludeChildren,
+        IncludeParents
+    }
+}

@@ -1,0 +1,15 @@
+namespace General.Badges
+{
+    /// <summary>
+    /// Tiers listed from lowest to highest.
+    /// </summary>
+    public enum BadgeType
+    {
+        New,
+        Bronze,
+        Silver,
+        Gold,
+        Platinum,
+        Diamond
+    }
+}

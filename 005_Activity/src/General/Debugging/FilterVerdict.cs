@@ -1,0 +1,12 @@
+namespace General.Debugging
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum FilterVerdict
+    {
+        Send,
+        SendWithDupWarning,
+        Suppress
+    }
+}

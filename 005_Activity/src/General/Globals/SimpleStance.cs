@@ -1,0 +1,11 @@
+namespace General.Globals
+{
+    /// <summary>
+    /// Standing is zero.
+    /// </summary>
+    public enum SimpleStance
+    {
+        Standing,
+        Sitting
+    }
+}

@@ -1,0 +1,12 @@
+namespace General.JaltadorAnalytics
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum OnboardingChoice
+    {
+        Accepted,
+        Declined,
+        MicDenied
+    }
+}

@@ -1,0 +1,14 @@
+namespace General.JaltadorAnalytics
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum OnboardingSignInMethod
+    {
+        Email,
+        Google,
+        Microsoft,
+        Apple,
+        SyrivioSso
+    }
+}

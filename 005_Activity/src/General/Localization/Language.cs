@@ -1,0 +1,11 @@
+namespace General.Localization
+{
+    /// <summary>
+    /// English is zero.
+    /// </summary>
+    public enum Language
+    {
+        English,
+        French
+    }
+}

@@ -1,0 +1,11 @@
+namespace General.Performance
+{
+    /// <summary>
+    /// High is zero.
+    /// </summary>
+    public enum GraphicsMode
+    {
+        High,
+        Low
+    }
+}

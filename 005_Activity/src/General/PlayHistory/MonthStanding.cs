@@ -1,0 +1,13 @@
+namespace General.PlayHistory
+{
+    /// <summary>
+    /// Implicit values from zero.
+    /// </summary>
+    public enum MonthStanding
+    {
+        Played,
+        NoActivity,
+        BeforeStart,
+        ToCome
+    }
+}

@@ -1,0 +1,11 @@
+namespace General.Save
+{
+    /// <summary>
+    /// System is zero.
+    /// </summary>
+    public enum SaveDataMode
+    {
+        System,
+        User
+    }
+}

@@ -1,0 +1,11 @@
+namespace InAppPurchase
+{
+    /// <summary>
+    /// Monthly is zero.
+    /// </summary>
+    public enum SubscriptionPeriod
+    {
+        Monthly,
+        Annual
+    }
+}

@@ -1,0 +1,34 @@
+using General.Debugging;
+using OBTENEX.Portal.Contract.WCFModels;
+using OBTENEX.Portal.Lib;
+using UnityEngine;
+
+// ReSharper disable once CheckNamespace
+namespace WCF.Commands
+{
+    /// <summary>
+    /// Stores which sides and stance the patient is using in the online patient portal.
+    /// </summary>
+    public class SetPlayingSideAndStanceCommand : WebCommand<WCFSetPlayingSideAndStanceRequest, WCFPingResponse>
+    {
+        public SetPlayingSideAndStanceCommand(WCFSetPlayingSideAndStanceRequest request)
+        {
+            Request = request;
+            // The request arrives already built. Its token is recorded as the token this command
+            // used.
+            APITokenUsed = request.ApiToken;
+        }
+
+        protected override Result ProcessItem()
+        {
+            Response = Request.PostPlayingSideAndStanceSetting();
+            return new Result(Response);
+        }
+
+        public override string ToString()
+        {
+            var requestAsXmlString = DebugUtils.GetSerializableClassAsXml_sensitive(Request);
+            return Name + ":" + System.Environment.NewLine + requestAsXmlString;
+        }
+    }
+}
