@@ -1,5 +1,4 @@
 using General;
-using General.Threading;
 using InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using Malee.List;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using General;
+using UI;
 using UI.General;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -6,6 +6,7 @@ using General.Extensions;
 using UI.General.Modal;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 /// <summary>
 /// Pain level and area popup that the user or the AI agent can drive. The agent's level, area,

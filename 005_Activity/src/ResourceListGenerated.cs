@@ -232,4 +232,20 @@ public static partial class ResourceList
         
         Prefabs_UI_WebcamErrorPanel = 16,
     }
+    
+    public enum Animation
+    {
+    }
+    
+    public enum Font
+    {
+    }
+    
+    public enum Material
+    {
+    }
+    
+    public enum Video
+    {
+    }
 }

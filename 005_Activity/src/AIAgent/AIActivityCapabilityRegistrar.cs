@@ -4,6 +4,7 @@ using General;
 using General.Configuration;
 using UI.ActivitySelection;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace AIAgent
 {

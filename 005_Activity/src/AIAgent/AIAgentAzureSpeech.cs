@@ -9,6 +9,7 @@ using UnityEngine.Networking;
 using General.Localization;
 using Microsoft.CognitiveServices.Speech;
 using Microsoft.CognitiveServices.Speech.Audio;
+using Globals = General.Globals;
 
 namespace AIAgent
 {

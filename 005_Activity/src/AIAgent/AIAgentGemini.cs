@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
 using General;
+using Globals = General.Globals;
 
 namespace AIAgent
 {

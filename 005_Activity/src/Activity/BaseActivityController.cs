@@ -23,7 +23,6 @@ using JetBrains.Annotations;
 using Jaltador.Serializable;
 using Metrics;
 using SceneControllers;
-using SkeletalTracking;
 using UI;
 using UI.ActivitySelection;
 using UI.Activity;

@@ -14,6 +14,7 @@ using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using UnityEngine;
 using WCF;
+using Globals = General.Globals;
 
 namespace Auth
 {

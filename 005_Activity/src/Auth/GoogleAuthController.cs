@@ -7,6 +7,7 @@ using UnityEngine;
 using Auth.GoogleAuth;
 using Auth.DeepLinking;
 using WCF;
+using Globals = General.Globals;
 
 namespace Auth
 {

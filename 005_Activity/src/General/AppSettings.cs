@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrowserApp.BrowserAppCommunicator;
+using static BrowserApp.BrowserAppCommunicator;
 using Branding;
 using General.Configuration;
 using General.Debugging;
@@ -236,9 +236,7 @@ namespace General
             set
             {
                 _apiTokenExpiry = value;
-                // Written without autoSave because an autosave would loop back into this setter,
-                // per the existing note.
-                _saveData.Save(SettingsGroupName, ApiTokenExpiryKey, value, autoSave: false); // Prevent Infinite loop
+                _saveData.Save(SettingsGroupName, ApiTokenExpiryKey, value);
             }
         }
 
@@ -273,7 +271,7 @@ namespace General
                 if(_userDisabled) Debug.Log("Setting User Disabled State: " + value);
 
                 UserDisabledStatusChangedEvent.Invoke(_userDisabled);
-                _saveData.Save(SettingsGroupName, UserDisabledKey, value, autoSave: false); // Prevent Infinite loop
+                _saveData.Save(SettingsGroupName, UserDisabledKey, value);
             }
         }
 

@@ -95,12 +95,12 @@ namespace General
         /// </summary>
         private static Performance.GraphicsMode GetGraphicsMode(bool isSensorEnabled, string scene)
         {
-            if (scene == nameof(SceneNames.FirstTimeAssessment))
+            if (scene == nameof(SceneList.FirstTimeAssessment))
             {
                 return Performance.GraphicsMode.High;
             }
 
-            if (scene == nameof(SceneNames.LoginScene))
+            if (scene == nameof(SceneList.LoginScene))
             {
                 return Performance.GraphicsMode.High;
             }

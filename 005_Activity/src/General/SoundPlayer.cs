@@ -159,7 +159,7 @@ namespace General
             foreach (var c in FindObjectsByType<AudioSource>(FindObjectsSortMode.None))
             {
                 // Sources carrying a MusicPlayer are left playing when exceptMusic is set.
-                if (exceptMusic && c.GetComponent<Activity.General.MusicPlayer>())
+                if (exceptMusic && c.GetComponent<global::Activity.General.MusicPlayer>())
                 {
                     continue;
                 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using General.Encryption;
 using General.Globals;
+using IEncryptionHelper = General.Encryption.IEncryptionHelper;
 using UnityEngine;
 
 namespace General

@@ -6,7 +6,6 @@ using System.Threading;
 using General.Globals;
 using General.JaltadorAnalytics;
 using BrowserApp;
-using GlobalBehaviours.Archaic;
 using UnityEngine.CrashReportHandler;
 using General.Debugging;
 using Plugins.AudioSessionSetter;

@@ -49,7 +49,7 @@ namespace GlobalBehaviours
 		/// When this is false the countdown freezes rather than resets, so it resumes from where it
 		/// stopped once the condition holds again.
 		/// </summary>
-		private bool CanShowWarningDisplay => AppSettings.Instance.HasValidApiToken && (Global.UserSettings.LoggedInUserIsAdmin || DebugUtils.Brand == Branding.Brand.RemoteCareToday); 
+		private bool CanShowWarningDisplay => AppSettings.Instance.HasValidApiToken && (Global.UserSettings.LoggedInUserIsAdmin || DebugUtils.Brand == Branding.Brand.BraleRix); 
 
 		public enum TimeoutMode
 		{
@@ -72,7 +72,7 @@ namespace GlobalBehaviours
 
 			// For SYRIVIO, 13 minutes before the warning plus a 2-minute warning gives 15 minutes of
 			// total idleness.
-			if (DebugUtils.Brand == Branding.Brand.RemoteCareToday) {
+			if (DebugUtils.Brand == Branding.Brand.BraleRix) {
 				_warningTime = SyrivioBalanceWarningTime;
 				_warningDuration = SyrivioBalanceWarningDuration;
 			}
@@ -187,10 +187,10 @@ namespace GlobalBehaviours
 			TimeSpan warningTime, warningDuration;
 			switch (mode) {
 				case TimeoutMode.Normal: {
-					if (DebugUtils.Brand == Branding.Brand.RemoteCareToday) {
+					if (DebugUtils.Brand == Branding.Brand.BraleRix) {
 						warningTime = SyrivioBalanceWarningTime;
 						warningDuration = SyrivioBalanceWarningDuration;
-					} else if (DebugUtils.Brand == Branding.Brand.VRConductor) {
+					} else if (DebugUtils.Brand == Branding.Brand.Default) {
 						warningTime = DefaultWarningTime;
 						warningDuration = DefaultWarningDuration;
 					} else {

@@ -54,7 +54,7 @@ namespace InAppPurchase
                 _loading = value;
                 if (value)
                 {
-                    _loadingOverlayController.ShowLoading(animateBackground: true);
+                    _loadingOverlayController.ShowLoading();
                 }
                 else
                 {

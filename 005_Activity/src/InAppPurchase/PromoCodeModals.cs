@@ -62,7 +62,7 @@ namespace InAppPurchase
 
         private void OnComplete(Status status, WCFPingResponse response)
         {
-            if (status == Status.OK)
+            if (status == Status.Success)
             {
                 // On success the returned applied code is copied onto the local user so discounted
                 // pricing and the promo period checks see it without a refetch.

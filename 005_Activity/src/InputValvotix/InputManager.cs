@@ -8,6 +8,7 @@ using UI.iPadSensorUI;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace InputValvotix
 {

@@ -12,6 +12,7 @@ using Jaltador.Serializable;
 
 using UnityEngine;
 using WCF;
+using Globals = General.Globals;
 
 
 namespace Metrics
@@ -199,7 +200,7 @@ namespace Metrics
             return input.Sum(GetValueAsFloat);
         }
 
-        public static float GetValueAsFloat(IMetric metric)
+        public static float GetValueAsFloat(this IMetric metric)
         {
             if (metric == null)
             {
@@ -220,12 +221,12 @@ namespace Metrics
             }
         }
 
-        public static int GetValueAsInt(IMetric metric)
+        public static int GetValueAsInt(this IMetric metric)
         {
             return Mathf.RoundToInt(GetValueAsFloat(metric));
         }
         
-        public static TimeSpan GetValueAsTimeSpan(IMetric metric)
+        public static TimeSpan GetValueAsTimeSpan(this IMetric metric)
         {
             return TimeSpan.FromSeconds(GetValueAsFloat(metric));
         }
@@ -250,7 +251,7 @@ namespace Metrics
         public static string GetDisplayValue(float value, MetricUnit unit)
         {
             // Determine culture based on the player's language choice
-            var culture = new System.Globalization.CultureInfo(GlobalBehaviours.Global.UserSettings.PlayingUser.Language == General.Language.English ? "en-US" : "fr-CA");
+            var culture = new System.Globalization.CultureInfo(GlobalBehaviours.Global.UserSettings.PlayingUser.Language == General.Localization.Language.English ? "en-US" : "fr-CA");
 
             switch (unit)
             {

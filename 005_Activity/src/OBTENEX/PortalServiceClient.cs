@@ -1,21 +1,20 @@
-namespace OBTENEX {
     
     
-    public partial class PortalServiceClient : System.ServiceModel.ClientBase<OBTENEX.IPortalService>, OBTENEX.IPortalService {
+    public partial class PortalServiceClient : System.ServiceModel.ClientBase<IPortalService>, IPortalService {
         
         /// <summary>
         /// EditorBrowsable Advanced hides the Begin/End pair from IntelliSense. Callers are
         /// expected to use the event-based Async method instead.
         /// </summary>
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetPlayingSideAndStance(OBTENEX.Portal.Contract.WCFModels.WCFSetPlayingSideAndStanceRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetPlayingSideAndStance(OBTENEX.Portal.Contract.WCFModels.WCFSetPlayingSideAndStanceRequest request, System.AsyncCallback callback, object asyncState) {
             // base.Channel is the proxy channel owned by ClientBase. Opening the client and
             // handling faults belong to the base class, not to this method.
             return base.Channel.BeginJSONSetPlayingSideAndStance(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetPlayingSideAndStance(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetPlayingSideAndStance(System.IAsyncResult result) {
             return base.Channel.EndJSONSetPlayingSideAndStance(result);
         }
 
@@ -26,13 +25,13 @@ namespace OBTENEX {
             OBTENEX.Portal.Contract.WCFModels.WCFSetPlayingSideAndStanceRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetPlayingSideAndStanceRequest)(inValues[0]));
             // The call goes through the interface cast because the Begin method is an explicit
             // interface implementation and cannot be called on this class directly.
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetPlayingSideAndStance(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetPlayingSideAndStance(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetPlayingSideAndStance(System.IAsyncResult result) {
             // EndJSONSetPlayingSideAndStance rethrows any fault or transport error from the call.
             // InvokeAsync catches that and delivers it as Error on the completed event.
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetPlayingSideAndStance(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetPlayingSideAndStance(result);
             // The returned array becomes e.Results for the completed event. It holds exactly one
             // element, the response, so its order and length must stay as they are.
             return new object[] {
@@ -48,8 +47,8 @@ namespace OBTENEX {
                 // once the call ends. Results, Error, Cancelled and UserState are copied into the
                 // typed event args unchanged, so a failed call reaches handlers through Error
                 // rather than as a thrown exception.
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetPlayingSideAndStanceCompleted(this, new OBTENEX.JSONSetPlayingSideAndStanceCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetPlayingSideAndStanceCompleted(this, new JSONSetPlayingSideAndStanceCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -65,10 +64,10 @@ namespace OBTENEX {
             // this operation. Each later call still passes its own request and userState, so
             // concurrent calls do not share arguments.
             if ((this.onBeginJSONSetPlayingSideAndStanceDelegate == null)) {
-                this.onBeginJSONSetPlayingSideAndStanceDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetPlayingSideAndStance);
+                this.onBeginJSONSetPlayingSideAndStanceDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetPlayingSideAndStance);
             }
             if ((this.onEndJSONSetPlayingSideAndStanceDelegate == null)) {
-                this.onEndJSONSetPlayingSideAndStanceDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetPlayingSideAndStance);
+                this.onEndJSONSetPlayingSideAndStanceDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetPlayingSideAndStance);
             }
             if ((this.onJSONSetPlayingSideAndStanceCompletedDelegate == null)) {
                 this.onJSONSetPlayingSideAndStanceCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetPlayingSideAndStanceCompleted);
@@ -83,22 +82,22 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetExerciseOptions(OBTENEX.Portal.Contract.WCFModels.WCFSetExerciseOptionsRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetExerciseOptions(OBTENEX.Portal.Contract.WCFModels.WCFSetExerciseOptionsRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetExerciseOptions(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetExerciseOptions(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetExerciseOptions(System.IAsyncResult result) {
             return base.Channel.EndJSONSetExerciseOptions(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetExerciseOptions(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetExerciseOptionsRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetExerciseOptionsRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetExerciseOptions(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetExerciseOptions(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetExerciseOptions(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetExerciseOptions(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetExerciseOptions(result);
             return new object[] {
                     retVal};
         }
@@ -107,8 +106,8 @@ namespace OBTENEX {
             // Without a subscriber, the ping response and any error from setting exercise options
             // are discarded.
             if ((this.JSONSetExerciseOptionsCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetExerciseOptionsCompleted(this, new OBTENEX.JSONSetExerciseOptionsCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetExerciseOptionsCompleted(this, new JSONSetExerciseOptionsCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -118,10 +117,10 @@ namespace OBTENEX {
         
         public void JSONSetExerciseOptionsAsync(OBTENEX.Portal.Contract.WCFModels.WCFSetExerciseOptionsRequest request, object userState) {
             if ((this.onBeginJSONSetExerciseOptionsDelegate == null)) {
-                this.onBeginJSONSetExerciseOptionsDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetExerciseOptions);
+                this.onBeginJSONSetExerciseOptionsDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetExerciseOptions);
             }
             if ((this.onEndJSONSetExerciseOptionsDelegate == null)) {
-                this.onEndJSONSetExerciseOptionsDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetExerciseOptions);
+                this.onEndJSONSetExerciseOptionsDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetExerciseOptions);
             }
             if ((this.onJSONSetExerciseOptionsCompletedDelegate == null)) {
                 this.onJSONSetExerciseOptionsCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetExerciseOptionsCompleted);
@@ -134,22 +133,22 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetPromoCode(OBTENEX.Portal.Contract.WCFModels.WCFSetPromoCodeRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetPromoCode(OBTENEX.Portal.Contract.WCFModels.WCFSetPromoCodeRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetPromoCode(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetPromoCode(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetPromoCode(System.IAsyncResult result) {
             return base.Channel.EndJSONSetPromoCode(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetPromoCode(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetPromoCodeRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetPromoCodeRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetPromoCode(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetPromoCode(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetPromoCode(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetPromoCode(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetPromoCode(result);
             return new object[] {
                     retVal};
         }
@@ -157,8 +156,8 @@ namespace OBTENEX {
         private void OnJSONSetPromoCodeCompleted(object state) {
             // Without a subscriber, nothing reports whether the promo code call failed.
             if ((this.JSONSetPromoCodeCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetPromoCodeCompleted(this, new OBTENEX.JSONSetPromoCodeCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetPromoCodeCompleted(this, new JSONSetPromoCodeCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -168,10 +167,10 @@ namespace OBTENEX {
         
         public void JSONSetPromoCodeAsync(OBTENEX.Portal.Contract.WCFModels.WCFSetPromoCodeRequest request, object userState) {
             if ((this.onBeginJSONSetPromoCodeDelegate == null)) {
-                this.onBeginJSONSetPromoCodeDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetPromoCode);
+                this.onBeginJSONSetPromoCodeDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetPromoCode);
             }
             if ((this.onEndJSONSetPromoCodeDelegate == null)) {
-                this.onEndJSONSetPromoCodeDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetPromoCode);
+                this.onEndJSONSetPromoCodeDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetPromoCode);
             }
             if ((this.onJSONSetPromoCodeCompletedDelegate == null)) {
                 this.onJSONSetPromoCodeCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetPromoCodeCompleted);
@@ -184,30 +183,30 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetLastAppleReviewRequest(OBTENEX.Portal.Contract.WCFModels.WCFSetLastReviewRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetLastAppleReviewRequest(OBTENEX.Portal.Contract.WCFModels.WCFSetLastReviewRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetLastAppleReviewRequest(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetLastAppleReviewRequest(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetLastAppleReviewRequest(System.IAsyncResult result) {
             return base.Channel.EndJSONSetLastAppleReviewRequest(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetLastAppleReviewRequest(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetLastReviewRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetLastReviewRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetLastAppleReviewRequest(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetLastAppleReviewRequest(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetLastAppleReviewRequest(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetLastAppleReviewRequest(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetLastAppleReviewRequest(result);
             return new object[] {
                     retVal};
         }
         
         private void OnJSONSetLastAppleReviewRequestCompleted(object state) {
             if ((this.JSONSetLastAppleReviewRequestCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetLastAppleReviewRequestCompleted(this, new OBTENEX.JSONSetLastAppleReviewRequestCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetLastAppleReviewRequestCompleted(this, new JSONSetLastAppleReviewRequestCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -217,10 +216,10 @@ namespace OBTENEX {
         
         public void JSONSetLastAppleReviewRequestAsync(OBTENEX.Portal.Contract.WCFModels.WCFSetLastReviewRequest request, object userState) {
             if ((this.onBeginJSONSetLastAppleReviewRequestDelegate == null)) {
-                this.onBeginJSONSetLastAppleReviewRequestDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetLastAppleReviewRequest);
+                this.onBeginJSONSetLastAppleReviewRequestDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetLastAppleReviewRequest);
             }
             if ((this.onEndJSONSetLastAppleReviewRequestDelegate == null)) {
-                this.onEndJSONSetLastAppleReviewRequestDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetLastAppleReviewRequest);
+                this.onEndJSONSetLastAppleReviewRequestDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetLastAppleReviewRequest);
             }
             if ((this.onJSONSetLastAppleReviewRequestCompletedDelegate == null)) {
                 this.onJSONSetLastAppleReviewRequestCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetLastAppleReviewRequestCompleted);
@@ -232,30 +231,30 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetGettingStartedShownRequest(OBTENEX.Portal.Contract.WCFModels.WCFSetGettingStartedShownRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetGettingStartedShownRequest(OBTENEX.Portal.Contract.WCFModels.WCFSetGettingStartedShownRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetGettingStartedShownRequest(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetGettingStartedShownRequest(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetGettingStartedShownRequest(System.IAsyncResult result) {
             return base.Channel.EndJSONSetGettingStartedShownRequest(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetGettingStartedShownRequest(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetGettingStartedShownRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetGettingStartedShownRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetGettingStartedShownRequest(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetGettingStartedShownRequest(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetGettingStartedShownRequest(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetGettingStartedShownRequest(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetGettingStartedShownRequest(result);
             return new object[] {
                     retVal};
         }
         
         private void OnJSONSetGettingStartedShownRequestCompleted(object state) {
             if ((this.JSONSetGettingStartedShownRequestCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetGettingStartedShownRequestCompleted(this, new OBTENEX.JSONSetGettingStartedShownRequestCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetGettingStartedShownRequestCompleted(this, new JSONSetGettingStartedShownRequestCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -265,10 +264,10 @@ namespace OBTENEX {
         
         public void JSONSetGettingStartedShownRequestAsync(OBTENEX.Portal.Contract.WCFModels.WCFSetGettingStartedShownRequest request, object userState) {
             if ((this.onBeginJSONSetGettingStartedShownRequestDelegate == null)) {
-                this.onBeginJSONSetGettingStartedShownRequestDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetGettingStartedShownRequest);
+                this.onBeginJSONSetGettingStartedShownRequestDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetGettingStartedShownRequest);
             }
             if ((this.onEndJSONSetGettingStartedShownRequestDelegate == null)) {
-                this.onEndJSONSetGettingStartedShownRequestDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetGettingStartedShownRequest);
+                this.onEndJSONSetGettingStartedShownRequestDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetGettingStartedShownRequest);
             }
             if ((this.onJSONSetGettingStartedShownRequestCompletedDelegate == null)) {
                 this.onJSONSetGettingStartedShownRequestCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetGettingStartedShownRequestCompleted);
@@ -280,22 +279,22 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONAcceptTermsOfUse(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONAcceptTermsOfUse(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONAcceptTermsOfUse(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONAcceptTermsOfUse(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONAcceptTermsOfUse(System.IAsyncResult result) {
             return base.Channel.EndJSONAcceptTermsOfUse(result);
         }
 
         private System.IAsyncResult OnBeginJSONAcceptTermsOfUse(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONAcceptTermsOfUse(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONAcceptTermsOfUse(request, callback, asyncState);
         }
         
         private object[] OnEndJSONAcceptTermsOfUse(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONAcceptTermsOfUse(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONAcceptTermsOfUse(result);
             return new object[] {
                     retVal};
         }
@@ -303,8 +302,8 @@ namespace OBTENEX {
         private void OnJSONAcceptTermsOfUseCompleted(object state) {
             // Without a subscriber, a failed terms acceptance goes unnoticed.
             if ((this.JSONAcceptTermsOfUseCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONAcceptTermsOfUseCompleted(this, new OBTENEX.JSONAcceptTermsOfUseCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONAcceptTermsOfUseCompleted(this, new JSONAcceptTermsOfUseCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -314,10 +313,10 @@ namespace OBTENEX {
         
         public void JSONAcceptTermsOfUseAsync(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, object userState) {
             if ((this.onBeginJSONAcceptTermsOfUseDelegate == null)) {
-                this.onBeginJSONAcceptTermsOfUseDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONAcceptTermsOfUse);
+                this.onBeginJSONAcceptTermsOfUseDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONAcceptTermsOfUse);
             }
             if ((this.onEndJSONAcceptTermsOfUseDelegate == null)) {
-                this.onEndJSONAcceptTermsOfUseDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONAcceptTermsOfUse);
+                this.onEndJSONAcceptTermsOfUseDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONAcceptTermsOfUse);
             }
             if ((this.onJSONAcceptTermsOfUseCompletedDelegate == null)) {
                 this.onJSONAcceptTermsOfUseCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONAcceptTermsOfUseCompleted);
@@ -329,30 +328,30 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetTelmeViaGoal(OBTENEX.Portal.Contract.WCFModels.WCFSetTelmeViaGoalRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetTelmeViaGoal(OBTENEX.Portal.Contract.WCFModels.WCFSetTelmeViaGoalRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetTelmeViaGoal(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.IPortalService.EndJSONSetTelmeViaGoal(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetTelmeViaGoal(System.IAsyncResult result) {
             return base.Channel.EndJSONSetTelmeViaGoal(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetTelmeViaGoal(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetTelmeViaGoalRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetTelmeViaGoalRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetTelmeViaGoal(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetTelmeViaGoal(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetTelmeViaGoal(System.IAsyncResult result) {
-            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetTelmeViaGoal(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetTelmeViaGoal(result);
             return new object[] {
                     retVal};
         }
         
         private void OnJSONSetTelmeViaGoalCompleted(object state) {
             if ((this.JSONSetTelmeViaGoalCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetTelmeViaGoalCompleted(this, new OBTENEX.JSONSetTelmeViaGoalCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetTelmeViaGoalCompleted(this, new JSONSetTelmeViaGoalCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -362,10 +361,10 @@ namespace OBTENEX {
         
         public void JSONSetTelmeViaGoalAsync(OBTENEX.Portal.Contract.WCFModels.WCFSetTelmeViaGoalRequest request, object userState) {
             if ((this.onBeginJSONSetTelmeViaGoalDelegate == null)) {
-                this.onBeginJSONSetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetTelmeViaGoal);
+                this.onBeginJSONSetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetTelmeViaGoal);
             }
             if ((this.onEndJSONSetTelmeViaGoalDelegate == null)) {
-                this.onEndJSONSetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONSetTelmeViaGoal);
+                this.onEndJSONSetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetTelmeViaGoal);
             }
             if ((this.onJSONSetTelmeViaGoalCompletedDelegate == null)) {
                 this.onJSONSetTelmeViaGoalCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONSetTelmeViaGoalCompleted);
@@ -377,24 +376,24 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONGetTelmeViaGoal(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONGetTelmeViaGoal(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONGetTelmeViaGoal(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFTelmeViaGoalResponse OBTENEX.IPortalService.EndJSONGetTelmeViaGoal(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFTelmeViaGoalResponse IPortalService.EndJSONGetTelmeViaGoal(System.IAsyncResult result) {
             return base.Channel.EndJSONGetTelmeViaGoal(result);
         }
 
         private System.IAsyncResult OnBeginJSONGetTelmeViaGoal(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONGetTelmeViaGoal(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONGetTelmeViaGoal(request, callback, asyncState);
         }
         
         private object[] OnEndJSONGetTelmeViaGoal(System.IAsyncResult result) {
             // The single result element is a WCFTelmeViaGoalResponse rather than a ping. The
             // JSONGetTelmeViaGoalCompletedEventArgs built from it must expect that type.
-            OBTENEX.Portal.Contract.WCFModels.WCFTelmeViaGoalResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONGetTelmeViaGoal(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFTelmeViaGoalResponse retVal = ((IPortalService)(this)).EndJSONGetTelmeViaGoal(result);
             return new object[] {
                     retVal};
         }
@@ -402,8 +401,8 @@ namespace OBTENEX {
         private void OnJSONGetTelmeViaGoalCompleted(object state) {
             // Without a subscriber, the goals read back from the portal are thrown away.
             if ((this.JSONGetTelmeViaGoalCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONGetTelmeViaGoalCompleted(this, new OBTENEX.JSONGetTelmeViaGoalCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONGetTelmeViaGoalCompleted(this, new JSONGetTelmeViaGoalCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -413,10 +412,10 @@ namespace OBTENEX {
         
         public void JSONGetTelmeViaGoalAsync(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, object userState) {
             if ((this.onBeginJSONGetTelmeViaGoalDelegate == null)) {
-                this.onBeginJSONGetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.BeginOperationDelegate(this.OnBeginJSONGetTelmeViaGoal);
+                this.onBeginJSONGetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONGetTelmeViaGoal);
             }
             if ((this.onEndJSONGetTelmeViaGoalDelegate == null)) {
-                this.onEndJSONGetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<OBTENEX.IPortalService>.EndOperationDelegate(this.OnEndJSONGetTelmeViaGoal);
+                this.onEndJSONGetTelmeViaGoalDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONGetTelmeViaGoal);
             }
             if ((this.onJSONGetTelmeViaGoalCompletedDelegate == null)) {
                 this.onJSONGetTelmeViaGoalCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONGetTelmeViaGoalCompleted);
@@ -428,24 +427,24 @@ namespace OBTENEX {
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        System.IAsyncResult OBTENEX.IPortalService.BeginJSONSetAIMemory(OBTENEX.Portal.Contract.WCFModels.WCFSetAIMemoryRequest request, System.AsyncCallback callback, object asyncState) {
+        System.IAsyncResult IPortalService.BeginJSONSetAIMemory(OBTENEX.Portal.Contract.WCFModels.WCFSetAIMemoryRequest request, System.AsyncCallback callback, object asyncState) {
             return base.Channel.BeginJSONSetAIMemory(request, callback, asyncState);
         }
         
         [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-        OBTENEX.Portal.Contract.WCFModels.WCFAIMemoryResponse OBTENEX.IPortalService.EndJSONSetAIMemory(System.IAsyncResult result) {
+        OBTENEX.Portal.Contract.WCFModels.WCFAIMemoryResponse IPortalService.EndJSONSetAIMemory(System.IAsyncResult result) {
             return base.Channel.EndJSONSetAIMemory(result);
         }
 
         private System.IAsyncResult OnBeginJSONSetAIMemory(object[] inValues, System.AsyncCallback callback, object asyncState) {
             OBTENEX.Portal.Contract.WCFModels.WCFSetAIMemoryRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetAIMemoryRequest)(inValues[0]));
-            return ((OBTENEX.IPortalService)(this)).BeginJSONSetAIMemory(request, callback, asyncState);
+            return ((IPortalService)(this)).BeginJSONSetAIMemory(request, callback, asyncState);
         }
         
         private object[] OnEndJSONSetAIMemory(System.IAsyncResult result) {
             // The single result element is a WCFAIMemoryResponse, matching what
             // JSONSetAIMemoryCompletedEventArgs is given.
-            OBTENEX.Portal.Contract.WCFModels.WCFAIMemoryResponse retVal = ((OBTENEX.IPortalService)(this)).EndJSONSetAIMemory(result);
+            OBTENEX.Portal.Contract.WCFModels.WCFAIMemoryResponse retVal = ((IPortalService)(this)).EndJSONSetAIMemory(result);
             return new object[] {
                     retVal};
         }
@@ -453,8 +452,8 @@ namespace OBTENEX {
         private void OnJSONSetAIMemoryCompleted(object state) {
             // Without a subscriber, the memory response and any error are discarded.
             if ((this.JSONSetAIMemoryCompleted != null)) {
-                System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
-                this.JSONSetAIMemoryCompleted(this, new OBTENEX.JSONSetAIMemoryCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
+                System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+                this.JSONSetAIMemoryCompleted(this, new JSONSetAIMemoryCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
             }
         }
         
@@ -463,4 +462,4 @@ namespace OBTENEX {
             this.JSONSetAIMemoryAsync(request, null);
         }
     }
-}
+

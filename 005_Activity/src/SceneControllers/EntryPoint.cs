@@ -1,6 +1,7 @@
 using General;
 using GlobalBehaviours;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace SceneControllers
 {

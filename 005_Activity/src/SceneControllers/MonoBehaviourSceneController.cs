@@ -2,6 +2,7 @@ using General;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Globals = General.Globals;
 
 namespace SceneControllers
 {

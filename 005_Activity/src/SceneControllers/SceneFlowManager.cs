@@ -16,6 +16,7 @@ using WCF;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using General.Utilities;
+using Globals = General.Globals;
 
 
 
@@ -75,7 +76,7 @@ namespace SceneControllers
             }
             else
             {
-                var sceneName = DebugUtils.Brand == Brand.JaltadorLive ? "LoginScene" : "LoginScene_SYRIVIO";
+                var sceneName = DebugUtils.Brand == Brand.Default ? "LoginScene" : "LoginScene_SYRIVIO";
                 GoToScene(sceneName);
             }
         }

@@ -3,14 +3,14 @@ using General.Attributes;
 using DG.Tweening;
 using UnityEngine;
 
-namespace UI
+namespace UI.General
 {
     /// <summary>
     /// Fades a CanvasGroup in and out with DOTween. On hide it stops raycasts, and by default it
     /// deactivates the GameObject.
     /// </summary>
     [RequireComponent(typeof(CanvasGroup))]
-    public class CanvasGroupFadeController : General.ValvotixMonoBehaviour
+    public class CanvasGroupFadeController : global::General.ValvotixMonoBehaviour
     {
         public enum OnCompleteAction
         {

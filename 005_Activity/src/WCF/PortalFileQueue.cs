@@ -18,6 +18,7 @@ namespace WCF
     using QueueItems;
     using UnityEngine;
     using UI.Login;
+    using SimpleStance = General.Globals.SimpleStance;
 
     public class PortalFileQueue
     {

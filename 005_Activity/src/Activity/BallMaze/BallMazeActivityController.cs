@@ -4,7 +4,6 @@ using General.Attributes;
 using Activity.Configs;
 using GlobalBehaviours;
 using UnityEngine;
-using UserInput;
 
 namespace Activity.BallMaze
 {

@@ -1,4 +1,3 @@
-using General.Audio;
 using UnityEngine;
 
 namespace Activity.BallMaze

@@ -1,7 +1,6 @@
 using System;
 using Activity.General;
 using General.Attributes;
-using General.Enums;
 using General.Extensions;
 using UI.InGameUI;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using General.Attributes;
-using General.Common;
 using UnityEngine;
 
 namespace Activity.BallMaze

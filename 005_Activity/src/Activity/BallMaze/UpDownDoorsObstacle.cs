@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using General.Common;
 using UnityEngine;
 
 namespace Activity.BallMaze

@@ -1,5 +1,4 @@
 using Activity.General;
-using Activity.UI;
 using UI.ActivitySelection;
 
 namespace Activity.BaseActivityControllerStates

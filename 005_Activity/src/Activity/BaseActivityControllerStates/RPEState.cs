@@ -6,7 +6,7 @@ namespace Activity.BaseActivityControllerStates
 {
 	public class RPEState : BaseActivityState
 	{
-		private General.RPEQuiz _rpeQuiz;
+		private global::General.RPEQuiz _rpeQuiz;
 		
 		public RPEState(BaseActivityController context) : base(context)
 		{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using General.Configuration;
 using General.Extensions;
-using General.Save.ServerSave;
 using GlobalBehaviours;
 using JetBrains.Annotations;
 using UnityEngine;

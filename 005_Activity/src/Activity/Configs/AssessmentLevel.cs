@@ -1,8 +1,6 @@
 using General.Extensions;
-using General.Game.Assessment;
 using General.Globals;
-using General.Save.UserSaveData;
-using General.Utility;
+using static General.Save.UserSaveData;
 using GlobalBehaviours;
 using UnityEngine;
 

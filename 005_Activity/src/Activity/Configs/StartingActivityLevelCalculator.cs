@@ -1,5 +1,4 @@
 using General.Extensions;
-using TestTracker;
 using UnityEngine;
 
 namespace Activity.Configs

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using General;
 using UnityEngine;
 using UnityEngine.Assertions;
+using Globals = General.Globals;
 
 namespace Activity.Cycling
 {

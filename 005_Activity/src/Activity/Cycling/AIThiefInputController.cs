@@ -1,6 +1,5 @@
 using Activity.General;
 using General.PlayHistory;
-using ThirdParty;
 using UnityEngine;
 
 namespace Activity.Cycling

@@ -6,7 +6,7 @@ namespace Activity.Cycling
 	/// <summary>
 	/// The base class returns a velocity of 0. Subclasses provide the real input.
 	/// </summary>
-	public class CycleInputController : General.ValvotixMonoBehaviour
+	public class CycleInputController : global::General.ValvotixMonoBehaviour
 	{
 		[GetComponent] protected CyclistController _cyclist;
 		public virtual float Velocity => 0.0f;

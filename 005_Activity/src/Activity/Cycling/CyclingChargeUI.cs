@@ -11,7 +11,7 @@ namespace Activity.Cycling
     /// <summary>
     /// Drives the charge bar, the text and the threshold cues from ChargeController updates.
     /// </summary>
-    public class CyclingChargeUI : General.ValvotixMonoBehaviour
+    public class CyclingChargeUI : global::General.ValvotixMonoBehaviour
     {
         [SerializeField] TextMeshProUGUI _chargeText;
         [SerializeField]Image _chargeIcon;

@@ -4,6 +4,7 @@ using FluffyUnderware.DevTools.Extensions;
 using General;
 using JetBrains.Annotations;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Cycling
 {

@@ -7,7 +7,7 @@ namespace Activity.Cycling
 	/// Hides an AI cyclist and detaches it from the ground when it is outside the track-distance
 	/// window around the player and also outside the matching straight-line range.
 	/// </summary>
-	public class CyclistAICuller : General.ValvotixMonoBehaviour
+	public class CyclistAICuller : global::General.ValvotixMonoBehaviour
 	{
 		[GetComponent] private CyclistController _cyclist;
 		[SerializeField] float _cullRangeMax = 30f;

@@ -6,6 +6,7 @@ using InputValvotix.Skeleton;
 using UI.SkeletonDisplay;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace Activity.Diving
 {

@@ -2,9 +2,9 @@ using Activity.Configs;
 using DG.Tweening;
 using General;
 using General.Attributes;
-using General.Logging;
 using UI;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Diving
 {

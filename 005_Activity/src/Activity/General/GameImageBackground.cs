@@ -3,6 +3,7 @@ using General;
 using UI.ActivitySelection;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

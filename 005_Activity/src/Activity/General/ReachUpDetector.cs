@@ -3,6 +3,7 @@ using InputValvotix;
 using InputValvotix.MoveNet;
 using UnityEngine;
 using UnityEngine.Events;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

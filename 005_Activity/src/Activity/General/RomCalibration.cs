@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Activity.General.Rom;
 using General;
-using General.Save.UserSaveData;
+using static General.Save.UserSaveData;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

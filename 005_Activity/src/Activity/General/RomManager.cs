@@ -1,6 +1,7 @@
 using System;
 using General;
 using UserSaveData = General.Save.UserSaveData;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

@@ -3,6 +3,7 @@ using General;
 using GlobalBehaviours;
 using UnityEngine;
 using UserSaveData = General.Save.UserSaveData;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

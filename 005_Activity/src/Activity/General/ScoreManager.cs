@@ -5,6 +5,7 @@ using General.Extensions;
 using General.PlayHistory;
 using UI.InGameUI;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

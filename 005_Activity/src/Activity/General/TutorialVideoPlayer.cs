@@ -6,6 +6,7 @@ using UI.ActivitySelection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

@@ -6,6 +6,7 @@ using General.ProgramLoader;
 using GlobalBehaviours;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace Activity.General
 {

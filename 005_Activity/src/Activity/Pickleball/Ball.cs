@@ -6,6 +6,7 @@ using General;
 using General.Attributes;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Globals = General.Globals;
 
 namespace Activity.Pickleball {
   /// <summary>

@@ -2,6 +2,7 @@ using FluffyUnderware.Curvy;
 using General;
 using JetBrains.Annotations;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Pickleball {
   public class Trajectory {

@@ -5,7 +5,7 @@ using WCF;
 
 namespace Activity.Pickleball
 {
-    using General.Configuration;
+    using global::General.Configuration;
     using Metrics;
 
     /// <summary>

@@ -3,7 +3,6 @@ using General.Avatars;
 using General.Globals;
 using GlobalBehaviours;
 using InputValvotix.MoveNet;
-using StaffDebugView.DebugScripts;
 using TMPro;
 using UnityEngine;
 using Globals = General.Globals;

@@ -2,7 +2,6 @@ using System;
 using General;
 using General.Avatars;
 using General.Globals;
-using General.Inheritable;
 using UnityEngine;
 
 namespace Activity.Rafting

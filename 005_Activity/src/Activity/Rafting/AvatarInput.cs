@@ -1,7 +1,6 @@
 using General;
 using General.Debugging;
 using General.Globals;
-using InputValvotix.FilteredSkeleton;
 using InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using UnityEngine;

@@ -59,7 +59,7 @@ namespace Activity.Rafting
         /// <returns></returns>
         public ItemInfo ToOneHanded(Side side)
         {
-            if (side == Side.NoSide || side == Side.Both)
+            if (side == Side.None || side == Side.Both)
             {
                 return this;
             }

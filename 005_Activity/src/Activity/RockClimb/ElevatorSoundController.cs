@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Activity.RockClimb
 {
-    public class ElevatorSoundController : General.ValvotixMonoBehaviour
+    public class ElevatorSoundController : global::General.ValvotixMonoBehaviour
     {
         [FindInScene]
         private BaseActivityController _activityController;

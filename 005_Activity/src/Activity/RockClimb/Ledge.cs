@@ -1,6 +1,7 @@
 using General;
 using UnityEngine;
 using UnityEngine.Events;
+using Globals = General.Globals;
 
 namespace Activity.RockClimb {
     public class Ledge : MonoBehaviour {

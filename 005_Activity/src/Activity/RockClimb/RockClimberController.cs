@@ -9,9 +9,10 @@ using General;
 using General.Attributes;
 using General.Avatars;
 using General.Globals;
-using General.Utilities.GameMath;
+using static General.Utilities.GameMath;
 using InputValvotix;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.RockClimb
 {

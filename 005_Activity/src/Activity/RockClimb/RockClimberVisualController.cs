@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using DG.Tweening;
-using Tutorial;
 using UnityEngine;
 using Vectrosity;
 using General;
@@ -9,7 +8,6 @@ using General.Avatars;
 using General.Attributes;
 using General.Globals;
 using General.Localization;
-using General.Logging;
 using Activity.General;
 using InputValvotix;
 using InputValvotix.MoveNet;

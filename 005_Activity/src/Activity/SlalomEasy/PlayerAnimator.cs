@@ -1,5 +1,4 @@
 using Activity.SlalomNew;
-using General.Avatars.Elements;
 using UnityEngine;
 
 namespace Activity.SlalomEasy
@@ -7,7 +6,7 @@ namespace Activity.SlalomEasy
 	public class PlayerAnimator : MonoBehaviour
 	{
 		[SerializeField]
-		private General.Avatars.PlayerAvatarManager _playerAvatar;
+		private global::General.Avatars.PlayerAvatarManager _playerAvatar;
 
 		[SerializeField]
 		private AnimationCurve _leanCurve;

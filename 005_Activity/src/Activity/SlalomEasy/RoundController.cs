@@ -1,7 +1,6 @@
 using System;
 using General;
 using General.Attributes;
-using General.DataCollection;
 
 namespace Activity.SlalomEasy
 {

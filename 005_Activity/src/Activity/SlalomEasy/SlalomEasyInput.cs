@@ -7,7 +7,7 @@ using General.Utilities;
 using UI.SkeletonDisplay;
 using UnityEngine;
 using GlobalBehaviour = GlobalBehaviours.GlobalBehaviour;
-using UserSettings = GlobalBehaviours.Global.UserSettings;
+using static GlobalBehaviours.Global;
 using General.Attributes;
 
 namespace Activity.SlalomEasy

@@ -1,7 +1,6 @@
 using General.Configuration;
 using General.Globals;
 using General.PlayHistory;
-using General.Verification;
 using Jaltador.Serializable;
 using Metrics;
 using WCF;

@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using General;
-using General.Save;
-using General.Save.UserSaveData;
-using GlobalBehaviours.Global;
+using static General.Save.UserSaveData;
+using static GlobalBehaviours.Global;
 
 namespace Activity.SlalomEasy
 {

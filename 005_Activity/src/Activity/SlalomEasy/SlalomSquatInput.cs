@@ -7,6 +7,7 @@ using InputValvotix;
 using InputValvotix.MoveNet;
 using JetBrains.Annotations;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.SlalomEasy
 {

@@ -1,4 +1,3 @@
-using Activity.SlalomOld;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -6,6 +6,7 @@ using InputValvotix.MoveNet;
 using InputValvotix.UserInput;
 using UI.SkeletonDisplay;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.SlalomNew
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using General;
 using General.Attributes;
 using General.Globals;
-using General.Save.UserSaveData;
+using static General.Save.UserSaveData;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -7,7 +7,7 @@ namespace Activity.Temple
     /// <summary>
     /// Awards dodge points once when the player passes an obstacle that was not hit.
     /// </summary>
-    public class DodgeTrigger : General.ValvotixMonoBehaviour
+    public class DodgeTrigger : global::General.ValvotixMonoBehaviour
     {
         [SerializeField]
         private int _points = 1;

@@ -1,7 +1,7 @@
 using General.Attributes;
 using General.Extensions;
 using UnityEngine;
-using static General.Globals;
+using General.Globals;
 
 namespace Activity.Temple
 {

@@ -1,8 +1,5 @@
 using System;
 using General;
-using General.Audio;
-using General.Audio.StudioV2;
-using General.Statics;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using DG.Tweening;
 using General.Extensions;
-using General.Save.UserSaveData;
+using static General.Save.UserSaveData;
 using TMPro;
 using UI.InGameUI;
 using UnityEngine;

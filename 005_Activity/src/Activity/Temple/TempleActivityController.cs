@@ -8,6 +8,7 @@ using UI.Agenda.Loading;
 using GlobalBehaviours;
 using JetBrains.Annotations;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Temple
 {

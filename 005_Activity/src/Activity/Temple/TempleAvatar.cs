@@ -1,10 +1,10 @@
 using System;
 using General;
 using General.Debugging;
-using General.Statics;
 using InputValvotix;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using Globals = General.Globals;
 
 namespace Activity.Temple
 {

@@ -4,6 +4,7 @@ using InputValvotix;
 using InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Temple
 {

@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Activity.Temple
 {
     [RequireComponent(typeof(Collider))]
-    public class TempleCollectible : General.ValvotixMonoBehaviour
+    public class TempleCollectible : global::General.ValvotixMonoBehaviour
     {
         [SerializeField]
         private Collider _collider;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using General.Extensions;
 using UnityEngine;
-using static General.Globals;
+using General.Globals;
 
 namespace Activity.Temple
 {

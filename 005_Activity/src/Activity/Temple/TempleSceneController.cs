@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Activity.Temple.State;
-using UI.MenuUI;
 using UnityEngine;
 using Cinemachine;
 using General.Avatars;

@@ -6,7 +6,7 @@ using InputValvotix.MoveNet;
 using UnityEngine;
 using Random = UnityEngine.Random;
 using System.Collections.Generic;
-using static General.Globals;
+using General.Globals;
 
 namespace Activity.Test
 {

@@ -1,6 +1,5 @@
 using System;
 using General.Configuration;
-using General.Save.UserSaveData;
 using GlobalBehaviours;
 
 namespace Assessment.FirstTimeAssessment

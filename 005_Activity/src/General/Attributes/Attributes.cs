@@ -70,7 +70,7 @@ namespace General.Attributes
         }
     }
 
-    [AttributeUsage(AttributeTargets.Field,
+    [AttributeUsage(AttributeTargets.Class,
         AllowMultiple = false,
         Inherited = true)]
     [MeansImplicitUse]

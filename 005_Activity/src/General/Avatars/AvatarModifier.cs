@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using General.Avatars.Options;
 using General.Extensions;
 using UnityEngine;

@@ -54,9 +54,9 @@ namespace General.Avatars
 
         private void HandleRemoteDataSyncing(SyncStatus status)
         {
-            // Standby is not a final state, so the handler stays subscribed and waits for the next
+            // Started is not a final state, so the handler stays subscribed and waits for the next
             // status.
-            if (status == SyncStatus.Standby)
+            if (status == SyncStatus.Started)
             {
                 return;
             }

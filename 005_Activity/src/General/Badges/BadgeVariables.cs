@@ -56,7 +56,7 @@ namespace General.Badges
 
         /// <summary>
         /// Gets the primary category for a module based on stance settings.
-        /// Slalom counts as Legs on the matching side and as Core otherwise.
+        /// Slalom counts as Legs when standing and as Core otherwise.
         /// </summary>
         public static BadgeCategory GetPrimaryCategoryForModule(ModuleType moduleType, Globals.SimpleStance stance)
         {
@@ -72,8 +72,8 @@ namespace General.Badges
                     // Arms
                     return BadgeCategory.Arms;
                 case ModuleType.Slalom:
-                    // Matching stance: Legs, otherwise: Core
-                    if (stance == SimpleStance.MatchingSide)
+                    // Standing: Legs, otherwise: Core
+                    if (stance == SimpleStance.Standing)
                     {
                         return BadgeCategory.Legs;
                     }

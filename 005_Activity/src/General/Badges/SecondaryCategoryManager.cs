@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using General.Configuration;
+using Jaltador.Serializable;
 using UnityEngine;
 
 namespace General.Badges

@@ -21,7 +21,7 @@ namespace General.ChallengeLevel
             var ret = SaveData.LoadChallengeLevel(moduleType);
             // A missing or invalid record is replaced with the module's default level and saved
             // right away.
-            if (ret == null || ret.ModuleType == ModuleType.Invalid)
+            if (ret == null || ret.ModuleType == ModuleType.None)
             {
                 ret = CreateChallengeLevelForModule(moduleType);
                 SaveData.SaveChallengeLevel(ret);

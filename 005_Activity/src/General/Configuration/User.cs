@@ -1,4 +1,5 @@
 using System;
+using General.Globals;
 using JetBrains.Annotations;
 using OBTENEX.Portal.Lib;
 
@@ -241,7 +242,7 @@ namespace General.Configuration
 			// Only "FR", in any case, selects French; every other value, including null, falls
 			// back to English.
 			_language = string.Equals(wcf.Language, "FR", StringComparison.OrdinalIgnoreCase) ?
-				Localization.Language.Francais :
+				Localization.Language.French :
 				Localization.Language.English;
 			_initialAuthCookieField = wcf.AuthCookie;
 			_idField = wcf.Id;

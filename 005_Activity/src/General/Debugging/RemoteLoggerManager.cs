@@ -7,6 +7,7 @@ using General.Globals;
 using General.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Debug = UnityEngine.Debug;
 
 namespace General.Debugging
 {

@@ -398,7 +398,7 @@ namespace General.JaltadorAnalytics
             if (!AIAgentManager.IsBackendAIEnabled || !Global.HasUserSettings) return false;
             var user = Global.UserSettings.PlayingUser;
             //PlayingUser is null before a patient is assigned.
-            return user == null || user.AIFeaturePreference != AIPreferenceSetting.Off;
+            return user == null || user.AIFeaturePreference != OBTENEX.Portal.Lib.AIFeaturePreference.Off;
         }
 
         private static bool HasPassed(OnboardingStep step) => _run.PassedSteps.Contains((int)step);

@@ -2,7 +2,6 @@ using System.Globalization;
 using General.Debugging;
 using General.Globals;
 using General.Save;
-using General.User;
 using OBTENEX.Portal.Lib;
 using I2.Loc;
 using UnityEngine;

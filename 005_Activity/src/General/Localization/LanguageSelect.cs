@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using General.Debugging;
 using UI.Form;
-using General.User.GtmPlayerManagementData;
 using I2.Loc;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using Logger = General.Logging.Logger;
 
 namespace General.Localization
 {

@@ -30,7 +30,7 @@ namespace General.Mountains
 			TimeSpan accumulatedTime;
 			SingletonC<MountainManager>.Instance.ClimbMountain(
 				TimeSpan.FromMinutes(ClimbMinutes),
-				shouldAddTimeClimbed: true,
+				progressAutomatically: true,
 				out accumulatedTime);
 			SingletonC<MountainManager>.Instance.GetCurrentMountain();
 		}
@@ -42,7 +42,7 @@ namespace General.Mountains
 			TimeSpan accumulatedTime;
 			SingletonC<MountainManager>.Instance.ClimbMountain(
 				TimeSpan.FromMinutes(999),
-				shouldAddTimeClimbed: false,
+				progressAutomatically: false,
 				out accumulatedTime);
 			SingletonC<MountainManager>.Instance.ProgressToNextMountain();
 		}

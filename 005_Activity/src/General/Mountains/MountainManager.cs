@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using General.Save.UserSaveData;
+using static General.Save.UserSaveData;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.AddressableAssets;

@@ -1,4 +1,4 @@
-using General.Save.UserSaveData;
+using static General.Save.UserSaveData;
 
 namespace General.Mountains
 {

@@ -27,7 +27,7 @@ namespace General.Pain
             try
             {
                 // Errors are logged and swallowed, so a failed save never interrupts the caller.
-                GetSaveData().Save(KeyGroup, UserKey(PainLogKey), painLog, onlySaveIfChanged: true);
+                GetSaveData().Save(KeyGroup, UserKey(PainLogKey), painLog);
                 Debug.Log($"[Pain] Pain log cached locally ({painLog.Count} entries)");
             }
             catch (System.Exception e)

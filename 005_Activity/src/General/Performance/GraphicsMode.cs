@@ -6,6 +6,7 @@ namespace General.Performance
     public enum GraphicsMode
     {
         High,
-        Low
+        Low,
+        Off
     }
 }

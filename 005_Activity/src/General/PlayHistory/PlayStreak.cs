@@ -38,7 +38,7 @@ namespace General.PlayHistory
 		/// <summary>
 		/// The current run as of now, and the member's best ever.
 		/// </summary>
-		public static PlayStreak Current(PlayDays days) => AsOf(TimeProvider.LocalNow, days);
+		public static PlayStreak Current(PlayDays days) => AsOf(General.TimeProvider.LocalNow, days);
 
 		/// <summary>
 		/// <see cref="Current(PlayDays)"/> at a given moment; the spine of the logic, pure.

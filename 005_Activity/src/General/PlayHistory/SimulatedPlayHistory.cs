@@ -9,7 +9,6 @@ namespace General.PlayHistory
 	using General.Globals;
 	using General.Mountains;
 	using General.Save;
-	using General.Utility;
 	using Jaltador.Serializable;
 	using Metrics;
 	using UnityEngine;
@@ -322,8 +321,8 @@ namespace General.PlayHistory
 				case ModuleType.Pickleball:
 					yield return new IntMetric(MetricID.numShots) { ValueTyped = Count(4, 8) };
 					yield return new IntMetric(MetricID.pointsScored) { ValueTyped = Count(2, 5) };
-					// Sidestep distance is reported only for walking members.
-					if (stance == SimpleStance.Walking)
+					// Sidestep distance is reported only for standing members.
+					if (stance == SimpleStance.Standing)
 						yield return new DistanceMetric(MetricID.distSidestepped) { ValueTyped = Distance(3, 6) };
 					break;
 			}
@@ -446,7 +445,7 @@ namespace General.PlayHistory
 			}
 
 			// A fresh unseeded Random is used, so each fill is different.
-			List<SimulatedSession> sessions = Plan(TimeProvider.LocalNow, GlobalBehaviours.Global.UserSettings.Stance, new Random());
+			List<SimulatedSession> sessions = Plan(General.TimeProvider.LocalNow, GlobalBehaviours.Global.UserSettings.Stance, new Random());
 			List<HomeResult> results = Write(sessions, history, DebugPlayHistory.Portal?.Invoke(), save.Badges, SingletonC<MountainManager>.Instance);
 			// The badge manager is notified only after the badges have been written.
 			SingletonC<BadgeManager>.Instance.NotifyProgressChanged();

@@ -336,8 +336,7 @@ namespace General.Save
 
         private void SaveLoggedInUser()
         {
-            // Saves in the background, so the data may not be on disk yet when this returns.
-            _systemSaveDataManager.Save<User>(SettingsGroupName, LoggedInUserKey, LoggedInUser, async: true);
+            _systemSaveDataManager.Save<User>(SettingsGroupName, LoggedInUserKey, LoggedInUser);
         }
 
         /// <summary>
@@ -467,7 +466,7 @@ namespace General.Save
         /// </returns>
         public bool HasActivePromoPeriod() {
             // Both an active promo period and an active trial subscription are required.
-            return SyncedUserSaveData.Data.PromoPeriod.CurrentPeriod != UserSaveData.PromoPeriodData.Period.None &&
+            return SyncedUserSaveData.Data.PromoPeriod.CurrentPeriod != InAppPurchase.PromoPeriod.Period.None &&
                    Singleton<GlobalBehaviour>.Instance.IAPManager.SubscriptionDetails.IsActiveTrial;
         }
 
@@ -491,10 +490,9 @@ namespace General.Save
             if (_aiLanguageCapability == null)
             {
                 _aiLanguageCapability = AIAgentManager.Instance.AddAIFunctionality(
-                    functionName: "change_language",
-                    description: "",
-                    getter: null,
-                    action: (string value) => 
+                    actionKey: "change_language",
+                    aiHint: "",
+                    callback: (string value) => 
                     {
                         // Parsing ignores case; an unknown language name is dropped with no change
                         // and no notification.
@@ -516,10 +514,9 @@ namespace General.Save
             if (_aiFirstNameCapability == null)
             {
                 _aiFirstNameCapability = AIAgentManager.Instance.AddAIFunctionality(
-                    functionName: "change_name",
-                    description: "",
-                    getter: null,
-                    action: (string value) => 
+                    actionKey: "change_name",
+                    aiHint: "",
+                    callback: (string value) => 
                     {
                         // Blank names are ignored; valid names are trimmed before being saved and
                         // synced.
@@ -656,7 +653,7 @@ namespace General.Save
             // Save changes to server if logged in
             if (Singleton<AppSettings>.Instance.HasValidApiToken) {
                 var editUserParams = new EditUserParams(PlayingUser);  
-                PortalService.Instance.EditUser(editUserParams, userId: PlayingUser.ID);
+                PortalService.Instance.EditUser(editUserParams, forUserId: PlayingUser.ID);
             }
         }
     }

@@ -2,6 +2,7 @@ using System;
 using Consolation;
 using General;
 using UnityEngine;
+using Console = Consolation.Console;
 
 namespace GlobalBehaviours.Debugging
 {

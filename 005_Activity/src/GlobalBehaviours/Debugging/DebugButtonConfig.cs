@@ -23,29 +23,29 @@ namespace GlobalBehaviours.Debugging
         public string Label => GetDynamicLabel?.Invoke() ?? _staticLabel;
 
         // BUTTON ONLY CONSTRUCTOR - NON TOGGLE
-        public DebugButtonConfig(string label, Action onPressed, GetValue val = null)
+        public DebugButtonConfig(string label, Action onClick, GetValue getValue = null)
         {
             _staticLabel = label;
-            OnPressed = onPressed;
-            Value = val;
+            OnPressed = onClick;
+            Value = getValue;
         }
 
         // BUTTON OR TOGGLE CONSTRUCTOR - NON DYNAMIC
-        public DebugButtonConfig(string label, Action onPressed, GetValue val, ref Action<bool> onValueChange)
+        public DebugButtonConfig(string label, Action onClick, GetValue getValue, ref Action<bool> changeEvent)
         {
             _staticLabel = label;
-            OnPressed = onPressed;
-            Value = val;
+            OnPressed = onClick;
+            Value = getValue;
             // This subscribes to the caller's event, so later invocations of that event are
             // forwarded to OnValueChange.
-            onValueChange += value => { OnValueChange?.Invoke(value); };
+            changeEvent += value => { OnValueChange?.Invoke(value); };
         }
 
         // BUTTON ONLY CONSTRUCTOR - DYNAMIC
-        public DebugButtonConfig(Func<string> getDynamicLabel, Action onPressed)
+        public DebugButtonConfig(Func<string> getLabel, Action onClick)
         {
-            GetDynamicLabel = getDynamicLabel;
-            OnPressed = onPressed;
+            GetDynamicLabel = getLabel;
+            OnPressed = onClick;
         }
 
         /// <summary>

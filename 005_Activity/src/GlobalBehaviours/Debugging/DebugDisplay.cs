@@ -1,6 +1,7 @@
 using General;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace GlobalBehaviours.Debugging
 {

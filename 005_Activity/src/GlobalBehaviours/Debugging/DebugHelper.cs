@@ -3,25 +3,19 @@ using System.Collections.Generic;
 using System.Linq;
 using Activity;
 using Activity.Pickleball.Leaderboard;
-using Activity.Pickleball.Leaderboard.Data;
 using Assessment.FirstTimeAssessment;
-using Encryption;
 using General;
-using General.Audio;
-using General.Audio.SoundControllerValvotix;
 using General.Configuration;
 using General.Debugging;
-using General.Delegates;
-using General.Discord;
 using General.JaltadorAnalytics;
 using General.PlayHistory;
 using General.Save;
-using Global;
 using InputValvotix;
 using SceneControllers;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WCF;
+using Globals = General.Globals;
 
 namespace GlobalBehaviours.Debugging
 {
@@ -649,7 +643,7 @@ public class DebugHelper : MonoBehaviour
 		// Marks the assessment incomplete so the next Activity Select shows the first-timer intro.
 		var saveData = new AssessmentSaveData();
 		saveData.SetAssessmentAsIncomplete();
-		SyncedUserSaveData.SaveUserSaveData();
+		Global.SyncedUserSaveData.SaveUserSaveData();
 		Debug.Log("[DebugHelper] Assessment reset - next Activity Select treats you as a first-timer.");
 	}
 

@@ -1,9 +1,9 @@
 using General;
-using Global;
 using SceneControllers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace GlobalBehaviours.Debugging
 {

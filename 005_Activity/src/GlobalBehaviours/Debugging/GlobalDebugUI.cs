@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace GlobalBehaviours.Debugging
 {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using JetBrains.Annotations;
 using General;
+using Globals = General.Globals;
 
 namespace GlobalBehaviours.WindowManager
 {

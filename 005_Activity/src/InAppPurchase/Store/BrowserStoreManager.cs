@@ -1,5 +1,4 @@
 using System;
-using Browser.Api;
 using General;
 using General.Debugging;
 using General.Globals;

@@ -9,6 +9,7 @@ using InputValvotix.MoveNet;
 using JetBrains.Annotations;
 using ZenFulcrum.EmbeddedBrowser;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace InputValvotix.MoveNet
 {

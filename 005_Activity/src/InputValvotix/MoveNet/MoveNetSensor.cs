@@ -8,6 +8,7 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.SceneManagement;
+using Globals = General.Globals;
 
 namespace InputValvotix.MoveNet
 {

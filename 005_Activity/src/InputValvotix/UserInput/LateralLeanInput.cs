@@ -1,7 +1,6 @@
 using General;
 using General.Debugging;
 using General.Globals;
-using GlobalBehaviours.DebugHelpers;
 using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;

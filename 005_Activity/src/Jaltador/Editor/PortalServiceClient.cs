@@ -1,5 +1,3 @@
-namespace Jaltador.Editor;
-
 public partial class PortalServiceClient : System.ServiceModel.ClientBase<IPortalService>, IPortalService {
         public void JSONCancelInvitationAsync(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, object userState)
         {

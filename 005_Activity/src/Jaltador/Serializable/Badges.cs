@@ -7,6 +7,7 @@ using General.Debugging;
 using General.JaltadorAnalytics;
 using JetBrains.Annotations;
 using UnityEngine;
+using Globals = General.Globals;
 
 #pragma warning disable 649
 // ReSharper disable MemberCanBePrivate.Global

@@ -9,7 +9,6 @@ using General.Badges;
 using General.Configuration;
 using General.Globals;
 using General.Utilities;
-using OBTENEX.Common.ExtensionMethods;
 using Metrics;
 using UnityEngine;
 
@@ -23,6 +22,16 @@ namespace Jaltador.Serializable
     [System.Serializable]
     public class HomeResult
     {
+        /// <summary>
+        /// Module types that mark a result as a local test entry rather than a play session: a
+        /// result whose module type is unknown has no portal form (ToWCF cannot send it), so the
+        /// portal never holds it.
+        /// </summary>
+        public static class HomeResultType
+        {
+            public const ModuleType TestResult = ModuleType.None;
+        }
+
         /// <summary>
         /// A new GUID string for locally created results; for results from the server it is the
         /// server's PlaySessionId, so the same session keeps its identity both ways.

@@ -3,7 +3,6 @@ using System.Globalization;
 using General.Badges;
 using General.Utilities;
 using Jaltador.Serializable;
-using OBTENEX.Portal.DTO.ServiceContracts;
 using JetBrains.Annotations;
 using Metrics;
 using Newtonsoft.Json;

@@ -6,6 +6,7 @@ using GlobalBehaviours;
 
 using UnityEngine;
 using UI;
+using Globals = General.Globals;
 
 namespace SceneControllers.Startup
 {

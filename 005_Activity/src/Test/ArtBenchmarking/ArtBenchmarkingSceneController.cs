@@ -2,7 +2,6 @@ using Activity;
 using Activity.Configs;
 using General.Attributes;
 using GlobalBehaviours;
-using InputValvotix.UserInput.ArmPoseInput;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

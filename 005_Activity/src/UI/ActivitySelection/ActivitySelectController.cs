@@ -16,7 +16,6 @@ using UI.Admin;
 using UI.ActivitySelection.ExerciseOptions;
 using UI.ActivitySelection.Leaderboard;
 using UI.ActivitySelection.PlayScreen;
-using UI.ActivitySelection.Popups;
 using UI.ActivitySelection.UserPanel;
 using UI.General;
 using UI.PreActivity;
@@ -25,6 +24,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection
 {

@@ -1,6 +1,5 @@
 using Assessment.FirstTimeAssessment;
 using General.Globals;
-using General.Settings;
 using AIAgent;
 using SceneControllers;
 using System;

@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using General;
-using General.Serialization;
-using General.JSON;
-using General.ReadWrite;
 using General.Avatars;
 
 namespace UI.ActivitySelection

@@ -1,10 +1,7 @@
 using System;
-using AudioSystem;
 using General;
 using General.Extensions;
-using General.Serialization;
 using GlobalBehaviours;
-using GlobalBehaviours.GameConfiguration;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -5,6 +5,7 @@ using General;
 using General.Debugging;
 using Jaltador.Serializable;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection
 {

@@ -9,6 +9,7 @@ using UI.General;
 
 using I2.Loc;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection
 {

@@ -7,6 +7,7 @@ using Auth.GoogleAuth;
 using UnityEngine;
 using UnityEngine.UI;
 using Application = UnityEngine.Application;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection
 {

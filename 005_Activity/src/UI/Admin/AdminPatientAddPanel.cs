@@ -3,6 +3,7 @@ using General;
 using General.Configuration;
 using General.Extensions;
 using General.Globals;
+using SimpleStance = General.Globals.SimpleStance;
 using General.JaltadorAnalytics;
 using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;

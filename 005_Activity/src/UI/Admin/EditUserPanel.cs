@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using WCF;
 using WCF.Commands;
-using WCF.Messages;
 
 namespace UI.Admin
 {

@@ -2,7 +2,6 @@ using System;
 using Activity.Configs;
 using General;
 using General.Extensions;
-using IGS;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,3 +1,4 @@
+using General;
 using System.Collections.Generic;
 
 namespace UI.General

@@ -1,3 +1,4 @@
+using General;
 using System.Collections;
 using DG.Tweening;
 using I2.Loc;

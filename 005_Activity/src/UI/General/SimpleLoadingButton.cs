@@ -1,6 +1,5 @@
 using General;
 using General.Attributes;
-using UI.Audio;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using UI.Audio;
 using UnityEngine.UI;
 
 namespace UI.General

@@ -17,6 +17,8 @@ namespace UI.General
         public enum UIColor
         {
             None = 0,
+            // Another name for None: a field left at its default draws nothing and overrides nothing.
+            Transparent = None,
             White = 10,
             Black = 15,
             VeryLightGrey = 20,

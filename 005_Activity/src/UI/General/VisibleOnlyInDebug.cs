@@ -2,6 +2,7 @@ using System;
 using General;
 using GlobalBehaviours.Debugging;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.General
 {

@@ -1,12 +1,9 @@
 using System;
-using InputValvotix.InputInterfaces;
 using InputValvotix.UserInput;
 using General;
 using General.Extensions;
-using General.Giu;
 using General.Globals;
 using General.JaltadorAnalytics;
-using UI.ActivityEndError;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

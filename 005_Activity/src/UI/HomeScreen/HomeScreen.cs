@@ -49,7 +49,7 @@ namespace UI.HomeScreen
             }
         }
 
-        private AIAgent.AIAgentAppContext _appContext;
+        private global::AIAgent.AIAgentAppContext _appContext;
         private bool _hasStarted;
 
         private void Awake() {

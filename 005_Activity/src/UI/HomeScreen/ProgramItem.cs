@@ -9,6 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UI.ActivitySelection;
 using UI.General;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen
 {

@@ -13,6 +13,7 @@ using UI.ActivitySelection;
 using UI.ActivitySelection.ActivityProgram;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen
 {

@@ -12,6 +12,7 @@ using General.ProgramLoader;
 using Metrics;
 using SceneControllers;
 using General.ChallengeLevel;
+using Globals = General.Globals;
 
 namespace UI.InGameUI
 {

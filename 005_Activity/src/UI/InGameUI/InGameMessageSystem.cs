@@ -16,7 +16,7 @@ namespace UI.InGameUI
     public class InGameMessageSystem : ValvotixMonoBehaviour
     {
         [FindInScene]
-        private Activity.BaseActivityController _activityController;
+        private global::Activity.BaseActivityController _activityController;
 
         #region Message Display Attributes
         [SerializeField]

@@ -1,7 +1,6 @@
 using System;
 using Assessment.FirstTimeAssessment;
 using Assessment.FirstTimeAssessment.Screens;
-using Hardware;
 using JetBrains.Annotations;
 using UnityEngine;
 

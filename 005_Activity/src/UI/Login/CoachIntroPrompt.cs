@@ -8,7 +8,6 @@ using General.JaltadorAnalytics;
 using General.Localization;
 using OBTENEX.Portal.Lib;
 using UI.General;
-using UI.MainLogin;
 using UnityEngine;
 using UnityEngine.UI;
 using WCF;

@@ -13,6 +13,7 @@ using UI.General.Modal;
 using UnityEngine;
 using Auth;
 using Modal = UI.General.Modal.Modal;
+using Globals = General.Globals;
 
 namespace UI.Login
 {

@@ -2,6 +2,7 @@ using AIAgent;
 using General;
 using General.JaltadorAnalytics;
 using SceneControllers;
+using Globals = General.Globals;
 
 namespace UI.Login
 {

@@ -15,6 +15,7 @@ using UI.General.Modal;
 using UnityEngine;
 using UnityEngine.UI;
 using WCF;
+using Globals = General.Globals;
 
 namespace UI.Login
 {

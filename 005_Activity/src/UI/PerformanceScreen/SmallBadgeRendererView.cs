@@ -1,6 +1,7 @@
 using General.Extensions;
 using General.Badges;
 using General.UI;
+using UI.HomeScreen.Panels;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

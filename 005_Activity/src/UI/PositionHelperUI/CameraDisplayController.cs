@@ -9,6 +9,7 @@ using TensorFlowLite;
 using UI.BrowserSensorUI;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.PositionHelperUI
 {

@@ -5,6 +5,7 @@ using General.Globals;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.PreActivity
 {

@@ -6,6 +6,7 @@ using UI.ActivitySelection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.PreActivity
 {

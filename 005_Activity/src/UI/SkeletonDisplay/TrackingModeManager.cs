@@ -2,6 +2,7 @@ using General;
 using InputValvotix;
 using InputValvotix.MoveNet;
 using General.Attributes;
+using Globals = General.Globals;
 
 namespace UI.SkeletonDisplay
 {

@@ -1,4 +1,3 @@
-using OBTENEX.Portal.Client.Runtime.Utilities;
 using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 

@@ -6,6 +6,7 @@ using General.PlayHistory;
 using OBTENEX.Portal.Contract.WCFModels;
 using Jaltador.Serializable;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace WCF.Commands
 {

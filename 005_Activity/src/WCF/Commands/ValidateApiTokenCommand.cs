@@ -2,6 +2,7 @@ using System;
 using General;
 using OBTENEX.Portal.Contract.WCFModels;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace WCF.Commands
 {

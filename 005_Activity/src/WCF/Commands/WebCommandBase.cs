@@ -12,6 +12,7 @@ using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
+using Globals = General.Globals;
 
 namespace WCF.Commands
 {
@@ -52,7 +53,7 @@ namespace WCF.Commands
             request.ApiToken = Globals.Singleton<AppSettings>.Instance.ApiToken;
             request.ForUserId = forUserId;
             request.InstallationId = GetInstallationId();
-            request.ValvotixApplication = DebugUtils.Brand == Brand.RemoteCareToday ? ValvotixApplication.RemoteCareToday : ValvotixApplication.JaltadorMotion;
+            request.ValvotixApplication = DebugUtils.Brand == Brand.BraleRix ? ValvotixApplication.RemoteCareToday : ValvotixApplication.JaltadorMotion;
             request.LanguageCode = LanguageSaveData.GetCulture();
             request.Platform = ApplicationValvotix.Platform;
             request.PlayingUserId = Global.UserSettings.PlayingUser.ID;

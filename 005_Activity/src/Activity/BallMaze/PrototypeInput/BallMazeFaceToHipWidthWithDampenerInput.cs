@@ -12,6 +12,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Button = UnityEngine.UI.Button;
 using Random = UnityEngine.Random;
+using Globals = General.Globals;
 
 namespace Activity.BallMaze.PrototypeInput
 {

@@ -9,6 +9,7 @@ using InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using TMPro;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace Activity.BallMaze.PrototypeInput
 {

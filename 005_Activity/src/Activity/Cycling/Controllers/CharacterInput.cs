@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Activity.Cycling.Models;
 using General;
 using General.Extensions;
 using General.Globals;

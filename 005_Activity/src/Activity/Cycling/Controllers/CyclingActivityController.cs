@@ -1,14 +1,9 @@
 using System;
 using Activity.Cycling.Controllers;
-using Activity.Cycling.Curvy;
-using Activity.Cycling.Tools;
 using Activity.General;
-using Eccentric.GameEvents;
 using General.Attributes;
 using General.Badges;
 using General.Globals;
-using General.Save.AccessibilitySettings;
-using General.Utility;
 using GlobalBehaviours;
 using GlobalBehaviours.Debugging;
 using JetBrains.Annotations;

@@ -1,5 +1,4 @@
 using General;
-using General.Scoring;
 using UnityEngine;
 
 namespace Activity.Cycling.Controllers
@@ -7,7 +6,7 @@ namespace Activity.Cycling.Controllers
     /// <summary>
     /// Reports knee raises and lateral arm extensions as child metrics of the cycling module.
     /// </summary>
-    public class CyclingMetricManager : Activity.General.ActivityMetricManager
+    public class CyclingMetricManager : Activity.ActivityMetricManager
     {
         public CyclingMetricManager()
             : base(

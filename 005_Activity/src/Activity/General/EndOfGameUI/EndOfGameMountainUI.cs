@@ -532,7 +532,7 @@ namespace Activity.General.EndOfGameUI
         private IEnumerator PreloadMountain(MountainStateAndData mountain)
         {
             float prevFraction = mountain.PrevState?.FractionComplete ?? 0f;
-            yield return _inSceneMountain.SpawnMountainVisual(mountain, prevFraction, visibleImmediately: false);
+            yield return _inSceneMountain.SpawnMountainVisual(mountain, prevFraction, reveal: false);
             _preloadMountainCoroutine = null;
         }
 

@@ -11,6 +11,7 @@ using TMPro;
 using UI.PerformanceScreen;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace Activity.General.EndOfGameUI
 {

@@ -43,7 +43,7 @@ namespace Activity.Pickleball.Input
             // as arm movement.
             var position = GetPosition() - shoulderCenterPosition;
 
-            float activePoseTimestamp = General.Globals.Singleton<InputValvotix.InputManager>.Instance.Sensor.ActivePoseTimestamp;
+            float activePoseTimestamp = global::General.Globals.Singleton<InputValvotix.InputManager>.Instance.Sensor.ActivePoseTimestamp;
             var timestampedPosition = new TimestampedPosition(position, activePoseTimestamp);
             // The sensor can report the same pose over several frames. A repeated timestamp adds
             // no sample, though the stats below are still recomputed.

@@ -1,4 +1,4 @@
-using static General.Globals;
+using General.Globals;
 using InputValvotix.MoveNet;
 using UnityEngine;
 

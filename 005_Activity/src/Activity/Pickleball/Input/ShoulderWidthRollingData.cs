@@ -26,7 +26,7 @@ namespace Activity.Pickleball.Input
         {
             float shoulderWidth = Vector3.Distance(_skeleton.GetPosition(BodyPart.ShoulderLeft),
                 _skeleton.GetPosition(BodyPart.ShoulderRight));
-            float activePoseTimestamp = General.Globals.Singleton<InputValvotix.InputManager>.Instance.Sensor.ActivePoseTimestamp;
+            float activePoseTimestamp = global::General.Globals.Singleton<InputValvotix.InputManager>.Instance.Sensor.ActivePoseTimestamp;
             var timestampedValue = new TimestampedValue(shoulderWidth, activePoseTimestamp);
             // A repeated timestamp returns before the window or maximum is touched, so
             // MaxShoulderWidth changes only when a new pose arrives.

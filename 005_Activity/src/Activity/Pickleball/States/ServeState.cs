@@ -1,5 +1,6 @@
 using General;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Pickleball.States
 {

@@ -3,6 +3,7 @@ using General;
 using General.Attributes;
 using I2.Loc;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Pickleball.Usability
 {

@@ -1,10 +1,10 @@
-using Activity.General.Scoring;
 using DG.Tweening;
 using General;
 using General.Debugging;
 using General.Globals;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Globals = General.Globals;
 
 namespace Activity.Rafting.Interactable
 {

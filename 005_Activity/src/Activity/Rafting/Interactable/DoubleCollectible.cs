@@ -1,7 +1,7 @@
-using Activity.General.Scoring;
 using DG.Tweening;
 using General.Globals;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Rafting.Interactable
 {

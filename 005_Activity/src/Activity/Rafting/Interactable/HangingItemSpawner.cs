@@ -5,9 +5,9 @@ using FluffyUnderware.Curvy.Utils;
 using General;
 using General.Configuration;
 using General.Debugging;
-using General.Debugging.ValvotixDebugging;
 using General.Globals;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Rafting.Interactable
 {

@@ -7,6 +7,7 @@ using General;
 using General.Debugging;
 using General.Globals;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Activity.Rafting.Interactable
 {

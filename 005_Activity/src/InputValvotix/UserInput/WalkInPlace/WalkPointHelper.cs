@@ -13,18 +13,18 @@ namespace InputValvotix.UserInput.WalkInPlace
         }
         
         /// <summary>
-        /// True only for Jog, Run and Sprint; any undefined value throws.
+        /// True only for the three speed-up points; any undefined value throws.
         /// </summary>
         public static bool IsSpeedUp(this WalkPoint point)
         {
             switch (point)
             {
-                case WalkPoint.Walk:
-                case WalkPoint.Stopped:
+                case WalkPoint.One_SlowDownSlowly:
+                case WalkPoint.Zero_SlowDownQuickly:
                     return false;
-                case WalkPoint.Jog:
-                case WalkPoint.Run:
-                case WalkPoint.Sprint:
+                case WalkPoint.Two_SpeedUpLow:
+                case WalkPoint.Three_SpeedUpMedium:
+                case WalkPoint.Four_SpeedUpHigh:
                     return true;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(point), point, null);

@@ -30,7 +30,7 @@ namespace InputValvotix.UserInput.WalkInPlace
             {
                 // Above Jog the level climbs one step at a time, e.g. jumping from Jog to 4 takes
                 // two half-second steps.
-                if (point > (int)WalkPoint.Jog)
+                if (point > (int)WalkPoint.Two_SpeedUpLow)
                 {
                     if (timestamp - _lastPointChange.Timestamp > TimeRequiredToIncreasePoints)
                     {
@@ -64,7 +64,7 @@ namespace InputValvotix.UserInput.WalkInPlace
         private int GetCurrentWalkPoints(int leftKneePoints, int rightKneePoints, int shoulderPoints)
         {
             // Shoulder sway alone can reach Jog at most.
-            int shoulderPointsMax = Math.Min(shoulderPoints, (int)WalkPoint.Jog);
+            int shoulderPointsMax = Math.Min(shoulderPoints, (int)WalkPoint.Two_SpeedUpLow);
             int maxKneePoints = Math.Max(leftKneePoints, rightKneePoints);
             int maxPoints = Math.Max(maxKneePoints, shoulderPointsMax);
             

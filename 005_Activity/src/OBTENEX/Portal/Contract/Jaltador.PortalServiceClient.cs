@@ -1,10 +1,7 @@
 #pragma warning disable 1591
-
-namespace OBTENEX.Portal.Contract
-{
     
 
-    public partial class PortalServiceClient : System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>, OBTENEX.Portal.Contract.IPortalService
+    public partial class PortalServiceClient : System.ServiceModel.ClientBase<IPortalService>, IPortalService
     {
     
     /// <summary>
@@ -14,7 +11,7 @@ namespace OBTENEX.Portal.Contract
     /// </summary>
     private void OnJSONEnableIndependentAccessV3Completed(object state) {
         if ((this.JSONEnableIndependentAccessV3Completed != null)) {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Error holds whatever the End call or the channel threw, and Cancelled is set by the
             // base class. When Error is set, Results should not be read for a response. The event
             // args receive the whole results array and decide which slot to expose.
@@ -33,10 +30,10 @@ namespace OBTENEX.Portal.Contract
         // client instance. If two threads both see null, each builds an equivalent delegate over
         // the same method, so either one may remain.
         if ((this.onBeginJSONEnableIndependentAccessV3Delegate == null)) {
-            this.onBeginJSONEnableIndependentAccessV3Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONEnableIndependentAccessV3);
+            this.onBeginJSONEnableIndependentAccessV3Delegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONEnableIndependentAccessV3);
         }
         if ((this.onEndJSONEnableIndependentAccessV3Delegate == null)) {
-            this.onEndJSONEnableIndependentAccessV3Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONEnableIndependentAccessV3);
+            this.onEndJSONEnableIndependentAccessV3Delegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONEnableIndependentAccessV3);
         }
         if ((this.onJSONEnableIndependentAccessV3CompletedDelegate == null)) {
             this.onJSONEnableIndependentAccessV3CompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONEnableIndependentAccessV3Completed);
@@ -56,14 +53,14 @@ namespace OBTENEX.Portal.Contract
     /// after the client is closed or faulted it can no longer be used.
     /// </summary>
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONDeactivateIndependentAccess(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
+    System.IAsyncResult IPortalService.BeginJSONDeactivateIndependentAccess(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
         // The callback and asyncState pass through unchanged, so the base class can match this
         // Begin with its End.
         return base.Channel.BeginJSONDeactivateIndependentAccess(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONDeactivateIndependentAccess(System.IAsyncResult result) {
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONDeactivateIndependentAccess(System.IAsyncResult result) {
         return base.Channel.EndJSONDeactivateIndependentAccess(result);
     }
     
@@ -74,14 +71,14 @@ namespace OBTENEX.Portal.Contract
         // The cast to the interface is needed because Begin and End are explicit interface
         // implementations and cannot be called through this directly. This path reaches the
         // forwarding method rather than the channel itself.
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONDeactivateIndependentAccess(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONDeactivateIndependentAccess(request, callback, asyncState);
     }
     
     private object[] OnEndJSONDeactivateIndependentAccess(System.IAsyncResult result) {
         // This must receive the IAsyncResult returned by the matching Begin call. An exception
         // thrown here is caught by the base class and delivered as Error on the completed event
         // instead of propagating.
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONDeactivateIndependentAccess(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONDeactivateIndependentAccess(result);
         // The base class hands this array to the completion step as Results. Index 0 is the only
         // slot, and it holds the typed response.
         return new object[] {
@@ -94,7 +91,7 @@ namespace OBTENEX.Portal.Contract
     /// </summary>
     private void OnJSONDeactivateIndependentAccessCompleted(object state) {
         if ((this.JSONDeactivateIndependentAccessCompleted != null)) {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             this.JSONDeactivateIndependentAccessCompleted(this, new JSONDeactivateIndependentAccessCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
         }
     }
@@ -110,10 +107,10 @@ namespace OBTENEX.Portal.Contract
     /// </summary>
     public void JSONDeactivateIndependentAccessAsync(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, object userState) {
         if ((this.onBeginJSONDeactivateIndependentAccessDelegate == null)) {
-            this.onBeginJSONDeactivateIndependentAccessDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeactivateIndependentAccess);
+            this.onBeginJSONDeactivateIndependentAccessDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeactivateIndependentAccess);
         }
         if ((this.onEndJSONDeactivateIndependentAccessDelegate == null)) {
-            this.onEndJSONDeactivateIndependentAccessDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONDeactivateIndependentAccess);
+            this.onEndJSONDeactivateIndependentAccessDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONDeactivateIndependentAccess);
         }
         if ((this.onJSONDeactivateIndependentAccessCompletedDelegate == null)) {
             this.onJSONDeactivateIndependentAccessCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONDeactivateIndependentAccessCompleted);
@@ -125,32 +122,32 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONDeactivateAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
+    System.IAsyncResult IPortalService.BeginJSONDeactivateAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
         return base.Channel.BeginJSONDeactivateAccount(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONDeactivateAccount(System.IAsyncResult result) {
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONDeactivateAccount(System.IAsyncResult result) {
         return base.Channel.EndJSONDeactivateAccount(result);
     }
     
     private System.IAsyncResult OnBeginJSONDeactivateAccount(object[] inValues, System.AsyncCallback callback, object asyncState) {
         // Index 0 matches the one-element array built in JSONDeactivateAccountAsync.
         OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONDeactivateAccount(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONDeactivateAccount(request, callback, asyncState);
     }
     
     private object[] OnEndJSONDeactivateAccount(System.IAsyncResult result) {
         // The response type is WCFPingResponse, the same type the other account and invitation
         // operations return, so handlers cannot tell operations apart by type alone.
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONDeactivateAccount(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONDeactivateAccount(result);
         return new object[] {
                 retVal};
     }
     
     private void OnJSONDeactivateAccountCompleted(object state) {
         if ((this.JSONDeactivateAccountCompleted != null)) {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             this.JSONDeactivateAccountCompleted(this, new JSONDeactivateAccountCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
         }
     }
@@ -163,10 +160,10 @@ namespace OBTENEX.Portal.Contract
         // Cached per instance like the other operations, so repeated deactivation calls allocate
         // no new delegates.
         if ((this.onBeginJSONDeactivateAccountDelegate == null)) {
-            this.onBeginJSONDeactivateAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeactivateAccount);
+            this.onBeginJSONDeactivateAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeactivateAccount);
         }
         if ((this.onEndJSONDeactivateAccountDelegate == null)) {
-            this.onEndJSONDeactivateAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONDeactivateAccount);
+            this.onEndJSONDeactivateAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONDeactivateAccount);
         }
         if ((this.onJSONDeactivateAccountCompletedDelegate == null)) {
             this.onJSONDeactivateAccountCompletedDelegate = new System.Threading.SendOrPostCallback(this.OnJSONDeactivateAccountCompleted);
@@ -176,13 +173,13 @@ namespace OBTENEX.Portal.Contract
     }
 
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONReactivateAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState)
+    System.IAsyncResult IPortalService.BeginJSONReactivateAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState)
     {
         return base.Channel.BeginJSONReactivateAccount(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONReactivateAccount(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONReactivateAccount(System.IAsyncResult result)
     {
         return base.Channel.EndJSONReactivateAccount(result);
     }
@@ -191,12 +188,12 @@ namespace OBTENEX.Portal.Contract
     {
         // Index 0 matches the array built in JSONReactivateAccountAsync.
         OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONReactivateAccount(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONReactivateAccount(request, callback, asyncState);
     }
     
     private object[] OnEndJSONReactivateAccount(System.IAsyncResult result)
     {
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONReactivateAccount(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONReactivateAccount(result);
         return new object[] {
                 retVal};
     }
@@ -205,7 +202,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONReactivateAccountCompleted != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Reactivation results reach only JSONReactivateAccountCompleted. Its handlers are
             // separate from the deactivation handlers, even though the response type is the same.
             this.JSONReactivateAccountCompleted(this, new JSONReactivateAccountCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
@@ -221,11 +218,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONReactivateAccountDelegate == null))
         {
-            this.onBeginJSONReactivateAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONReactivateAccount);
+            this.onBeginJSONReactivateAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONReactivateAccount);
         }
         if ((this.onEndJSONReactivateAccountDelegate == null))
         {
-            this.onEndJSONReactivateAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONReactivateAccount);
+            this.onEndJSONReactivateAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONReactivateAccount);
         }
         if ((this.onJSONReactivateAccountCompletedDelegate == null))
         {
@@ -238,12 +235,12 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONDeleteAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
+    System.IAsyncResult IPortalService.BeginJSONDeleteAccount(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState) {
         return base.Channel.BeginJSONDeleteAccount(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONDeleteAccount(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONDeleteAccount(System.IAsyncResult result)
     {
         return base.Channel.EndJSONDeleteAccount(result);
     }
@@ -252,12 +249,12 @@ namespace OBTENEX.Portal.Contract
     {
         // Index 0 matches the array built in JSONDeleteAccountAsync.
         OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONDeleteAccount(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONDeleteAccount(request, callback, asyncState);
     }
     
     private object[] OnEndJSONDeleteAccount(System.IAsyncResult result)
     {
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONDeleteAccount(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONDeleteAccount(result);
         return new object[] {
                 retVal};
     }
@@ -266,7 +263,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONDeleteAccountCompleted != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Deletion errors surface here as Error. With no handler attached, a failed delete
             // goes unreported.
             this.JSONDeleteAccountCompleted(this, new JSONDeleteAccountCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
@@ -282,11 +279,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONDeleteAccountDelegate == null))
         {
-            this.onBeginJSONDeleteAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeleteAccount);
+            this.onBeginJSONDeleteAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONDeleteAccount);
         }
         if ((this.onEndJSONDeleteAccountDelegate == null))
         {
-            this.onEndJSONDeleteAccountDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONDeleteAccount);
+            this.onEndJSONDeleteAccountDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONDeleteAccount);
         }
         if ((this.onJSONDeleteAccountCompletedDelegate == null))
         {
@@ -299,7 +296,7 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONEditUserV2(OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV2 request, System.AsyncCallback callback, object asyncState)
+    System.IAsyncResult IPortalService.BeginJSONEditUserV2(OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV2 request, System.AsyncCallback callback, object asyncState)
     {
         // Both V2 and V3 edits return WCFCreateEditUserResponse; only the request type differs
         // between them.
@@ -307,7 +304,7 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse OBTENEX.Portal.Contract.IPortalService.EndJSONEditUserV2(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse IPortalService.EndJSONEditUserV2(System.IAsyncResult result)
     {
         return base.Channel.EndJSONEditUserV2(result);
     }
@@ -317,13 +314,13 @@ namespace OBTENEX.Portal.Contract
         // The cast requires a WCFCreateEditUserRequestV2. A V3 request sent through this path
         // fails the cast inside the base class, and the failure is then reported as Error.
         OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV2 request = ((OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV2)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONEditUserV2(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONEditUserV2(request, callback, asyncState);
     }
     
     private object[] OnEndJSONEditUserV2(System.IAsyncResult result)
     {
         // The typed user response becomes index 0 of the results array.
-        OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONEditUserV2(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse retVal = ((IPortalService)(this)).EndJSONEditUserV2(result);
         return new object[] {
                 retVal};
     }
@@ -332,7 +329,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONEditUserV2Completed != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // V2 and V3 raise separate events. A handler attached only to JSONEditUserV3Completed
             // never sees V2 replies.
             this.JSONEditUserV2Completed(this, new JSONEditUserV2CompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
@@ -348,11 +345,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONEditUserV2Delegate == null))
         {
-            this.onBeginJSONEditUserV2Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONEditUserV2);
+            this.onBeginJSONEditUserV2Delegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONEditUserV2);
         }
         if ((this.onEndJSONEditUserV2Delegate == null))
         {
-            this.onEndJSONEditUserV2Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONEditUserV2);
+            this.onEndJSONEditUserV2Delegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONEditUserV2);
         }
         if ((this.onJSONEditUserV2CompletedDelegate == null))
         {
@@ -365,12 +362,12 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONEditUserV3(OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV3 request, System.AsyncCallback callback, object asyncState) {
+    System.IAsyncResult IPortalService.BeginJSONEditUserV3(OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV3 request, System.AsyncCallback callback, object asyncState) {
         return base.Channel.BeginJSONEditUserV3(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse OBTENEX.Portal.Contract.IPortalService.EndJSONEditUserV3(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse IPortalService.EndJSONEditUserV3(System.IAsyncResult result)
     {
         return base.Channel.EndJSONEditUserV3(result);
     }
@@ -379,12 +376,12 @@ namespace OBTENEX.Portal.Contract
     {
         // Index 0 matches the array built in JSONEditUserV3Async, and it must be a V3 request.
         OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV3 request = ((OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserRequestV3)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONEditUserV3(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONEditUserV3(request, callback, asyncState);
     }
     
     private object[] OnEndJSONEditUserV3(System.IAsyncResult result)
     {
-        OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONEditUserV3(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFCreateEditUserResponse retVal = ((IPortalService)(this)).EndJSONEditUserV3(result);
         return new object[] {
                 retVal};
     }
@@ -393,7 +390,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONEditUserV3Completed != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Only subscribers of JSONEditUserV3Completed receive this reply.
             this.JSONEditUserV3Completed(this, new JSONEditUserV3CompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
         }
@@ -408,11 +405,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONEditUserV3Delegate == null))
         {
-            this.onBeginJSONEditUserV3Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONEditUserV3);
+            this.onBeginJSONEditUserV3Delegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONEditUserV3);
         }
         if ((this.onEndJSONEditUserV3Delegate == null))
         {
-            this.onEndJSONEditUserV3Delegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONEditUserV3);
+            this.onEndJSONEditUserV3Delegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONEditUserV3);
         }
         if ((this.onJSONEditUserV3CompletedDelegate == null))
         {
@@ -425,13 +422,13 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONSetAIFeaturePreference(OBTENEX.Portal.Contract.WCFModels.WCFSetAIFeaturePreferenceRequest request, System.AsyncCallback callback, object asyncState)
+    System.IAsyncResult IPortalService.BeginJSONSetAIFeaturePreference(OBTENEX.Portal.Contract.WCFModels.WCFSetAIFeaturePreferenceRequest request, System.AsyncCallback callback, object asyncState)
     {
         return base.Channel.BeginJSONSetAIFeaturePreference(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONSetAIFeaturePreference(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONSetAIFeaturePreference(System.IAsyncResult result)
     {
         return base.Channel.EndJSONSetAIFeaturePreference(result);
     }
@@ -440,14 +437,14 @@ namespace OBTENEX.Portal.Contract
     {
         // Index 0 matches the array built in JSONSetAIFeaturePreferenceAsync.
         OBTENEX.Portal.Contract.WCFModels.WCFSetAIFeaturePreferenceRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFSetAIFeaturePreferenceRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONSetAIFeaturePreference(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONSetAIFeaturePreference(request, callback, asyncState);
     }
     
     private object[] OnEndJSONSetAIFeaturePreference(System.IAsyncResult result)
     {
         // The preference call returns only a WCFPingResponse, so the new value is not echoed back
         // by this client.
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONSetAIFeaturePreference(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONSetAIFeaturePreference(result);
         return new object[] {
                 retVal};
     }
@@ -456,7 +453,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONSetAIFeaturePreferenceCompleted != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Handlers should check Error before treating the preference as stored.
             this.JSONSetAIFeaturePreferenceCompleted(this, new JSONSetAIFeaturePreferenceCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
         }
@@ -471,11 +468,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONSetAIFeaturePreferenceDelegate == null))
         {
-            this.onBeginJSONSetAIFeaturePreferenceDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetAIFeaturePreference);
+            this.onBeginJSONSetAIFeaturePreferenceDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONSetAIFeaturePreference);
         }
         if ((this.onEndJSONSetAIFeaturePreferenceDelegate == null))
         {
-            this.onEndJSONSetAIFeaturePreferenceDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONSetAIFeaturePreference);
+            this.onEndJSONSetAIFeaturePreferenceDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONSetAIFeaturePreference);
         }
         if ((this.onJSONSetAIFeaturePreferenceCompletedDelegate == null))
         {
@@ -488,13 +485,13 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONResendInvitation(OBTENEX.Portal.Contract.WCFModels.WCFResendInvitationRequest request, System.AsyncCallback callback, object asyncState)
+    System.IAsyncResult IPortalService.BeginJSONResendInvitation(OBTENEX.Portal.Contract.WCFModels.WCFResendInvitationRequest request, System.AsyncCallback callback, object asyncState)
     {
         return base.Channel.BeginJSONResendInvitation(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONResendInvitation(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONResendInvitation(System.IAsyncResult result)
     {
         return base.Channel.EndJSONResendInvitation(result);
     }
@@ -503,13 +500,13 @@ namespace OBTENEX.Portal.Contract
     {
         // Index 0 matches the array built in JSONResendInvitationAsync.
         OBTENEX.Portal.Contract.WCFModels.WCFResendInvitationRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFResendInvitationRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONResendInvitation(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONResendInvitation(request, callback, asyncState);
     }
     
     private object[] OnEndJSONResendInvitation(System.IAsyncResult result)
     {
         // The reply is a WCFPingResponse, with no invitation detail returned through this client.
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONResendInvitation(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONResendInvitation(result);
         return new object[] {
                 retVal};
     }
@@ -518,7 +515,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONResendInvitationCompleted != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // Calling resend more than once produces one completed event per call, told apart only
             // by userState.
             this.JSONResendInvitationCompleted(this, new JSONResendInvitationCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
@@ -534,11 +531,11 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.onBeginJSONResendInvitationDelegate == null))
         {
-            this.onBeginJSONResendInvitationDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.BeginOperationDelegate(this.OnBeginJSONResendInvitation);
+            this.onBeginJSONResendInvitationDelegate = new System.ServiceModel.ClientBase<IPortalService>.BeginOperationDelegate(this.OnBeginJSONResendInvitation);
         }
         if ((this.onEndJSONResendInvitationDelegate == null))
         {
-            this.onEndJSONResendInvitationDelegate = new System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.EndOperationDelegate(this.OnEndJSONResendInvitation);
+            this.onEndJSONResendInvitationDelegate = new System.ServiceModel.ClientBase<IPortalService>.EndOperationDelegate(this.OnEndJSONResendInvitation);
         }
         if ((this.onJSONResendInvitationCompletedDelegate == null))
         {
@@ -551,13 +548,13 @@ namespace OBTENEX.Portal.Contract
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    System.IAsyncResult OBTENEX.Portal.Contract.IPortalService.BeginJSONCancelInvitation(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState)
+    System.IAsyncResult IPortalService.BeginJSONCancelInvitation(OBTENEX.Portal.Contract.WCFModels.WCFRequest request, System.AsyncCallback callback, object asyncState)
     {
         return base.Channel.BeginJSONCancelInvitation(request, callback, asyncState);
     }
     
     [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
-    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse OBTENEX.Portal.Contract.IPortalService.EndJSONCancelInvitation(System.IAsyncResult result)
+    OBTENEX.Portal.Contract.WCFModels.WCFPingResponse IPortalService.EndJSONCancelInvitation(System.IAsyncResult result)
     {
         return base.Channel.EndJSONCancelInvitation(result);
     }
@@ -567,12 +564,12 @@ namespace OBTENEX.Portal.Contract
         // Index 0 matches the array built in JSONCancelInvitationAsync. The request type is the
         // generic WCFRequest shared with the account operations.
         OBTENEX.Portal.Contract.WCFModels.WCFRequest request = ((OBTENEX.Portal.Contract.WCFModels.WCFRequest)(inValues[0]));
-        return ((OBTENEX.Portal.Contract.IPortalService)(this)).BeginJSONCancelInvitation(request, callback, asyncState);
+        return ((IPortalService)(this)).BeginJSONCancelInvitation(request, callback, asyncState);
     }
     
     private object[] OnEndJSONCancelInvitation(System.IAsyncResult result)
     {
-        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((OBTENEX.Portal.Contract.IPortalService)(this)).EndJSONCancelInvitation(result);
+        OBTENEX.Portal.Contract.WCFModels.WCFPingResponse retVal = ((IPortalService)(this)).EndJSONCancelInvitation(result);
         return new object[] {
                 retVal};
     }
@@ -581,7 +578,7 @@ namespace OBTENEX.Portal.Contract
     {
         if ((this.JSONCancelInvitationCompleted != null))
         {
-            System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<OBTENEX.Portal.Contract.IPortalService>.InvokeAsyncCompletedEventArgs)(state));
+            System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs e = ((System.ServiceModel.ClientBase<IPortalService>.InvokeAsyncCompletedEventArgs)(state));
             // The cancellation outcome arrives only here. Error is set if the server call fails.
             this.JSONCancelInvitationCompleted(this, new JSONCancelInvitationCompletedEventArgs(e.Results, e.Error, e.Cancelled, e.UserState));
         }
@@ -594,6 +591,6 @@ namespace OBTENEX.Portal.Contract
         this.JSONCancelInvitationAsync(request, null);
     }
 }
-}
+
 
 #pragma warning restore 1591

@@ -4,9 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.ServiceModel;
 using OBTENEX.Portal.Contract.WCFModels;
-
-namespace OBTENEX.Portal.Contract
-{
     [GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [DebuggerStepThroughAttribute()]
     public partial class PortalServiceClient : System.ServiceModel.ClientBase<IPortalService>, IPortalService
@@ -377,17 +374,17 @@ namespace OBTENEX.Portal.Contract
         }
         
         public PortalServiceClient(string endpointConfigurationName) : 
-                base(endpointConfigurationName)
+                base(BindingFor(endpointConfigurationName, DefaultAddress), DefaultAddress)
         {
         }
         
         public PortalServiceClient(string endpointConfigurationName, string remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress)
+                base(BindingFor(endpointConfigurationName, new System.ServiceModel.EndpointAddress(remoteAddress)), new System.ServiceModel.EndpointAddress(remoteAddress))
         {
         }
         
         public PortalServiceClient(string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(endpointConfigurationName, remoteAddress)
+                base(BindingFor(endpointConfigurationName, remoteAddress), remoteAddress)
         {
         }
         
@@ -577,4 +574,4 @@ namespace OBTENEX.Portal.Contract
             return base.Channel.BeginValidateToken(request, callback, asyncState);
         }
     }
-}
+

@@ -26,6 +26,10 @@ namespace OBTENEX.Portal.Lib
         [EnumMember]
         ReportingService,
         [EnumMember]
-        TelmeVia_SYRIVIO
+        TelmeVia_SYRIVIO,
+        [EnumMember]
+        JaltadorMotion,
+        [EnumMember]
+        RemoteCareToday
     }
 }

@@ -160,7 +160,7 @@ namespace UI.ActivitySelection.Leaderboard
             return count == 1 ? "1 volley" : $"{count} volleys";
         }
 
-        private void RenderShare(Activity.Pickleball.Leaderboard.Model.Competition competition)
+        private void RenderShare(global::Activity.Pickleball.Leaderboard.Model.Competition competition)
         {
             var url = competition?.PublicUrl;
             _publicUrl = url;

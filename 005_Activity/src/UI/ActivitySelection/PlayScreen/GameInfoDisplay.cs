@@ -4,10 +4,10 @@ using General;
 using General.Attributes;
 using GlobalBehaviours;
 using I2.Loc;
-using Mode;
 using UI.ActivitySelection.GameModes;
 using UI.General.Buttons;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection.PlayScreen
 {

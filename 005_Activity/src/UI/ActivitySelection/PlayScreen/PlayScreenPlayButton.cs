@@ -6,6 +6,7 @@ using GlobalBehaviours;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection.PlayScreen
 {

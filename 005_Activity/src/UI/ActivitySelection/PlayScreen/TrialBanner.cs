@@ -7,6 +7,7 @@ using InAppPurchase;
 using OBTENEX.Portal.Lib;
 using UI.General;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection.PlayScreen
 {

@@ -5,6 +5,7 @@ using General.JaltadorAnalytics;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection.UserPanel
 {

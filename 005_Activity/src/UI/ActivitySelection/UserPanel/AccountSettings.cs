@@ -6,6 +6,7 @@ using General.JaltadorAnalytics;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.ActivitySelection.UserPanel {
     public class AccountSettings : MonoBehaviour

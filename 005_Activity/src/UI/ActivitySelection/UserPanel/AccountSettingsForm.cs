@@ -6,6 +6,7 @@ using OBTENEX.Portal.Contract.WCFModels;
 using System;
 using System.Collections.Generic;
 using UI.ActivitySelection.UserPanel.AccountInfo;
+using UI.Admin;
 using UI.Form;
 using UnityEngine;
 using WCF;

@@ -114,7 +114,7 @@ namespace UI.Agenda.Loading
 			yield return null;
 
 			// Dim over the old screen before loading.
-			_backgroundTransition.Transition(doTransition: true, SimpleSceneTransitionDuration);
+			_backgroundTransition.Transition(closeBackground: true, SimpleSceneTransitionDuration);
 			while (!_backgroundTransition.IsFullyClosed)
 			{
 				yield return null;
@@ -140,7 +140,7 @@ namespace UI.Agenda.Loading
 
 			float ready = Time.realtimeSinceStartup;
 
-			_backgroundTransition.Transition(doTransition: false, SimpleSceneTransitionDuration);
+			_backgroundTransition.Transition(closeBackground: false, SimpleSceneTransitionDuration);
 			while (!_backgroundTransition.IsFullyOpen)
 			{
 				yield return null;
@@ -271,7 +271,7 @@ namespace UI.Agenda.Loading
 			}
 
 			Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.SetMode(HomeAndExitButton.Mode.HomeButtonNoCallback);
-			_backgroundTransition.Transition(doTransition: true, 0.75f);
+			_backgroundTransition.Transition(closeBackground: true, 0.75f);
 			while (!_backgroundTransition.IsFullyClosed)
 			{
 				yield return null;
@@ -353,7 +353,7 @@ namespace UI.Agenda.Loading
 			}
 
 			_loadingUIGroup.alpha = 0;
-			_backgroundTransition.Transition(doTransition: false, 0.75f);
+			_backgroundTransition.Transition(closeBackground: false, 0.75f);
 			while (!_backgroundTransition.IsFullyOpen)
 			{
 				yield return null;

@@ -9,6 +9,7 @@ using Jaltador.Serializable;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen.MonthlyRecap
 {

@@ -1,3 +1,4 @@
+using Globals = General.Globals;
 namespace UI.HomeScreen.Panels
 {
     using System;

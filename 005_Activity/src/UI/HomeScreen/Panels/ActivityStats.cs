@@ -159,7 +159,7 @@ namespace UI.HomeScreen.Panels
             }
             bool short2 = figure.Minutes > 0;
             return new(titleTerm, figure.Hours, HoursUnit, subtitleTerm, subtitleArgs,
-                otherCount: short2 ? figure.Minutes : null, otherUnit: short2 ? MinutesShortUnit : null);
+                secondValue: short2 ? figure.Minutes : null, secondUnitTerm: short2 ? MinutesShortUnit : null);
         }
     }
 }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using General;
+using TimeProvider = General.TimeProvider;
 using General.Badges;
 using General.PlayHistory;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen.Panels
 {

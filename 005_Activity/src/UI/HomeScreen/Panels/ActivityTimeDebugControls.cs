@@ -1,5 +1,6 @@
 using System;
 using General;
+using TimeProvider = General.TimeProvider;
 using General.Configuration;
 using General.PlayHistory;
 using UnityEngine;

@@ -1,5 +1,6 @@
 using General;
 using General.Badges;
+using UI.PerformanceScreen;
 using UnityEngine;
 
 namespace UI.HomeScreen.Panels

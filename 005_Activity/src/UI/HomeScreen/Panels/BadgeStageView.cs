@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using General;
+using TimeProvider = General.TimeProvider;
 using General.Badges;
 using General.Localization;
 using General.PlayHistory;
@@ -13,6 +14,7 @@ using Jaltador.Serializable;
 using Metrics;
 using UnityEngine;
 using UnityEngine.UI;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen.Panels
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using General;
+using TimeProvider = General.TimeProvider;
 using General.Badges;
 using Jaltador.Serializable;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using General;
+using TimeProvider = General.TimeProvider;
 using General.Badges;
 using General.PlayHistory;
 using I2.Loc;

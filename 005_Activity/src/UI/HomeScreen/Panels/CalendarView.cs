@@ -5,7 +5,6 @@ using General.PlayHistory;
 using GlobalBehaviours.Debugging;
 using I2.Loc;
 using TMPro;
-using UI.Localization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;

@@ -1,3 +1,5 @@
+using General;
+using General.PlayHistory;
 using System;
 using TMPro;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using UI.Localization;
 
 namespace UI.HomeScreen.Panels
 {

@@ -3,10 +3,12 @@ using System;
 using System.Collections;
 using Badges = General.Badges;
 using General;
+using TimeProvider = General.TimeProvider;
 using Metrics;
 using System.Collections.Generic;
 using UI.PerformanceScreen;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen.Panels
 {

@@ -72,7 +72,7 @@ namespace UI.HomeScreen.Panels
             StopBackstop();
 
             // The null check allows this screen to open with no loading screen around.
-            LoadingScreenController.Instance?.SetAdditionalLoadStatus(1f, activateDone: true);
+            LoadingScreenController.Instance?.SetAdditionalLoadStatus(1f, additionalLoadComplete: true);
         }
     }
 }

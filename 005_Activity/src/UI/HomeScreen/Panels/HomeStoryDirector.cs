@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using General;
+using TimeProvider = General.TimeProvider;
 using UI.Agenda.Loading;
 using UnityEngine;
 

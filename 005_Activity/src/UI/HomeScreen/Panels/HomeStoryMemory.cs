@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using GlobalBehaviours;
 using General;
+using Globals = General.Globals;
 
 namespace UI.HomeScreen.Panels
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using UI.Localization;
 
 namespace UI.HomeScreen.Panels
 {

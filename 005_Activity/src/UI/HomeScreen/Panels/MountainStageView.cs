@@ -219,7 +219,7 @@ namespace UI.HomeScreen.Panels
 			};
 			// The visual finishes spawning before the text changes, so the text never runs ahead
 			// of the picture.
-			yield return _mountainDisplay.SpawnMountainVisual(stateAndData, stateAndData.CurrentState.FractionComplete, animate: true);
+			yield return _mountainDisplay.SpawnMountainVisual(stateAndData, stateAndData.CurrentState.FractionComplete, reveal: true);
 			RefreshUi(stateAndData);
 			new MountainAnalytics().ReportHomeScreenMountainViewed(mountain.ID, mountainState.FractionComplete, mountainState.IsComplete);
 		}
@@ -288,7 +288,7 @@ namespace UI.HomeScreen.Panels
 			int num = Mathf.RoundToInt((float)mountain.ClimbingTime * Mathf.Clamp01(state.FractionComplete));
 			float num2 = mountain.CampPositionsFractional.FirstOrDefault((float fraction) => fraction > state.FractionComplete);
 			bool flag = !state.IsComplete && num2 > 0f;
-			gathering.Climb = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), mountainManager.GetMountainNumber(mountain), mountainManager.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - state.FractionComplete) * (float)mountain.ClimbingTime)) : null, state.IsComplete, isCurrent: true);
+			gathering.Climb = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), mountainManager.GetMountainNumber(mountain), mountainManager.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - state.FractionComplete) * (float)mountain.ClimbingTime)) : null, state.IsComplete, isCurrentClimb: true);
 			gathering.CompletedPeaks = mountainManager.CompletedMountainCount;
 		}
 

@@ -143,7 +143,7 @@ namespace UI.HomeScreen.Panels
 				var plan = PanelStoryWalk.Plan(previous.Progress, current.Progress, Crossings(previous, current));
 				if (plan.Count != 0)
 				{
-					_tile.Arrive(PanelStoryText.Format(previous), previous.Progress, PanelStoryText.Format(current), current.Progress, current.IsNews, plan);
+					_tile.Arrive(PanelStoryText.Format(previous), previous.Progress, PanelStoryText.Format(current), current.Progress, current.IsNews, plan, PanelStoryWalk.SecondsPerStep);
 				}
 			}
 		}

@@ -12,7 +12,7 @@ namespace UI.HomeScreen.Panels
     /// The screen sets the span with <see cref="Show"/>; a span the reader picks is reported
     /// through <see cref="SpanChanged"/>.
     /// </summary>
-    public class MovementSpanToggles : General.ValvotixMonoBehaviour
+    public class MovementSpanToggles : global::General.ValvotixMonoBehaviour
     {
         [Serializable]
         public class SpanToggle

@@ -72,6 +72,6 @@ namespace UI.HomeScreen.Panels
                 now.Date, _movement.MetricID, _movement.Unit, _step);
         }
 
-        static DateTime Now => General.TimeProvider.LocalNow;
+        static DateTime Now => global::General.TimeProvider.LocalNow;
     }
 }

@@ -10,7 +10,7 @@ namespace UI.HomeScreen.Panels
     /// <summary>
     /// One movement counter on a Movement panel - its unit-label and the figure against it.
     /// </summary>
-    public class MovementStatNumberView : General.ValvotixMonoBehaviour
+    public class MovementStatNumberView : global::General.ValvotixMonoBehaviour
     {
         // Filled from the children by name - Txt_NumberLabel and Txt_Number.
         [UnityEngine.Tooltip("Filled from the children by name - Txt_NumberLabel and Txt_Number.")]

@@ -20,7 +20,7 @@ namespace UI.HomeScreen.Panels
     /// Pressing the row raises <see cref="Pressed"/> with the row's
     /// <see cref="PerformanceMetricData"/>, handed in by <see cref="Set"/>.
     /// </remarks>
-    public class MovementStatsView : General.ValvotixMonoBehaviour
+    public class MovementStatsView : global::General.ValvotixMonoBehaviour
     {
         // The heading - the movement's name.
         [Tooltip("The heading - the movement's name.")]

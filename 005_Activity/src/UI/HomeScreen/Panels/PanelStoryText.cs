@@ -56,7 +56,7 @@ namespace UI.HomeScreen.Panels
             return copy ?? args;
         }
 
-        public static string Format(string termKey, object[] args)
+        public static string Format(string termKey, params object[] args)
         {
             // Nested terms are resolved before the key check, so their missing translations warn
             // even when this key is empty.

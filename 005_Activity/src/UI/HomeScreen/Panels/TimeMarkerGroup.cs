@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using UI.Localization;
 
 namespace UI.HomeScreen.Panels
 {

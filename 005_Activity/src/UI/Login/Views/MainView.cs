@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Auth;
-using DataAccessLayer.General;
 using General;
 using General.Extensions;
 using General.JaltadorAnalytics;
@@ -13,7 +12,6 @@ using OBTENEX.Portal.Lib;
 using TMPro;
 using UI.Form;
 using UI.General;
-using UI.Login.Warning;
 using UnityEngine;
 using UnityEngine.UI;
 using WCF;

@@ -13,6 +13,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using WCF;
+using Globals = General.Globals;
 
 namespace UI.Login.Views
 {

@@ -5,6 +5,7 @@ using General;
 using InputValvotix;
 using InputValvotix.MoveNet;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Assets.Scenes.Test.LETracking
 {

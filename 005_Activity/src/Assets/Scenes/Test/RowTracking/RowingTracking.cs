@@ -7,6 +7,7 @@ using InputValvotix;
 using InputValvotix.MoveNet;
 using TMPro;
 using UnityEngine;
+using Globals = General.Globals;
 
 namespace Assets.Scenes.Test.RowTracking
 {

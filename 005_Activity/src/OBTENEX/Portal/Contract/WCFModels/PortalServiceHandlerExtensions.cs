@@ -26,8 +26,8 @@ namespace OBTENEX.Portal.Contract.WCFModels
         /// Every call goes to "&lt;portal&gt;/Service.svc/json/&lt;operation&gt;"; both base
         /// addresses are fixed once, when the class is first used.
         /// </summary>
-        private static readonly string EndpointURL = DebugUtils.PortalUrl.Combine(PortalServiceFilename);
-        private static readonly string JsonEndpointURL = EndpointURL.Combine("json");
+        private static readonly string EndpointURL = UrlUtils.Combine(DebugUtils.PortalUrl, PortalServiceFilename);
+        private static readonly string JsonEndpointURL = UrlUtils.Combine(EndpointURL, "json");
         private static readonly bool DebugEnabled = false;
 
         // Endpoints are flagged slow when their wall-clock request time exceeds
@@ -35,7 +35,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
         private static readonly float SlowThreshold = DebugUtils.Environment == DebugUtils.EnvironmentType.Live
             ? 1f : 3f;
 
-        public static WCFUserListResponse GetUserList(WCFUserListRequest request)
+        public static WCFUserListResponse GetUserList(this WCFUserListRequest request)
         {
             // The operation name sent is the string with a trailing "Async" removed, so this posts
             // to "JSONGetUserList".
@@ -44,14 +44,14 @@ namespace OBTENEX.Portal.Contract.WCFModels
             return output;
         }
 
-        public static WCFCreateEditUserResponse CreateUser(WCFCreateEditUserRequestV3 request)
+        public static WCFCreateEditUserResponse CreateUser(this WCFCreateEditUserRequestV3 request)
         {
             var a = RemoveAsyncSuffix("JSONCreateUserAdvancedV3Async");
             DoJSONPostRequest<WCFCreateEditUserResponse>(a,request, out var output);
             return output;
         }
 
-        public static WCFPingResponse AcceptTermsOfUse(WCFRequest request)
+        public static WCFPingResponse AcceptTermsOfUse(this WCFRequest request)
         {
             var a = RemoveAsyncSuffix("JSONAcceptTermsOfUseAsync");
             DoJSONPostRequest<WCFPingResponse>(a,request, out var output);
@@ -65,14 +65,14 @@ namespace OBTENEX.Portal.Contract.WCFModels
             return output;
         }
 
-        public static WCFPingResponse ValidateToken(WCFRequest request)
+        public static WCFPingResponse ValidateToken(this WCFRequest request)
         {
             var a = RemoveAsyncSuffix("JSONValidateTokenAsync");
             DoJSONPostRequest<WCFPingResponse>(a,request, out var output);
             return output;
         }
 
-        public static WCFBrowserExchangeResponse IssueBrowserExchange(WCFRequest request)
+        public static WCFBrowserExchangeResponse IssueBrowserExchange(this WCFRequest request)
         {
             // This name has no "Async" suffix, so it passes through unchanged.
             var a = RemoveAsyncSuffix("JSONIssueBrowserExchange");
@@ -80,7 +80,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
             return output;
         }
 
-        public static WCFCompetitionSnapshotResponse GetCompetitionSnapshot(WCFRequest request)
+        public static WCFCompetitionSnapshotResponse GetCompetitionSnapshot(this WCFRequest request)
         {
             var a = RemoveAsyncSuffix("JSONGetCompetitionSnapshot");
             DoJSONPostRequest<WCFCompetitionSnapshotResponse>(a, request, out var output);
@@ -92,7 +92,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
         /// Like every wrapper here, this returns null when the reply can't be parsed, but throws on
         /// transport failure, timeout or app quit.
         /// </summary>
-        public static WCFCompetitionPlayResponse  PostCompetitionPlay(WCFCompetitionPlayRequest request)
+        public static WCFCompetitionPlayResponse  PostCompetitionPlay(this WCFCompetitionPlayRequest request)
         {
             var a = RemoveAsyncSuffix("JSONPostCompetitionPlay");
             DoJSONPostRequest<WCFCompetitionPlayResponse>(a, request, out var output);
@@ -100,28 +100,28 @@ namespace OBTENEX.Portal.Contract.WCFModels
         }
 
 
-        public static WCFPlayDataResponse SyncPlayData(WCFPlayDataRequest request)
+        public static WCFPlayDataResponse SyncPlayData(this WCFPlayDataRequest request)
         {
             var a = RemoveAsyncSuffix("JSONGetPlayDataAsync");
             DoJSONPostRequest<WCFPlayDataResponse>(a, request, out var output);
             return output;
         }
 
-        public static WCFLoginResponse Login(WCFLoginRequest request)
+        public static WCFLoginResponse Login(this WCFLoginRequest request)
         {
             var a = RemoveAsyncSuffix("JSONLoginAsync");
             DoJSONPostRequest<WCFLoginResponse>(a, request, out var output);
             return output;
         }
         
-        public static WCFFullSignUpResponse FullSignUp(WCFFullSignUpRequest request)
+        public static WCFFullSignUpResponse FullSignUp(this WCFFullSignUpRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONFullSignUpAsync");
             DoJSONPostRequest<WCFFullSignUpResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFCheckEmailResponse CheckEmail(WCFCheckEmailRequest request)
+        public static WCFCheckEmailResponse CheckEmail(this WCFCheckEmailRequest request)
         {
             var method = RemoveAsyncSuffix("JSONCheckEmailAsync");
             DoJSONPostRequest<WCFCheckEmailResponse>(method, request, out var output);
@@ -129,7 +129,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
         }
 
 
-        public static WCFPingResponse PostHomeResults(WCFHomeResult request)
+        public static WCFPingResponse PostHomeResults(this WCFHomeResult request)
         {
             var a = RemoveAsyncSuffix("JSONPostHomeResultsAsync");
             DoJSONPostRequest<WCFPingResponse>(a, request, out var output);
@@ -137,119 +137,119 @@ namespace OBTENEX.Portal.Contract.WCFModels
         }
         
 
-        public static WCFPingResponse PostExerciseOptions(WCFSetExerciseOptionsRequest request)
+        public static WCFPingResponse PostExerciseOptions(this WCFSetExerciseOptionsRequest request)
         {
             var method = RemoveAsyncSuffix("JSONSetExerciseOptionsAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse PostPlayingSideAndStanceSetting(WCFSetPlayingSideAndStanceRequest request)
+        public static WCFPingResponse PostPlayingSideAndStanceSetting(this WCFSetPlayingSideAndStanceRequest request)
         {
             var method = RemoveAsyncSuffix("JSONSetPlayingSideAndStanceAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
         
-        public static WCFPingResponse SaveSystemSpecs(WCFSystemSpecs request)
+        public static WCFPingResponse SaveSystemSpecs(this WCFSystemSpecs request)
         {
             var method = RemoveAsyncSuffix("JSONSaveSystemSpecsAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse PostTimeSession(WCFTimeSession request)
+        public static WCFPingResponse PostTimeSession(this WCFTimeSession request)
         {
             var endpoint = RemoveAsyncSuffix("JSONPostTimeSessionAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFEnableIndependentAccessResponse EnableIndependentAccess(WCFEnableIndependentAccessRequestV3 request)
+        public static WCFEnableIndependentAccessResponse EnableIndependentAccess(this WCFEnableIndependentAccessRequestV3 request)
         {
             var endpoint = RemoveAsyncSuffix("JSONEnableIndependentAccessV3Async");
             DoJSONPostRequest<WCFEnableIndependentAccessResponse>(endpoint,request, out var output);
             return output;
         }
 
-        public static WCFPingResponse DeactivateIndependentAccess(WCFRequest request)
+        public static WCFPingResponse DeactivateIndependentAccess(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONDeactivateIndependentAccessAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse DeactivateAccount(WCFRequest request)
+        public static WCFPingResponse DeactivateAccount(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONDeactivateAccountAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse ReactivateAccount(WCFRequest request)
+        public static WCFPingResponse ReactivateAccount(this WCFRequest request)
         {
             var method = RemoveAsyncSuffix("JSONReactivateAccountAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse DeleteAccount(WCFRequest request)
+        public static WCFPingResponse DeleteAccount(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONDeleteAccountAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse ResendInvitation(WCFResendInvitationRequest request)
+        public static WCFPingResponse ResendInvitation(this WCFResendInvitationRequest request)
         {
             var method = RemoveAsyncSuffix("JSONResendInvitationAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse CancelInvitation(WCFRequest request)
+        public static WCFPingResponse CancelInvitation(this WCFRequest request)
         {
             var method = RemoveAsyncSuffix("JSONCancelInvitationAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFCreateEditUserResponse EditUser(WCFCreateEditUserRequestV3 request)
+        public static WCFCreateEditUserResponse EditUser(this WCFCreateEditUserRequestV3 request)
         {
             var endpoint = RemoveAsyncSuffix("JSONEditUserV3Async");
             DoJSONPostRequest<WCFCreateEditUserResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFEditLoginInfoResponse EditLoginInfo(WCFEditLoginInfoRequest request)
+        public static WCFEditLoginInfoResponse EditLoginInfo(this WCFEditLoginInfoRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONEditLoginInfoAsync");
             DoJSONPostRequest<WCFEditLoginInfoResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFTimeZoneResponse GetTimeZoneList(WCFRequest request)
+        public static WCFTimeZoneResponse GetTimeZoneList(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetTimeZoneListAsync");
             DoJSONPostRequest<WCFTimeZoneResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFSetNameResponse SetName(WCFSetNameRequest request)
+        public static WCFSetNameResponse SetName(this WCFSetNameRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSetNameAsync");
             DoJSONPostRequest<WCFSetNameResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse AppleSubscription(WCFAppleSubscriptionRequest request)
+        public static WCFPingResponse AppleSubscription(this WCFAppleSubscriptionRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSetupAppleSubscriptionAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFLoginResponse SsoSignIn(WCFSSOLoginRequest request)
+        public static WCFLoginResponse SsoSignIn(this WCFSSOLoginRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSSOLoginAsync");
             DoJSONPostRequest<WCFLoginResponse>(endpoint, request, out var output);
@@ -261,7 +261,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
         /// The only call that can be cancelled and that has no 60-second cap; it may block its
         /// thread for up to the four minutes passed below.
         /// </summary>
-        public static WCFLoginResponse AsyncSsoSignIn(WCFSSOLoginRequest request,
+        public static WCFLoginResponse AsyncSsoSignIn(this WCFSSOLoginRequest request,
             CancellationToken cancellationToken)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetAsyncSSOLoginAsync");
@@ -272,91 +272,91 @@ namespace OBTENEX.Portal.Contract.WCFModels
             return output;
         }
 
-        public static WCFLoginResponse SsoLoginByNonce(WCFSSOLoginRequest request)
+        public static WCFLoginResponse SsoLoginByNonce(this WCFSSOLoginRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetSSOLoginByNonceAsync");
             DoJSONPostRequest<WCFLoginResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse SetLastReview(WCFSetLastReviewRequest request)
+        public static WCFPingResponse SetLastReview(this WCFSetLastReviewRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSetLastAppleReviewRequestAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse SaveUserData(WCFUserDataRequest request)
+        public static WCFPingResponse SaveUserData(this WCFUserDataRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSaveUserDataV2Async");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
         
-        public static WCFUserDataResponse LoadUserData(WCFRequest request)
+        public static WCFUserDataResponse LoadUserData(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetUserDataAsync");
             DoJSONPostRequest<WCFUserDataResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse SetPromoCode(WCFRequest request)
+        public static WCFPingResponse SetPromoCode(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSetPromoCodeAsync");
             DoJSONPostRequest<WCFPingResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse SetAIFeaturePreference(WCFSetAIFeaturePreferenceRequest request)
+        public static WCFPingResponse SetAIFeaturePreference(this WCFSetAIFeaturePreferenceRequest request)
         {
             var method = RemoveAsyncSuffix("JSONSetAIFeaturePreferenceAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse SetGettingStartedShown(WCFSetGettingStartedShownRequest request)
+        public static WCFPingResponse SetGettingStartedShown(this WCFSetGettingStartedShownRequest request)
         {
             var method = RemoveAsyncSuffix("JSONSetGettingStartedShownRequestAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFSSOUserVerifyResponse UserVerify(WCFSSOUserVerifyRequest request)
+        public static WCFSSOUserVerifyResponse UserVerify(this WCFSSOUserVerifyRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSSOUserVerifyAsync");
             DoJSONPostRequest<WCFSSOUserVerifyResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFTelmeViaMasterPromptResponse GetTelmeViaMasterPrompt(WCFRequest request)
+        public static WCFTelmeViaMasterPromptResponse GetTelmeViaMasterPrompt(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetTelmeViaMasterPromptAsync");
             DoJSONPostRequest<WCFTelmeViaMasterPromptResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFAIMemoryResponse SetAIMemory(WCFSetAIMemoryRequest request)
+        public static WCFAIMemoryResponse SetAIMemory(this WCFSetAIMemoryRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONSetAIMemoryAsync");
             DoJSONPostRequest<WCFAIMemoryResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFAIMemoryListResponse GetAIMemories(WCFRequest request)
+        public static WCFAIMemoryListResponse GetAIMemories(this WCFRequest request)
         {
             var endpoint = RemoveAsyncSuffix("JSONGetAIMemoriesAsync");
             DoJSONPostRequest<WCFAIMemoryListResponse>(endpoint, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse LogPainData(WCFLogPainDataRequest request)
+        public static WCFPingResponse LogPainData(this WCFLogPainDataRequest request)
         {
             var method = RemoveAsyncSuffix("JSONLogPainDataAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
             return output;
         }
 
-        public static WCFPingResponse LogTelmeViaConversationMessage(WCFLogConversationMessageRequest request)
+        public static WCFPingResponse LogTelmeViaConversationMessage(this WCFLogConversationMessageRequest request)
         {
             var method = RemoveAsyncSuffix("JSONLogTelmeViaConversationMessageAsync");
             DoJSONPostRequest<WCFPingResponse>(method, request, out var output);
@@ -367,7 +367,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
         /// This reads the raw reply and logs it in full, even when the reply is null, and it
         /// records no timing event.
         /// </summary>
-        public static WCFPainDataResponse GetPainData(WCFRequest request)
+        public static WCFPainDataResponse GetPainData(this WCFRequest request)
         {
             var action = RemoveAsyncSuffix("JSONGetPainDataAsync");
             var json = ToJSON(request);
@@ -385,7 +385,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
             return output;
         }
 
-        public static WCFPingResponse SyrivioHeartbeat(WCFRequest request)
+        public static WCFPingResponse SyrivioHeartbeat(this WCFRequest request)
         {
             var a = RemoveAsyncSuffix("JSONRCTHeartbeatAsync");
             DoJSONPostRequest<WCFPingResponse>(a, request, out var output);
@@ -576,7 +576,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
             // queue it is waiting on, so it would always time out.
             Singleton<MainThreadTaskQueue>.Instance.Queue.Enqueue(() =>
                                                        {
-                                                           var callUrl = JsonEndpointURL.Combine(endpoint);
+                                                           var callUrl = UrlUtils.Combine(JsonEndpointURL, endpoint);
                                                            var request = new UnityEngine.Networking.UnityWebRequest(callUrl, "POST");
                                                            // The wait below also uses 60 s, so a request can
                                                            // time out on the web request and on this wait at
@@ -632,7 +632,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
             Exception error = null;
             var done = new ManualResetEvent(false);
 
-            var callUrl = JsonEndpointURL.Combine(endpoint);
+            var callUrl = UrlUtils.Combine(JsonEndpointURL, endpoint);
             Singleton<MainThreadTaskQueue>.Instance.Queue.Enqueue(() =>
                                                        {
                                                            var request = new UnityEngine.Networking.UnityWebRequest(callUrl, "POST");
@@ -684,7 +684,7 @@ namespace OBTENEX.Portal.Contract.WCFModels
 
         private static byte[] DoGetRequest(string endpoint)
         {
-            var callUrl = JsonEndpointURL.Combine(endpoint);
+            var callUrl = UrlUtils.Combine(JsonEndpointURL, endpoint);
 
             byte[] byteArray = null;
             Exception error = null;

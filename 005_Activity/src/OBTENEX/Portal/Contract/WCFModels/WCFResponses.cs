@@ -488,8 +488,8 @@ namespace OBTENEX.Portal.Contract.WCFModels {
     [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.WCFModels.WCFSSOUserVerifyResponse))]
     [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.WCFModels.WCFFullSignUpResponse))]
     [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.WCFModels.WCFProgramResponse))]
-    [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.AI.WCFContract.WCFCalculateDifficultyResponse))]
-    [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.AI.WCFContract.WCFGenerateLevelByDifficultyResponse))]
+    [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.WCFModels.WCFCalculateDifficultyResponse))]
+    [global::System.Runtime.Serialization.KnownTypeAttribute(typeof(OBTENEX.Portal.Contract.WCFModels.WCFGenerateLevelByDifficultyResponse))]
     public class WCFResponse {
         
         // The enum values travel by member name, because each one carries EnumMember. A code the
@@ -574,12 +574,30 @@ namespace OBTENEX.Portal.Contract.WCFModels {
             [global::System.Runtime.Serialization.EnumMemberAttribute()]
             TOKEN_EXPIRED = 7,
             
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            MAINTENANCE = 8,
+            
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            AUTHENTICATION = 9,
+            
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            PAYMENT_REQUIRED = 10,
+            
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            ALREADY_UPDATED = 11,
+            
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            NOT_FOUND = 12,
+            
+            [global::System.Runtime.Serialization.EnumMemberAttribute()]
+            ONLY_ONE_STATUS_OVERRIDE_POSSIBLE = 13,
+            
             /// <summary>
             /// This is the highest defined value. A newer server code beyond it fails to
             /// deserialize until it is added here.
             /// </summary>
             [global::System.Runtime.Serialization.EnumMemberAttribute()]
-            MAINTENANCE = 8,
+            PATIENT_ACCOUNT_STATUS_UPDATED = 14,
         }
     }
 }

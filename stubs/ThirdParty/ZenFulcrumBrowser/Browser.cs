@@ -1,0 +1,71 @@
+// Stand-in for the ZenFulcrum embedded browser (ZenFulcrum.EmbeddedBrowser: Browser, BrowserNative,
+// PointerUIGUI): members only. No page is ever loaded here: the URL is kept, registered functions are
+// kept and never called, scripts are not run, and the page texture is just resized.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace ZenFulcrum.EmbeddedBrowser
+{
+    public delegate void JSFunction(JSONNode args);
+
+    public static class BrowserNative
+    {
+        public static List<string> commandLineSwitches = new List<string>();
+        public static string ProfilePath;
+    }
+
+    public class Browser : MonoBehaviour
+    {
+        public const string LocalUrlPrefix = "localGame://";
+
+        private readonly Dictionary<string, JSFunction> _functions = new Dictionary<string, JSFunction>();
+
+        public event Action<JSONNode> onLoad;
+        public event Action<JSONNode> onCertError;
+        public event Action<JSONNode> onFetchError;
+        public event Action onSadTab;
+        public event Action onNavStateChange;
+
+        public string Url { get; set; } = "about:blank";
+
+        public Texture2D Texture { get; private set; }
+
+        public void LoadURL(string url, bool force)
+        {
+            Url = url;
+        }
+
+        public void Reload(bool force = false)
+        {
+        }
+
+        public void Stop()
+        {
+        }
+
+        public void RegisterFunction(string name, JSFunction callback)
+        {
+            _functions[name] = callback;
+        }
+
+        public void EvalJS(string script, string scriptURL = "scripted command")
+        {
+        }
+
+        public void Resize(int width, int height)
+        {
+            Texture = new Texture2D(width, height);
+        }
+
+        public void Resize(Texture2D newTexture)
+        {
+            Texture = newTexture;
+        }
+    }
+
+    public class PointerUIGUI : MonoBehaviour
+    {
+        public bool enableInput = true;
+    }
+}

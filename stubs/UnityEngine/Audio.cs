@@ -1,0 +1,194 @@
+// Stand-in for the Unity engine's audio (AudioSource, AudioClip, AudioListener, AudioSettings, Microphone): written
+// from the callers in this repository. Members only: no sound is made. A clip keeps the samples set on it; a source
+// keeps its settings, reports playing from Play until the clip's length has passed (time advancing with the frame
+// clock), and no microphone is attached.
+using System;
+using System.Linq;
+using UnityEngine.Audio;
+
+namespace UnityEngine
+{
+    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+    public enum AudioSpeakerMode { Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
+    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+    public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
+    public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
+    public enum AudioSourceCurveType { CustomRolloff, SpatialBlend, ReverbZoneMix, Spread }
+
+    public sealed class AudioClip : Object
+    {
+        public delegate void PCMReaderCallback(float[] data);
+        public delegate void PCMSetPositionCallback(int position);
+
+        private float[] _data = new float[0];
+
+        public int samples { get; private set; }
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public float length => frequency == 0 ? 0f : (float)samples / frequency;
+        public bool isReadyToPlay => true;
+        public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
+        public bool preloadAudioData => true;
+        public bool ambisonic => false;
+        public bool loadInBackground => false;
+        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            Create(name, lengthSamples, channels, frequency, stream, null, null);
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback) =>
+            Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback, PCMSetPositionCallback pcmsetpositioncallback)
+        {
+            if (channels <= 0 || frequency <= 0 || lengthSamples <= 0) throw new ArgumentException("AudioClip.Create: length, channels and frequency must be positive.");
+            var clip = new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, _data = new float[lengthSamples * channels] };
+            pcmreadercallback?.Invoke(clip._data);
+            return clip;
+        }
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            var start = offsetSamples * channels;
+            for (var i = 0; i < data.Length && start + i < _data.Length; i++) _data[start + i] = data[i];
+            return true;
+        }
+
+        public bool GetData(float[] data, int offsetSamples)
+        {
+            var start = offsetSamples * channels;
+            for (var i = 0; i < data.Length; i++) data[i] = start + i < _data.Length ? _data[start + i] : 0f;
+            return true;
+        }
+
+        public bool LoadAudioData() => true;
+        public bool UnloadAudioData() => true;
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        private float _startedAt = -1f;
+        private bool _paused;
+
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1f;
+        public float pitch { get; set; } = 1f;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public bool bypassEffects { get; set; }
+        public bool bypassListenerEffects { get; set; }
+        public bool bypassReverbZones { get; set; }
+        public bool ignoreListenerPause { get; set; }
+        public bool ignoreListenerVolume { get; set; }
+        public int priority { get; set; } = 128;
+        public float spatialBlend { get; set; }
+        public bool spatialize { get; set; }
+        public float panStereo { get; set; }
+        public float dopplerLevel { get; set; } = 1f;
+        public float spread { get; set; }
+        public float reverbZoneMix { get; set; } = 1f;
+        public float minDistance { get; set; } = 1f;
+        public float maxDistance { get; set; } = 500f;
+        public AudioRolloffMode rolloffMode { get; set; }
+        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
+        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+
+        public bool isPlaying
+        {
+            get
+            {
+                if (_startedAt < 0f || _paused) return false;
+                if (loop || clip == null) return clip != null;
+                return Time.unscaledTime - _startedAt < clip.length / Math.Max(Math.Abs(pitch), 1e-3f);
+            }
+        }
+
+        public bool isVirtual => false;
+
+        public float time
+        {
+            get => _startedAt < 0f || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - _startedAt, Math.Max(clip.length, 1e-6f));
+            set => _startedAt = Time.unscaledTime - value;
+        }
+
+        public int timeSamples { get => clip == null ? 0 : (int)(time * clip.frequency); set { if (clip != null) time = (float)value / clip.frequency; } }
+
+        public void Play() { if (clip != null) { _startedAt = Time.unscaledTime; _paused = false; } }
+        public void Play(ulong delay) => Play();
+        public void PlayDelayed(float delay) { if (clip != null) { _startedAt = Time.unscaledTime + delay; _paused = false; } }
+        public void PlayScheduled(double time) => Play();
+        public void SetScheduledStartTime(double time) { }
+        public void SetScheduledEndTime(double time) { }
+        public void Stop() { _startedAt = -1f; _paused = false; }
+        public void Pause() => _paused = true;
+        public void UnPause() => _paused = false;
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
+        public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
+        public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
+        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
+        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => new AnimationCurve();
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1f;
+        public static bool pause { get; set; }
+        public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
+        public static void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
+        public static void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
+    }
+
+    public sealed class AudioReverbZone : Behaviour
+    {
+        public float minDistance { get; set; } = 10f;
+        public float maxDistance { get; set; } = 15f;
+    }
+
+    public struct AudioConfiguration
+    {
+        public AudioSpeakerMode speakerMode;
+        public int dspBufferSize;
+        public int sampleRate;
+        public int numRealVoices;
+        public int numVirtualVoices;
+    }
+
+    public sealed class AudioSettings
+    {
+        public delegate void AudioConfigurationChangeHandler(bool deviceWasChanged);
+
+        private static AudioConfiguration _config = new AudioConfiguration { speakerMode = AudioSpeakerMode.Stereo, dspBufferSize = 1024, sampleRate = 48000, numRealVoices = 32, numVirtualVoices = 512 };
+
+        public static event AudioConfigurationChangeHandler OnAudioConfigurationChanged;
+        public static int outputSampleRate => _config.sampleRate;
+        public static AudioSpeakerMode speakerMode { get => _config.speakerMode; set => _config.speakerMode = value; }
+        public static AudioSpeakerMode driverCapabilities => AudioSpeakerMode.Stereo;
+        public static double dspTime => Time.realtimeSinceStartupAsDouble;
+        public static AudioConfiguration GetConfiguration() => _config;
+
+        public static bool Reset(AudioConfiguration config)
+        {
+            _config = config;
+            OnAudioConfigurationChanged?.Invoke(false);
+            return true;
+        }
+
+        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = _config.dspBufferSize; numBuffers = 4; }
+    }
+
+    // No microphone is attached here: devices is empty and Start answers null.
+    public sealed class Microphone
+    {
+        public static string[] devices => new string[0];
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) => null;
+        public static void End(string deviceName) { }
+        public static bool IsRecording(string deviceName) => false;
+        public static int GetPosition(string deviceName) => 0;
+        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
+    }
+}

@@ -1,0 +1,69 @@
+// Stand-in for Unity's EventTrigger component (UnityEngine.EventSystems), written from the callers in this
+// repository: entries registered per event type, invoked when the matching pointer/selection event arrives.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.EventSystems
+{
+    public enum EventTriggerType
+    {
+        PointerEnter = 0,
+        PointerExit = 1,
+        PointerDown = 2,
+        PointerUp = 3,
+        PointerClick = 4,
+        Drag = 5,
+        Drop = 6,
+        Scroll = 7,
+        UpdateSelected = 8,
+        Select = 9,
+        Deselect = 10,
+        Move = 11,
+        InitializePotentialDrag = 12,
+        BeginDrag = 13,
+        EndDrag = 14,
+        Submit = 15,
+        Cancel = 16,
+    }
+
+    public class EventTrigger : MonoBehaviour,
+        IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler,
+        ISelectHandler, IDeselectHandler, ISubmitHandler
+    {
+        [Serializable]
+        public class TriggerEvent : UnityEvent<BaseEventData> { }
+
+        [Serializable]
+        public class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+
+        private List<Entry> m_Delegates;
+
+        public List<Entry> triggers
+        {
+            get => m_Delegates ??= new List<Entry>();
+            set => m_Delegates = value;
+        }
+
+        private void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            if (m_Delegates == null) return;
+            foreach (var entry in m_Delegates.ToArray())
+                if (entry.eventID == id)
+                    entry.callback?.Invoke(eventData);
+        }
+
+        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
+        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
+        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
+        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
+        public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
+        public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
+        public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
+        public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
+    }
+}
