@@ -1,4 +1,3 @@
-using InputValvotix.HandPointer;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,5 @@
 using General;
+using InputValvotix;
 using InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using Malee.List;

@@ -1,6 +1,7 @@
 using General.Globals;
 using General.Utilities;
 using InputValvotix;
+using MoveNet = InputValvotix.MoveNet;
 using UnityEngine;
 
 public class SquatInput

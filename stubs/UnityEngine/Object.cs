@@ -89,9 +89,10 @@ namespace UnityEngine
         }
 
         // Fields of the stand-in's own components are all copied; a script's fields are copied as the engine
-        // serializes them (public or [SerializeField], not [NonSerialized]): lists, arrays and [Serializable] classes
-        // are copied deeply, references to objects inside the cloned tree point at their copies, and the other fields
-        // keep the values the new instance's initializers gave them.
+        // serializes them (public or [SerializeField], not [NonSerialized]). Lists, arrays and (in scripts)
+        // [Serializable] classes are copied deeply, references to objects inside the cloned tree point at their
+        // copies, events get a fresh instance (listeners added in code stay with the original), and the fields not
+        // copied keep the values the new instance's initializers gave them.
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             if (from is Behaviour fb) ((Behaviour)to).enabled = fb.enabled;
@@ -100,8 +101,7 @@ namespace UnityEngine
                 var engineType = type.Assembly == typeof(Object).Assembly;
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (engineType) { if (!f.IsInitOnly) f.SetValue(to, Remap(f.GetValue(from), map)); }
-                    else if (IsSerialized(f)) f.SetValue(to, DeepCopy(f.GetValue(from), map, 0));
+                    if (engineType ? !f.IsInitOnly : IsSerialized(f)) f.SetValue(to, DeepCopy(f.GetValue(from), map, 0));
                 }
             }
         }
@@ -115,6 +115,7 @@ namespace UnityEngine
             if (value == null || depth > 10) return value;
             var type = value.GetType();
             if (value is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
+            if (value is Events.UnityEventBase) return Activator.CreateInstance(type); // listeners added in code are not copied
             if (value is string || type.IsPrimitive || type.IsEnum || value is Delegate) return value;
             if (value is Array a)
             {
@@ -136,19 +137,6 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (IsSerialized(f)) f.SetValue(obj, DeepCopy(f.GetValue(value), map, depth + 1));
             return obj;
-        }
-
-        private static object Remap(object value, Dictionary<Object, Object> map)
-        {
-            switch (value)
-            {
-                case Object o when map.TryGetValue(o, out var mapped): return mapped;
-                case Array a when a.GetType().GetElementType() is Type et && typeof(Object).IsAssignableFrom(et):
-                    var arr = (Array)a.Clone();
-                    for (var i = 0; i < arr.Length; i++) arr.SetValue(Remap(arr.GetValue(i), map), i);
-                    return arr;
-                default: return value;
-            }
         }
 
         // ---- Destroy ----

@@ -1,6 +1,5 @@
 using General.Debugging;
 using General.Globals;
-using General.Services;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

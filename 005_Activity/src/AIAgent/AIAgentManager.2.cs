@@ -102,8 +102,7 @@ namespace AIAgent
             // When the display text is to be spoken by TTS, the narration key is withheld so
             // recorded audio is not played.
             InjectMessage(displayText,
-                dialogueAudioKey: config.SpeakDisplayTextViaTts ? null : config.NarratorKey,
-                isGenerated: false,
+                narratorKey: config.SpeakDisplayTextViaTts ? null : config.NarratorKey,
                 clipOverride: config.NarratorClipOverride);
         }
 
@@ -122,7 +121,7 @@ namespace AIAgent
         public void ReopenScreenMicrophone () {
             if (!IsAgentActive) return;
             // Without a determined screen context there is nothing to listen for.
-            if (_currentAIContext == AIAgentContext.NotDetermined) return;
+            if (_currentAIContext == AIAgentContext.None) return;
             _suppressAutoListenAfterMessage = false;
             StartListening();
         }
@@ -135,7 +134,7 @@ namespace AIAgent
 
             // Any in-progress output, request, task or listening is interrupted before the new
             // line takes over.
-            if (_isDisplayingMessage || _isProcessing || _activeTask != AIAgentManagerTask.None || _isListening) {
+            if (_isDisplayingMessage || _isProcessing || _activeTask != ActiveTaskType.None || _isListening) {
                 InterruptCurrentMessage();
             }
             PushWidgetForeground(config.ForegroundTag);
@@ -174,7 +173,7 @@ namespace AIAgent
             SubtitleMode = true;
             _currentAIContext = config.Context;
             _suppressAutoListenAfterMessage = true;
-            InjectMessage(ResolveSubtitleText(config), dialogueAudioKey: narratorKey, clipOverride: config.NarratorClipOverride);
+            InjectMessage(ResolveSubtitleText(config), narratorKey: narratorKey, clipOverride: config.NarratorClipOverride);
         }
 
         /// <summary>Synthesizes a line through the active TTS provider after stripping emotion tags.</summary>
@@ -654,10 +653,10 @@ namespace AIAgent
 
             if (MemoryFeaturesEnabled) {
             AddAIFunctionality("set_short_term_memory", "Memory updated",
-                (value) => { SetMemoryFromAI(value, isLongTerm: false); });
+                (value) => { SetMemoryFromAI(value, persistent: false); });
 
             AddAIFunctionality("set_long_term_memory", "Memory updated", (value) => {
-                SetMemoryFromAI(value, isLongTerm: true);
+                SetMemoryFromAI(value, persistent: true);
             });
             }
 

@@ -3,41 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using AIAgent.Thread;
 
 using static GlobalBehaviours.Global;
-using AIAgent.Widget;
-using Configs;
-using Configs.JSONClasses;
-using General.AI;
-using General.DeleteDataManager;
 using General.Configuration;
-using General.AppSettingsClasses;
 using General.Globals;
-using General.Controllers;
-using General.Errors;
-using General.Orientation;
 using UI.General;
-using UI.Calibration;
-using UI.Notifications;
 using System.IO;
 using System.Threading.Tasks;
-using OBTENEX.Web;
-using Portal.Communication;
-using General.Configuration.JsonParsers;
 using System.Globalization;
-using DynamicPanels;
 using General;
 using System.Threading;
 using General.Attributes;
 using OBTENEX.Portal.Lib;
-using General.Player;
 using General.Badges;
-using General.Enums;
-using General.Settings;
-using Jaltador.Accessibility;
 using System.Text;
 using System.Globalization;
+using SimpleStance = General.Globals.SimpleStance;
+using BadgeCategory = General.Badges.BadgeCategory;
+using TimeProvider = General.TimeProvider;
 
 namespace AIAgent
 {
@@ -60,9 +43,7 @@ namespace AIAgent
                 _pendingPreferenceOverride = null; // Fresh user - stale override invalid
                 if (_masterPromptPrefetch != null && _masterPromptPrefetch.IsCompleted)
                     _masterPromptPrefetch = null; // Completed old-user prefetch; never cancel an in-flight one
-                // Profile polling is stopped too, so a poll for the previous user cannot land
-                // after the switch.
-                StopAIFlow(stopProfilePolling: true); // Reset conversation/API state only if an AI flow is running
+                StopAIFlow(releaseForeground: true); // Reset conversation/API state only if an AI flow is running
                 _widget?.ForceHide();
                 ClearChatHistory();
                 // All three provider threads are cleared, not just the active one, so switching
@@ -149,7 +130,7 @@ namespace AIAgent
                 // Resetting to -1 makes the next valid user count as new and receive the full
                 // reset and greeting.
                 _lastConfiguredUserId = -1;
-                StopAIFlow(stopProfilePolling: true); // Reset any pending state and abort in-flight HTTP requests
+                StopAIFlow(releaseForeground: true); // Reset any pending state and abort in-flight HTTP requests
                 _widgetActivated = false;
                 _setupCompleteGreetingOwed = false; // Stale debt would auto-open the widget on the next login screen (CX)
                 _widget?.ForceHide();
@@ -550,7 +531,7 @@ namespace AIAgent
             }
 
             // Stop any running AI flow before the test voice takes over the widget
-            StopAIFlow(stopProfilePolling: true);
+            StopAIFlow(releaseForeground: true);
 
             _messageToShow = message;
             BeginMessageDelivery();
@@ -742,7 +723,7 @@ namespace AIAgent
                     _isProcessing = false;
                     onFirstChunkReady?.Invoke();
                 },
-                onTicked: (float duration) =>
+                onProgress: (float duration) =>
                 {
                     if (localTtsTracker != _activeTtsTask) return;
                     _streamedAudioDuration = duration;
@@ -1041,7 +1022,7 @@ namespace AIAgent
                 },
 
                 // onTicked: streamed audio duration so far; ignored once cancelled or superseded with nothing playing
-                onTicked: (float duration) =>
+                onProgress: (float duration) =>
                 {
                     if (pipelineToken.IsCancellationRequested)
                         return;
@@ -1149,7 +1130,7 @@ namespace AIAgent
             LastTextGenDuration = Mathf.Max(LastTextGenDuration, textGenTime);
 
             // Internal action context: display message exists but there's no user to show it to
-            if (_currentAIContext == AIAgentContext.NoContext)
+            if (_currentAIContext == AIAgentContext.None)
                 return;
 
             // Ignore deltas once the agent is (being) disabled. CRITICAL: reject BEFORE the

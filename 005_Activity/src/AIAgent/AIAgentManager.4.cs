@@ -1,7 +1,4 @@
 using AIAgent;
-using AIAgent.Actions;
-using AIAgent.LocalLLM;
-using AIAgent.Vosk;
 using General.Globals;
 using System.Linq;
 using System;
@@ -9,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.Threading.Tasks;
-using ToolBuddy.Curvy.Examples;
 using UnityEngine;
 using OBTENEX.Portal.Contract.WCFModels;
 using WCF;
@@ -66,7 +62,7 @@ namespace AIAgent
             if (ShouldUseStreamingTTS())
             {
                 RequestStreamingTTS(providerSafeText,
-                    onComplete: () =>
+                    onFirstChunkReady: () =>
                     {
                         // A superseded streaming request leaves its task unresolved, so a caller
                         // awaiting it keeps waiting.
@@ -97,7 +93,7 @@ namespace AIAgent
             else
             {
                 RequestTTS(providerSafeText,
-                    onAudio: audioClip =>
+                    onSuccess: audioClip =>
                     {
                         // Discard if superseded by a subsequent request
                         if (localTtsTracker != _activeTtsTask)

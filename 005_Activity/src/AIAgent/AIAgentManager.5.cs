@@ -792,7 +792,7 @@ namespace AIAgent {
             var withSpeech = _currentAIContext == AIAgentContext.ReplyingToUser; // Only replies have user speech to measure from
             var liveTts = CurrentAIMode == AIFeaturePreference.TextAndVoice;
             var ev = new TelemetryEvent("AITelemetry", "ai_turn")
-                .Add("pipeline", (_turnSpokenByLive ? VoicePipeline.GPTLive : VoicePipeline.Traditional).ToString())
+                .Add("pipeline", (_turnSpokenByLive ? VoicePipeline.GPTLive : VoicePipeline.Chained).ToString())
                 .Add("ctx", _currentAIContext.ToString())
                 .Add("outcome", outcome)
                 .Add("llm", $"{PromptConfigs.TextGenProvider}/{CurrentTextGenModelId}")

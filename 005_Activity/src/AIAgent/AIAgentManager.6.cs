@@ -1,18 +1,14 @@
 using DG.Tweening;
 using General;
-using General.Data;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using General.Security;
-using General.Sync.Requests;
 using Unity.Services.Analytics;
 using Unity.Services.Core;
 using Unity.Services.Core.Environments;
 using General.Extensions;
 using General.Debugging;
-using General.Utils;
 using General.Globals;
 using OBTENEX.Portal.Lib;
 using UnityEngine.Device;
@@ -340,7 +336,7 @@ namespace AIAgent
         /// </summary>
         public void HandleLatencyTimeout()
         {
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 return;
 
             // If the voice turn was abandoned (user dismissed or re-triggered the agent),
@@ -375,7 +371,7 @@ namespace AIAgent
         /// </summary>
         public void HandleTerminalFailure()
         {
-            if (_currentAIContext == AIAgentContext.NotActive || _latencyTimeoutHandled)
+            if (_currentAIContext == AIAgentContext.None || _latencyTimeoutHandled)
                 return;
 
             var message = TerminalFailureLocalizationKey.GetLocalizedText();
@@ -391,7 +387,7 @@ namespace AIAgent
         /// </summary>
         public void HandleSTTFailure()
         {
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 return;
 
             var message = STTFailureLocalizationKey.GetLocalizedText();
@@ -405,7 +401,7 @@ namespace AIAgent
         {
             yield return null; // Wait one frame for provider cleanup
             // If the agent went away (user tapped OFF while permission dialog was showing), don't restart
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
             {
                 _isListening = false;
                 _widget?.ResetToIdle();
@@ -461,7 +457,7 @@ namespace AIAgent
                 if (!_micHoldActive || !_isListening)
                     yield break;
 
-                if (_currentAIContext == AIAgentContext.NotActive || MicHoldExpired())
+                if (_currentAIContext == AIAgentContext.None || MicHoldExpired())
                 {
                     _isListening = false;
                     _micHoldActive = false;
@@ -485,7 +481,7 @@ namespace AIAgent
             yield return StartCoroutine(MicrophoneDevice.RequestPermission());
 
             if (!_isListening || listenGeneration != _listenGeneration ||
-                _currentAIContext == AIAgentContext.NotActive)
+                _currentAIContext == AIAgentContext.None)
             {
                 yield break;
             }
@@ -501,7 +497,7 @@ namespace AIAgent
             // If the agent went away (user tapped OFF mid-listen), don't restart.
             // Do NOT touch IsProcessing or IsAudioPlaying — those are cleared only through
             // the single-owner path (StopOut).
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 yield break;
             StartListening();
         }
@@ -543,7 +539,7 @@ namespace AIAgent
 
         public void StopListeningNotUser()
         {
-            if (_currentAIContext == AIAgentContext.NotActive) return;
+            if (_currentAIContext == AIAgentContext.None) return;
             CancelIdleTimer();
             new TelemetryEvent("AITelemetry", "not_user_stop")
                 .Add("outcome", "not_user_stop")
@@ -567,7 +563,7 @@ namespace AIAgent
             yield return new WaitForSecondsRealtime(minutes * LiveFallbackCooldownSeconds);
             _idleTimerCoroutine = null;
 
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 yield break;
 
             if (CurrentAIMode == AIFeaturePreference.Off)
@@ -579,7 +575,7 @@ namespace AIAgent
 
         public void InjectMessage(string displayText, string narratorKey = null, bool suppressTtsFallback = false, AudioClip clipOverride = null)
         {
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 return;
 
             ResetAcknowledgement();
@@ -631,7 +627,7 @@ namespace AIAgent
 
         private void SetMessageToShow(string newMessage)
         {
-            if (_currentAIContext == AIAgentContext.NotActive)
+            if (_currentAIContext == AIAgentContext.None)
                 return;
             // Drop a reply whose turn completed after the agent was disabled. Otherwise it
             // would be saved to memory and added to chat history.
@@ -690,11 +686,11 @@ namespace AIAgent
                         // Streaming path - begin playback as soon as chunks arrive
                         RequestStreamingTTS(
                             ttsStreamingText,
-                            onComplete: () =>
+                            onFirstChunkReady: () =>
                             {
                                 // TTS dispatch completed (audio may still be streaming)
                             },
-                            onFailure: errorMsg =>
+                            onError: errorMsg =>
                             {
                                 if (localTtsTracker != _activeTtsTask) return;
                                 _isProcessing = false;
@@ -726,7 +722,7 @@ namespace AIAgent
                                 _activeTtsTask = 0;
                                 _messageAudio = audioClip;
                             },
-                            onFailure: errorMsg =>
+                            onError: errorMsg =>
                             {
                                 if (localTtsTracker != _activeTtsTask) return;
                                 _isProcessing = false;
@@ -935,7 +931,7 @@ namespace AIAgent
                 _isListening = false;
                 // Only retry if still in agent context — if the user tapped OFF while
                 // the mic permission dialog was open, don't restart STT.
-                if (_currentAIContext == AIAgentContext.NotActive)
+                if (_currentAIContext == AIAgentContext.None)
                     return;
 
                 if (MicrophoneCapture.StartFailed)
@@ -968,70 +964,70 @@ namespace AIAgent
             {
                 case STTProvider.DeepgramNova2:
                     AIAgentDeepgram.RecognizeSpeechAsync(
-                        onInterim: onInterim,
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout,
+                        onInterimResult: onInterim,
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout,
                         model: "nova-2");
                     break;
 
                 case STTProvider.DeepgramNova3:
                     AIAgentDeepgram.RecognizeSpeechAsync(
-                        onInterim: onInterim,
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout,
+                        onInterimResult: onInterim,
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout,
                         model: "nova-3");
                     break;
 
                 case STTProvider.DeepgramFluxStreaming:
                     AIAgentDeepgramStreaming.RecognizeSpeechAsync(
-                        onInterim: onInterim,
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout,
+                        onInterimResult: onInterim,
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout,
                         model: AIAgentDeepgramStreaming.StreamingModel.Flux
                     );
                     break;
 
                 case STTProvider.DeepgramNova3Streaming:
                     AIAgentDeepgramStreaming.RecognizeSpeechAsync(
-                        onInterim: onInterim,
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout,
+                        onInterimResult: onInterim,
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout,
                         model: AIAgentDeepgramStreaming.StreamingModel.Nova3
                     );
                     break;
 
                 case STTProvider.OpenAIWhisper:
                     AIAgentWhisper.RecognizeSpeechAsync(
-                        onInterim: onInterim, // No interim for Whisper
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout
+                        onInterimResult: onInterim, // No interim for Whisper
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout
                     );
                     break;
 
                 case STTProvider.Azure:
                 default:
                     AIAgentAzureSpeech.RecognizeSpeechAsync(
-                        onInterim: onInterim, // No interim for Azure
-                        onSpeechToText: onFinal,
-                        onStillListening: onStillListening,
-                        onTimeoutOrEmpty: onTimeoutOrEmpty,
-                        silenceTimeout: silenceTimeout,
-                        speechTimeout: speechTimeout
+                        onInterimResult: onInterim, // No interim for Azure
+                        onFinalResult: onFinal,
+                        onError: onStillListening,
+                        onSilence: onTimeoutOrEmpty,
+                        speechTimeoutOverrideSeconds: silenceTimeout,
+                        maxRecordingOverrideSeconds: speechTimeout
                     );
                     break;
             }

@@ -10,6 +10,9 @@ namespace AIAgent
     {
         internal partial class TurnTimingsBlob
         {
+            // Telemetry keys of the two time-to-first stages; their fields carry a "_ms" suffix.
+            private const string LLM_TTFT = "llm_ttft", TTS_TTFT = "tts_ttft";
+
             public int speech_end_to_text_ms = -1, speech_to_perceived_ms = -1,
                 req_to_perceived_ms = -1, llm_ttft_ms = -1, llm_total_ms = -1,
                 tts_ttft_ms = -1, total_turn_ms = -1;
@@ -43,13 +46,6 @@ namespace AIAgent
             bool IsOpen { get; }
             void Open();
             void ResumeIfUntouched();
-        }
-
-        public struct SentencePipeline
-        {
-            public ConcurrentQueue<string> SentenceQueue;
-            public Action SignalComplete;
-            public Task FirstChunkReady;
         }
     }
 }

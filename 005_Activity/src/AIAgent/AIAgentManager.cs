@@ -1,43 +1,25 @@
 using System;
 using System.Threading.Tasks;
 using UnityEngine;
-using OBTENEX.Common.Activities;
-using OBTENEX.Portal.Dto.Enums;
-using OBTENEX.AIAgent.Models;
-using OBTENEX.Portal.Config;
 using UI.ActivitySelection;
 using UI.AIAgent;
 using General.Globals;
 using System.Linq;
 using System.Collections;
-using static AIAgent.AIAgentUtils;
 using System.Collections.Generic;
 using General;
-using OBTENEX.Portal.Dto;
 using OBTENEX.Portal.Lib;
 using TensorFlowLite;
 using Newtonsoft.Json.Linq;
 using System.Threading;
-using UI.ActivitySelection.Cards;
 using Newtonsoft.Json;
 using I2.Loc;
-using CorporateProductivity.Games.MemoryMatch.Scripts.Game;
 using System.Text;
 using Unity.Services.Analytics;
-using Terrain.Scripts;
-using UI.ActivityPlan;
-using DecalSystem;
 using Action = System.Action;
-using CorporateProductivity.Games.MemoryMatch.Scripts.Card;
-using CorporateProductivity.Games.ShapeMatching.Scripts.Manager;
-using CorporateProductivity.Games.ClickTheShape.Scripts.Counting;
 using Object = System.Object;
-using CorporateProductivity.Games.Simon.Scripts.Card;
-using BadgeCalendar;
+using SimpleStance = General.Globals.SimpleStance;
 using Cysharp.Threading.Tasks;
-using StudySessionSummary;
-using UI.GamesListScreen;
-using UI.ActivityOpenInfo;
 
 namespace AIAgent
 {

@@ -81,12 +81,12 @@ namespace AIAgent
 
         /// <summary>
         /// The <c>reasoning.effort</c> string to send for a model, or null when the
-        /// model doesn't accept the parameter or the effort is <see cref="OpenAIReasoningEffort.Unset"/>.
+        /// model doesn't accept the parameter or the effort is <see cref="OpenAIReasoningEffort.ProviderDefault"/>.
         /// </summary>
         public static string ReasoningEffortFor(string model, OpenAIReasoningEffort effort)
         {
             if (!SupportsReasoning(model)) return null;
-            if (effort == OpenAIReasoningEffort.Unset) return null;
+            if (effort == OpenAIReasoningEffort.ProviderDefault) return null;
             // Relies on the enum member names matching the wire values once lowercased;
             // OpenAIReasoningEffort.High becomes "high".
             return effort.ToString().ToLowerInvariant();

@@ -52,6 +52,10 @@ namespace AIAgent {
     DeepgramNova3,
     DeepgramFluxStreaming,
     DeepgramNova3Streaming,
+    /// <summary>
+    /// No provider listened.
+    /// </summary>
+    None,
   }
 
   public enum TTSProvider {

@@ -211,7 +211,7 @@ namespace AIAgent
         public static bool ShouldAskForPermission => false;
 
         /// <summary>Answers the permission request as granted right away.</summary>
-        public static System.Collections.IEnumerator RequestPermission(Action<bool> onAnswer)
+        public static System.Collections.IEnumerator RequestPermission(Action<bool> onAnswer = null)
         {
             onAnswer?.Invoke(true);
             yield break;

@@ -494,7 +494,7 @@ namespace Activity
                     (MountainManager.GetMountainResult result, MountainStateAndData mountainAtClimb) =
                         MountainManager.Instance.ClimbMountain(playTime, true, out remainingTime);
                     
-                    if (result == MountainManager.GetMountainResult.Failure)
+                    if (result == MountainManager.GetMountainResult.Error)
                     {
                         // Any failure aborts the whole report and throws out of
                         // DoFinishActivityActions.

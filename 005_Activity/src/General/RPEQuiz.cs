@@ -15,7 +15,7 @@ namespace General
     /// an easy or hard rating then offers one step up or down in the challenge level, and the quiz
     /// is ready to continue once that offer, or the neutral feedback, is done.
     /// </summary>
-    public class RPEQuiz : ValvotixMonoBehaviour
+    public class RPEQuiz : global::Activity.ActivityUIComponent
     {
         [SerializeField] private CanvasGroup _canvasGroup;
         [SerializeField] private AdjustChallengeScreen _adjustChallengeScreen;

@@ -61,6 +61,9 @@ namespace UnityEngine.UI
 
         public virtual bool IsInteractable() => _interactable;
 
+        /// <summary>Whether the pointer is held down on this interactable, enabled selectable.</summary>
+        protected bool IsPressed() => IsActive() && IsInteractable() && _pointerDown;
+
         protected SelectionState currentSelectionState
         {
             get

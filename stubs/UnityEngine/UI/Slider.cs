@@ -78,6 +78,8 @@ namespace UnityEngine.UI
 
         public RectTransform content { get; set; }
         public Vector2 velocity { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
 
         /// <summary>0 at the bottom to 1 at the top, kept between the two.</summary>
         public float verticalNormalizedPosition

@@ -10,6 +10,7 @@ using General.Utilities;
 using GlobalBehaviours;
 using GlobalBehaviours.Debugging;
 using InputValvotix;
+using MoveNet = InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using TMPro;
 using UnityEngine;

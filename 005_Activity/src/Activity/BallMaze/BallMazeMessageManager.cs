@@ -36,7 +36,7 @@ namespace Activity.BallMaze
 			if (_numChallenges >= NumChallengesTrigger)
 			{
 				AddEncouragementMessage(new EncouragementMessage(NumChallengesID, string.Format(GetKeyForID(NumChallengesID).GetLocalizedText(), _numChallenges), 
-																 InGameUI_Parent.InGameUIMessageLocation.LeftBottom, new TimeSpan(0, 0, 5)));
+																 3, new TimeSpan(0, 0, 5)));
 			}
 		}
 
@@ -47,7 +47,7 @@ namespace Activity.BallMaze
 			if (_perfectChallengeStreak >= PerfectChallengeTrigger)
 			{
 				AddEncouragementMessage(new EncouragementMessage(PerfectChallengeID, GetKeyForID(PerfectChallengeID).GetLocalizedText(), 
-																 InGameUI_Parent.InGameUIMessageLocation.RightBottom, new TimeSpan(0, 0, 5)));
+																 3, new TimeSpan(0, 0, 5)));
 			}
 		}
 
@@ -70,7 +70,7 @@ namespace Activity.BallMaze
 			if (_numFlexions >= FlexTrigger)
 			{
 				AddEncouragementMessage(new EncouragementMessage(KeepFlexingID, GetKeyForID(KeepFlexingID).GetLocalizedText(), 
-																 InGameUI_Parent.InGameUIMessageLocation.LeftTop, new TimeSpan(0, 0, 5)));
+																 3, new TimeSpan(0, 0, 5)));
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace Activity.Configs
             SlalomActivityLevel level = new SlalomActivityLevel();
             SlalomConfigProvider configProvider = level.Configs;
             
-            _configButton.SetConfigProvider(level: level, configProvider: configProvider);
+            _configButton.SetConfigProvider(activityLevel: level, configProvider: configProvider);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Activity.Cycling
             _totalRotations += velocity * _revolutionPerVelocity;
         }
     
-        public void AddForce(Vector3 force, Vector3 position, ForceMode mode)
+        public void AddForce(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Impulse)
         {
             _bikeRigid.AddForceAtPosition(force, position, mode);
         }

@@ -244,7 +244,7 @@ namespace Activity.Cycling
             return gravity;
         }
 
-        public void MoveCyclistTo(float newPosition, bool setTravelDistance)
+        public void MoveCyclistTo(float newPosition, bool setTravelDistance = false)
         {
             _splineCart.Play();
             float prevTotal = _totalDistanceTraveled;

@@ -121,8 +121,8 @@ namespace Activity.Diving
             if (_keyboardDebug)
             {
                 float lateralLean = Input.GetAxis("Horizontal");
-                float forwardLean = Input.GetAxis("Vertical");
-                _scooter.Rotate(lateralLean, forwardLean);
+                float forwardLeanInput = Input.GetAxis("Vertical");
+                _scooter.Rotate(lateralLean, forwardLeanInput);
                 if (Input.GetKey(KeyCode.LeftShift))
                 {
                     _scooter.MoveForward(1);

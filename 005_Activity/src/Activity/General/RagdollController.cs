@@ -93,7 +93,7 @@ namespace Activity.General
         /// Every child body gets startVelocity, but the force is only added to bodies whose
         /// position lies within affectRadius of the point.
         /// </summary>
-        public void AddForce(Vector3 startVelocity, Vector3 force, Vector3 point, float affectRadius, ForceMode mode)
+        public void AddForce(Vector3 startVelocity, Vector3 force, Vector3 point, float affectRadius = 1f, ForceMode mode = ForceMode.Impulse)
         {
             var components = GetComponentsInChildren<Rigidbody>();
             foreach (var rb in components)

@@ -96,7 +96,7 @@ namespace Activity.General
     private void OnFiveStarsReached()
     {
       _messageSystem.AddMessageToQueue(
-        new InGameMessage(FiveStarsKey.GetLocalizedText(), autoDismissTime: 8f, draggable: true));
+        new InGameMessage(FiveStarsKey.GetLocalizedText(), skippable: true, displayTime: 8f));
     }
   }
 }

@@ -221,7 +221,7 @@ namespace Activity.Pickleball
         }
 
         private bool BallInRange(Globals.Side side) =>
-            (side == Globals.Side.Left ? _leftBounds : _rightBounds).BallTriggerState != BallTriggerState.None;
+            (side == Globals.Side.Left ? _leftBounds : _rightBounds).BallTriggerState != BallTriggerState.Outside;
     
         public bool GetIsNearBallIntercept()
         {

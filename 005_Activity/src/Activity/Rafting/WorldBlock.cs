@@ -29,7 +29,7 @@ namespace Activity.Rafting
         public CurvySpline NavSpline => _navSpline;
 
         [SerializeField]
-        private RaftingEnvironment _environment = null!;
+        private RaftingEnvironment _environment;
         public RaftingEnvironment Environment => _environment;
 
         public bool HasFinishedCreatingItems { get; private set; }

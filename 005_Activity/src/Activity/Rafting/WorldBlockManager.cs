@@ -76,7 +76,7 @@ namespace Activity.Rafting
 			else
 				env = (Random.Range(0, 1f) >= 0.5f
 					? RaftingEnvironment.River
-					: RaftingEnvironment.Lakes);
+					: RaftingEnvironment.Mountains);
 
 			_worldBlockPool = _worldBlockPrefabs.Where(t => t.Environment == env).ToList();
 		}

@@ -132,7 +132,7 @@ namespace Activity.SlalomEasy
 				obstacle.ReportObstacleFailed();
 			}
 
-			obstacle.SetInstructionsVisible(show: false);
+			obstacle.SetInstructionsVisible(visible: false);
 
 			_input.SetSquatLocked(false);
 		}

@@ -89,7 +89,7 @@ namespace Activity.SlalomEasy
 			_playerGrounder.Ground(SlalomEasyGameControl.GroundLayer);
 
 			// Change the camera's x position to follow the player less than normal (so it's not so crazy)
-			_cameraLateralMover.UpdateLateralPosition(weightShiftRatio, factor: 1.25f);
+			_cameraLateralMover.UpdateLateralPosition(weightShiftRatio, playerMovementFactor: 1.25f);
 			_cameraGrounder.Ground(SlalomEasyGameControl.GroundLayer);
 
 			// Unlike the slalom tech demo, we keep the position grounding within this class rather than the player model

@@ -26,7 +26,7 @@ namespace Activity.Temple
         public bool EasyDifficultyOnly => _easyDifficultyOnly;
         public Image Image => _image;
         
-        private TempleSaveData SaveData => _sceneController.SaveData;
+        private global::General.Save.UserSaveData.TempleSaveData SaveData => _sceneController.SaveData;
         
         private const string InstructionsKey = "Audio/Temple/ClueReminderAudio";
 

@@ -47,7 +47,7 @@ namespace Activity.Temple
             {
                 switch (_turnDirection)
                 {
-                    case TurnDirection.None: return 0;
+                    case TurnDirection.Z: return 0;
                     case TurnDirection.Left: return -90;
                     case TurnDirection.Right: return 90;
                     default: return 0;

@@ -35,7 +35,7 @@ namespace Activity.Temple {
         protected override bool CanShowEncouragementMessage => !_pauseMessages;
 
         public void ShowPuzzleSolvedMessage() {
-            var inGameMessage = new InGameMessage(PuzzleSolvedKey.GetLocalizedText(), randomize: false, urgent: false, duration: 5f);
+            var inGameMessage = new InGameMessage(PuzzleSolvedKey.GetLocalizedText(), false, false, 5f);
             ShowMessageImmediately(inGameMessage);
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using General.Extensions;
 using UnityEngine;
 using General.Globals;
+using static Activity.Temple.TempleDifficulty;
 
 namespace Activity.Temple
 {

@@ -430,7 +430,7 @@ namespace UI.AIAgent
                         PlayShowWidgetAnimation();
                     }
                 }
-                else if (aiManager.CurrentAIMode != AIFeaturePreference.None)
+                else if (aiManager.CurrentAIMode != AIFeaturePreference.Off)
                 {
                     PlayShowWidgetAnimation();
                 }
@@ -822,14 +822,14 @@ namespace UI.AIAgent
                 return;
             }
 
-            if (aiManager.CurrentAIMode != AIFeaturePreference.None
+            if (aiManager.CurrentAIMode != AIFeaturePreference.Off
                 && _currentState == EWidgetState.Hidden
                 // Background mode has its own widget-activation path.
                 && !aiManager.IsBackgroundMode)
             {
                 PlayShowWidgetAnimation();
             }
-            else if (aiManager.CurrentAIMode == AIFeaturePreference.None && _currentState != EWidgetState.Hidden)
+            else if (aiManager.CurrentAIMode == AIFeaturePreference.Off && _currentState != EWidgetState.Hidden)
             {
                 PlayHideWidgetAnimation();
             }
@@ -963,7 +963,7 @@ namespace UI.AIAgent
         public void Show()
         {
             AIAgentManager aiManager = Globals.Singleton<AIAgentManager>.Instance;
-            if (aiManager.CurrentAIMode != AIFeaturePreference.None && _currentState == EWidgetState.Hidden)
+            if (aiManager.CurrentAIMode != AIFeaturePreference.Off && _currentState == EWidgetState.Hidden)
             {
                 PlayShowWidgetAnimation();
             }

@@ -6,6 +6,7 @@ using General.Extensions;
 using General.Globals;
 using General.JaltadorAnalytics;
 using GlobalBehaviours;
+using SceneControllers;
 using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using TMPro;

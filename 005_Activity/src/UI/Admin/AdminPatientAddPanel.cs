@@ -5,6 +5,7 @@ using General.Extensions;
 using General.Globals;
 using SimpleStance = General.Globals.SimpleStance;
 using General.JaltadorAnalytics;
+using GlobalBehaviours;
 using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using UI.Form;

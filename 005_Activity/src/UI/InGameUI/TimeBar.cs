@@ -35,7 +35,7 @@ namespace UI.InGameUI
         private TextMeshProUGUI _timeText;
 
         private void Update() {
-            Activity.General.ActivityTimer timer = _activityController.ActivityTimer;
+            global::Activity.General.ActivityTimer timer = _activityController.ActivityTimer;
             // Sessions without a time goal leave the bar and text unchanged.
             if (timer == null || !timer.HasTimeGoal) {
                 return;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using General;
 using General.Extensions;
+using JaltadorAnalytics = General.JaltadorAnalytics;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -171,7 +171,7 @@ namespace UI.PositionHelperUI
         {
             // A new source invalidates the running feed, so the sensor is switched off and the
             // panel goes back to the turn-on state for the user to retry.
-            General.SensorRelatedSettings.SetSensorStateAndSettings(false);
+            global::General.SensorRelatedSettings.SetSensorStateAndSettings(false);
             ResetToPreOn();
         }
 

@@ -8,7 +8,7 @@ namespace UI.SkeletonDisplay
 {
     /// <summary>
     /// Keeps pose tracking in Sticky mode while the positioning helper is shown and switches to
-    /// SingleFrame once it hides.
+    /// Centermost once it hides.
     /// </summary>
     public class TrackingModeManager : ValvotixMonoBehaviour
     {
@@ -29,7 +29,7 @@ namespace UI.SkeletonDisplay
         {
             var trackingMode = posHelperIsVisible
                 ? ActivePoseTracker.ActivePoseTrackingMode.Sticky
-                : ActivePoseTracker.ActivePoseTrackingMode.SingleFrame;
+                : ActivePoseTracker.ActivePoseTrackingMode.Centermost;
 
             Globals.Singleton<InputManager>.Instance.Sensor.ActivePoseTrackingMode = trackingMode;
         }

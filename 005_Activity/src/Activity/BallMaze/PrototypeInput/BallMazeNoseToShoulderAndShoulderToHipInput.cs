@@ -6,6 +6,7 @@ using General;
 using General.Debugging;
 using General.Utilities;
 using InputValvotix;
+using MoveNet = InputValvotix.MoveNet;
 using InputValvotix.Skeleton;
 using TMPro;
 using UnityEngine;

@@ -55,8 +55,8 @@ namespace Activity.General.EndOfGameUI
 
             _metricValue = metric.Value;
             _metricUnit = metric.Unit;
-            // NoUnit metrics get no suffix; every other unit gets a space before its display name.
-            _unitSuffix = metric.Unit != MetricUnit.NoUnit
+            // Unitless (None) metrics get no suffix; every other unit gets a space before its display name.
+            _unitSuffix = metric.Unit != MetricUnit.None
                 ? " " + metric.UnitDisplayName
                 : "";
             // Start at zero; FadeIn will tween to actual value

@@ -56,8 +56,8 @@ namespace Activity.Pickleball.Leaderboard
                                          .GroupBy(p => p.ParticipantId)
                                          .ToDictionary(g => g.Key, g => g.First());
 
-         DateTime? today = period == LeaderboardPeriod.Day ? TodayFor(nowUtc, competition) : null;
-         if (period == LeaderboardPeriod.Day && today == null)
+         DateTime? today = period == LeaderboardPeriod.Today ? TodayFor(nowUtc, competition) : null;
+         if (period == LeaderboardPeriod.Today && today == null)
             return new List<LeaderboardEntry>();
 
          var entries = plays.Where(p => p.IsActive

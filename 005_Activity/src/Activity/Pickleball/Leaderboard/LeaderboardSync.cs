@@ -118,7 +118,7 @@ namespace Activity.Pickleball.Leaderboard
         {
             // A call that completed but reports Success false is handled like a transport failure
             // unless it carries the validation code.
-            var reachedPortal = status == WCF.Status.Completed && response?.Success == true;
+            var reachedPortal = status == WCF.Status.Success && response?.Success == true;
 
             if (!reachedPortal)
             {
@@ -190,7 +190,7 @@ namespace Activity.Pickleball.Leaderboard
 
         private static void OnSnapshot(WCF.Status status, OBTENEX.Portal.Contract.WCFModels.WCFCompetitionSnapshotResponse response)
         {
-            if (status != WCF.Status.Completed || response == null || !response.Success)
+            if (status != WCF.Status.Success || response == null || !response.Success)
             {
                 Debug.Log($"[Leaderboard] Snapshot not refreshed ({status}), keeping the local copy");
                 Finish(reachedPortal: false);
@@ -267,13 +267,13 @@ namespace Activity.Pickleball.Leaderboard
         {
             public void GetCompetitionSnapshot(Action<WCF.Status, OBTENEX.Portal.Contract.WCFModels.WCFCompetitionSnapshotResponse> onComplete)
             {
-                General.Globals.Singleton<WCF.PortalService>.Instance.GetCompetitionSnapshot(onComplete);
+                global::General.Globals.Singleton<WCF.PortalService>.Instance.GetCompetitionSnapshot(onComplete);
             }
 
             public void PostCompetitionPlay(OBTENEX.Portal.Contract.WCFModels.WCFCompetitionPlayRequest request,
                 Action<WCF.Status, OBTENEX.Portal.Contract.WCFModels.WCFCompetitionPlayResponse> onComplete)
             {
-                General.Globals.Singleton<WCF.PortalService>.Instance.PostCompetitionPlay(request, onComplete);
+                global::General.Globals.Singleton<WCF.PortalService>.Instance.PostCompetitionPlay(request, onComplete);
             }
         }
     }

@@ -41,7 +41,7 @@ namespace Activity.Temple.State
                 Player.StopMoving();
                 Player.TeleportToCenter();
                 Player.CollisionManager.DisableCollision();
-                Player.SetIdle(isIdle: true);
+                Player.SetIdle(idle: true);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Activity.Temple.State
             else
             {
                 Context.SetMovingState();
-                Player.SetIdle(isIdle: false);
+                Player.SetIdle(idle: false);
             }
         }
     }

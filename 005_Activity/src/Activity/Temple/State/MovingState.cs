@@ -34,7 +34,7 @@ namespace Activity.Temple.State
             // SlowingState's 1 s.
             Player.AccelerateOverTime(TimeToAccelerate);
             Player.XPosSmoothTime = XPosSmoothTime;
-            Player.SetIdle(isIdle: false);
+            Player.SetIdle(idle: false);
         }
 
         public override void Out()

@@ -6,6 +6,7 @@ namespace UI.HomeScreen.Panels
     using System.Globalization;
     using System.Linq;
     using global::General;
+    using TimeProvider = global::General.TimeProvider;
     using global::General.Configuration;
     using global::General.Localization;
     using global::General.PlayHistory;

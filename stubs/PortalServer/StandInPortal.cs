@@ -1,0 +1,147 @@
+// Stand-in for the game's portal server (the web service the game signs in to and saves to), which can't be had
+// here. Written from the game's calls (OBTENEX/Portal/Contract/WCFModels/PortalServiceHandlerExtensions.cs and the
+// commands in WCF/Commands/), not from the real service.
+//
+// It listens on loopback only, on the port it is given. The game posts to
+//     <portal url>/Service.svc/json/<operation>      body {"request":{...}}, the model as DataContractJsonSerializer
+//                                                    writes it (with a "__type" hint when it is a derived request)
+// and pings with a GET of <portal url>/Service.svc/json/JSONPing. The game drops the first five characters of every
+// reply before it parses it, so each answer is the response model wrapped as {"d":<model>}.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.Threading;
+using OBTENEX.Portal.Contract.WCFModels;
+
+namespace PortalServer
+{
+    public sealed class StandInPortal : IDisposable
+    {
+        private const string JsonPath = "/Service.svc/json/";
+
+        private readonly HttpListener _listener = new HttpListener();
+        private readonly Dictionary<string, (Type responseType, Func<WCFRequest, WCFResponse> handle)> _operations;
+        private Thread _thread;
+
+        public PortalAccounts Accounts { get; }
+        public int Port { get; }
+
+        /// <summary>The portal URL to hand the game (its -portalurl= startup argument).</summary>
+        public string Url => $"http://localhost:{Port}/";
+
+        public StandInPortal(int port, PortalAccounts accounts = null)
+        {
+            Port = port;
+            Accounts = accounts ?? new PortalAccounts();
+            _operations = Accounts.Operations();
+            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Prefixes.Add($"http://localhost:{port}/");
+        }
+
+        public StandInPortal Start()
+        {
+            _listener.Start();
+            _thread = new Thread(Serve) { IsBackground = true, Name = "StandInPortal" };
+            _thread.Start();
+            return this;
+        }
+
+        public void Dispose()
+        {
+            if (_listener.IsListening) _listener.Stop();
+            _listener.Close();
+        }
+
+        private void Serve()
+        {
+            while (_listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = _listener.GetContext(); }
+                catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => Answer(context));
+            }
+        }
+
+        private void Answer(HttpListenerContext context)
+        {
+            var response = context.Response;
+            try
+            {
+                var path = context.Request.Url.AbsolutePath;
+                var operation = path.StartsWith(JsonPath, StringComparison.OrdinalIgnoreCase) ? path.Substring(JsonPath.Length) : null;
+                if (operation == "JSONPing" && context.Request.HttpMethod == "GET")
+                {
+                    Write(response, typeof(WCFResponse), new WCFResponse { Success = true });
+                }
+                else if (operation != null && context.Request.HttpMethod == "POST" && _operations.TryGetValue(operation, out var op))
+                {
+                    WCFRequest request;
+                    using (var body = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                        request = ReadRequest(body.ReadToEnd());
+                    Write(response, op.responseType, request == null
+                        ? Error(op.responseType, WCFResponse.ErrorCodes.INVALID_REQUEST, "The request could not be read.")
+                        : op.handle(request));
+                }
+                else
+                {
+                    response.StatusCode = 404;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("StandInPortal: " + e);
+                response.StatusCode = 500;
+            }
+            finally
+            {
+                response.Close();
+            }
+        }
+
+        [DataContract(Namespace = "")]
+        private sealed class Envelope
+        {
+            [DataMember(Name = "request")] public WCFRequest Request { get; set; }
+        }
+
+        /// <summary>The "__type" hint names the derived request; the contract's known types resolve it.</summary>
+        public static WCFRequest ReadRequest(string json)
+        {
+            try
+            {
+                using var stream = new MemoryStream(Encoding.UTF8.GetBytes(json));
+                return ((Envelope)new DataContractJsonSerializer(typeof(Envelope)).ReadObject(stream))?.Request;
+            }
+            catch (SerializationException)
+            {
+                return null;
+            }
+        }
+
+        private static void Write(HttpListenerResponse response, Type type, WCFResponse model)
+        {
+            using var stream = new MemoryStream();
+            var head = Encoding.UTF8.GetBytes("{\"d\":");
+            stream.Write(head, 0, head.Length);
+            new DataContractJsonSerializer(type).WriteObject(stream, model);
+            stream.WriteByte((byte)'}');
+            response.ContentType = "application/json; charset=utf-8";
+            response.ContentLength64 = stream.Length;
+            response.OutputStream.Write(stream.GetBuffer(), 0, (int)stream.Length);
+        }
+
+        internal static WCFResponse Error(Type type, WCFResponse.ErrorCodes code, string message)
+        {
+            var response = (WCFResponse)Activator.CreateInstance(type);
+            response.Success = false;
+            response.ErrorCode = code;
+            response.Message = message;
+            return response;
+        }
+    }
+}
