@@ -56,9 +56,9 @@ public class UserHamburgerMenuButton : MonoBehaviour
         var userMenuOptions = _userMenu.GetOptionsForTag(tagState);
        
         var height = 0f;
-        // Any login mode other than Local counts as SSO; options flagged HideFromSsoUser are
+        // Any login mode other than email and password counts as SSO; options flagged HideFromSsoUser are
         // deactivated for those users.
-        var userLoginModeIsSso = user.LoginMode != General.Configuration.AuthenticationMode.Local;
+        var userLoginModeIsSso = user.LoginMode != OBTENEX.Portal.Lib.LoginMode.EmailUsernamePassword;
 
         foreach (var userMenuOption in userMenuOptions)
         {

@@ -76,16 +76,20 @@ namespace PortalServer
                 var operation = path.StartsWith(JsonPath, StringComparison.OrdinalIgnoreCase) ? path.Substring(JsonPath.Length) : null;
                 if (operation == "JSONPing" && context.Request.HttpMethod == "GET")
                 {
-                    Write(response, typeof(WCFResponse), new WCFResponse { Success = true });
+                    Send(response, Serialize(typeof(WCFResponse), new WCFResponse { Success = true }));
                 }
                 else if (operation != null && context.Request.HttpMethod == "POST" && _operations.TryGetValue(operation, out var op))
                 {
                     WCFRequest request;
                     using (var body = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                         request = ReadRequest(body.ReadToEnd());
-                    Write(response, op.responseType, request == null
-                        ? Error(op.responseType, WCFResponse.ErrorCodes.INVALID_REQUEST, "The request could not be read.")
-                        : op.handle(request));
+                    byte[] answer;
+                    // One call at a time: the answer is built and serialised under the accounts' lock.
+                    lock (Accounts)
+                        answer = Serialize(op.responseType, request == null
+                            ? Error(op.responseType, WCFResponse.ErrorCodes.INVALID_REQUEST, "The request could not be read.")
+                            : op.handle(request));
+                    Send(response, answer);
                 }
                 else
                 {
@@ -123,16 +127,21 @@ namespace PortalServer
             }
         }
 
-        private static void Write(HttpListenerResponse response, Type type, WCFResponse model)
+        private static byte[] Serialize(Type type, WCFResponse model)
         {
             using var stream = new MemoryStream();
             var head = Encoding.UTF8.GetBytes("{\"d\":");
             stream.Write(head, 0, head.Length);
             new DataContractJsonSerializer(type).WriteObject(stream, model);
             stream.WriteByte((byte)'}');
+            return stream.ToArray();
+        }
+
+        private static void Send(HttpListenerResponse response, byte[] body)
+        {
             response.ContentType = "application/json; charset=utf-8";
-            response.ContentLength64 = stream.Length;
-            response.OutputStream.Write(stream.GetBuffer(), 0, (int)stream.Length);
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
         }
 
         internal static WCFResponse Error(Type type, WCFResponse.ErrorCodes code, string message)

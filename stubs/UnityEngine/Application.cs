@@ -69,8 +69,8 @@ namespace UnityEngine
         public static bool isConsolePlatform => false;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
+        // The game is built for Windows (the launcher starts it), so the player reports Windows wherever it runs.
+        public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static string version { get; set; } = Environment.GetEnvironmentVariable("UNITY_STANDIN_VERSION") ?? "1.0.0";
         public static string unityVersion => "6000.0.0f1";
         public static string productName { get; set; } = "Activity";
@@ -109,13 +109,26 @@ namespace UnityEngine
 
         public static void Quit() => Quit(0);
 
+        // As the player does on quitting: OnApplicationQuit to every behaviour, the quitting event, then every object
+        // is destroyed (OnDisable/OnDestroy) and PlayerPrefs saved. QuitRequested tells the host to stop its frames.
         public static void Quit(int exitCode)
         {
+            if (QuitRequested) return;
             if (wantsToQuit != null && wantsToQuit.GetInvocationList().Cast<Func<bool>>().Any(f => !f())) return;
             QuitRequested = true;
+            ExitCode = exitCode;
+            EngineLoop.Broadcast("OnApplicationQuit");
             quitting?.Invoke();
+            EngineLoop.DestroyAll();
             PlayerPrefs.Save();
-            Debug.Log($"Application.Quit({exitCode})");
+        }
+
+        public static int ExitCode { get; private set; }
+
+        internal static void SetFocus(bool focus)
+        {
+            isFocused = focus;
+            focusChanged?.Invoke(focus);
         }
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
@@ -182,7 +195,13 @@ namespace UnityEngine
         public static void LogError(object message, Object context) => Write(LogType.Error, message, null);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args), null);
         public static void LogErrorFormat(Object context, string format, params object[] args) => LogErrorFormat(format, args);
-        public static void LogException(Exception exception) => Write(LogType.Exception, exception?.GetType().FullName + ": " + exception?.Message, exception?.StackTrace);
+        public static void LogException(Exception exception)
+        {
+            if (exception == null) { Write(LogType.Exception, "Null exception", null); return; }
+            if (!unityLogger.logEnabled) return;
+            Console.Error.WriteLine("[Exception] " + exception);
+            Application.RaiseLog(exception.GetType().FullName + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
+        }
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogAssertion(object message) => Write(LogType.Assert, message, null);
         public static void LogAssertion(object message, Object context) => Write(LogType.Assert, message, null);

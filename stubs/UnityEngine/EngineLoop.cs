@@ -5,10 +5,16 @@
 //   EngineLoop.RunFrames(n)           n frames; RunUntil(condition, maxFrames) runs frames until condition holds
 //   EngineLoop.RegisterScene(name, build)  what SceneManager.LoadScene(name) creates: build runs inside the new
 //                                     scene (objects it makes belong to it); build index = registration order
+//   EngineLoop.SetFocus(bool), SetPause(bool)  the window gaining/losing focus, the app paused/resumed
+//                                     (OnApplicationFocus/OnApplicationPause to every behaviour)
+//   Application.Quit()                OnApplicationQuit, then every object destroyed; Application.QuitRequested
+//                                     (and ExitCode) tell the host to stop
 //   EngineLoop.Reset()                destroys every object and forgets scenes, timers and coroutines
 // A frame: pending Start messages, FixedUpdate, Update, coroutines waiting for a frame/time/other coroutine/async
 // operation, Invoke timers, LateUpdate, coroutines waiting for WaitForEndOfFrame, delayed Destroy calls, objects
 // destroyed during the frame, then scene loads asked for during the frame.
+// While a frame runs, the thread's SynchronizationContext is the loop's own, as on the engine's main thread: an
+// `await` begun inside a frame continues inside a later frame (after Update), not on a pool thread.
 // Messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy …) are found by
 // reflection, public or not; a Start that returns IEnumerator runs as a coroutine. An exception thrown by a
 // message or a coroutine is logged with Debug.LogException, as the engine does, and the loop goes on.
@@ -16,7 +22,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Collections.Concurrent;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -32,12 +40,41 @@ namespace UnityEngine
 
         public static bool InFrame { get; private set; }
 
+        private static readonly FrameContext Context = new FrameContext();
+
+        // Continuations posted from any thread run on the ticking thread in the next frame.
+        private sealed class FrameContext : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<(SendOrPostCallback callback, object state)> _posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => _posted.Enqueue((d, state));
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (InFrame && Current == this) { d(state); return; }
+                using var done = new ManualResetEventSlim();
+                Post(s => { try { d(s); } finally { done.Set(); } }, state);
+                done.Wait();
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            public void RunPosted()
+            {
+                var count = _posted.Count;
+                for (var i = 0; i < count && _posted.TryDequeue(out var work); i++)
+                    Guard(() => work.callback(work.state));
+            }
+        }
+
         public static void Tick() => Tick(1f / 60f);
 
         public static void Tick(float deltaTime)
         {
             if (InFrame) throw new InvalidOperationException("EngineLoop.Tick called from inside a frame.");
             InFrame = true;
+            var previousContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Context);
             try
             {
                 Time.Advance(deltaTime);
@@ -51,6 +88,7 @@ namespace UnityEngine
                 Resume(Coroutine.Wait.Fixed);
                 foreach (var mb in Snapshot()) if (Runs(mb)) SendMessage(mb, "Update");
                 Resume(Coroutine.Wait.Frame);
+                Context.RunPosted();
                 RunInvokes();
                 foreach (var mb in Snapshot()) if (Runs(mb)) SendMessage(mb, "LateUpdate");
                 Resume(Coroutine.Wait.EndOfFrame);
@@ -60,7 +98,11 @@ namespace UnityEngine
                     Object.DestroyNow(d.obj);
                 }
             }
-            finally { InFrame = false; }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
+                InFrame = false;
+            }
             var actions = EndOfFrameActions.ToArray();
             EndOfFrameActions.Clear();
             foreach (var a in actions) Guard(a);
@@ -85,9 +127,17 @@ namespace UnityEngine
 
         public static void RegisterScene(string sceneName, Action build) => SceneManager.Register(sceneName, build);
 
+        public static void SetFocus(bool focused)
+        {
+            Application.SetFocus(focused);
+            Broadcast("OnApplicationFocus", focused);
+        }
+
+        public static void SetPause(bool paused) => Broadcast("OnApplicationPause", paused);
+
         public static void Reset()
         {
-            foreach (var go in GameObject.All.ToArray()) if (go.transform.parent == null) Object.DestroyNow(go);
+            DestroyAll();
             GameObject.All.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
@@ -95,6 +145,17 @@ namespace UnityEngine
             Invokes.Clear();
             EndOfFrameActions.Clear();
             SceneManager.ResetScenes();
+        }
+
+        internal static void DestroyAll()
+        {
+            foreach (var go in GameObject.All.ToArray()) if (go && go.transform.parent == null) Object.DestroyNow(go);
+        }
+
+        // Sends a message to every behaviour that has been awoken (active objects), as the player does.
+        internal static void Broadcast(string message, object value = null)
+        {
+            foreach (var mb in Snapshot()) if (!mb.Dead && !mb._destroyed) SendMessage(mb, message, value);
         }
 
         private static bool Runs(MonoBehaviour mb) => mb.Started && mb.Enabled && !mb.Dead && !mb._destroyed;

@@ -14,6 +14,12 @@ namespace UnityEngine.Rendering
     public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
     public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
 
+    public readonly struct LocalKeyword
+    {
+        public LocalKeyword(Shader shader, string name) { this.name = name; }
+        public string name { get; }
+    }
+
     public abstract class RenderPipelineAsset : ScriptableObject { }
 
     public static class GraphicsSettings

@@ -288,6 +288,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
+        public void SetKeyword(in Rendering.LocalKeyword keyword, bool value) { if (value) EnableKeyword(keyword.name); else DisableKeyword(keyword.name); }
         public void SetOverrideTag(string tag, string val) { }
         public void CopyPropertiesFromMaterial(Material mat) { foreach (var p in mat._props) _props[p.Key] = p.Value; }
     }
@@ -939,8 +940,6 @@ namespace UnityEngine
         public System.Collections.IEnumerator GetEnumerator() => new object[0].GetEnumerator();
     }
 
-    public struct ParticleSystemRenderMode { }
-
     // Keeps its modules' values and the play state; emits nothing (particleCount stays 0).
     public sealed class ParticleSystem : Component
     {
@@ -1127,8 +1126,6 @@ namespace UnityEngine
         public float lengthScale { get; set; } = 2f;
         public Vector3 pivot { get; set; }
     }
-
-    public enum SkyboxMode { }
 
     public static class RenderSettings
     {

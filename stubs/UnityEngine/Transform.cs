@@ -156,6 +156,9 @@ namespace UnityEngine
                 localScale = Vector3.Scale(scale, Inverse(ps));
             }
             gameObject.HierarchyActiveChanged(was);
+            foreach (var go in gameObject.Tree().ToArray())
+                foreach (var c in go.ComponentList.ToArray())
+                    if (c is MonoBehaviour mb && mb.Awoken && !mb.Dead) EngineLoop.SendMessage(mb, "OnTransformParentChanged");
         }
 
         internal void SetParentRaw(Transform parent)
@@ -242,10 +245,18 @@ namespace UnityEngine
         private Vector2 _anchorMin = new Vector2(0.5f, 0.5f), _anchorMax = new Vector2(0.5f, 0.5f), _pivot = new Vector2(0.5f, 0.5f);
         private Vector2 _sizeDelta = new Vector2(100f, 100f);
 
-        public Vector2 anchorMin { get => _anchorMin; set => _anchorMin = value; }
-        public Vector2 anchorMax { get => _anchorMax; set => _anchorMax = value; }
+        public Vector2 anchorMin { get => _anchorMin; set { if (value != _anchorMin) { _anchorMin = value; DimensionsChanged(); } } }
+        public Vector2 anchorMax { get => _anchorMax; set { if (value != _anchorMax) { _anchorMax = value; DimensionsChanged(); } } }
         public Vector2 pivot { get => _pivot; set => _pivot = value; }
-        public Vector2 sizeDelta { get => _sizeDelta; set => _sizeDelta = value; }
+        public Vector2 sizeDelta { get => _sizeDelta; set { if (value != _sizeDelta) { _sizeDelta = value; DimensionsChanged(); } } }
+
+        // The engine tells the behaviours on this object (and the children, whose rects follow it) that the size changed.
+        private void DimensionsChanged()
+        {
+            foreach (var go in gameObject.Tree().ToArray())
+                foreach (var c in go.ComponentList.ToArray())
+                    if (c is MonoBehaviour mb && mb.Awoken && mb.Enabled && !mb.Dead) EngineLoop.SendMessage(mb, "OnRectTransformDimensionsChange");
+        }
 
         public Vector2 anchoredPosition
         {
@@ -272,7 +283,7 @@ namespace UnityEngine
             set
             {
                 var offset = value - offsetMin;
-                _sizeDelta -= offset;
+                sizeDelta -= offset;
                 anchoredPosition += Vector2.Scale(offset, Vector2.one - _pivot);
             }
         }
@@ -283,7 +294,7 @@ namespace UnityEngine
             set
             {
                 var offset = value - offsetMax;
-                _sizeDelta += offset;
+                sizeDelta += offset;
                 anchoredPosition += Vector2.Scale(offset, _pivot);
             }
         }
@@ -293,7 +304,7 @@ namespace UnityEngine
             var i = (int)axis;
             var s = _sizeDelta;
             s[i] = size - (_anchorMax[i] - _anchorMin[i]) * ParentSize[i];
-            _sizeDelta = s;
+            sizeDelta = s;
         }
 
         public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
@@ -301,9 +312,9 @@ namespace UnityEngine
             var axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
             var end = edge == Edge.Right || edge == Edge.Top;
             var anchor = end ? 1f : 0f;
-            var min = _anchorMin; min[axis] = anchor; _anchorMin = min;
-            var max = _anchorMax; max[axis] = anchor; _anchorMax = max;
-            var sd = _sizeDelta; sd[axis] = size; _sizeDelta = sd;
+            var min = _anchorMin; min[axis] = anchor; anchorMin = min;
+            var max = _anchorMax; max[axis] = anchor; anchorMax = max;
+            var sd = _sizeDelta; sd[axis] = size; sizeDelta = sd;
             var p = anchoredPosition;
             p[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
             anchoredPosition = p;

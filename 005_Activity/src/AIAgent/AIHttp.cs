@@ -702,6 +702,9 @@ namespace AIAgent
                 // disposes the response stream, which can invalidate the
                 // Headers collection and hide the actual 429.
                 var retryAfter = ParseRetryAfter(errorResponse);
+                // The status is read before the response is disposed below, as a disposed
+                // response no longer gives it.
+                int statusCode = (int)errorResponse.StatusCode;
                 string body;
                 try
                 {
@@ -711,7 +714,7 @@ namespace AIAgent
                 {
                     // A failed error-body read must not hide the status code. The exception is
                     // still thrown below, with a null body.
-                    Debug.LogWarning($"[AIHttp] {req.Provider} error-body read failed ({errorResponse.StatusCode}): {readEx.Message}");
+                    Debug.LogWarning($"[AIHttp] {req.Provider} error-body read failed ({statusCode}): {readEx.Message}");
                     body = null;
                 }
                 finally
@@ -719,11 +722,11 @@ namespace AIAgent
                     errorResponse.Dispose();
                 }
                 throw new AIHttpException(
-                    (int)errorResponse.StatusCode,
+                    statusCode,
                     body,
                     req.Provider,
                     req.Url,
-                    $"{req.Provider} HTTP {(int)errorResponse.StatusCode}: {Truncate(body, 200)}",
+                    $"{req.Provider} HTTP {statusCode}: {Truncate(body, 200)}",
                     retryAfter);
             }
             catch (System.Net.WebException ex)

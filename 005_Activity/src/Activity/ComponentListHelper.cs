@@ -1,4 +1,5 @@
 using Activity.General;
+using General;
 using General.Configuration;
 using GlobalBehaviours;
 using UI.SkeletonDisplay;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FluffyUnderware.Curvy;
-using FluffyUnderware.Curvy.Utils;
 using UnityEngine;
 
 namespace Activity.Cycling

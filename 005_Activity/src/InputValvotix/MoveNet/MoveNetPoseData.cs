@@ -48,8 +48,8 @@ namespace InputValvotix.MoveNet
                 pos.y = 1f - pos.y;
 
                 //Scale ranges
-                pos.x = pos.x.ScaleRange(0f, 1f, -1f, 1f);
-                pos.y = pos.y.ScaleRange(0f, 1f, -1f, 1f);
+                pos.x = GameMath.ScaleRange(pos.x, 0f, 1f, -1f, 1f);
+                pos.y = GameMath.ScaleRange(pos.y, 0f, 1f, -1f, 1f);
 
                 float aspectRatio = inputImageWidth / inputImageHeight;
 
@@ -69,8 +69,8 @@ namespace InputValvotix.MoveNet
             {
                 // Maps -1..1 onto 0..resolution, so points whose y was stretched past 1 by the
                 // aspect ratio land outside the image height.
-                _rawPositions[i] = _normalizedPositions[i].ScaleRange(-Vector2.one, Vector2.one, 
-                    Vector2.zero, webcamResolution, invert: false);
+                _rawPositions[i] = GameMath.ScaleRange(_normalizedPositions[i], -Vector2.one, Vector2.one, 
+                    Vector2.zero, webcamResolution, false);
             }
         }
 

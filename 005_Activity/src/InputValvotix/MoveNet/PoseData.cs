@@ -91,12 +91,12 @@ namespace InputValvotix.MoveNet
         {
             // Flips y so that image-down becomes negative, e.g. at 1280x720 the point (320, 180)
             // maps to (-0.5, 0.5).
-            return rawKeyPointPosition.ScaleRange(
+            return GameMath.ScaleRange(rawKeyPointPosition,
                 Vector2.zero,
                 imageResolution,
                 new Vector2(-1f, 1f),
                 new Vector2(1f, -1f),
-                invert: false);
+                false);
         }
     }
 }

@@ -489,7 +489,7 @@ namespace UI.ActivitySelection
                 {
                     // Closed with no continuation here; the menu roots are toggled immediately
                     // below without waiting for the popup's close to finish.
-                    _preActivityPopup.CloseThen();
+                    _preActivityPopup.CloseThen(null);
                 }
 
                 if (_accountSettings != null && _accountSettings.IsOpen)

@@ -62,18 +62,18 @@ namespace UI.HomeScreen
             _trialBanner.UpdateVisibility();
             _backToSyrivio.UpdateVisibility();
 
-            _appContext = global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.AddAIAppContext(this, "[Home Screen]", false);
-            global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.HandleReturnToHome();
+            _appContext = global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.AddAIAppContext(this, "[Home Screen]", false);
+            global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.HandleReturnToHome();
 
             // On first enable Start has not run yet, so the widget waits for GreetOnArrival; later
             // enables activate it directly unless the voice intro is holding.
             if(_hasStarted && !_holdingForAIIntro && AvatarSaveData.HasSavedData())
-                global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.ActivateWidget();
+                global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.ActivateWidget();
         }
         
         private void OnDisable() {
-            if (_appContext != null && global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance != null) {
-                global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.RemoveAIAppContext(_appContext);
+            if (_appContext != null && global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance != null) {
+                global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.RemoveAIAppContext(_appContext);
             }
         } 
         
@@ -119,7 +119,7 @@ namespace UI.HomeScreen
 
         private void GreetOnArrival() {
             if (gameObject.activeInHierarchy && AvatarSaveData.HasSavedData()) {
-                global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.ActivateWidget();
+                global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.ActivateWidget();
             }
 
             TryPlayNarratorGreeting();
@@ -143,13 +143,13 @@ namespace UI.HomeScreen
             }
 
             if (gameObject.activeInHierarchy && AvatarSaveData.HasSavedData()) {
-                global::General.Globals.Singleton<AIAgent.AIAgentManager>.Instance.ActivateWidget();
+                global::General.Globals.Singleton<global::AIAgent.AIAgentManager>.Instance.ActivateWidget();
             }
         }
 
         private void TryPlayNarratorGreeting() {
             // With the AI agent active the narrator stays silent, so the two voices never overlap.
-            if (AIAgent.AIAgentManager.IsAgentActive) {
+            if (global::AIAgent.AIAgentManager.IsAgentActive) {
                 return;
             }
 
@@ -163,8 +163,8 @@ namespace UI.HomeScreen
                 return false;
             }
 
-            AudioClip clip = AIAgent.NarratorAudio.Library != null
-                ? AIAgent.NarratorAudio.Library.GetClip(HomeScreenGreetingKey)
+            AudioClip clip = global::AIAgent.NarratorAudio.Library != null
+                ? global::AIAgent.NarratorAudio.Library.GetClip(HomeScreenGreetingKey)
                 : null;
             if (clip == null) {
                 return false;

@@ -93,7 +93,7 @@ namespace UI.PositionHelperUI
 
                     // A sensor that is disconnected would never finish initializing, so the
                     // coroutine stops here and leaves the dropdown locked.
-                    if (Singleton<InputManager>.Instance.Sensor.Status == SensorStatus.Disconnected)
+                    if (Singleton<InputManager>.Instance.Sensor.Status == Sensor.SensorStatus.NotConnected)
                     {
                         _getDevicesCoroutine = null;
                         yield break;

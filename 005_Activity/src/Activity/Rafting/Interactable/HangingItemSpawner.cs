@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Activity.General;
 using FluffyUnderware.Curvy;
-using FluffyUnderware.Curvy.Utils;
 using General;
 using General.Configuration;
 using General.Debugging;

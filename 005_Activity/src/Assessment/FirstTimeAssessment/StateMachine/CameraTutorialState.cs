@@ -30,7 +30,7 @@ namespace Assessment.FirstTimeAssessment.StateMachine
                     Context.cameraTutorialScreen,
                     Context.audioSource,
                     IsOnboarding,
-                    autoAdvance: false);
+                    forceAgentOff: false);
                 _tutorial.Finished += HandleTutorialFinished;
             }
 

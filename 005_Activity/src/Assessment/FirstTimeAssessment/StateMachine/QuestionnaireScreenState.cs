@@ -287,7 +287,7 @@ namespace Assessment.FirstTimeAssessment.StateMachine
         {
             // Activity starting levels are changed only during onboarding; other modes save
             // results but leave the levels as they are.
-            if (FirstTimeAssessmentController.AssessmentMode != AssessmentMode.OnboardingAssessment)
+            if (FirstTimeAssessmentController.AssessmentMode != AssessmentMode.FirstTime)
             {
                 Debug.LogWarningFormat("Not updating activity configs, unexpected assessment mode {0} at questionnaire", FirstTimeAssessmentController.AssessmentMode);
                 return;

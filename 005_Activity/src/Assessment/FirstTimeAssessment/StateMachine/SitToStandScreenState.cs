@@ -510,7 +510,7 @@ namespace Assessment.FirstTimeAssessment.StateMachine
                     // until the position helper finishes, or Skip is pressed.
                     screen.CameraRenderer.BeginPositionHelper(
                         UI.PositionHelperUI.PositionHelperOverlay.LogicMode.SitToStandSeated,
-                        showContinueDuringHold: true);
+                        allowCountdown: true);
 
                     yield return new WaitUntil(() =>
                         screen.CameraRenderer.PositionHelperFinished || _skipReadyCheck);

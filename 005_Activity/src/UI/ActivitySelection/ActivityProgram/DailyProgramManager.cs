@@ -130,11 +130,10 @@ namespace UI.ActivitySelection.ActivityProgram
 
             foreach (var activity in activities)
             {
-                // With stance None every playable tile qualifies; with Sitting a tile must also be
-                // marked available in sitting. Any other stance value matches nothing, giving
-                // None.
+                // Standing, every playable tile qualifies; with Sitting a tile must also be
+                // marked available in sitting.
                 var hasActivity = _dataList.TileDataList.Any(d => d.Type == activity && d.IsPlayable(_isSubscribed) &&
-                                                         (_stance == SimpleStance.None ||
+                                                         (_stance == SimpleStance.Standing ||
                                                           (_stance == SimpleStance.Sitting && d.AvailableInSitting)));
 
                 // Only keep activities that are playable and available in the current stance.

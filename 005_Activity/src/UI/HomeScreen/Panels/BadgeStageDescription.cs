@@ -42,7 +42,7 @@ namespace UI.HomeScreen.Panels
 
         private static string Ladder(BadgeLadder ladder)
         {
-            string earned = ladder.Earned == BadgeType.None
+            string earned = ladder.Earned == BadgeType.New
                 ? "No badge yet this month"
                 : $"{ladder.Earned} earned this month";
 

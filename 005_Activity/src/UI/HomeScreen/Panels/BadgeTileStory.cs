@@ -238,7 +238,7 @@ namespace UI.HomeScreen.Panels
                     $"Diamond, the top {moveName} badge, is already earned this month. There is nothing higher to earn in it until the month resets.",
 
                 BadgeStoryType.Halfway =>
-                    $"More than halfway from {(badge == BadgeType.None ? "the start" : badge.ToString())} to {nextBadge} on the {moveName} badge "
+                    $"More than halfway from {(badge == BadgeType.New ? "the start" : badge.ToString())} to {nextBadge} on the {moveName} badge "
                     + $"this month, with {minutes} minutes to go.",
 
                 BadgeStoryType.Neglected =>

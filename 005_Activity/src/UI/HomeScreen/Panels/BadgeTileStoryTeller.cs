@@ -19,7 +19,7 @@ namespace UI.HomeScreen.Panels
         readonly int _user;
 
         // The highest tier already announced. The first one seen is taken as announced.
-        BadgeType _announced = BadgeType.None;
+        BadgeType _announced = BadgeType.New;
         bool _hasSeenBadge;
 
         // The amount already announced for each milestone term.

@@ -11,6 +11,7 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 using WCF;
 using WCFResponse = OBTENEX.Portal.Contract.WCFModels.WCFResponse;
+using LoginResponseCodes = OBTENEX.Portal.Lib.LoginResponseCodes;
 using Globals = General.Globals;
 
 namespace UI.Login.Views
