@@ -33,6 +33,11 @@ namespace WCF
         private readonly PortalOnlineOnlyQueue _backgroundQueue = new PortalOnlineOnlyQueue();
         private readonly PortalCommandExecutor _commandExecutor = new PortalCommandExecutor();
 
+        /// <summary>
+        /// Conversation-log message ids whose latest send failed.
+        /// </summary>
+        public System.Collections.Generic.HashSet<Guid> StaleConversationMessageIds { get; } = new System.Collections.Generic.HashSet<Guid>();
+
         private PortalServiceIndicator _getIndicator;
         private PortalServiceIndicator _fileQueueIndicator;
 

@@ -6,6 +6,7 @@ namespace General.Globals
     public enum SimpleStance
     {
         Standing,
-        Sitting
+        Sitting,
+        Arms
     }
 }

@@ -242,6 +242,25 @@ namespace OBTENEX.Portal.Contract.WCFModels
     [DataContract(Name = "WCFAIMemoryListResponse", Namespace = "http://schemas.datacontract.org/2004/07/OBTENEX.Portal.Contract.WCFModels")]
     public class WCFAIMemoryListResponse : WCFPingResponse
     {
+        [DataMember]
+        public System.Collections.Generic.List<WCFAIMemory> Memories { get; set; }
+    }
+
+    /// <summary>
+    /// One stored AI memory: its slot, id and text, as WCFSetAIMemoryRequest sends them.
+    /// </summary>
+    [Serializable]
+    [DataContract(Name = "WCFAIMemory", Namespace = "http://schemas.datacontract.org/2004/07/OBTENEX.Portal.Contract.WCFModels")]
+    public class WCFAIMemory
+    {
+        [DataMember]
+        public int SlotId { get; set; }
+
+        [DataMember]
+        public string MemoryId { get; set; }
+
+        [DataMember]
+        public string Data { get; set; }
     }
 
     /// <summary>
