@@ -81,7 +81,9 @@ namespace General.JaltadorAnalytics
         UpdateRequired,
         CameraDenied,
         MicDead,
-        MicDenied
+        MicDenied,
+        VoicePermissionRefused,
+        VoiceEscalationGaveUp
     }
 
     /// <summary>How the user signed in to reach the portal.</summary>
@@ -355,6 +357,8 @@ namespace General.JaltadorAnalytics
                 OnboardingFailReason.CameraDenied => "camera_denied",
                 OnboardingFailReason.MicDead => "mic_dead",
                 OnboardingFailReason.MicDenied => "mic_denied",
+                OnboardingFailReason.VoicePermissionRefused => "voice_permission_refused",
+                OnboardingFailReason.VoiceEscalationGaveUp => "voice_escalation_gave_up",
                 _ => reason.ToString()
             };
         }

@@ -427,7 +427,7 @@ namespace UI.Login
             if (!_introConcluded)
             {
                 Debug.Log("[ExercisePreference] Nothing heard for five minutes - ending the voice introduction.");
-                manager.StopAIFlow(turnListeningOff: false);
+                manager.StopAIFlow(releaseForeground: false);
                 ConcludeIntro();
             }
 
@@ -452,7 +452,7 @@ namespace UI.Login
             AIAgentManager manager = Singleton<AIAgentManager>.Instance;
             if (manager == null) yield break;
 
-            manager.StopAIFlow(turnListeningOff: false);
+            manager.StopAIFlow(releaseForeground: false);
             SpeakIntroLine(
                 SignUpVoiceIntroPolicy.SelectClosingLine(WakeWordIsAvailable),
                 listenAfter: false);
@@ -518,7 +518,7 @@ namespace UI.Login
                 HandleVoiceAssistanceDisabled();
                 return;
             }
-            manager.StopAIFlow(turnListeningOff: true);
+            manager.StopAIFlow(releaseForeground: true);
             manager.CurrentAIMode = AIFeaturePreference.Off;
         }
 
