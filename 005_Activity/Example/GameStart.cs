@@ -1,10 +1,12 @@
 // The host's part: a stand-in for the engine's player loop at launch, not part of the game. It does what the engine
-// does when the player starts: each scene the game loads creates its scene controller on a new object; the first
-// scene (SceneList.EntryPoint) is loaded, and frames run (Awake, OnEnable, Start, Update, coroutines) while the
-// game's own code moves from scene to scene through SceneManager. Everything else (singletons, prefabs, the
-// references a scene would have set) is left to the game's code and the engine stand-in.
+// does when the player starts: the build's resources are put in the player's data folder; each scene the game loads
+// creates its scene controller on a new object; the first scene (SceneList.EntryPoint) is loaded, and frames run
+// (Awake, OnEnable, Start, Update, coroutines) while the game's own code moves from scene to scene through
+// SceneManager. Everything else (singletons, prefabs, the references a scene would have set) is left to the game's
+// code and the engine stand-in.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using SceneControllers;
 using SceneControllers.Startup;
 using UI.Login;
@@ -25,13 +27,14 @@ namespace Example
         };
 
         // Where the start ends: the login step.
-        public static bool AtLogin(string scene) => scene == SceneList.LoginScene || scene == SceneList.LoginScene_SYRIVIO;
+        private static bool AtLogin(string scene) => scene == SceneList.LoginScene || scene == SceneList.LoginScene_SYRIVIO;
 
         /// <summary>Loads the first scene and runs frames until the login step has run a frame, the game quits,
         /// or maxFrames pass. Returns the scenes loaded, in order.</summary>
         public static List<string> Run(int maxFrames = 600)
         {
             var loaded = new List<string>();
+            InstallResources();
             foreach (var (scene, controller) in Scenes)
                 EngineLoop.RegisterScene(scene, () => new GameObject(controller.Name).AddComponent(controller));
 
@@ -52,6 +55,19 @@ namespace Example
             finally { SceneManager.sceneLoaded -= OnLoaded; }
             Console.WriteLine($"[host] Stopped in scene: {SceneManager.GetActiveScene().name}");
             return loaded;
+        }
+
+        // The build's resources (copied beside this program) go where the engine stand-in's Resources.Load reads them.
+        private static void InstallResources()
+        {
+            var from = Path.Combine(AppContext.BaseDirectory, "Resources");
+            if (!Directory.Exists(from)) return;
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var to = Path.Combine(Application.dataPath, "Resources", Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(file, to, true);
+            }
         }
     }
 }

@@ -161,8 +161,8 @@ namespace PortalServer
             On<WCFLogPainDataRequest, WCFPingResponse>("JSONLogPainData", (r, a, c, t) => t.PainLogs.Add(r.PainData));
             On<WCFRequest, WCFPainDataResponse>("JSONGetPainData", (r, a, c, t) => a.Data = t.PainLogs.ToArray());
             On<WCFSetAIMemoryRequest, WCFAIMemoryResponse>("JSONSetAIMemory", (r, a, c, t) => t.AIMemories[r.SlotId] = r);
-            // The list answer has no members in the game's model, so the memories stay here.
-            On<WCFRequest, WCFAIMemoryListResponse>("JSONGetAIMemories", (r, a, c, t) => { });
+            On<WCFRequest, WCFAIMemoryListResponse>("JSONGetAIMemories", (r, a, c, t) => a.Memories = t.AIMemories.Values
+                .Select(m => new WCFAIMemory { SlotId = m.SlotId, MemoryId = m.MemoryId, Data = m.Data }).ToList());
             On<WCFLogConversationMessageRequest, WCFPingResponse>("JSONLogTelmeViaConversationMessage", (r, a, c, t) => t.Conversation.Add(r));
             On<WCFSystemSpecs, WCFPingResponse>("JSONSaveSystemSpecs", (r, a, c, t) => t.Reports.Add(r));
             On<WCFSetPromoCodeRequest, WCFPingResponse>("JSONSetPromoCode", (r, a, c, t) => t.Reports.Add(r));

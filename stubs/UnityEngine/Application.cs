@@ -92,10 +92,19 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action lowMemory;
 
+        // A message logged by a log handler itself is not handed to the handlers again (no endless recursion).
+        [ThreadStatic] private static bool _raisingLog;
+
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            if (_raisingLog) return;
+            _raisingLog = true;
+            try
+            {
+                logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+                logMessageReceived?.Invoke(condition, stackTrace, type);
+            }
+            finally { _raisingLog = false; }
         }
 
         // Host hook: hands a deep link to the game as the engine does when the app is opened by URL.

@@ -127,12 +127,27 @@ namespace UnityEngine
             PendingOwner = this;
             try
             {
-                var c = (Component)Activator.CreateInstance(type, true);
+                var c = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? (Component)Activator.CreateInstance(type, true)
+                    : MakeWithoutConstructor(type);
                 c._gameObject = this;
                 ComponentList.Add(c);
                 return c;
             }
             finally { PendingOwner = previous; }
+        }
+
+        // A script class with constructors that all take arguments: the engine calls none of them; the object is
+        // made with its own fields unset, running the nearest base class's parameterless constructor.
+        private static Component MakeWithoutConstructor(Type type)
+        {
+            var c = (Component)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            for (var t = type.BaseType; t != null; t = t.BaseType)
+            {
+                var ctor = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                if (ctor != null) { ctor.Invoke(c, null); break; }
+            }
+            return c;
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

@@ -1160,7 +1160,7 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
         public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(_level + 1);
         public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(_level - 1);
-        public static int vSyncCount { get; set; } = 1;
+        public static int vSyncCount { get; set; } // 0: the project's quality settings turn vSync off (TargetFramerateSetter asserts it)
         public static int antiAliasing { get; set; }
         public static float shadowDistance { get; set; } = 150f;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;

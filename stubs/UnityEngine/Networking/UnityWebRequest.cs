@@ -1,7 +1,8 @@
 // Stand-in for Unity's web requests (UnityEngine.Networking.UnityWebRequest and its handlers), written from the
 // callers in this repository. Requests are really sent, through HttpClient. A request sent from inside a frame
 // finishes on a later frame, on the frame loop's thread, as in the engine; one sent outside the frame loop
-// (a test, a worker thread) finishes on the thread that completes it.
+// (a test, a worker thread) finishes on the thread that completes it. This machine reaches no host but its own: a
+// request to any other host fails as an unreachable host does, without being sent.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -105,6 +106,11 @@ namespace UnityEngine.Networking
             using var linked = CancellationTokenSource.CreateLinkedTokenSource(abort, timeoutSource.Token);
             try
             {
+                if (!new Uri(url).IsLoopback)
+                {
+                    Fail(Result.ConnectionError, "Cannot resolve destination host");
+                    return;
+                }
                 using var message = BuildMessage();
                 using var response = await Client.SendAsync(message, HttpCompletionOption.ResponseContentRead, linked.Token).ConfigureAwait(false);
                 var body = await response.Content.ReadAsByteArrayAsync(linked.Token).ConfigureAwait(false);

@@ -172,7 +172,7 @@ namespace Activity.Pickleball
                 return;
             
             LeaderboardRun.EndPlay(LeaderboardScorer, _leaderboardPlayStartUtc, DifficultyLevel, IsSitting,
-                resultType != ResultType.Incomplete);
+                resultType != ResultType.IsFinished);
             LeaderboardScorer = null;
         }
 

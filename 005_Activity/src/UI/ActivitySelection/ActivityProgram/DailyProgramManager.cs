@@ -130,10 +130,10 @@ namespace UI.ActivitySelection.ActivityProgram
 
             foreach (var activity in activities)
             {
-                // Standing, every playable tile qualifies; with Sitting a tile must also be
-                // marked available in sitting.
+                // Only a seated plan filters by posture: with Sitting a tile must also be marked
+                // available in sitting; any other stance takes every playable tile.
                 var hasActivity = _dataList.TileDataList.Any(d => d.Type == activity && d.IsPlayable(_isSubscribed) &&
-                                                         (_stance == SimpleStance.Standing ||
+                                                         (_stance != SimpleStance.Sitting ||
                                                           (_stance == SimpleStance.Sitting && d.AvailableInSitting)));
 
                 // Only keep activities that are playable and available in the current stance.

@@ -1,0 +1,225 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using BrowserApp;
+using General;
+using General.Globals;
+using General.PlayHistory;
+using General.Save;
+using GlobalBehaviours;
+using SimpleStance = OBTENEX.Portal.Lib.SimpleStance;
+using OBTENEX.Portal.Contract.WCFModels;
+using OBTENEX.Portal.Lib;
+using PortalServer;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using WCF;
+using Xunit;
+using static Activity.Tests.PortalStandInForTests;
+
+namespace Activity.Tests
+{
+    /// <summary>
+    /// The portal stand-in runs on loopback for the whole test process, and the game is pointed at it as the
+    /// launcher points it, by the portal URL of its startup arguments. The game reads that URL once, so it is
+    /// handed over when this assembly loads, before any test can reach the portal.
+    /// </summary>
+    internal static class PortalStandInForTests
+    {
+        internal static StandInPortal Portal { get; private set; }
+
+        [ModuleInitializer]
+        internal static void Start()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            Portal = new StandInPortal(port).Start();
+
+            // The parser reads "-portalurl=" from the process's own command line, which a test host can't be given.
+            typeof(StartupArgsParser).GetProperty(nameof(StartupArgsParser.PortalEnvironmentURL))
+                .SetValue(BrowserAppCommunicator.StartupArgsParser, Portal.Url);
+        }
+
+        /// <summary>Runs frames until the command's answer comes back on the main thread.</summary>
+        internal static (Status status, T response) Call<T>(Action<Action<Status, T>> send)
+        {
+            Status? status = null;
+            T response = default;
+            send((s, r) => (status, response) = (s, r));
+            Assert.True(RunUntil(() => status != null), "no answer from the portal");
+            return (status.Value, response);
+        }
+
+        internal static bool RunUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                EngineLoop.Tick();
+                Thread.Sleep(2);
+            }
+            return done();
+        }
+    }
+
+    /// <summary>
+    /// The game's portal calls, made through PortalService as the game makes them, against the portal stand-in.
+    /// </summary>
+    [Collection("Engine")]
+    public class PortalServerTests : IDisposable
+    {
+
+        public PortalServerTests()
+        {
+            EngineLoop.Reset();
+            Singleton<PortalService>.OneTimeSetupForTest();
+            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
+            Singleton<AppSettings>.OneTimeSetupForTest();
+            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
+
+            // What the status indicator's prefab holds: its icon and its text.
+            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
+            Wire(indicator, "_indicatorIcon", new GameObject("Icon", typeof(RectTransform)).AddComponent<Image>());
+            Wire(indicator, "_statusText", new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+        }
+
+        private static void Wire(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        public void Dispose()
+        {
+            Singleton<AppSettings>.Instance.ClearLoggedInUser();
+            EngineLoop.Reset();
+        }
+
+        private static string NewUser(string password)
+        {
+            var email = $"user-{Guid.NewGuid():N}@example.test";
+            Portal.Accounts.Add(email, password);
+            return email;
+        }
+
+        /// <summary>What the game's login flow does with a successful sign-in.</summary>
+        private static WCFLoginResponse SignIn(string email, string password)
+        {
+            var (status, login) = Call<WCFLoginResponse>(done => Singleton<PortalService>.Instance.Login(email, password, done));
+            Assert.Equal(Status.Success, status);
+            Assert.True(login.Success);
+            var settings = Singleton<AppSettings>.Instance;
+            settings.CurrentUsername = email;
+            settings.ApiToken = login.Token;
+            settings.ProcessValidatedToken(login);
+            return login;
+        }
+
+        [Fact]
+        public void Signing_in_the_game_saves_user_data_and_reads_it_back_and_logs_a_pain_rating()
+        {
+            var email = NewUser("s3cret-pass");
+            var login = SignIn(email, "s3cret-pass");
+            Assert.Equal(email, Global.UserSettings.LoggedInUser.Email);
+            Assert.Equal(login.User.Id, Global.UserSettings.PlayingUser.ID);
+
+            var portal = Singleton<PortalService>.Instance;
+            var saved = new UserSaveData { SaveId = Guid.NewGuid().ToString() };
+            // Newer than the game's local save, so the game's own sync keeps it.
+            var modified = DateTime.UtcNow;
+            var (saveStatus, saveAnswer) = Call<WCFPingResponse>(done => portal.SaveUserDataCommand(saved, modified, done));
+            Assert.Equal(Status.Success, saveStatus);
+            Assert.Equal(modified, saveAnswer.PlayingUser.LastUserDataSync.ToUniversalTime(), TimeSpan.FromMilliseconds(1));
+
+            var (loadStatus, loaded) = Call<WCFUserDataResponse>(done => portal.LoadUserDataCommand(done));
+            Assert.Equal(Status.Success, loadStatus);
+            var back = ES3.Deserialize<UserSaveData>(Encoding.ASCII.GetBytes(loaded.UserData.Data));
+            Assert.Equal(saved.SaveId, back.SaveId);
+            Assert.Equal(saved.SaveId, loaded.PlayingUser.LastUserDataSyncSaveId);
+
+            // Pain ratings go through the file queue, which sends them in the background.
+            var sentence = "my knee hurts " + Guid.NewGuid();
+            portal.LogPainData(6, "knee", modified, sentence);
+            WCFPainData logged = null;
+            Assert.True(RunUntil(() =>
+            {
+                var (status, pain) = Call<WCFPainDataResponse>(done => portal.GetPainData(done));
+                logged = status == Status.Success ? pain.Data.FirstOrDefault(p => p.SpokenSentence == sentence) : null;
+                return logged != null;
+            }), "the pain rating never reached the portal");
+            Assert.Equal(6, logged.PainLevel);
+            Assert.Equal("knee", logged.PainArea);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void A_wrong_password_or_an_unknown_user_gets_the_invalid_login_answer(bool knownUser)
+        {
+            var email = knownUser ? NewUser("right-password") : $"nobody-{Guid.NewGuid():N}@example.test";
+
+            var (status, login) = Call<WCFLoginResponse>(done => Singleton<PortalService>.Instance.Login(email, "wrong-password", done));
+
+            // The login command reports the call itself as done; the answer says why the sign-in failed.
+            Assert.Equal(Status.Success, status);
+            Assert.False(login.Success);
+            Assert.Equal(LoginResponseCodes.InvalidUsernamePassword, login.ResponseCode);
+            Assert.Equal(WCFResponse.ErrorCodes.AUTHENTICATION, login.ErrorCode);
+            Assert.Null(login.Token);
+        }
+
+        [Fact]
+        public void A_call_without_a_valid_token_is_refused()
+        {
+            var (status, loaded) = Call<WCFUserDataResponse>(done => Singleton<PortalService>.Instance.LoadUserDataCommand(done));
+
+            Assert.Equal(Status.Failure, status);
+            Assert.False(loaded.Success);
+            Assert.Equal(WCFResponse.ErrorCodes.AUTHENTICATION, loaded.ErrorCode);
+            Assert.Null(loaded.UserData);
+        }
+
+        [Fact]
+        public void A_sign_up_makes_an_account_that_signs_in_and_its_email_is_then_taken()
+        {
+            var email = $"new-{Guid.NewGuid():N}@example.test";
+            var portal = Singleton<PortalService>.Instance;
+
+            var (status, signUp) = Call<WCFFullSignUpResponse>(done => portal.SignUp(email, "new-password", "new-password", done));
+            Assert.Equal(Status.Success, status);
+            Assert.True(signUp.LoginResponse.Success);
+            Assert.Equal(email, signUp.LoginResponse.User.Email);
+
+            var (_, again) = Call<WCFFullSignUpResponse>(done => portal.SignUp(email, "other-password", "other-password", done));
+            Assert.False(again.Success);
+            Assert.Equal(new[] { FormValidationErrorCodes.EmailInUse }, again.EmailErrors);
+
+            SignIn(email, "new-password");
+        }
+
+        [Fact]
+        public void A_signed_in_account_is_unpaid_until_a_test_grants_a_subscription()
+        {
+            var email = NewUser("pay-password");
+            SignIn(email, "pay-password");
+            Assert.False(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
+
+            // A store purchase the game reports is not checked with any store here, so it changes nothing.
+            var portal = Singleton<PortalService>.Instance;
+            portal.AppleSubscriptionCommand(PaidSubscriptionStatus.Active, PaidSubscriptionPlan.Annual, DateTime.UtcNow.AddYears(1), "t-1", true, default);
+            var (_, validated) = Call<WCFPingResponse>(done => portal.SetPlayingSideAndStanceSetting(SimpleSide.Left, SimpleStance.Standing, done));
+            Assert.Equal(PaidSubscriptionStatus.None, validated.PaidSubscriptionStatus);
+            Assert.False(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
+
+            Portal.Accounts.GrantSubscription(email, ActiveSubscriptionType.Paid, PaidSubscriptionStatus.Active, PaidSubscriptionPlan.Monthly);
+            Call<WCFPingResponse>(done => portal.SetPlayingSideAndStanceSetting(SimpleSide.Left, SimpleStance.Standing, done));
+            Assert.True(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
+        }
+    }
+}

@@ -1,0 +1,366 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using OBTENEX.Portal.Contract.WCFModels;
+using OBTENEX.Portal.Lib;
+using TMPro;
+using UI.Form;
+using UI.Login;
+using UI.Login.Views;
+using UnityEngine;
+using UnityEngine.UI;
+using WCF;
+using WCF.Commands;
+using Xunit;
+using GeneralSingletonPortal = General.Globals.Singleton<WCF.PortalService>;
+
+namespace Activity.Tests
+{
+    /// <summary>
+    /// The login screens: the password step's checks, the request it sends and what it shows for each reply,
+    /// password visibility. The portal's reply is handed to the command the screen queued, as the queue does
+    /// when the call returns; the queue's threads are never started, so nothing leaves the machine.
+    /// </summary>
+    [Collection("Engine")]
+    public class UILoginTests : IDisposable
+    {
+        public UILoginTests()
+        {
+            UIRig.Reset();
+            UIRig.AddTerms(("Login/Warnings/FieldRequired", "Required"), ("Login/Warnings/Maintenance", "Down for maintenance"),
+                ("Login/Warnings/NoInternetError", "No connection"));
+        }
+
+        public void Dispose()
+        {
+            UIRig.Reset();
+        }
+
+        private sealed class PasswordStep
+        {
+            public PasswordLogin View;
+            public TextFormField Email, Password;
+            public CheckboxFormField Remember;
+            public TMP_Text EmailValidator, PasswordValidator, FormMessage;
+            public Button Continue;
+            public readonly List<bool> Loading = new List<bool>();
+            public readonly List<LoginInfo> Successes = new List<LoginInfo>();
+        }
+
+        private static PasswordStep BuildPasswordStep()
+        {
+            var step = new PasswordStep { View = UIRig.Build<PasswordLogin>(null, "_loginFlow") };
+            step.Email = UIRig.Get<TextFormField>(step.View, "_emailField");
+            step.Password = UIRig.Get<TextFormField>(step.View, "_passwordField");
+            step.Remember = UIRig.Get<CheckboxFormField>(step.View, "_rememberMeField");
+            step.Continue = UIRig.Get<Button>(step.View, "_continueButton");
+            step.EmailValidator = UIRig.Get<TMP_Text>(step.Email, "Validator");
+            step.PasswordValidator = UIRig.Get<TMP_Text>(step.Password, "Validator");
+            step.FormMessage = UIRig.Get<TMP_Text>(step.Remember, "Validator");
+            step.Email.IsRequired = true;
+            step.Password.IsRequired = true;
+            step.View.OnLoading += step.Loading.Add;
+            step.View.OnLoginSuccess += step.Successes.Add;
+            EngineLoop.RunFrames(2);
+            return step;
+        }
+
+        /// <summary>The login command the screen queued, taken off the portal's online queue (null when none).</summary>
+        private static LoginCommand TakeQueuedLogin()
+        {
+            var queue = UIRig.Get<PortalOnlineOnlyQueue>(GeneralSingletonPortal.Instance, "_onlineOnlyQueue");
+            var commands = UIRig.Get<ConcurrentQueue<WebCommandBase>>(queue, "_commands");
+            return commands.TryDequeue(out var cmd) ? (LoginCommand)cmd : null;
+        }
+
+        // ---- jobs ----
+
+        [Fact]
+        public void Continue_sends_the_lowercased_email_and_a_good_reply_becomes_a_login_success()
+        {
+            var step = BuildPasswordStep();
+            step.Email.Value = "Ann@Example.COM";
+            step.Password.Value = "Secret1";
+            step.Remember.Checked = false;
+
+            step.Continue.onClick.Invoke();
+            LoginCommand sent = TakeQueuedLogin();
+
+            var request = UIRig.Get<WCFLoginRequest>(sent, "Request");
+            Assert.Equal(("ann@example.com", "Secret1"), (request.UsernameOrEmail, request.Password));
+            Assert.Equal(new[] { true }, step.Loading);
+
+            var reply = new WCFLoginResponse { Success = true, Token = "t" };
+            sent.OnComplete(Status.Success, reply);
+
+            LoginInfo info = Assert.Single(step.Successes);
+            Assert.Equal(("ann@example.com", "Secret1", false), (info.Email, info.Password, info.ShouldRemember));
+            Assert.Same(reply, info.LoginResponse);
+            Assert.Equal(new[] { true, false }, step.Loading);
+        }
+
+        [Fact]
+        public void Password_visibility_switches_the_field_between_plain_and_masked_text()
+        {
+            var visibility = UIRig.Build<PasswordVisiblityToggle>(go =>
+                new GameObject("Toggle").AddComponent<Toggle>().transform.SetParent(go.transform));
+            var field = UIRig.Get<TMP_InputField>(visibility, "_passwordField");
+
+            visibility.Toggle.isOn = true;
+            Assert.Equal(TMP_InputField.ContentType.Standard, field.contentType);
+
+            visibility.Toggle.isOn = false;
+            Assert.Equal(TMP_InputField.ContentType.Password, field.contentType);
+        }
+
+        // ---- rules and error paths ----
+
+        [Fact]
+        public void A_missing_password_is_marked_and_nothing_is_sent()
+        {
+            var step = BuildPasswordStep();
+            step.Email.Value = "ann@example.com";
+            step.Password.Value = "   ";
+
+            step.Continue.onClick.Invoke();
+
+            Assert.Null(TakeQueuedLogin());
+            Assert.Empty(step.Loading);
+            Assert.Equal("Required", step.PasswordValidator.text);
+            Assert.Equal("", step.EmailValidator.text);
+        }
+
+        public static IEnumerable<object[]> FailedReplies => new[]
+        {
+            // maintenance wins over any status; its own message, else the maintenance text
+            new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.Maintenance, Message = "Back at noon" }, "Back at noon", false },
+            new object[] { Status.Failure, new WCFLoginResponse { ErrorCode = WCFResponse.ErrorCodes.MAINTENANCE }, "Down for maintenance", false },
+            // no connection, or no reply at all
+            new object[] { Status.TransientFailure, new WCFLoginResponse { Message = "ignored" }, "No connection", false },
+            new object[] { Status.Failure, null, "No connection", false },
+            // wrong email or password: both fields marked, the server's words shown once for the form
+            new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.InvalidUsernamePassword, Message = "Wrong email or password" }, "Wrong email or password", true },
+            new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.UserDeleted, Message = "Account closed" }, "Account closed", false },
+        };
+
+        [Theory]
+        [MemberData(nameof(FailedReplies))]
+        public void A_failed_login_shows_the_message_for_its_reply_and_ends_loading(Status status, WCFLoginResponse reply, string shown, bool fieldsMarked)
+        {
+            var step = BuildPasswordStep();
+            step.Email.Value = "ann@example.com";
+            step.Password.Value = "Secret1";
+            step.Continue.onClick.Invoke();
+
+            TakeQueuedLogin().OnComplete(status, reply);
+
+            Assert.Equal(shown, step.FormMessage.text);
+            Assert.Empty(step.Successes);
+            Assert.Equal(new[] { true, false }, step.Loading);
+            Image emailBackground = (Image)step.Email.Input.targetGraphic;
+            Assert.Equal(fieldsMarked, emailBackground.color != Color.white);
+            Assert.Equal(fieldsMarked, ((Image)step.Password.Input.targetGraphic).color != Color.white);
+        }
+
+        [Fact]
+        public void Typing_a_new_password_clears_the_form_message_and_the_field_marks()
+        {
+            var step = BuildPasswordStep();
+            step.Email.Value = "ann@example.com";
+            step.Password.Value = "Secret1";
+            step.Continue.onClick.Invoke();
+            TakeQueuedLogin().OnComplete(Status.Success,
+                new WCFLoginResponse { ResponseCode = LoginResponseCodes.InvalidUsernamePassword, Message = "Wrong" });
+
+            step.Password.Value = "Secret2";
+
+            Assert.Equal("", step.FormMessage.text);
+            Assert.Equal(Color.white, ((Image)step.Email.Input.targetGraphic).color);
+        }
+
+        [Fact]
+        public void A_saved_user_with_a_stored_password_logs_in_at_once_with_the_password_locked()
+        {
+            var step = BuildPasswordStep();
+            var edit = UIRig.Get<Button>(step.View, "_editPasswordButton");
+            var visibility = UIRig.Get<PasswordVisiblityToggle>(step.View, "_passwordVisiblityToggle");
+
+            step.View.LogInToSavedUser(new global::General.SavedUser { Username = "bob@example.com", Password = "pw" });
+
+            var request = UIRig.Get<WCFLoginRequest>(TakeQueuedLogin(), "Request");
+            Assert.Equal(("bob@example.com", "pw"), (request.UsernameOrEmail, request.Password));
+            Assert.False(step.Password.Interactable);
+            Assert.True(edit.gameObject.activeSelf);
+            Assert.False(visibility.gameObject.activeSelf);
+
+            // Editing unlocks an empty field; a saved user without a password sends nothing.
+            edit.onClick.Invoke();
+            Assert.Equal(("", true, false), (step.Password.Value, step.Password.Interactable, edit.gameObject.activeSelf));
+            step.View.LogInToSavedUser(new global::General.SavedUser { Username = "cy@example.com", Password = "" });
+            Assert.Null(TakeQueuedLogin());
+        }
+
+        [Theory]
+        [InlineData(LoginStatusMessage.Mode.ConnectionError, "Login/Warnings/NoInternet")]
+        [InlineData(LoginStatusMessage.Mode.UserDisabled, "Login/Warnings/UserDisabled")]
+        [InlineData(LoginStatusMessage.Mode.SessionExpired, "Login/Warnings/SessionExpired")]
+        [InlineData(LoginStatusMessage.Mode.Maintenance, "Login/Warnings/Maintenance")]
+        public void Each_login_status_shows_its_own_warning(LoginStatusMessage.Mode mode, string term)
+        {
+            var step = BuildPasswordStep();
+            var status = UIRig.Get<LoginStatusMessage>(step.View, "_loginStatusMessage");
+
+            step.View.ShowLoginStatusMessage(mode);
+
+            Assert.True(status.gameObject.activeSelf);
+            Assert.Equal(term, UIRig.Get<I2.Loc.Localize>(status, "_textLocalizer").Term);
+            step.View.HideLoginStatusMessage();
+            Assert.False(status.gameObject.activeSelf);
+        }
+    }
+
+    /// <summary>
+    /// Builds a screen component the way a scene would hand it over: every serialized reference it holds is filled with
+    /// a fresh object of that type (a few levels deep), then the object is switched on so Awake/OnEnable run.
+    /// </summary>
+    internal static class UIRig
+    {
+        private static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
+        {
+            { typeof(TMP_Text), typeof(TextMeshProUGUI) },
+            { typeof(Graphic), typeof(Image) },
+            { typeof(MaskableGraphic), typeof(Image) },
+            { typeof(Selectable), typeof(Button) },
+        };
+
+        public static void Reset()
+        {
+            EngineLoop.Reset();
+            Time.timeScale = 1f;
+            // Singletons destroyed by the reset may be made again, as in a new play session.
+            foreach (var type in typeof(WCF.PortalService).Assembly.GetTypes())
+            {
+                if (type.IsAbstract || type.ContainsGenericParameters) continue;
+                for (var b = type.BaseType; b != null; b = b.BaseType)
+                {
+                    if (!b.IsGenericType || b.GetGenericTypeDefinition() != typeof(global::General.Globals.Singleton<>)) continue;
+                    b.GetMethod("OneTimeSetupForTest").Invoke(null, null);
+                    break;
+                }
+            }
+            // The build's settings file, as the player has it in its data folder.
+            var config = Path.Combine(Application.dataPath, "Resources", "buildConfig", "buildConfig.json");
+            if (!File.Exists(config))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(config));
+                File.WriteAllText(config, "{\"buildTimeStamp\":\"test\",\"buildNumber\":1}");
+            }
+        }
+
+        /// <param name="leaveOut">References left empty (e.g. the screen's owner, which the test does not need).</param>
+        /// <summary>English texts for terms, in a term table of their own (the game's table is not in the tree).</summary>
+        public static void AddTerms(params (string term, string text)[] terms)
+        {
+            var source = I2.Loc.LocalizationManager.Sources.FirstOrDefault(s => s.mLanguages.Count == 1 && s.mLanguages[0].Name == "Tests");
+            if (source == null)
+            {
+                source = new I2.Loc.LanguageSourceData();
+                source.mLanguages.Add(new I2.Loc.LanguageData { Name = "Tests", Code = "en" });
+                I2.Loc.LocalizationManager.Sources.Add(source);
+            }
+
+            foreach (var (term, text) in terms)
+                if (source.mTerms.All(t => t.Term != term))
+                    source.mTerms.Add(new I2.Loc.TermData { Term = term, Languages = new[] { text } });
+        }
+
+        /// <summary>
+        /// Starts the game's global object as the first scene does, its prefabs holding what the build's prefabs hold:
+        /// a reference of every serialized field set.
+        /// </summary>
+        public static GlobalBehaviours.GlobalBehaviour StartGlobals()
+        {
+            Prefab<global::General.Debugging.ExceptionManager>(ResourceList.Prefab.Prefabs_Globals_ExceptionManager);
+            Prefab<GlobalBehaviours.Debugging.DebugErrorAlerter>(ResourceList.Prefab.Prefabs_Globals_DebugErrorAlerter);
+            Prefab<GlobalBehaviours.Debugging.DebugDisplay>(ResourceList.Prefab.Prefabs_Globals_GlobalDebugDisplay);
+            return global::General.Globals.Singleton<GlobalBehaviours.GlobalBehaviour>.Instance;
+        }
+
+        public static T Prefab<T>(ResourceList.Prefab prefab) where T : Component
+        {
+            var asset = ResourceList.Load<T>(prefab);
+            Fill(asset, 3);
+            return asset;
+        }
+
+        public static T Build<T>(Action<GameObject> before = null, params string[] leaveOut) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            before?.Invoke(go);
+            var component = go.AddComponent<T>();
+            Fill(component, 3, leaveOut);
+            go.SetActive(true);
+            return component;
+        }
+
+        private static void Fill(Component owner, int depth, string[] leaveOut = null)
+        {
+            if (depth <= 0) return;
+            for (var type = owner.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (leaveOut != null && leaveOut.Contains(field.Name)) continue;
+                    if (field.GetValue(owner) is UnityEngine.Object set && set) continue;
+                    var made = Make(field.FieldType, field.Name, owner.transform, depth);
+                    if (made != null) field.SetValue(owner, made);
+                }
+            }
+        }
+
+        private static object Make(Type type, string name, Transform parent, int depth)
+        {
+            if (type == typeof(GameObject))
+            {
+                var plain = new GameObject(name);
+                plain.transform.SetParent(parent);
+                return plain;
+            }
+
+            if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
+            var make = Concrete.TryGetValue(type, out var concrete) ? concrete : type;
+            if (make.IsAbstract) return null;
+            var go = new GameObject(name);
+            go.transform.SetParent(parent);
+            var component = go.AddComponent(make);
+            if (component is TMP_InputField input)
+            {
+                input.targetGraphic = go.AddComponent<Image>();
+                input.textComponent = go.AddComponent<TextMeshProUGUI>();
+            }
+
+            Fill(component, depth - 1);
+            return component;
+        }
+
+        public static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
+
+        public static void Set(object target, string name, object value) => Field(target.GetType(), name).SetValue(target, value);
+
+        private static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+                if (field != null) return field;
+            }
+
+            throw new MissingFieldException(name);
+        }
+    }
+}
