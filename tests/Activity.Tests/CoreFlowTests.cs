@@ -95,7 +95,7 @@ namespace Activity.Tests
         [Fact]
         public void Starting_an_activity_without_one_chosen_is_refused()
         {
-            Assert.ThrowsAny<Exception>(() => Singleton<SceneFlowManager>.Instance.GoToActivity());
+            Assert.Throws<Exception>(() => Singleton<SceneFlowManager>.Instance.GoToActivity());
         }
 
         [Fact]

@@ -24,12 +24,20 @@ namespace Activity.Tests
         private static readonly System.Random Ids = new System.Random();
 
         // Every test run keeps the game's files in a folder of its own, so no saved user or setting of an earlier run
-        // carries over.
+        // carries over; the build's resources (copied beside the tests from the host example) go in it as in a player.
         [ModuleInitializer]
         internal static void UseFreshStandInFolder()
         {
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT")))
-                Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", Path.Combine(Path.GetTempPath(), "activity-tests-" + Guid.NewGuid().ToString("N")));
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT"))) return;
+            var root = Path.Combine(Path.GetTempPath(), "activity-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root);
+            var from = Path.Combine(AppContext.BaseDirectory, "Resources");
+            foreach (var file in Directory.Exists(from) ? Directory.GetFiles(from, "*", SearchOption.AllDirectories) : new string[0])
+            {
+                var to = Path.Combine(root, "data", "Resources", Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(to));
+                File.Copy(file, to);
+            }
         }
 
         public CoreSaveTests() => Restart();

@@ -449,23 +449,34 @@ namespace Activity.Tests
         [Fact]
         public void A_browser_pose_message_becomes_poses_with_lasting_ids_and_the_player_is_the_most_central()
         {
-            var ids = new PoseIdTracker();
-            var active = new ActivePoseTracker();
+            var sensor = new GameObject("Browser sensor").AddComponent<BrowserSensor>();
 
+            sensor.ProcessPipeMessage_async(BrowserMessage(100, 330));
             EngineLoop.Tick(0.1f);
-            PoseWithId first = Receive(BrowserMessage(100, 330), ids, active, out var poses);
+
+            Assert.True(sensor.IsConnected);
             // A newcomer gets an id one at a time: the second person waits for the next message.
-            Assert.Single(poses);
+            PoseWithId first = Assert.Single(sensor.Poses);
             Assert.Equal(100f / 640 * 2 - 1, first.Data.GetPosition(BodyPart.Nose).x, 3);
             Assert.Equal(0.9f, first.Data.GetConfidence(BodyPart.WristLeft), 3);
+            Assert.Equal(new Vector2Int(640, 480), sensor.CameraResolution);
 
+            sensor.ProcessPipeMessage_async(BrowserMessage(110, 320));
             EngineLoop.Tick(0.1f);
-            PoseWithId player = Receive(BrowserMessage(110, 320), ids, active, out poses);
 
-            Assert.Equal(2, poses.Count);
-            Assert.Contains(poses, p => p.Id == first.Id && p.Data.GetPosition(BodyPart.Nose).x < -0.5f);
-            Assert.NotEqual(first.Id, player.Id);
-            Assert.Equal(0f, ActivePoseTracker.GetPosePosition(player.Data).x, 3);
+            Assert.Equal(2, sensor.Poses.Count);
+            Assert.Contains(sensor.Poses, p => p.Id == first.Id && p.Data.GetPosition(BodyPart.Nose).x < -0.5f);
+            Assert.True(sensor.HasActivePose);
+            Assert.Equal(0f, ActivePoseTracker.GetPosePosition(sensor.ActivePose).x, 3);
+            Assert.Equal(100, sensor.Latency);
+
+            // A silent page: the poses go after three seconds, the connection after five.
+            EngineLoop.RunFrames(35, 0.1f);
+            Assert.Empty(sensor.Poses);
+            Assert.False(sensor.HasActivePose);
+            Assert.True(sensor.IsConnected);
+            EngineLoop.RunFrames(20, 0.1f);
+            Assert.Equal(Sensor.SensorStatus.NotConnected, sensor.Status);
         }
 
         [Fact]

@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using AIAgent;
+using General;
+using General.Configuration;
+using General.Globals;
+using General.PlayHistory;
+using GlobalBehaviours;
+using OBTENEX.Portal.Contract.WCFModels;
+using OBTENEX.Portal.Lib;
+using TMPro;
+using UI.ActivitySelection;
+using UI.General;
+using UnityEngine;
+using UnityEngine.UI;
+using WCF;
+using Xunit;
+
+namespace Activity.Tests
+{
+    /// <summary>
+    /// The agent manager as the game runs it: a singleton on the engine stand-in, with a signed-in
+    /// user and screens that register their context and voice actions. No service key is set, so
+    /// the chat clients report themselves not configured and nothing leaves this machine.
+    /// </summary>
+    [Collection("Engine")]
+    public class AIAgentManagerTests : IDisposable
+    {
+        private const string MasterPrompt =
+            "You are the coach.\n" +
+            "[BLOCK:screen_confirm_exit]EXIT RULES[/BLOCK:screen_confirm_exit]\n" +
+            "[BLOCK:screen_home]HOME RULES[/BLOCK:screen_home]\n" +
+            "[BLOCK:idle_wakeup]WAKE-UP RULES[/BLOCK:idle_wakeup]\n" +
+            "[ACTION:cancel_exit]cancel_exit: stay in the app.[/ACTION:cancel_exit]\n" +
+            "[ACTION:open_settings]open_settings: show the settings.[/ACTION:open_settings]\n";
+
+        public AIAgentManagerTests()
+        {
+            EngineLoop.Reset();
+            Singleton<AIAgentManager>.OneTimeSetupForTest();
+            Singleton<AppSettings>.OneTimeSetupForTest();
+            Singleton<PortalService>.OneTimeSetupForTest();
+            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
+            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
+
+            // What the portal status indicator's prefab holds: its icon and its text.
+            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
+            Wire(indicator, "_indicatorIcon", new GameObject("Icon", typeof(RectTransform)).AddComponent<Image>());
+            Wire(indicator, "_statusText", new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+        }
+
+        public void Dispose()
+        {
+            Singleton<AppSettings>.Instance.ClearLoggedInUser();
+            EngineLoop.Reset();
+        }
+
+        private static void Wire(object target, string field, object value) =>
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+
+        /// <summary>
+        /// The manager as the scene holds it, with its prompt configuration set. Every address that
+        /// is a setting points at a closed loopback port.
+        /// </summary>
+        private static AIAgentManager StartAgent()
+        {
+            var host = new GameObject("AIAgentManager");
+            host.SetActive(false);
+            var manager = host.AddComponent<AIAgentManager>();
+            var configs = ScriptableObject.CreateInstance<SOAIAgentPromptConfigurations>();
+            configs.TextGenProvider = TextGenerationProvider.OpenAI;
+            configs.SystemPromptOverride = MasterPrompt;
+            configs.ElevenLabs_TTS_Uri = configs.Azure_TTS_Uri = configs.Azure_Uri = configs.Azure_AgentsEndpoint = "http://127.0.0.1:9";
+            manager.PromptConfigs = configs;
+            host.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return manager;
+        }
+
+        private static User SignIn(WCFUser wcf)
+        {
+            wcf.AIFeaturesEnabled = true;
+            wcf.AIFeaturePreference = AIFeaturePreference.TextAndVoice;
+            var user = new User(wcf);
+            Global.UserSettings.SetLoggedInAndPlayingUser(user);
+            EngineLoop.RunFrames(2);
+            return user;
+        }
+
+        private static User SignIn(string firstName = "Ana") =>
+            SignIn(new WCFUser { Id = 7000 + new System.Random().Next(1000), FirstName = firstName, Type = "Patient" });
+
+        /// <summary>The exit confirmation as its prefab holds it, opened.</summary>
+        private static GameObject OpenConfirmExit()
+        {
+            var popup = new GameObject("ConfirmQuit");
+            popup.SetActive(false);
+            popup.AddComponent<CanvasGroup>();
+            var screen = popup.AddComponent<ConfirmQuitScreen>();
+            var dialog = new GameObject("Dialog");
+            dialog.SetActive(false);
+            var box = dialog.AddComponent<DialogBox>();
+            Wire(box, "_yesButton", new GameObject("Yes").AddComponent<TelmeViaButton>());
+            Wire(box, "_noButton", new GameObject("No").AddComponent<TelmeViaButton>());
+            dialog.SetActive(true);
+            Wire(screen, "_dialogBox", box);
+            Wire(screen, "_quittingDisplay", new GameObject("Quitting"));
+            popup.SetActive(true);
+            EngineLoop.RunFrames(2);
+            return popup;
+        }
+
+        private static bool RunUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
+            {
+                EngineLoop.Tick();
+                Thread.Sleep(2);
+            }
+            return done();
+        }
+
+        // ---------------------------------------------------------------- jobs
+
+        [Fact]
+        public void The_system_prompt_carries_the_open_screens_rules_and_tools_and_the_users_profile()
+        {
+            StartAgent();
+            SignIn("Ana");
+            OpenConfirmExit();
+
+            string instructions = AIAgentOpenAI.BuildLiveBackendInstructions().Replace("\r\n", "\n");
+
+            Assert.StartsWith("You are the coach.\nEXIT RULES\n", instructions);
+            Assert.DoesNotContain("HOME RULES", instructions);
+            Assert.Contains("cancel_exit: stay in the app.", instructions);
+            Assert.DoesNotContain("open_settings", instructions);
+            Assert.Contains("\"first_name\": \"Ana\",", instructions);
+            Assert.Contains("\"todays_program_status\": \"no program set\"", instructions);
+            Assert.Contains("=== ACTIVE SCREENS ===\n[Popup: Confirm Exit] The user is being asked", instructions);
+            Assert.EndsWith("EMOTION_TAGS: DISABLED\n", instructions);
+        }
+
+        [Fact]
+        public void A_tool_call_in_the_models_reply_runs_the_screens_action_and_the_next_prompt_sees_the_result()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            GameObject popup = OpenConfirmExit();
+            const string reply = "{\"id\":\"resp_9\",\"output\":[" +
+                "{\"type\":\"message\",\"content\":[{\"type\":\"output_text\",\"text\":\"Okay, staying.\"}]}," +
+                "{\"type\":\"function_call\",\"call_id\":\"call_1\",\"name\":\"cancel_exit\",\"arguments\":\"{}\"}]}";
+
+            AIAgentRequestHelper.ResponseResult parsed = AIAgentRequestHelper.ParseResponse(reply);
+            var actions = parsed.ToolCalls.Select(c => (c.Name, AIAgentRequestHelper.ExtractToolParameter(c.Arguments))).ToList();
+            bool done = manager.HandleActions(actions, out bool contextChanged, out bool suppressText, out List<string> descriptions);
+
+            Assert.Equal(("resp_9", "Okay, staying."), (parsed.ResponseId, parsed.Text));
+            Assert.True(done);
+            Assert.False(contextChanged || suppressText);
+            Assert.Equal(new[] { "Cancels exiting and returns to the home screen" }, descriptions);
+            Assert.Equal("[Tool: cancel_exit] Cancels exiting and returns to the home screen", manager.GetChatHistory().Last().Content);
+            Assert.True(RunUntil(() => !popup.activeSelf), "the exit popup never closed");
+            string next = AIAgentOpenAI.BuildLiveBackendInstructions();
+            Assert.DoesNotContain("Confirm Exit", next);
+            Assert.DoesNotContain("EXIT RULES", next);
+            Assert.DoesNotContain("cancel_exit", next);
+        }
+
+        [Fact]
+        public void A_requested_break_wakes_the_agent_once_its_clamped_time_is_up()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            manager.HandleAIAgentActivated();
+
+            Assert.True(manager.HandleAction("go_sleep_for_time", "45"));
+            EngineLoop.Tick(29 * 60f);
+            EngineLoop.RunFrames(2);
+            Assert.DoesNotContain("WAKE-UP RULES", AIAgentOpenAI.BuildLiveBackendInstructions());
+
+            EngineLoop.Tick(60f);
+            EngineLoop.RunFrames(2);
+            string woken = AIAgentOpenAI.BuildLiveBackendInstructions();
+            Assert.Contains("=== CURRENT DIRECTIVES (FOR THIS RESPONSE) ===", woken);
+            Assert.Contains("WAKE-UP RULES", woken);
+        }
+
+        [Fact]
+        public void Stopping_the_flow_ends_the_turn_so_neither_the_break_nor_the_microphone_comes_back()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            manager.HandleAIAgentActivated();
+            manager.HandleAction("go_sleep_for_time", "1");
+
+            manager.StopAIFlow();
+            EngineLoop.Tick(5 * 60f);
+            EngineLoop.RunFrames(2);
+
+            Assert.False(manager.IsListening() || manager.IsProcessing() || manager.IsGeneratingResponse);
+            Assert.False(manager.IsDisplayingMessage);
+            Assert.DoesNotContain("WAKE-UP RULES", AIAgentOpenAI.BuildLiveBackendInstructions());
+            manager.ReopenScreenMicrophone();
+            Assert.False(manager.IsListening());
+        }
+
+        // ---------------------------------------------------------------- tool dispatch rules
+
+        [Fact]
+        public void A_batch_of_tool_calls_runs_each_known_enabled_action_and_reports_any_failure()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            var ran = new List<string>();
+            manager.AddAIFunctionality("open_settings", "Settings panel. Shows options.", v => ran.Add("settings:" + v)).ContextChanging = true;
+            manager.AddAIFunctionality("broken", "Broken", _ => throw new InvalidOperationException("boom"));
+            manager.AddAIFunctionality("hidden", "Hidden", _ => ran.Add("hidden")).Enabled = false;
+
+            bool all = manager.HandleActions(new List<(string, string)>
+            {
+                ("none", ""), ("no_such_tool", ""), ("hidden", ""), ("broken", ""), ("open_settings", "audio")
+            }, out bool contextChanged, out _, out List<string> descriptions);
+
+            Assert.False(all);
+            Assert.True(contextChanged);
+            Assert.Equal(new[] { "settings:audio" }, ran);
+            Assert.Equal(new[] { null, "unknown action no_such_tool", "Hidden", "Broken", "Opened Settings panel" }, descriptions);
+            Assert.Equal(new[] { "[Tool: broken] FAILED: boom", "[Tool: open_settings] Opened Settings panel" },
+                manager.GetChatHistory().Select(h => h.Content).TakeLast(2));
+        }
+
+        [Fact]
+        public void Speech_that_was_not_the_users_runs_no_other_tool_and_suppresses_the_reply()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            int opened = 0;
+            manager.AddAIFunctionality("open_settings", "Settings", _ => opened++);
+
+            bool done = manager.HandleActions(new List<(string, string)> { ("open_settings", ""), ("stop_listening_not_user", "") },
+                out _, out bool suppressText, out List<string> descriptions);
+
+            Assert.True(done);
+            Assert.True(suppressText);
+            Assert.Equal(0, opened);
+            Assert.Single(descriptions);
+        }
+
+        [Theory]
+        [InlineData("{\"pain_level\": 15, \"area\":\"Knee\"}", 10, "Knee")]
+        [InlineData("{\"pain_level\": 4, \"area\": \"Knee\"}", 4, "General")]
+        [InlineData("3", 3, "General")]
+        public void A_pain_rating_from_the_model_is_read_from_its_arguments_and_recorded(string arguments, int level, string area)
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+
+            Assert.True(manager.HandleAction("record_pain", arguments));
+
+            Assert.Equal(level, Global.Pain.CurrentPainLevel);
+            Assert.Equal(area, Global.Pain.CurrentPainArea);
+            Assert.Contains($"\"pain_severity\": \"{level}\"", AIAgentOpenAI.BuildLiveBackendInstructions());
+        }
+
+        [Theory]
+        [InlineData("{\"value\":\"Male\",\"why\":\"asked\"}", "Male")]
+        [InlineData("{\"pain_level\":3,\"area\":\"knee\"}", "{\"pain_level\":3,\"area\":\"knee\"}")]
+        [InlineData("{\"minutes\": 45}", "45")]
+        [InlineData("{}", "")]
+        public void A_tool_calls_arguments_give_its_value_field_or_its_only_value_or_the_whole_object(string arguments, string parameter)
+        {
+            Assert.Equal(parameter, AIAgentRequestHelper.ExtractToolParameter(arguments));
+        }
+
+        // ---------------------------------------------------------------- conversation log
+
+        [Fact]
+        public void Conversation_rows_reach_the_portal_and_a_row_whose_latest_send_failed_stays_stale_until_resent()
+        {
+            AIAgentManager manager = StartAgent();
+            StandInPortalAccount(out PortalServer.PortalAccounts.Account account, out WCFLoginResponse login);
+            SignIn(login.User);
+            // Consent lives in the user's save data: it is given once the first upload of that data has come back,
+            // and counts once the portal's copy holds it.
+            Assert.True(RunUntil(() => account.UserData != null), "the user's save data never reached the portal");
+            var settle = Stopwatch.StartNew();
+            RunUntil(() => settle.ElapsedMilliseconds > 500);
+            Global.UserSettings.ConversationLogConsent = true;
+            Assert.True(RunUntil(() => account.UserData.Contains("\"ConversationLogConsent\":true")), "the consent never reached the portal");
+            var portal = Singleton<PortalService>.Instance;
+
+            manager.AddUserMessageToHistory("my knee is better");
+            Assert.True(RunUntil(() => Rows(account).Any(r => r.Content == "my knee is better" && !r.IsAgent)), "the user row never reached the portal");
+
+            var settings = Singleton<AppSettings>.Instance;
+            settings.ApiToken = "not-a-token";
+            manager.AddAssistantMessageToHistory("Great to hear.");
+            Assert.True(RunUntil(() => portal.StaleConversationMessageIds.Count == 1), "the failed row was not marked stale");
+            Guid stale = portal.StaleConversationMessageIds.Single();
+
+            settings.ApiToken = login.Token;
+            Assert.True(manager.FlagCurrentAgentMessage("sounded odd"));
+            Assert.True(RunUntil(() => portal.StaleConversationMessageIds.Count == 0), "the resent row stayed stale");
+            WCFLogConversationMessageRequest row = Rows(account).Single(r => r.Id == stale);
+            Assert.Equal(("Great to hear.", "sounded odd", true), (row.Content, row.FlaggedByUser, row.IsAgent));
+        }
+
+        private static WCFLogConversationMessageRequest[] Rows(PortalServer.PortalAccounts.Account account)
+        {
+            lock (account) return account.Conversation.ToArray();
+        }
+
+        private static void StandInPortalAccount(out PortalServer.PortalAccounts.Account account, out WCFLoginResponse login)
+        {
+            string email = $"agent-{Guid.NewGuid():N}@example.test";
+            account = PortalStandInForTests.Portal.Accounts.Add(email, "agent-pass", firstName: "Ana");
+            account.User.AIFeaturesEnabled = true;
+            account.User.AIFeaturePreference = AIFeaturePreference.TextAndVoice;
+            WCFLoginResponse answer = null;
+            Singleton<PortalService>.Instance.Login(email, "agent-pass", (_, r) => answer = r);
+            Assert.True(RunUntil(() => answer != null) && answer.Success, "no sign-in at the portal stand-in");
+            var settings = Singleton<AppSettings>.Instance;
+            settings.CurrentUsername = email;
+            settings.ApiToken = answer.Token;
+            settings.ProcessValidatedToken(answer);
+            login = answer;
+        }
+    }
+}
