@@ -46,7 +46,7 @@ namespace Activity.Tests
             return detector;
         }
 
-        private static Dictionary<BodyPart, Vector2> Raised(float height)
+        internal static Dictionary<BodyPart, Vector2> Raised(float height)
         {
             var body = PoseCamera.Body();
             foreach (BodyPart part in BodyPartHelper.BodyPartList)

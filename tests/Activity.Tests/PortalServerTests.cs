@@ -38,6 +38,11 @@ namespace Activity.Tests
         [ModuleInitializer]
         internal static void Start()
         {
+            // The game's files go in the test run's own folder before anything reads the folder.
+            CoreSaveTests.UseFreshStandInFolder();
+            // The game's pipe clients hold pool threads for good; replies must not wait behind them.
+            ThreadPool.GetMinThreads(out var workers, out var ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 64), ports);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             var port = ((IPEndPoint)free.LocalEndpoint).Port;

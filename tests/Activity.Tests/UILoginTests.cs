@@ -332,6 +332,13 @@ namespace Activity.Tests
                 return plain;
             }
 
+            if (type == typeof(RectTransform) || type == typeof(Transform))
+            {
+                var rect = new GameObject(name, type);
+                rect.transform.SetParent(parent);
+                return rect.transform;
+            }
+
             if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
             var make = Concrete.TryGetValue(type, out var concrete) ? concrete : type;
             if (make.IsAbstract) return null;

@@ -523,6 +523,10 @@ namespace AIAgent
         // ===== State for Long-Term Exercise Plan Context =====
         public string ExercisePlanContext { get; set; } = "";
 
+        // The engine creates the component through a parameterless constructor.
+        public AIAgentManager () {
+        }
+
         public AIAgentManager (string currentAppContext) {
             CurrentAppContext = currentAppContext;
         }
