@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -86,6 +87,10 @@ namespace Activity.Tests
         public PortalServerTests()
         {
             EngineLoop.Reset();
+            // Items other tests left queued (for tokens this portal never gave) would hold up the file queue.
+            var queued = new PortalFileManager();
+            queued.Initialize();
+            if (Directory.Exists(queued.FileQueueDir)) Directory.Delete(queued.FileQueueDir, true);
             Singleton<PortalService>.OneTimeSetupForTest();
             Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
             Singleton<AppSettings>.OneTimeSetupForTest();

@@ -307,7 +307,7 @@ namespace Activity.Tests
             return component;
         }
 
-        private static void Fill(Component owner, int depth, string[] leaveOut = null)
+        internal static void Fill(Component owner, int depth, string[] leaveOut = null)
         {
             if (depth <= 0) return;
             for (var type = owner.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)

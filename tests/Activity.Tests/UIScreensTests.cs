@@ -43,7 +43,7 @@ namespace Activity.Tests
         }
 
         /// <summary>The first queued command of this kind, taken off the portal's online queue (others, e.g. a sync after sign-in, dropped).</summary>
-        private static T TakeQueued<T>() where T : WebCommandBase
+        internal static T TakeQueued<T>() where T : WebCommandBase
         {
             var queue = UIRig.Get<PortalOnlineOnlyQueue>(GeneralSingletonPortal.Instance, "_onlineOnlyQueue");
             var commands = UIRig.Get<ConcurrentQueue<WebCommandBase>>(queue, "_commands");
@@ -361,7 +361,7 @@ namespace Activity.Tests
         }
 
         /// <summary>The toggles of a choice group, in the order the scene lists them, each with its rounded image.</summary>
-        private static void GiveToggles(Component group, int count)
+        internal static void GiveToggles(Component group, int count)
         {
             var toggles = new Toggle[count];
             for (var i = 0; i < count; i++)
