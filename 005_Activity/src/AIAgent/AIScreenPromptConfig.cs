@@ -12,7 +12,10 @@ namespace AIAgent
     {
         public string ForegroundTag;
         public string ContextDescription;
-        public AIAgentContext Context;
+        /// <summary>
+        /// The agent's context while the screen's line plays; None would mark the agent inactive and drop the line.
+        /// </summary>
+        public AIAgentContext Context = AIAgentContext.UserPrompt;
 
         public string NarratorKey;
         /// <summary>

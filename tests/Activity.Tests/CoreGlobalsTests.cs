@@ -1,0 +1,209 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Linq;
+using General;
+using General.Configuration;
+using General.Debugging;
+using General.Globals;
+using General.Localization;
+using GlobalBehaviours;
+using InAppPurchase;
+using OBTENEX.Portal.Lib;
+using UnityEngine;
+using SceneControllers;
+using WCF;
+using WCF.QueueItems;
+using Xunit;
+using static Activity.Tests.CoreSaveTests;
+
+namespace Activity.Tests
+{
+    /// <summary>
+    /// The jobs the game's global object starts when the first scene loads: time spent in each scene kept for the
+    /// portal, the launcher told the game is alive, the subscription check behind premium activities, and the
+    /// language chosen at startup.
+    /// </summary>
+    [Collection("Engine")]
+    public class CoreGlobalsTests : IDisposable
+    {
+        private readonly GlobalBehaviour _globals;
+
+        public CoreGlobalsTests()
+        {
+            UIRig.Reset();
+            UIRig.Prefab<BrowserUI>(ResourceList.Prefab.Prefabs_UI_InAppPurchase_BrowserUI);
+            _globals = UIRig.StartGlobals();
+            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
+            UIRig.Set(indicator, "_indicatorIcon", new GameObject("icon", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>());
+            UIRig.Set(indicator, "_statusText", new GameObject("text", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>());
+            // The portal service started for the queue points at this machine (the launcher's argument is not given).
+            var parser = BrowserApp.BrowserAppCommunicator.StartupArgsParser;
+            if (!new Uri(parser.PortalEnvironmentURL).IsLoopback)
+                typeof(BrowserApp.StartupArgsParser).GetProperty(nameof(parser.PortalEnvironmentURL)).SetValue(parser, "http://127.0.0.1:9/");
+        }
+
+        public void Dispose() => UIRig.Reset();
+
+        private static string QueueDir()
+        {
+            var files = new PortalFileManager();
+            files.Initialize();
+            Directory.CreateDirectory(files.FileQueueDir);
+            return files.FileQueueDir;
+        }
+
+        private static string[] QueuedSessions() => Directory.GetFiles(QueueDir(), "*" + PortalFileManager.TimeSessionFileExtension);
+
+        private static WCFTimeSessionQueueItem Read(string file) => (WCFTimeSessionQueueItem)new PortalFileManager().LoadFromFile_blocking(file);
+
+        private void Enter(string scene)
+        {
+            EngineLoop.RegisterScene(scene, () => new GameObject(scene + " object"));
+            Singleton<SceneFlowManager>.Instance.GoToScene(scene);
+            EngineLoop.Tick();
+        }
+
+        /// <summary>The session in the current scene began this long ago.</summary>
+        private void StartedAgo(TimeSpan ago)
+        {
+            if (UIRig.Get<DateTime?>(_globals.TimeSessionTracker, "_startTime") != null)
+                UIRig.Set(_globals.TimeSessionTracker, "_startTime", (DateTime?)DateTime.UtcNow - ago);
+        }
+
+        [Fact]
+        public void Time_spent_in_a_scene_is_queued_for_the_portal_when_the_player_moves_on()
+        {
+            User user = LogIn();
+            Enter(SceneList.ActivitySelect);
+            StartedAgo(TimeSpan.FromMinutes(5));
+            var before = QueuedSessions();
+
+            Enter(SceneList.AdminScene);
+
+            var item = Read(Assert.Single(QueuedSessions().Except(before)));
+            Assert.Equal(user.ID, item.LoggedInUserId);
+            Assert.Equal(SceneList.ActivitySelect, item.TimeSession.Scene);
+            Assert.InRange((item.TimeSession.EndTime - item.TimeSession.StartTime).TotalMinutes, 4.9, 5.1);
+        }
+
+        [Theory]
+        [InlineData(SceneList.LoginScene, 300)]       // the login and startup scenes are not counted
+        [InlineData(SceneList.ActivitySelect, 2)]     // under 3 seconds is skipped
+        public void No_session_is_queued_for_an_ignored_scene_or_a_short_visit(string scene, int seconds)
+        {
+            LogIn();
+            Enter(scene);
+            StartedAgo(TimeSpan.FromSeconds(seconds));
+            var before = QueuedSessions();
+
+            Enter(SceneList.AdminScene);
+
+            Assert.Empty(QueuedSessions().Except(before));
+        }
+
+        [Fact]
+        public void Idle_time_is_cut_off_the_session_and_activity_starts_a_new_one_in_the_same_scene()
+        {
+            LogIn();
+            Enter(SceneList.ActivitySelect);
+            StartedAgo(TimeSpan.FromMinutes(5));
+            UIRig.Set(_globals.IdleTimer, "_lastKick", (DateTime?)DateTime.UtcNow.AddSeconds(-90));
+            var before = QueuedSessions();
+
+            EngineLoop.Tick();
+            var idle = Read(Assert.Single(QueuedSessions().Except(before)));
+            Assert.InRange((idle.TimeSession.EndTime - idle.TimeSession.StartTime).TotalMinutes, 3.4, 3.6);
+
+            _globals.IdleTimer.Kick();
+            StartedAgo(TimeSpan.FromMinutes(1));
+            before = QueuedSessions();
+            Enter(SceneList.AdminScene);
+            var resumed = Read(Assert.Single(QueuedSessions().Except(before)));
+            Assert.Equal(SceneList.ActivitySelect, resumed.TimeSession.Scene);
+            Assert.InRange((resumed.TimeSession.EndTime - resumed.TimeSession.StartTime).TotalMinutes, 0.9, 1.1);
+        }
+
+        [Fact]
+        public void Switching_player_closes_the_session_under_the_one_who_played_it()
+        {
+            User first = LogIn();
+            Enter(SceneList.ActivitySelect);
+            StartedAgo(TimeSpan.FromMinutes(2));
+            var before = QueuedSessions();
+
+            LogIn();
+
+            Assert.Equal(first.ID, Read(Assert.Single(QueuedSessions().Except(before))).LoggedInUserId);
+        }
+
+        [Fact]
+        public void The_launcher_hears_the_game_is_running_a_second_after_startup()
+        {
+            using var launcher = new NamedPipeServerStream("TelmeViaCommunicatorIncomingPipe", PipeDirection.In);
+            var connected = launcher.WaitForConnectionAsync();
+
+            EngineLoop.RunFrames(70);
+
+            Assert.True(connected.Wait(TimeSpan.FromSeconds(10)), "the game never connected");
+            Assert.Contains("UnityIsActive", new StreamReader(launcher).ReadLine());
+        }
+
+        [Fact]
+        public void Premium_activities_open_only_once_the_portal_reports_a_paid_subscription()
+        {
+            IAPManager iap = _globals.IAPManager;
+            AppSettings.Instance.SubscriptionDetails = new SubscriptionDetails { Type = ActiveSubscriptionType.Default };
+            int changes = 0;
+            iap.OnSubscriptionDetailsChange += () => changes++;
+
+            Assert.False(iap.IsPremium);
+            Assert.Null(iap.Store.SubscriptionDetails);
+
+            AppSettings.Instance.SubscriptionDetails = new SubscriptionDetails { Type = ActiveSubscriptionType.Paid, Store = PaidSubscriptionStore.Stripe };
+            Assert.True(iap.IsPremium);
+            Assert.Equal(1, changes);
+        }
+
+        [Fact]
+        public void An_unpaid_player_asking_to_subscribe_is_sent_to_the_stores_page_and_a_paid_one_to_the_subscription_panel()
+        {
+            AppSettings.Instance.SubscriptionDetails = new SubscriptionDetails { Type = ActiveSubscriptionType.Default };
+            var browser = _globals.IAPManager.GetComponentInChildren<BrowserUI>(true).Browser;
+            var panel = UIRig.Build<SubscriptionPanel>();
+            panel.Close();
+
+            _globals.IAPManager.StartPurchaseFlow();
+
+            Assert.True(EngineLoop.RunUntil(() => browser.Url.Contains("/subscription?installationId="), 600), browser.Url);
+            Assert.StartsWith(DebugUtils.PortalUrl, browser.Url);
+            Assert.False(panel.gameObject.activeSelf);
+
+            AppSettings.Instance.SubscriptionDetails = new SubscriptionDetails { Type = ActiveSubscriptionType.Paid, Store = PaidSubscriptionStore.Stripe };
+            _globals.IAPManager.StartPurchaseFlow();
+            Assert.True(panel.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void The_language_saved_on_this_machine_is_chosen_at_startup()
+        {
+            var saved = new LanguageSaveData();
+            saved.SetLanguage(Language.English, false);
+            saved.SetLanguage(Language.French);
+            saved.SetLanguage(Language.English, false);
+            UIRig.Reset();
+            typeof(LanguageSaveData).GetField("_isInitialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            try
+            {
+                UIRig.StartGlobals();
+
+                Assert.Equal(Language.French, LanguageSaveData.CurrentLanguage);
+                Assert.Equal("fr", I2.Loc.LocalizationManager.CurrentLanguageCode);
+            }
+            finally
+            {
+                saved.SetLanguage(Language.English);
+            }
+        }
+    }
+}
