@@ -104,6 +104,11 @@ namespace UnityEngine
                 logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
                 logMessageReceived?.Invoke(condition, stackTrace, type);
             }
+            catch (Exception e)
+            {
+                // As in the engine, a failing log handler never reaches the code that logged.
+                Console.Error.WriteLine("[Exception] log handler: " + e);
+            }
             finally { _raisingLog = false; }
         }
 
