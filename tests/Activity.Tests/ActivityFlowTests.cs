@@ -2,10 +2,12 @@ using System;
 using System.Reflection;
 using Activity.BallMaze;
 using Activity.General;
+using Activity.General.EndOfGameUI;
 using General;
 using General.Activity;
 using General.Configuration;
 using General.Globals;
+using General.Mountains;
 using General.ProgramLoader;
 using GlobalBehaviours;
 using UI;
@@ -22,7 +24,7 @@ namespace Activity.Tests
 {
     /// <summary>
     /// The round flow every game's controller runs, here BallMaze's scene on the frame loop: fade in, load the
-    /// round, intro (tutorial, then the position helper), countdown, and play.
+    /// round, intro (tutorial, then the position helper), countdown, play, and the round's end.
     /// </summary>
     [Collection("Engine")]
     public class ActivityFlowTests : IDisposable
@@ -76,6 +78,7 @@ namespace Activity.Tests
             UIRig.Build<MoveNetUI>();
             UIRig.Build<BallMazeInput>();
             UIRig.Build<BallMazeFinishLineManager>();
+            UIRig.Build<EndOfGameUI>();
             _game = UIRig.Build<BallMazeActivityController>();
         }
 
@@ -87,7 +90,7 @@ namespace Activity.Tests
         private object State => _game.StateMachine?.CurrentState;
 
         [Fact]
-        public void A_round_plays_only_once_the_tutorial_and_position_helper_are_closed_and_the_countdown_is_over()
+        public void A_round_plays_once_the_tutorial_helper_and_countdown_are_over_and_the_exit_button_ends_it_as_partial()
         {
             Assert.True(EngineLoop.RunUntil(() => State != null && State == _game.StateMachine.IntroState, 300), $"still in {State}");
             Assert.True(_game.ParametersLoaded);
@@ -109,6 +112,15 @@ namespace Activity.Tests
             EngineLoop.RunFrames(180);
             Assert.InRange(_game.MetricManager.TimeElapsed.TotalSeconds, 2.95, 3.05);
             Assert.False(_game.Finished);
+
+            // The exit button ends the round early: a partial round goes to the effort rating (skipped, and nothing
+            // saved to the play history, for so short a round), then to its end; its time is climbed on the lowest mountain.
+            Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => State == _game.StateMachine.RoundCompleteState, 300), $"still in {State}");
+            Assert.Equal(Metrics.ResultType.IsPartial, _game.ResultType);
+            var climb = Global.SyncedUserSaveData.Data.Mountains.CurrentState;
+            Assert.Equal(MountainID.MtWashington, climb.MountainID);
+            Assert.InRange(climb.FractionComplete, 2.95f / 3600, 3.05f / 3600);
         }
     }
 }

@@ -1,9 +1,11 @@
 // Stand-in for Unity's Addressables package (UnityEngine.AddressableAssets, UnityEngine.ResourceManagement.*),
-// written from the callers in this repository. There is no content catalog here (the game's content is not
-// part of this repository), so every load or instantiation finishes at once as Failed with an
-// InvalidKeyException, and the handles report that as the package does.
+// written from the callers in this repository. The content catalog is plain: a load of a ScriptableObject type by
+// key reads <dataPath>/Resources/Addressables/<key>.json into a new instance (JsonUtility) and finishes at once as
+// Succeeded; any other load or instantiation finishes at once as Failed with an InvalidKeyException, and the handles
+// report that as the package does.
 using System;
 using System.Collections;
+using System.IO;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -61,6 +63,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             if (_op != null) _op.Released = true;
         }
 
+        internal static AsyncOperationHandle<TObject> Succeed(TObject result) =>
+            new AsyncOperationHandle<TObject>(new AddressableOperation<TObject> { Status = AsyncOperationStatus.Succeeded, Result = result });
+
         internal static AsyncOperationHandle<TObject> Fail(Exception error)
         {
             var op = new AddressableOperation<TObject> { Status = AsyncOperationStatus.Failed, Error = error };
@@ -79,7 +84,7 @@ namespace UnityEngine.AddressableAssets
     public class InvalidKeyException : Exception
     {
         public InvalidKeyException(object key, Type type)
-            : base($"No Location found for Key={key}, Type={type}: there is no content catalog here.")
+            : base($"No Location found for Key={key}, Type={type}: not in the content catalog here.")
         {
             Key = key;
             Type = type;
@@ -91,8 +96,16 @@ namespace UnityEngine.AddressableAssets
 
     public static class Addressables
     {
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) =>
-            AsyncOperationHandle<TObject>.Fail(new InvalidKeyException(key, typeof(TObject)));
+        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
+        {
+            var file = Path.Combine(Application.dataPath, "Resources", "Addressables", key + ".json");
+            if (!typeof(ScriptableObject).IsAssignableFrom(typeof(TObject)) || !File.Exists(file))
+                return AsyncOperationHandle<TObject>.Fail(new InvalidKeyException(key, typeof(TObject)));
+            var asset = ScriptableObject.CreateInstance(typeof(TObject));
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            asset.name = key.ToString();
+            return AsyncOperationHandle<TObject>.Succeed((TObject)(object)asset);
+        }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false) =>
             AsyncOperationHandle<GameObject>.Fail(new InvalidKeyException(key, typeof(GameObject)));
