@@ -46,11 +46,7 @@ namespace Activity.Tests
             Singleton<PortalService>.OneTimeSetupForTest();
             Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
             Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-
-            // What the portal status indicator's prefab holds: its icon and its text.
-            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
-            Wire(indicator, "_indicatorIcon", new GameObject("Icon", typeof(RectTransform)).AddComponent<Image>());
-            Wire(indicator, "_statusText", new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            PortalStandInForTests.FillPortalIndicator();
         }
 
         public void Dispose()

@@ -34,13 +34,7 @@ namespace Activity.Tests
             UIRig.Reset();
             UIRig.Prefab<BrowserUI>(ResourceList.Prefab.Prefabs_UI_InAppPurchase_BrowserUI);
             _globals = UIRig.StartGlobals();
-            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
-            UIRig.Set(indicator, "_indicatorIcon", new GameObject("icon", typeof(RectTransform)).AddComponent<UnityEngine.UI.Image>());
-            UIRig.Set(indicator, "_statusText", new GameObject("text", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>());
-            // The portal service started for the queue points at this machine (the launcher's argument is not given).
-            var parser = BrowserApp.BrowserAppCommunicator.StartupArgsParser;
-            if (!new Uri(parser.PortalEnvironmentURL).IsLoopback)
-                typeof(BrowserApp.StartupArgsParser).GetProperty(nameof(parser.PortalEnvironmentURL)).SetValue(parser, "http://127.0.0.1:9/");
+            PortalStandInForTests.FillPortalIndicator();
         }
 
         public void Dispose() => UIRig.Reset();

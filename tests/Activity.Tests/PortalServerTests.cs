@@ -55,6 +55,29 @@ namespace Activity.Tests
                 .SetValue(BrowserAppCommunicator.StartupArgsParser, Portal.Url);
         }
 
+        /// <summary>
+        /// The game starts again with its portal service: every object goes, the singletons the portal calls use are
+        /// made anew, and the status indicator's prefab holds what the scene gives it.
+        /// </summary>
+        internal static void StartGame()
+        {
+            EngineLoop.Reset();
+            Singleton<PortalService>.OneTimeSetupForTest();
+            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
+            Singleton<AppSettings>.OneTimeSetupForTest();
+            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
+            FillPortalIndicator();
+        }
+
+        /// <summary>What the portal status indicator's prefab holds: its icon and its text.</summary>
+        internal static void FillPortalIndicator()
+        {
+            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
+            foreach (var (name, type) in new[] { ("_indicatorIcon", typeof(Image)), ("_statusText", typeof(TextMeshProUGUI)) })
+                typeof(PortalServiceIndicator).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(indicator, new GameObject(name, typeof(RectTransform)).AddComponent(type));
+        }
+
         /// <summary>Runs frames until the command's answer comes back on the main thread.</summary>
         internal static (Status status, T response) Call<T>(Action<Action<Status, T>> send)
         {
@@ -91,19 +114,8 @@ namespace Activity.Tests
             var queued = new PortalFileManager();
             queued.Initialize();
             if (Directory.Exists(queued.FileQueueDir)) Directory.Delete(queued.FileQueueDir, true);
-            Singleton<PortalService>.OneTimeSetupForTest();
-            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
-            Singleton<AppSettings>.OneTimeSetupForTest();
-            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-
-            // What the status indicator's prefab holds: its icon and its text.
-            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
-            Wire(indicator, "_indicatorIcon", new GameObject("Icon", typeof(RectTransform)).AddComponent<Image>());
-            Wire(indicator, "_statusText", new GameObject("Text", typeof(RectTransform)).AddComponent<TextMeshProUGUI>());
+            StartGame();
         }
-
-        private static void Wire(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
 
         public void Dispose()
         {

@@ -189,25 +189,12 @@ namespace Activity.Tests
 
         private static bool RunUntil(Func<bool> done) => PortalStandInForTests.RunUntil(done);
 
-        public PortalServiceTests() => StartGame();
+        public PortalServiceTests() => PortalStandInForTests.StartGame();
 
         public void Dispose()
         {
             Singleton<AppSettings>.Instance.ClearLoggedInUser();
             EngineLoop.Reset();
-        }
-
-        private static void StartGame()
-        {
-            EngineLoop.Reset();
-            Singleton<PortalService>.OneTimeSetupForTest();
-            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
-            Singleton<AppSettings>.OneTimeSetupForTest();
-            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
-            foreach (var (name, type) in new[] { ("_indicatorIcon", typeof(Image)), ("_statusText", typeof(TextMeshProUGUI)) })
-                typeof(PortalServiceIndicator).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(indicator, new GameObject(name, typeof(RectTransform)).AddComponent(type));
         }
 
         [Fact]
@@ -241,7 +228,7 @@ namespace Activity.Tests
             Assert.Contains("\"PainData\":{\"DateTimeUTC\":\"\\/Date(1714979289000)\\/\",\"PainArea\":\"back\",\"PainLevel\":7,\"SpokenSentence\":\"" + sentence + "\"}", sent);
 
             // The game starts again with the signed-in account its settings keep; the file queue reads the folder.
-            StartGame();
+            PortalStandInForTests.StartGame();
             Restore(login);
             _ = Singleton<PortalService>.Instance;
             Assert.True(RunUntil(() => account.PainLogs.Any(p => p.SpokenSentence == sentence) && !File.Exists(file)), "the saved rating was not sent");
