@@ -58,7 +58,7 @@ namespace Example
         }
 
         // The build's resources (copied beside this program) go where the engine stand-in's Resources.Load reads them.
-        private static void InstallResources()
+        public static void InstallResources()
         {
             var from = Path.Combine(AppContext.BaseDirectory, "Resources");
             if (!Directory.Exists(from)) return;

@@ -31,13 +31,7 @@ namespace Activity.Tests
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT"))) return;
             var root = Path.Combine(Path.GetTempPath(), "activity-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root);
-            var from = Path.Combine(AppContext.BaseDirectory, "Resources");
-            foreach (var file in Directory.Exists(from) ? Directory.GetFiles(from, "*", SearchOption.AllDirectories) : new string[0])
-            {
-                var to = Path.Combine(root, "data", "Resources", Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(file, to);
-            }
+            Example.GameStart.InstallResources();
         }
 
         public CoreSaveTests() => Restart();
