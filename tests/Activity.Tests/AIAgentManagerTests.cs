@@ -55,9 +55,6 @@ namespace Activity.Tests
             EngineLoop.Reset();
         }
 
-        private static void Wire(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
-
         /// <summary>
         /// The manager as the scene holds it, with its prompt configuration set. Every address that
         /// is a setting points at a closed loopback port.
@@ -100,11 +97,11 @@ namespace Activity.Tests
             var dialog = new GameObject("Dialog");
             dialog.SetActive(false);
             var box = dialog.AddComponent<DialogBox>();
-            Wire(box, "_yesButton", new GameObject("Yes").AddComponent<TelmeViaButton>());
-            Wire(box, "_noButton", new GameObject("No").AddComponent<TelmeViaButton>());
+            UIRig.Set(box, "_yesButton", new GameObject("Yes").AddComponent<TelmeViaButton>());
+            UIRig.Set(box, "_noButton", new GameObject("No").AddComponent<TelmeViaButton>());
             dialog.SetActive(true);
-            Wire(screen, "_dialogBox", box);
-            Wire(screen, "_quittingDisplay", new GameObject("Quitting"));
+            UIRig.Set(screen, "_dialogBox", box);
+            UIRig.Set(screen, "_quittingDisplay", new GameObject("Quitting"));
             popup.SetActive(true);
             EngineLoop.RunFrames(2);
             return popup;

@@ -37,9 +37,6 @@ namespace Activity.Tests
             EngineLoop.Reset();
         }
 
-        private static void Set(object target, string field, object value) =>
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-
         private static ClueList ListOf(IEnumerable<Clue> clues)
         {
             var list = ScriptableObject.CreateInstance<ClueList>();
@@ -73,7 +70,7 @@ namespace Activity.Tests
             var go = new GameObject("puzzles");
             go.SetActive(false);
             var controller = go.AddComponent<PuzzleController>();
-            Set(controller, "_clueDatabase", Clues());
+            UIRig.Set(controller, "_clueDatabase", Clues());
             controller.SetDifficulty(difficulty);
             return controller;
         }
@@ -84,11 +81,11 @@ namespace Activity.Tests
             var go = new GameObject(clue.name);
             go.SetActive(false);
             var sign = go.AddComponent<ClueSolutionImage>();
-            Set(sign, "_decal", new GameObject().AddComponent<DecalProjector>());
-            Set(sign, "_correctChoiceText", new GameObject().AddComponent<TextMeshProUGUI>());
+            UIRig.Set(sign, "_decal", new GameObject().AddComponent<DecalProjector>());
+            UIRig.Set(sign, "_correctChoiceText", new GameObject().AddComponent<TextMeshProUGUI>());
             foreach (var image in new[] { "_correctChoiceImage", "_incorrectChoiceImage", "_fillableHighlight" })
             {
-                Set(sign, image, new GameObject(image).AddComponent<Image>());
+                UIRig.Set(sign, image, new GameObject(image).AddComponent<Image>());
             }
             go.SetActive(true);
             sign.SetClue(clue, _ => { });
@@ -244,10 +241,10 @@ namespace Activity.Tests
             var sections = new[] { 1, 6, 11 }.Select(difficulty =>
             {
                 var section = new GameObject("section" + difficulty).AddComponent<BallMazeAdvancedSection>();
-                Set(section, "_difficulty", difficulty);
+                UIRig.Set(section, "_difficulty", difficulty);
                 return section;
             }).ToList();
-            Set(database, "_smallSections", sections);
+            UIRig.Set(database, "_smallSections", sections);
 
             Random.InitState(0);
             var spawned = new List<string>();
@@ -283,15 +280,15 @@ namespace Activity.Tests
             var checkpoint = new GameObject("checkpoint").AddComponent<BallMazeConnectorCheckpoint>();
             foreach (var renderer in new[] { "_connector", "_ring", "_finishLineRenderer" })
             {
-                Set(checkpoint, renderer, new GameObject(renderer).AddComponent<MeshRenderer>());
+                UIRig.Set(checkpoint, renderer, new GameObject(renderer).AddComponent<MeshRenderer>());
             }
-            Set(checkpoint, "_checkpointText", new GameObject().AddComponent<TextMeshPro>());
+            UIRig.Set(checkpoint, "_checkpointText", new GameObject().AddComponent<TextMeshPro>());
             var database = new GameObject("database").AddComponent<BallMazeSpawnDatabase>();
-            Set(database, "_connectorCheckpointPrefab", checkpoint);
+            UIRig.Set(database, "_connectorCheckpointPrefab", checkpoint);
             var path = new GameObject("path").AddComponent<BallMazePathCreator>();
             var spline = new GameObject("spline").AddComponent<CurvySpline>();
             spline.Add(Vector3.zero, new Vector3(0f, 0f, 160f));
-            Set(path, "_spline", spline);
+            UIRig.Set(path, "_spline", spline);
 
             database.GenerateCheckpointsOnPath(path, ratio);
 
@@ -323,9 +320,9 @@ namespace Activity.Tests
             centre.position = new Vector3(40f, 0f, 40f);
             var prefab = new GameObject("poi");
             var generator = new GameObject("generator").AddComponent<POIGenerator>();
-            Set(generator, "terrain", terrain);
-            Set(generator, "_generationCenter", centre);
-            Set(generator, "_pointsOfInterest", new[] { prefab });
+            UIRig.Set(generator, "terrain", terrain);
+            UIRig.Set(generator, "_generationCenter", centre);
+            UIRig.Set(generator, "_pointsOfInterest", new[] { prefab });
 
             EngineLoop.RunFrames(1);
 
@@ -341,10 +338,10 @@ namespace Activity.Tests
         public void Slalom_obstacle_kind_follows_a_sure_tree_chance_and_stays_once_picked(float treeChance, DodgeObstacleType kind)
         {
             var obstacle = new GameObject("obstacle").AddComponent<DodgeObstacleRandomizer>();
-            Set(obstacle, "_treesChance", treeChance);
+            UIRig.Set(obstacle, "_treesChance", treeChance);
 
             Assert.Equal(kind, obstacle.Type);
-            Set(obstacle, "_treesChance", 1f - treeChance);
+            UIRig.Set(obstacle, "_treesChance", 1f - treeChance);
             Assert.Equal(kind, obstacle.Type);
             Assert.InRange(obstacle.GetTreeScale().y, 0.5f, 1f);
         }
