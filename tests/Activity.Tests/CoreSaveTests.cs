@@ -34,7 +34,12 @@ namespace Activity.Tests
             Example.GameStart.InstallResources();
         }
 
-        public CoreSaveTests() => Restart();
+        // Each test starts signed out: a token that an earlier test kept would put the game online.
+        public CoreSaveTests()
+        {
+            Restart();
+            SaveData.GetSystemSaveData().DeleteFileForKeyGroup("AppSettings");
+        }
 
         public void Dispose() => EngineLoop.Reset();
 
@@ -75,6 +80,7 @@ namespace Activity.Tests
             Restart();
 
             Assert.Equal(user.ID, Global.UserSettings.PlayingUser.ID);
+            Assert.Equal((user.Email, "Ann"), (Global.UserSettings.PlayingUser.Email, Global.UserSettings.PlayingUser.FirstName));
             UserSaveData data = Global.SyncedUserSaveData.Data;
             Assert.True(data.RockClimb.SkipTutorial);
             Assert.Equal(new[] { 3 }, data.Slalom.UsedStartPaths);
@@ -147,12 +153,23 @@ namespace Activity.Tests
             Assert.False(settings.WakeWordEnabled);
             Assert.Equal(LoginMode.ApiToken, settings.LoginMode);
             Assert.Equal("camera 2", settings.SelectedWebcam);
-            // Off Windows the data protection the helper uses is not there: it logs and gives empty text, so the
-            // secrets are dropped rather than written in the clear, and the player signs in again.
             string file = File.ReadAllText(system.GetPath("AppSettings"));
             Assert.DoesNotContain("secret-token", file);
             Assert.DoesNotContain("ann@example.org", file);
-            Assert.Equal("", settings.ApiToken);
+            Assert.Equal("secret-token", settings.ApiToken);
+            Assert.Equal("ann@example.org", settings.CurrentUsername);
+            Assert.True(settings.HasValidApiToken);
+
+            // A changed value no longer unprotects: the helper logs it and the player signs in again.
+            byte[] blob = Convert.FromBase64String(system.Load<string>("AppSettings", "ApiTokenEncrypted", null));
+            blob[^1] ^= 1;
+            system.Save("AppSettings", "ApiTokenEncrypted", Convert.ToBase64String(blob));
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback keep = (message, _, type) => { if (type == LogType.Error) errors.Add(message); };
+            Application.logMessageReceived += keep;
+            try { Restart(); settings = AppSettings.Instance; Assert.Equal("", settings.ApiToken); }
+            finally { Application.logMessageReceived -= keep; }
+            Assert.Contains(errors, e => e.StartsWith("Failed to decrypt string"));
             Assert.False(settings.HasValidApiToken);
         }
 
@@ -167,7 +184,9 @@ namespace Activity.Tests
             string file = File.ReadAllText(SaveData.GetSystemSaveData().GetPath("AppSettings"));
             Assert.DoesNotContain("pa55word", file);
             Assert.DoesNotContain("ann@example.org", file);
-            Assert.Equal("", UserManager.Users.Single().Password);
+            Restart();
+            SavedUser saved = UserManager.Users.Single();
+            Assert.Equal(("ann@example.org", "pa55word"), (saved.Username, saved.Password));
         }
 
         [Fact]
