@@ -113,6 +113,14 @@ namespace PortalServer
             void On<TReq, TResp>(string name, Action<TReq, TResp, Account, Account> handle) where TReq : WCFRequest where TResp : WCFResponse, new() =>
                 Open<TReq, TResp>(name, request => Authorised(request, handle));
 
+            // Calls that change the user they are for: a good answer holds that user as it now stands.
+            void Change<TReq, TResp>(string name, Action<TReq, TResp, Account, Account> handle) where TReq : WCFRequest where TResp : WCFPingResponse, new() =>
+                On<TReq, TResp>(name, (r, a, c, t) =>
+                {
+                    handle(r, a, c, t);
+                    if (a.Success) a.ModifiedUser = t.User;
+                });
+
             Open<WCFLoginRequest, WCFLoginResponse>("JSONLogin", Login);
             Open<WCFFullSignUpRequest, WCFFullSignUpResponse>("JSONFullSignUp", SignUp);
             Open<WCFCheckEmailRequest, WCFCheckEmailResponse>("JSONCheckEmail", CheckEmail);
@@ -189,13 +197,13 @@ namespace PortalServer
                 Edit(patient, r);
                 a.CreatedUser = patient.User;
             });
-            On<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONEditUserV3", (r, a, c, t) =>
+            Change<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONEditUserV3", (r, a, c, t) =>
             {
                 Edit(t, r);
                 (t.User.FirstName, t.User.LastName, t.User.Email) = (r.FirstName, r.LastName, r.Email);
                 a.EditedUser = t.User;
             });
-            On<WCFEnableIndependentAccessRequestV3, WCFEnableIndependentAccessResponse>("JSONEnableIndependentAccessV3", (r, a, c, t) =>
+            Change<WCFEnableIndependentAccessRequestV3, WCFEnableIndependentAccessResponse>("JSONEnableIndependentAccessV3", (r, a, c, t) =>
             {
                 if (!r.UseCurrentLoginSettings) t.User.Email = r.Email;
                 (t.User.InitialAssessmentRequired, t.User.AssessmentFrequency) = (r.InitialAssessmentRequired, (AssessmentFrequency)r.AssessmentFrequency);
@@ -203,13 +211,13 @@ namespace PortalServer
                 t.User.HasCredentials = true;
                 a.EditedUser = t.User;
             });
-            On<WCFRequest, WCFPingResponse>("JSONDeactivateIndependentAccess", (r, a, c, t) => t.User.HasCredentials = false);
-            On<WCFResendInvitationRequest, WCFPingResponse>("JSONResendInvitation", (r, a, c, t) => t.Reports.Add(r));
-            On<WCFRequest, WCFPingResponse>("JSONCancelInvitation", (r, a, c, t) => t.Reports.Add(r));
+            Change<WCFRequest, WCFPingResponse>("JSONDeactivateIndependentAccess", (r, a, c, t) => t.User.HasCredentials = false);
+            Change<WCFResendInvitationRequest, WCFPingResponse>("JSONResendInvitation", (r, a, c, t) => t.Reports.Add(r));
+            Change<WCFRequest, WCFPingResponse>("JSONCancelInvitation", (r, a, c, t) => t.Reports.Add(r));
             On<WCFRequest, WCFPingResponse>("JSONDeactivateAccount", (r, a, c, t) => t.Deactivated = true);
             On<WCFRequest, WCFPingResponse>("JSONReactivateAccount", (r, a, c, t) => t.Deactivated = false);
             On<WCFRequest, WCFPingResponse>("JSONDeleteAccount", (r, a, c, t) => t.Deleted = true);
-            On<WCFEditLoginInfoRequest, WCFEditLoginInfoResponse>("JSONEditLoginInfo", (r, a, c, t) =>
+            Change<WCFEditLoginInfoRequest, WCFEditLoginInfoResponse>("JSONEditLoginInfo", (r, a, c, t) =>
             {
                 if (string.IsNullOrEmpty(r.NewPassword))
                     (a.PasswordErrors, a.Success, a.ErrorCode) = (new[] { FormValidationErrorCodes.FieldRequired }, false, VAILDATION_ERROR);
@@ -217,6 +225,7 @@ namespace PortalServer
                     (a.ConfirmPasswordErrors, a.Success, a.ErrorCode) = (new[] { FormValidationErrorCodes.ConfirmationDoesntMatch }, false, VAILDATION_ERROR);
                 else
                     t.Password = r.NewPassword;
+                (a.PasswordErrorMessages, a.ConfirmPasswordErrorMessages) = (Messages(a.PasswordErrors), Messages(a.ConfirmPasswordErrors));
             });
             On<WCFRequest, WCFTimeZoneResponse>("JSONGetTimeZoneList", (r, a, c, t) => a.TimeZones = TimeZoneInfo.GetSystemTimeZones()
                 .ToDictionary(z => z.Id, z => Tuple.Create(z.DisplayName, z.BaseUtcOffset)));
@@ -285,6 +294,8 @@ namespace PortalServer
                 ConfirmationPasswordErrors = request.Password != request.ConfirmationPassword
                     ? new[] { FormValidationErrorCodes.ConfirmationDoesntMatch } : new FormValidationErrorCodes[0],
             };
+            (response.EmailErrorMessages, response.PasswordErrorMessages, response.ConfirmationPasswordErrorMessages) =
+                (Messages(response.EmailErrors), Messages(response.PasswordErrors), Messages(response.ConfirmationPasswordErrors));
             if (response.EmailErrors.Any() || response.PasswordErrors.Any() || response.ConfirmationPasswordErrors.Any())
             {
                 (response.Success, response.ErrorCode) = (false, VAILDATION_ERROR);
@@ -304,7 +315,7 @@ namespace PortalServer
                 return new WCFCheckEmailResponse
                 {
                     ErrorCode = VAILDATION_ERROR, ValidationErrors = new[] { FormValidationErrorCodes.WrongEmailFormat },
-                    ValidationErrorMessages = new[] { "The email is not valid." },
+                    ValidationErrorMessages = Messages(new[] { FormValidationErrorCodes.WrongEmailFormat }),
                 };
             var account = ByEmail(request.Email);
             return new WCFCheckEmailResponse
@@ -328,6 +339,16 @@ namespace PortalServer
             (user.RangeOfMotionLeft, user.RangeOfMotionRight) = (request.RangeOfMotionLeft, request.RangeOfMotionRight);
             user.AIFeaturePreference = request.AIFeaturePreference;
         }
+
+        /// <summary>The message the screens show for each refused field, one for each of its codes.</summary>
+        private static string[] Messages(FormValidationErrorCodes[] codes) => codes?.Select(code => code switch
+        {
+            FormValidationErrorCodes.FieldRequired => "This field is required.",
+            FormValidationErrorCodes.EmailInUse => "An account with this email already exists.",
+            FormValidationErrorCodes.WrongEmailFormat => "The email is not valid.",
+            FormValidationErrorCodes.ConfirmationDoesntMatch => "The passwords do not match.",
+            _ => "This value is not valid.",
+        }).ToArray();
 
         private static WCFLoginResponse FailLogin(LoginResponseCodes code, WCFResponse.ErrorCodes error, string message) =>
             new WCFLoginResponse { Success = false, ResponseCode = code, ErrorCode = error, Message = message };

@@ -19,6 +19,11 @@ using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using PortalServer;
 using TMPro;
+using UI.ActivitySelection.UserPanel;
+using UI.Admin;
+using UI.Form;
+using UI.General;
+using UI.Login.Views;
 using UnityEngine;
 using UnityEngine.UI;
 using WCF;
@@ -177,6 +182,52 @@ namespace Activity.Tests
             }), "the pain rating never reached the portal");
             Assert.Equal(6, logged.PainLevel);
             Assert.Equal("knee", logged.PainArea);
+        }
+
+        [Fact]
+        public void A_name_changed_on_the_account_form_becomes_the_playing_users_name()
+        {
+            var email = NewUser("edit-pass");
+            SignIn(email, "edit-pass");
+            var form = UIRig.Build<AccountSettingsForm>();
+            EngineLoop.RunFrames(2);
+
+            UIRig.Get<TextFormField>(form, "_firstNameField").Value = "Renamed";
+            UIRig.Get<CallbackButton>(form, "_callbackButton").Button.onClick.Invoke();
+
+            Assert.True(RunUntil(() => Global.UserSettings.PlayingUser.FirstName == "Renamed"), "the new name never reached the game's user");
+        }
+
+        [Fact]
+        public void A_refused_password_change_and_a_refused_sign_up_show_the_portals_messages()
+        {
+            // A clinician changes a client's password on the client's menu.
+            var email = $"admin-{Guid.NewGuid():N}@example.test";
+            var admin = Portal.Accounts.Add(email, "admin-pass", "Clinician", "Ada", "Admin");
+            var client = Portal.Accounts.Add($"client-{Guid.NewGuid():N}@example.test", "old-pass", "Patient", "Ann", "Lee");
+            client.OwnerId = admin.User.Id;
+            SignIn(email, "admin-pass");
+            var access = UIRig.Build<EditUserAccessSettings>();
+            var row = UIRig.Build<AdminPatientButton>();
+            row.SetPatientData(new global::General.Configuration.User(client.User));
+            UIRig.Get<UserMenu>(access, "_userMenu").SetUserForMenu(row);
+            EngineLoop.RunFrames(2);
+            var confirm = UIRig.Get<TextFormField>(access, "_confirmPassword");
+            UIRig.Get<TextFormField>(access, "_password").Value = "new-pass";
+            confirm.Value = "other-pass";
+            UIRig.Get<Button>(access, "_saveButton").onClick.Invoke();
+            Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(confirm, "Validator").text == "The passwords do not match."), "the refusal's message is not shown");
+
+            // A new user signs up with an e-mail that is taken; the login screen follows the form's loading state.
+            var signUp = UIRig.Build<SignUpView>();
+            signUp.OnLoading += loading => { };
+            EngineLoop.RunFrames(2);
+            var emailField = UIRig.Get<TextFormField>(signUp, "_emailField");
+            emailField.Value = email;
+            UIRig.Get<TextFormField>(signUp, "_passwordField").Value = "Secret1";
+            UIRig.Get<TextFormField>(signUp, "_passwordConfirmField").Value = "Secret1";
+            UIRig.Get<TelmeViaButton>(signUp, "_continueButton").onClick.Invoke();
+            Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(emailField, "Validator").text == "An account with this email already exists."), "the refusal's message is not shown");
         }
 
         [Theory]
