@@ -7,13 +7,18 @@
 //                                                    writes it (with a "__type" hint when it is a derived request)
 // and pings with a GET of <portal url>/Service.svc/json/JSONPing. The game drops the first five characters of every
 // reply before it parses it, so each answer is the response model wrapped as {"d":<model>}.
+// The portal also forwards log posts to the logging service: the launcher's log appender and the game's remote logger
+// post their lines to <portal url>/logglyproxy/inputs/<key>/tag/<tag>/. Here each posted line is printed to the
+// console with its tag.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using OBTENEX.Portal.Contract.WCFModels;
 
@@ -22,6 +27,7 @@ namespace PortalServer
     public sealed class StandInPortal : IDisposable
     {
         private const string JsonPath = "/Service.svc/json/";
+        private static readonly Regex LogPath = new Regex("^/logglyproxy/inputs/[^/]+/tag/([^/]+)/?$", RegexOptions.IgnoreCase);
 
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, (Type responseType, Func<WCFRequest, WCFResponse> handle)> _operations;
@@ -90,6 +96,15 @@ namespace PortalServer
                             ? Error(op.responseType, WCFResponse.ErrorCodes.INVALID_REQUEST, "The request could not be read.")
                             : op.handle(request));
                     Send(response, answer);
+                }
+                else if (LogPath.Match(path) is { Success: true } log && context.Request.HttpMethod == "POST")
+                {
+                    string lines;
+                    using (var body = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                        lines = body.ReadToEnd();
+                    // One write for the whole post, so that posts made at once don't mix their lines.
+                    Console.Write(string.Concat(lines.Split('\n').Select(line => $"[{log.Groups[1].Value}] {line.TrimEnd('\r')}{Environment.NewLine}")));
+                    Send(response, Encoding.UTF8.GetBytes("{\"response\":\"ok\"}"));
                 }
                 else
                 {
