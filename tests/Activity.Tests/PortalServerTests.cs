@@ -39,7 +39,7 @@ namespace Activity.Tests
     /// </summary>
     internal static class PortalStandInForTests
     {
-        internal static StandInPortal Portal { get; private set; }
+        internal static StandInPortal Portal { get; set; }
 
         [ModuleInitializer]
         internal static void Start()
@@ -228,6 +228,37 @@ namespace Activity.Tests
             UIRig.Get<TextFormField>(signUp, "_passwordConfirmField").Value = "Secret1";
             UIRig.Get<TelmeViaButton>(signUp, "_continueButton").onClick.Invoke();
             Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(emailField, "Validator").text == "An account with this email already exists."), "the refusal's message is not shown");
+        }
+
+        [Fact]
+        public void Pain_logs_made_while_the_portal_is_down_all_arrive_once_it_is_back()
+        {
+            var email = NewUser("queue-pass");
+            SignIn(email, "queue-pass");
+            var portal = Singleton<PortalService>.Instance;
+            // What the queue's watcher sees: an item must be whole once it has its name in the queue folder.
+            var queue = new PortalFileManager();
+            queue.Initialize();
+            var seenEmpty = 0;
+            using var watcher = new FileSystemWatcher(queue.FileQueueDir) { EnableRaisingEvents = true };
+            watcher.Created += (_, e) => { if (new FileInfo(e.FullPath) is { Exists: true, Length: 0 }) Interlocked.Increment(ref seenEmpty); };
+
+            var accounts = Portal.Accounts;
+            Portal.Dispose();
+            var sentences = Enumerable.Range(1, 10).Select(i => $"pain {i} {Guid.NewGuid()}").ToList();
+            foreach (var sentence in sentences)
+                portal.LogPainData(4, "back", DateTime.UtcNow, sentence);
+            Thread.Sleep(1000);
+            Assert.Equal(0, seenEmpty);
+
+            // Back on the same address; the queue sends what it holds when the player's next item is queued.
+            Portal = new StandInPortal(Portal.Port, accounts).Start();
+            portal.LogPainData(4, "back", DateTime.UtcNow, "next");
+            Assert.True(RunUntil(() =>
+            {
+                var (status, pain) = Call<WCFPainDataResponse>(done => portal.GetPainData(done));
+                return status == Status.Success && sentences.All(s => pain.Data.Any(p => p.SpokenSentence == s));
+            }), "a pain log made while the portal was down never arrived");
         }
 
         [Theory]

@@ -36,11 +36,14 @@ namespace WCF
             {
                 Debug.LogFormat("SaveToFile - Saving file queue item {0}", filepath);
                 var bf = new BinaryFormatter();
-                using (var fileStream = File.Create(filepath))
+                // Written beside the queue folder and then moved in, so the queue's watcher only sees it whole.
+                var written = Path.Combine(Path.GetDirectoryName(FileQueueDir), Path.GetFileName(filepath));
+                using (var fileStream = File.Create(written))
                 {
                     bf.Serialize(fileStream, serializable);
                     fileStream.Close();
                 }
+                File.Move(written, filepath);
             }
             catch (Exception e)
             {
