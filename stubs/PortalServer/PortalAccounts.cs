@@ -113,12 +113,12 @@ namespace PortalServer
             void On<TReq, TResp>(string name, Action<TReq, TResp, Account, Account> handle) where TReq : WCFRequest where TResp : WCFResponse, new() =>
                 Open<TReq, TResp>(name, request => Authorised(request, handle));
 
-            // Calls that change the user they are for: a good answer holds that user as it now stands.
-            void Change<TReq, TResp>(string name, Action<TReq, TResp, Account, Account> handle) where TReq : WCFRequest where TResp : WCFPingResponse, new() =>
+            // Calls that change the user they are for: a good answer holds that user as it now stands, and says what was done.
+            void Change<TReq, TResp>(string name, string done, Action<TReq, TResp, Account, Account> handle) where TReq : WCFRequest where TResp : WCFPingResponse, new() =>
                 On<TReq, TResp>(name, (r, a, c, t) =>
                 {
                     handle(r, a, c, t);
-                    if (a.Success) a.ModifiedUser = t.User;
+                    if (a.Success) (a.ModifiedUser, a.Message) = (t.User, done);
                 });
 
             Open<WCFLoginRequest, WCFLoginResponse>("JSONLogin", Login);
@@ -197,13 +197,13 @@ namespace PortalServer
                 Edit(patient, r);
                 a.CreatedUser = patient.User;
             });
-            Change<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONEditUserV3", (r, a, c, t) =>
+            Change<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONEditUserV3", "The details were saved.", (r, a, c, t) =>
             {
                 Edit(t, r);
                 (t.User.FirstName, t.User.LastName, t.User.Email) = (r.FirstName, r.LastName, r.Email);
                 a.EditedUser = t.User;
             });
-            Change<WCFEnableIndependentAccessRequestV3, WCFEnableIndependentAccessResponse>("JSONEnableIndependentAccessV3", (r, a, c, t) =>
+            Change<WCFEnableIndependentAccessRequestV3, WCFEnableIndependentAccessResponse>("JSONEnableIndependentAccessV3", "Home access is on.", (r, a, c, t) =>
             {
                 if (!r.UseCurrentLoginSettings) t.User.Email = r.Email;
                 (t.User.InitialAssessmentRequired, t.User.AssessmentFrequency) = (r.InitialAssessmentRequired, (AssessmentFrequency)r.AssessmentFrequency);
@@ -211,13 +211,13 @@ namespace PortalServer
                 t.User.HasCredentials = true;
                 a.EditedUser = t.User;
             });
-            Change<WCFRequest, WCFPingResponse>("JSONDeactivateIndependentAccess", (r, a, c, t) => t.User.HasCredentials = false);
-            Change<WCFResendInvitationRequest, WCFPingResponse>("JSONResendInvitation", (r, a, c, t) => t.Reports.Add(r));
-            Change<WCFRequest, WCFPingResponse>("JSONCancelInvitation", (r, a, c, t) => t.Reports.Add(r));
+            Change<WCFRequest, WCFPingResponse>("JSONDeactivateIndependentAccess", "Home access is off.", (r, a, c, t) => t.User.HasCredentials = false);
+            Change<WCFResendInvitationRequest, WCFPingResponse>("JSONResendInvitation", "The invitation was sent again.", (r, a, c, t) => t.Reports.Add(r));
+            Change<WCFRequest, WCFPingResponse>("JSONCancelInvitation", "The invitation was cancelled.", (r, a, c, t) => t.Reports.Add(r));
             On<WCFRequest, WCFPingResponse>("JSONDeactivateAccount", (r, a, c, t) => t.Deactivated = true);
             On<WCFRequest, WCFPingResponse>("JSONReactivateAccount", (r, a, c, t) => t.Deactivated = false);
             On<WCFRequest, WCFPingResponse>("JSONDeleteAccount", (r, a, c, t) => t.Deleted = true);
-            Change<WCFEditLoginInfoRequest, WCFEditLoginInfoResponse>("JSONEditLoginInfo", (r, a, c, t) =>
+            Change<WCFEditLoginInfoRequest, WCFEditLoginInfoResponse>("JSONEditLoginInfo", "The password was changed.", (r, a, c, t) =>
             {
                 if (string.IsNullOrEmpty(r.NewPassword))
                     (a.PasswordErrors, a.Success, a.ErrorCode) = (new[] { FormValidationErrorCodes.FieldRequired }, false, VAILDATION_ERROR);
@@ -315,7 +315,7 @@ namespace PortalServer
                 return new WCFCheckEmailResponse
                 {
                     ErrorCode = VAILDATION_ERROR, ValidationErrors = new[] { FormValidationErrorCodes.WrongEmailFormat },
-                    ValidationErrorMessages = Messages(new[] { FormValidationErrorCodes.WrongEmailFormat }),
+                    ValidationErrorMessages = new[] { "The email is not valid." },
                 };
             var account = ByEmail(request.Email);
             return new WCFCheckEmailResponse
