@@ -19,6 +19,11 @@ using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using PortalServer;
 using TMPro;
+using UI.ActivitySelection.UserPanel;
+using UI.Admin;
+using UI.Form;
+using UI.General;
+using UI.Login.Views;
 using UnityEngine;
 using UnityEngine.UI;
 using WCF;
@@ -34,7 +39,7 @@ namespace Activity.Tests
     /// </summary>
     internal static class PortalStandInForTests
     {
-        internal static StandInPortal Portal { get; private set; }
+        internal static StandInPortal Portal { get; set; }
 
         [ModuleInitializer]
         internal static void Start()
@@ -177,6 +182,83 @@ namespace Activity.Tests
             }), "the pain rating never reached the portal");
             Assert.Equal(6, logged.PainLevel);
             Assert.Equal("knee", logged.PainArea);
+        }
+
+        [Fact]
+        public void A_name_changed_on_the_account_form_becomes_the_playing_users_name()
+        {
+            var email = NewUser("edit-pass");
+            SignIn(email, "edit-pass");
+            var form = UIRig.Build<AccountSettingsForm>();
+            EngineLoop.RunFrames(2);
+
+            UIRig.Get<TextFormField>(form, "_firstNameField").Value = "Renamed";
+            UIRig.Get<CallbackButton>(form, "_callbackButton").Button.onClick.Invoke();
+
+            Assert.True(RunUntil(() => Global.UserSettings.PlayingUser.FirstName == "Renamed"), "the new name never reached the game's user");
+        }
+
+        [Fact]
+        public void A_refused_password_change_and_a_refused_sign_up_show_the_portals_messages()
+        {
+            // A clinician changes a client's password on the client's menu.
+            var email = $"admin-{Guid.NewGuid():N}@example.test";
+            var admin = Portal.Accounts.Add(email, "admin-pass", "Clinician", "Ada", "Admin");
+            var client = Portal.Accounts.Add($"client-{Guid.NewGuid():N}@example.test", "old-pass", "Patient", "Ann", "Lee");
+            client.OwnerId = admin.User.Id;
+            SignIn(email, "admin-pass");
+            var access = UIRig.Build<EditUserAccessSettings>();
+            var row = UIRig.Build<AdminPatientButton>();
+            row.SetPatientData(new global::General.Configuration.User(client.User));
+            UIRig.Get<UserMenu>(access, "_userMenu").SetUserForMenu(row);
+            EngineLoop.RunFrames(2);
+            var confirm = UIRig.Get<TextFormField>(access, "_confirmPassword");
+            UIRig.Get<TextFormField>(access, "_password").Value = "new-pass";
+            confirm.Value = "other-pass";
+            UIRig.Get<Button>(access, "_saveButton").onClick.Invoke();
+            Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(confirm, "Validator").text == "The passwords do not match."), "the refusal's message is not shown");
+
+            // A new user signs up with an e-mail that is taken; the login screen follows the form's loading state.
+            var signUp = UIRig.Build<SignUpView>();
+            signUp.OnLoading += loading => { };
+            EngineLoop.RunFrames(2);
+            var emailField = UIRig.Get<TextFormField>(signUp, "_emailField");
+            emailField.Value = email;
+            UIRig.Get<TextFormField>(signUp, "_passwordField").Value = "Secret1";
+            UIRig.Get<TextFormField>(signUp, "_passwordConfirmField").Value = "Secret1";
+            UIRig.Get<TelmeViaButton>(signUp, "_continueButton").onClick.Invoke();
+            Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(emailField, "Validator").text == "An account with this email already exists."), "the refusal's message is not shown");
+        }
+
+        [Fact]
+        public void Pain_logs_made_while_the_portal_is_down_all_arrive_once_it_is_back()
+        {
+            var email = NewUser("queue-pass");
+            SignIn(email, "queue-pass");
+            var portal = Singleton<PortalService>.Instance;
+            // What the queue's watcher sees: an item must be whole once it has its name in the queue folder.
+            var queue = new PortalFileManager();
+            queue.Initialize();
+            var seenEmpty = 0;
+            using var watcher = new FileSystemWatcher(queue.FileQueueDir) { EnableRaisingEvents = true };
+            watcher.Created += (_, e) => { if (new FileInfo(e.FullPath) is { Exists: true, Length: 0 }) Interlocked.Increment(ref seenEmpty); };
+
+            var accounts = Portal.Accounts;
+            Portal.Dispose();
+            var sentences = Enumerable.Range(1, 10).Select(i => $"pain {i} {Guid.NewGuid()}").ToList();
+            foreach (var sentence in sentences)
+                portal.LogPainData(4, "back", DateTime.UtcNow, sentence);
+            Thread.Sleep(1000);
+            Assert.Equal(0, seenEmpty);
+
+            // Back on the same address; the queue sends what it holds when the player's next item is queued.
+            Portal = new StandInPortal(Portal.Port, accounts).Start();
+            portal.LogPainData(4, "back", DateTime.UtcNow, "next");
+            Assert.True(RunUntil(() =>
+            {
+                var (status, pain) = Call<WCFPainDataResponse>(done => portal.GetPainData(done));
+                return status == Status.Success && sentences.All(s => pain.Data.Any(p => p.SpokenSentence == s));
+            }), "a pain log made while the portal was down never arrived");
         }
 
         [Theory]
