@@ -59,28 +59,20 @@ namespace UnityEngine
         public static string dataPath => Folder("data");
         public static string streamingAssetsPath => Folder("data", "StreamingAssets");
         public static string temporaryCachePath => Folder("cache");
-        public static string consoleLogPath => Path.Combine(Folder("persistent"), "Player.log");
 
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
         public static bool isFocused { get; internal set; } = true;
         public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         // The game is built for Windows (the launcher starts it), so the player reports Windows wherever it runs.
         public static RuntimePlatform platform => RuntimePlatform.WindowsPlayer;
         public static string version { get; set; } = Environment.GetEnvironmentVariable("UNITY_STANDIN_VERSION") ?? "1.0.0";
-        public static string unityVersion => "6000.0.0f1";
         public static string productName { get; set; } = "Activity";
-        public static string companyName { get; set; } = "";
         public static string identifier { get; set; } = "";
         public static string absoluteURL { get; set; } = "";
-        public static string buildGUID => "";
         public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 
@@ -90,7 +82,6 @@ namespace UnityEngine
         public static event Action<bool> focusChanged;
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
-        public static event Action lowMemory;
 
         // A message logged by a log handler itself is not handed to the handlers again (no endless recursion).
         [ThreadStatic] private static bool _raisingLog;
@@ -110,13 +101,6 @@ namespace UnityEngine
                 Console.Error.WriteLine("[Exception] log handler: " + e);
             }
             finally { _raisingLog = false; }
-        }
-
-        // Host hook: hands a deep link to the game as the engine does when the app is opened by URL.
-        public static void OpenDeepLink(string url)
-        {
-            absoluteURL = url;
-            deepLinkActivated?.Invoke(url);
         }
 
         public static bool QuitRequested { get; private set; }
@@ -183,8 +167,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static ILogger unityLogger { get; } = new ConsoleLogger();
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
 
         internal static void Write(LogType type, object message, string stackTrace)
         {
@@ -219,7 +201,6 @@ namespace UnityEngine
         public static void LogException(Exception exception, Object context) => LogException(exception);
         public static void LogAssertion(object message) => Write(LogType.Assert, message, null);
         public static void LogAssertion(object message, Object context) => Write(LogType.Assert, message, null);
-        public static void LogAssertionFormat(string format, params object[] args) => Write(LogType.Assert, string.Format(format, args), null);
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }
@@ -233,7 +214,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 
     public enum LogOption { None, NoStacktrace }
@@ -292,9 +272,7 @@ namespace UnityEngine
         public static int Range(int minInclusive, int maxExclusive) => maxExclusive <= minInclusive ? minInclusive : _rng.Next(minInclusive, maxExclusive);
         public static Vector2 insideUnitCircle { get { var a = value * Mathf.PI * 2f; var r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
         public static Vector3 onUnitSphere { get { var z = Range(-1f, 1f); var a = value * Mathf.PI * 2f; var r = Mathf.Sqrt(1f - z * z); return new Vector3(r * Mathf.Cos(a), r * Mathf.Sin(a), z); } }
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Quaternion rotationUniform => rotation;
         public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin = 0f, float saturationMax = 1f, float valueMin = 0f, float valueMax = 1f) =>
             Color.HSVToRGB(Range(hueMin, hueMax), Range(saturationMin, saturationMax), Range(valueMin, valueMax));
@@ -400,15 +378,6 @@ namespace UnityEngine
             var request = new ResourceRequest { Result = Load(path, type) };
             request.Complete();
             return request;
-        }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
         }
     }
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
     public abstract class PropertyAttribute : Attribute
     {
         public int order { get; set; }
-        public bool applyToCollection { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

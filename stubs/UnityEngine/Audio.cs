@@ -28,12 +28,7 @@ namespace UnityEngine
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
         public float length => frequency == 0 ? 0f : (float)samples / frequency;
-        public bool isReadyToPlay => true;
         public AudioClipLoadType loadType => AudioClipLoadType.DecompressOnLoad;
-        public bool preloadAudioData => true;
-        public bool ambisonic => false;
-        public bool loadInBackground => false;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             Create(name, lengthSamples, channels, frequency, stream, null, null);
@@ -77,21 +72,12 @@ namespace UnityEngine
         public bool loop { get; set; }
         public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
-        public bool bypassEffects { get; set; }
-        public bool bypassListenerEffects { get; set; }
-        public bool bypassReverbZones { get; set; }
-        public bool ignoreListenerPause { get; set; }
-        public bool ignoreListenerVolume { get; set; }
         public int priority { get; set; } = 128;
         public float spatialBlend { get; set; }
-        public bool spatialize { get; set; }
         public float panStereo { get; set; }
-        public float dopplerLevel { get; set; } = 1f;
         public float spread { get; set; }
-        public float reverbZoneMix { get; set; } = 1f;
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
         public AudioVelocityUpdateMode velocityUpdateMode { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -105,8 +91,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isVirtual => false;
-
         public float time
         {
             get => _startedAt < 0f || clip == null ? 0f : Mathf.Repeat(Time.unscaledTime - _startedAt, Math.Max(clip.length, 1e-6f));
@@ -118,20 +102,14 @@ namespace UnityEngine
         public void Play() { if (clip != null) { _startedAt = Time.unscaledTime; _paused = false; } }
         public void Play(ulong delay) => Play();
         public void PlayDelayed(float delay) { if (clip != null) { _startedAt = Time.unscaledTime + delay; _paused = false; } }
-        public void PlayScheduled(double time) => Play();
-        public void SetScheduledStartTime(double time) { }
-        public void SetScheduledEndTime(double time) { }
         public void Stop() { _startedAt = -1f; _paused = false; }
         public void Pause() => _paused = true;
-        public void UnPause() => _paused = false;
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
         public void GetOutputData(float[] samples, int channel) => Array.Clear(samples, 0, samples.Length);
         public void GetSpectrumData(float[] samples, int channel, FFTWindow window) => Array.Clear(samples, 0, samples.Length);
-        public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { }
-        public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => new AnimationCurve();
     }
 
     public sealed class AudioListener : Behaviour
@@ -167,9 +145,6 @@ namespace UnityEngine
         public static event AudioConfigurationChangeHandler OnAudioConfigurationChanged;
         public static int outputSampleRate => _config.sampleRate;
         public static AudioSpeakerMode speakerMode { get => _config.speakerMode; set => _config.speakerMode = value; }
-        public static AudioSpeakerMode driverCapabilities => AudioSpeakerMode.Stereo;
-        public static double dspTime => Time.realtimeSinceStartupAsDouble;
-        public static AudioConfiguration GetConfiguration() => _config;
 
         public static bool Reset(AudioConfiguration config)
         {
@@ -177,8 +152,6 @@ namespace UnityEngine
             OnAudioConfigurationChanged?.Invoke(false);
             return true;
         }
-
-        public static void GetDSPBufferSize(out int bufferLength, out int numBuffers) { bufferLength = _config.dspBufferSize; numBuffers = 4; }
     }
 
     // No microphone is attached here: devices is empty and Start answers null.
@@ -189,6 +162,5 @@ namespace UnityEngine
         public static void End(string deviceName) { }
         public static bool IsRecording(string deviceName) => false;
         public static int GetPosition(string deviceName) => 0;
-        public static void GetDeviceCaps(string deviceName, out int minFreq, out int maxFreq) { minFreq = 0; maxFreq = 0; }
     }
 }

@@ -32,28 +32,11 @@ namespace UnityEngine
         public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
         public float maxColorComponent => Math.Max(Math.Max(r, g), b);
         public Color linear => this;
-        public Color gamma => this;
 
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-        public static void RGBToHSV(Color rgb, out float H, out float S, out float V)
-        {
-            var max = rgb.maxColorComponent;
-            var min = Math.Min(Math.Min(rgb.r, rgb.g), rgb.b);
-            var d = max - min;
-            V = max;
-            S = max > 0f ? d / max : 0f;
-            if (d <= 0f) { H = 0f; return; }
-            float h;
-            if (max == rgb.r) h = (rgb.g - rgb.b) / d + (rgb.g < rgb.b ? 6f : 0f);
-            else if (max == rgb.g) h = (rgb.b - rgb.r) / d + 2f;
-            else h = (rgb.r - rgb.g) / d + 4f;
-            H = h / 6f;
-        }
 
         public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
 
@@ -147,9 +130,6 @@ namespace UnityEngine
             color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             return true;
         }
-
-        public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
-        public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
     }
 
     public enum GradientMode { Blend, Fixed, PerceptualBlend }
@@ -179,8 +159,6 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys { get => _colorKeys; set => _colorKeys = value.OrderBy(k => k.time).ToArray(); }
         public GradientAlphaKey[] alphaKeys { get => _alphaKeys; set => _alphaKeys = value.OrderBy(k => k.time).ToArray(); }
         public GradientMode mode { get; set; }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {
@@ -229,8 +207,6 @@ namespace UnityEngine
         public Keyframe[] keys { get => _keys.ToArray(); set => _keys = value.OrderBy(k => k.time).ToArray(); }
         public int length => _keys.Length;
         public Keyframe this[int index] => _keys[index];
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
 
@@ -239,9 +215,6 @@ namespace UnityEngine
             _keys = _keys.Append(key).OrderBy(k => k.time).ToArray();
             return Array.IndexOf(_keys, key);
         }
-
-        public void MoveKey(int index, Keyframe key) { _keys[index] = key; _keys = _keys.OrderBy(k => k.time).ToArray(); }
-        public void RemoveKey(int index) => _keys = _keys.Where((_, i) => i != index).ToArray();
 
         public float Evaluate(float time)
         {
@@ -269,9 +242,6 @@ namespace UnityEngine
             var tangent = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
         }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) =>
-            new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) =>
             new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));

@@ -17,10 +17,6 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        public int GetPersistentEventCount() => 0;
-        public string GetPersistentMethodName(int index) => null;
-        public Object GetPersistentTarget(int index) => null;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
         public abstract void RemoveAllListeners();
     }
 
@@ -32,7 +28,6 @@ namespace UnityEngine.Events
         public void AddListener(TAction call) { if (call != null) _listeners.Add(call); }
         public void RemoveListener(TAction call) => _listeners.Remove(call);
         public override void RemoveAllListeners() => _listeners.Clear();
-        internal int ListenerCount => _listeners.Count;
 
         protected void Each(Action<TAction> call)
         {

@@ -343,23 +343,7 @@ namespace UnityEngine
             return LiveObjects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => LiveObjects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => LiveObjects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
-
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            switch (type)
-            {
-                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                default: go.AddComponent<BoxCollider>(); break;
-            }
-            return go;
-        }
     }
 
     public class Component : Object
@@ -451,9 +435,6 @@ namespace UnityEngine
     {
         internal bool Awoken, Enabled, Started, Dead;
 
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
         internal void GoActive()
         {
             if (Dead) return;
@@ -532,7 +513,5 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvokes(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

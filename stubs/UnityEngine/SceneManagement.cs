@@ -41,10 +41,6 @@ namespace UnityEngine.SceneManagement
         public string name { get => _data?.Name; set { if (_data != null) _data.Name = value; } }
         public string path => _data == null ? null : "Assets/Scenes/" + _data.Name + ".unity";
         public int buildIndex => _data?.BuildIndex ?? -1;
-        public bool isLoaded => _data != null && _data.IsLoaded;
-        public bool isDirty => false;
-        public bool isSubScene { get; set; }
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => _data != null;
 
         public GameObject[] GetRootGameObjects()
@@ -103,37 +99,10 @@ namespace UnityEngine.SceneManagement
             _dontDestroy = null;
         }
 
-        public static int sceneCount => Loaded.Count;
-        public static int loadedSceneCount => Loaded.Count(s => s.IsLoaded);
-        public static int sceneCountInBuildSettings => Registered.Count;
-
         public static Scene GetActiveScene() => new Scene(ActiveSceneData);
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (scene.Data == null || !Loaded.Contains(scene.Data)) return false;
-            var old = _active;
-            _active = scene.Data;
-            if (old != _active) activeSceneChanged?.Invoke(new Scene(old), scene);
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index) => new Scene(Loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(Loaded.FirstOrDefault(s => s.Name == name));
-        public static Scene GetSceneByPath(string scenePath) => new Scene(Loaded.FirstOrDefault(s => new Scene(s).path == scenePath));
         public static Scene GetSceneByBuildIndex(int buildIndex) => new Scene(Loaded.FirstOrDefault(s => s.BuildIndex == buildIndex));
-
-        public static Scene CreateScene(string sceneName)
-        {
-            var data = new SceneData { Name = sceneName };
-            Loaded.Add(data);
-            return new Scene(data);
-        }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            if (go != null && scene.Data != null) go.transform.root.gameObject.SceneData = scene.Data;
-        }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);

@@ -12,22 +12,15 @@ namespace UnityEngine
         private static float _levelLoadTime;
 
         public static float time { get; private set; }
-        public static double timeAsDouble => time;
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float unscaledDeltaTime { get; private set; }
         public static float smoothDeltaTime => deltaTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float fixedTime => time;
-        public static float fixedUnscaledTime => unscaledTime;
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static float timeSinceLevelLoad => time - _levelLoadTime;
-        public static bool inFixedTimeStep => false;
-        public static int captureFramerate { get; set; }
         public static double realtimeSinceStartupAsDouble => Clock.Elapsed.TotalSeconds + _realOffset;
         public static float realtimeSinceStartup => (float)realtimeSinceStartupAsDouble;
 

@@ -49,11 +49,6 @@ namespace UnityEngine
         public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
-        public void GetLocalPositionAndRotation(out Vector3 localPosition, out Quaternion localRotation) { localPosition = _localPosition; localRotation = _localRotation; }
-
         public Vector3 TransformPoint(Vector3 position) => this.position + rotation * Vector3.Scale(lossyScale, position);
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 position) => Vector3.Scale(Quaternion.Inverse(rotation) * (position - this.position), Inverse(lossyScale));
@@ -62,7 +57,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
         public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
         public Vector3 InverseTransformVector(Vector3 vector) => Vector3.Scale(Quaternion.Inverse(rotation) * vector, Inverse(lossyScale));
 
         private static Vector3 Inverse(Vector3 s) => new Vector3(s.x == 0f ? 0f : 1f / s.x, s.y == 0f ? 0f : 1f / s.y, s.z == 0f ? 0f : 1f / s.z);
@@ -90,13 +84,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) { if (target != null) LookAt(target.position, Vector3.up); }
@@ -193,11 +180,6 @@ namespace UnityEngine
             old._parent = null;
         }
 
-        public void DetachChildren()
-        {
-            foreach (var c in ChildList.ToArray()) c.SetParent(null, true);
-        }
-
         public Transform Find(string n)
         {
             if (n == null) return null;
@@ -213,13 +195,6 @@ namespace UnityEngine
         }
 
         public Transform FindChild(string n) => Find(n);
-
-        public bool IsChildOf(Transform parent)
-        {
-            for (var t = this; t != null; t = t._parent)
-                if (t == parent) return true;
-            return false;
-        }
 
         public int GetSiblingIndex() => _parent == null ? 0 : _parent.ChildList.IndexOf(this);
 
@@ -264,8 +239,6 @@ namespace UnityEngine
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
         }
 
-        public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
-
         private Vector2 ParentSize => parent is RectTransform p ? p.rect.size : Vector2.zero;
 
         public Rect rect
@@ -307,19 +280,6 @@ namespace UnityEngine
             sizeDelta = s;
         }
 
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            var axis = edge == Edge.Left || edge == Edge.Right ? 0 : 1;
-            var end = edge == Edge.Right || edge == Edge.Top;
-            var anchor = end ? 1f : 0f;
-            var min = _anchorMin; min[axis] = anchor; anchorMin = min;
-            var max = _anchorMax; max[axis] = anchor; anchorMax = max;
-            var sd = _sizeDelta; sd[axis] = size; sizeDelta = sd;
-            var p = anchoredPosition;
-            p[axis] = end ? -inset - size * (1f - _pivot[axis]) : inset + size * _pivot[axis];
-            anchoredPosition = p;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             var r = rect;
@@ -334,8 +294,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (var i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
 
         internal override void CopyFrom(Transform other)
         {

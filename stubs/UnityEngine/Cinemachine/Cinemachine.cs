@@ -60,7 +60,6 @@ namespace Cinemachine
     public class CinemachineBasicMultiChannelPerlin : CinemachineComponentBase
     {
         public float m_AmplitudeGain = 1f;
-        public float m_FrequencyGain = 1f;
     }
 
     public class CinemachineBlend
@@ -110,8 +109,6 @@ namespace Cinemachine
     {
         protected abstract Vector3[] LocalPoints { get; }
         protected abstract bool Looped { get; }
-
-        public float MinPos => 0f;
 
         public float MaxPos
         {
