@@ -30,8 +30,6 @@ namespace UnityEngine.Rendering
             get => _default ??= ScriptableObject.CreateInstance<Universal.UniversalRenderPipelineAsset>();
             set => _default = value;
         }
-        public static RenderPipelineAsset currentRenderPipeline => QualitySettings.renderPipeline ?? defaultRenderPipeline;
-        public static bool useScriptableRenderPipelineBatching { get; set; }
     }
 
     public sealed class SortingGroup : Behaviour
@@ -47,11 +45,7 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         public float renderScale { get; set; } = 1f;
-        public int msaaSampleCount { get; set; } = 1;
         public float shadowDistance { get; set; } = 50f;
-        public bool supportsHDR { get; set; } = true;
-        public bool supportsCameraDepthTexture { get; set; }
-        public bool supportsCameraOpaqueTexture { get; set; }
     }
 
     public class DecalProjector : MonoBehaviour
@@ -59,10 +53,6 @@ namespace UnityEngine.Rendering.Universal
         public Material material { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public Vector3 pivot { get; set; }
-        public float fadeFactor { get; set; } = 1f;
-        public float drawDistance { get; set; } = 1000f;
-        public Vector2 uvScale { get; set; } = Vector2.one;
-        public Vector2 uvBias { get; set; }
     }
 }
 
@@ -96,7 +86,6 @@ namespace UnityEngine.Assertions
         public static void AreEqual<T>(T expected, T actual, string message) { if (!Same(expected, actual)) Fail($"Values are not equal.\nExpected: {expected} == {actual}", message); }
         public static void AreNotEqual<T>(T expected, T actual) => AreNotEqual(expected, actual, null);
         public static void AreNotEqual<T>(T expected, T actual, string message) { if (Same(expected, actual)) Fail($"Values are equal.\nExpected: {expected} != {actual}", message); }
-        public static void AreApproximatelyEqual(float expected, float actual, float tolerance = 1E-05f, string message = null) { if (Math.Abs(expected - actual) > tolerance) Fail($"Values are not close enough.\nExpected: {expected} == {actual}", message); }
 
         private static bool IsNullLike(object value) => value == null || (value is Object o && !o);
         private static bool Same<T>(T a, T b) => a is Object || b is Object ? (a as Object) == (b as Object) : EqualityComparer<T>.Default.Equals(a, b);
@@ -116,10 +105,6 @@ namespace UnityEngine.Profiling
         public static bool enabled { get; set; }
         public static void BeginSample(string name) { }
         public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
-        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
-        public static long GetTotalReservedMemoryLong() => GC.GetTotalMemory(false);
-        public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
     }
 }
 
@@ -139,13 +124,8 @@ namespace UnityEngine.Android
     {
         public const string Camera = "android.permission.CAMERA";
         public const string Microphone = "android.permission.RECORD_AUDIO";
-        public const string FineLocation = "android.permission.ACCESS_FINE_LOCATION";
-        public const string CoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
-        public const string ExternalStorageRead = "android.permission.READ_EXTERNAL_STORAGE";
-        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
         public static bool HasUserAuthorizedPermission(string permission) => false;
         public static void RequestUserPermission(string permission) { }
-        public static void RequestUserPermissions(string[] permissions) { }
     }
 }
 
@@ -157,9 +137,6 @@ namespace UnityEngine.Diagnostics
     public static class Utils
     {
         public static void ForceCrash(ForcedCrashCategory crashCategory) => Debug.LogError("Utils.ForceCrash(" + crashCategory + ") is not carried out by the engine stand-in.");
-        public static void NativeAssert(string message) => Debug.LogAssertion(message);
-        public static void NativeError(string message) => Debug.LogError(message);
-        public static void NativeWarning(string message) => Debug.LogWarning(message);
     }
 }
 
@@ -168,9 +145,6 @@ namespace UnityEngine.CrashReportHandler
     public static class CrashReportHandler
     {
         private static readonly Dictionary<string, string> Metadata = new Dictionary<string, string>();
-        public static bool enableCaptureExceptions { get; set; } = true;
-        public static uint logBufferSize { get; set; } = 10;
-        public static string GetUserMetadata(string key) => Metadata.TryGetValue(key, out var v) ? v : null;
         public static void SetUserMetadata(string key, string value) { if (value == null) Metadata.Remove(key); else Metadata[key] = value; }
     }
 }
@@ -179,7 +153,6 @@ namespace UnityEngine.Windows
 {
     public static class CrashReporting
     {
-        public static string crashReportFolder => System.IO.Path.Combine(Application.persistentDataPath, "Crashes");
     }
 }
 
@@ -201,14 +174,12 @@ namespace UnityEngine.AI
     {
         public Vector3[] corners { get; internal set; } = new Vector3[0];
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public void ClearCorners() => corners = new Vector3[0];
     }
 
     // There is no baked navigation mesh: queries find nothing; sampling answers the point itself.
     public static class NavMesh
     {
         public const int AllAreas = -1;
-        public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask) { hit = new NavMeshHit { position = sourcePosition, hit = true }; return true; }
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path) { path.corners = new[] { sourcePosition, targetPosition }; path.status = NavMeshPathStatus.PathComplete; return true; }
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask) { hit = default; return false; }
     }
@@ -220,34 +191,22 @@ namespace UnityEngine.AI
         private bool _hasPath;
 
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
         public float acceleration { get; set; } = 8f;
-        public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float baseOffset { get; set; }
-        public bool autoBraking { get; set; } = true;
         public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
         public bool isStopped { get; set; }
-        public bool isOnNavMesh => true;
-        public bool hasPath => _hasPath;
-        public bool pathPending => false;
         public int areaMask { get; set; } = NavMesh.AllAreas;
-        public ObstacleAvoidanceType obstacleAvoidanceType { get; set; }
         public Vector3 velocity { get; set; }
-        public Vector3 desiredVelocity => _hasPath && !isStopped ? (_destination - transform.position).normalized * speed : Vector3.zero;
         public Vector3 nextPosition { get => transform.position; set => transform.position = value; }
         public float remainingDistance => _hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
         public Vector3 destination { get => _destination; set => SetDestination(value); }
         public NavMeshPath path { get; set; } = new NavMeshPath();
 
         public bool SetDestination(Vector3 target) { _destination = target; _hasPath = true; return true; }
-        public void ResetPath() => _hasPath = false;
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; _hasPath = false; return true; }
         public void Move(Vector3 offset) { if (updatePosition) transform.position += offset; }
         public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
-        public bool SamplePathPosition(int areaMask, float maxDistance, out NavMeshHit hit) { hit = default; return false; }
     }
 }
 

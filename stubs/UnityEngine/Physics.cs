@@ -30,7 +30,6 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names.Length ? Names[layer] : "";
         public static int NameToLayer(string layerName) => Array.IndexOf(Names, layerName) is int i && i >= 0 && layerName != "" ? i : -1;
 
         public static int GetMask(params string[] layerNames)
@@ -44,8 +43,6 @@ namespace UnityEngine
     public class PhysicMaterial : Object
     {
         public float bounciness { get; set; }
-        public float dynamicFriction { get; set; } = 0.6f;
-        public float staticFriction { get; set; } = 0.6f;
     }
 
     public class PhysicsMaterial : PhysicMaterial { }
@@ -53,15 +50,10 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public PhysicMaterial sharedMaterial { get; set; }
         public PhysicMaterial material { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
-        public bool providesContacts { get; set; }
-        public LayerMask includeLayers { get; set; }
-        public LayerMask excludeLayers { get; set; }
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
         public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
@@ -92,7 +84,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
     }
 
     public class TerrainCollider : Collider
@@ -103,14 +94,10 @@ namespace UnityEngine
     public class CharacterController : Collider
     {
         public Vector3 velocity { get; private set; }
-        public bool isGrounded => false;
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
         public Vector3 center { get; set; }
-        public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
         public CollisionFlags Move(Vector3 motion) { transform.position += motion; return CollisionFlags.None; }
-        public bool SimpleMove(Vector3 speed) { transform.position += speed * Time.deltaTime; return false; }
     }
 
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
@@ -125,25 +112,13 @@ namespace UnityEngine
         public float drag { get; set; }
         public float linearDamping { get => drag; set => drag = value; }
         public float angularDrag { get; set; } = 0.05f;
-        public float angularDamping { get => angularDrag; set => angularDrag = value; }
-        public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool freezeRotation { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public float maxLinearVelocity { get; set; } = 1e16f;
-        public float maxDepenetrationVelocity { get; set; } = 1e32f;
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public Vector3 centerOfMass { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
-        public Vector3 inertiaTensor { get; set; } = Vector3.one;
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public bool IsSleeping() => false;
         public void Sleep() { }
-        public void WakeUp() { }
         public void MovePosition(Vector3 position) => transform.position = position;
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
@@ -162,26 +137,17 @@ namespace UnityEngine
             }
         }
 
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { if (!isKinematic) angularVelocity += torque * (mode == ForceMode.VelocityChange || mode == ForceMode.Impulse ? 1f : Time.fixedDeltaTime); }
         public void AddTorque(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddTorque(new Vector3(x, y, z), mode);
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => AddForce(force, mode);
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
-        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity;
         public Vector3 ClosestPointOnBounds(Vector3 position) => transform.position;
-        public void ResetCenterOfMass() => centerOfMass = Vector3.zero;
-        public void ResetInertiaTensor() { }
-        public bool SweepTest(Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity) { hitInfo = default; return false; }
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
-        public float separation { get; internal set; }
     }
 
     public class Collision
@@ -191,11 +157,9 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Transform transform => collider != null ? collider.transform : null;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Vector3 relativeVelocity { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public ContactPoint[] contacts => _contacts;
         public int contactCount => _contacts.Length;
-        public ContactPoint GetContact(int index) => _contacts[index];
         public int GetContacts(ContactPoint[] contacts) => 0;
         public int GetContacts(List<ContactPoint> contacts) { contacts.Clear(); return 0; }
     }
@@ -205,9 +169,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector3 barycentricCoordinate { get; set; }
-        public int triangleIndex => -1;
-        public Vector2 textureCoord => Vector2.zero;
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
@@ -215,18 +176,10 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool autoSimulation { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static float defaultContactOffset { get; set; } = 0.01f;
-        public static float bounceThreshold { get; set; } = 2f;
-        public static int defaultSolverIterations { get; set; } = 6;
-        public static SimulationMode simulationMode { get; set; }
 
         public static bool Raycast(Vector3 origin, Vector3 direction) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
@@ -254,21 +207,12 @@ namespace UnityEngine
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new RaycastHit[0];
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new RaycastHit[0];
-        public static bool BoxCast(Vector3 center, Vector3 halfExtents, Vector3 direction, out RaycastHit hitInfo, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
         public static RaycastHit[] BoxCastAll(Vector3 center, Vector3 halfExtents, Vector3 direction, Quaternion orientation = default, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new RaycastHit[0];
-        public static bool CapsuleCast(Vector3 point1, Vector3 point2, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation = default, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => 0;
-        public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => new Collider[0];
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layermask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
-        public static bool ComputePenetration(Collider colliderA, Vector3 positionA, Quaternion rotationA, Collider colliderB, Vector3 positionB, Quaternion rotationB, out Vector3 direction, out float distance) { direction = Vector3.zero; distance = 0f; return false; }
         public static Vector3 ClosestPoint(Vector3 point, Collider collider, Vector3 position, Quaternion rotation) => point;
-        public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) { }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => false;
         public static void SyncTransforms() { }
         public static void Simulate(float step) { }
     }
@@ -279,31 +223,15 @@ namespace UnityEngine
     {
         public Vector3 size { get; set; } = new Vector3(1000f, 600f, 1000f);
         public int heightmapResolution { get; set; } = 513;
-        public int alphamapWidth { get; set; } = 512;
-        public int alphamapHeight { get; set; } = 512;
-        public int alphamapLayers => 0;
         public Bounds bounds => new Bounds(size * 0.5f, size);
         public float GetHeight(int x, int y) => 0f;
-        public float GetInterpolatedHeight(float x, float y) => 0f;
-        public Vector3 GetInterpolatedNormal(float x, float y) => Vector3.up;
-        public float GetSteepness(float x, float y) => 0f;
         public float[,] GetHeights(int xBase, int yBase, int width, int height) => new float[height, width];
         public void SetHeights(int xBase, int yBase, float[,] heights) { }
-        public float[,,] GetAlphamaps(int x, int y, int width, int height) => new float[height, width, 0];
-        public void SetAlphamaps(int x, int y, float[,,] map) { }
     }
 
     public sealed class Terrain : Behaviour
     {
-        public static Terrain activeTerrain => FindObjectOfType<Terrain>();
-        public static Terrain[] activeTerrains => FindObjectsOfType<Terrain>();
         public TerrainData terrainData { get; set; }
-        public Material materialTemplate { get; set; }
-        public bool drawTreesAndFoliage { get; set; } = true;
-        public float detailObjectDistance { get; set; } = 80f;
-        public float treeDistance { get; set; } = 5000f;
-        public float heightmapPixelError { get; set; } = 5f;
-        public float basemapDistance { get; set; } = 1000f;
         public float SampleHeight(Vector3 worldPosition) => 0f;
         public void Flush() { }
     }
