@@ -34,24 +34,18 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 rawPosition { get; set; }
         public Vector2 deltaPosition { get; set; }
         public float deltaTime { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
-        public float pressure { get; set; }
         public TouchType type { get; set; }
     }
 
     public class Gyroscope
     {
         public bool enabled { get; set; }
-        public Quaternion attitude => Quaternion.identity;
-        public Vector3 rotationRate => Vector3.zero;
         public Vector3 gravity => new Vector3(0f, -1f, 0f);
-        public Vector3 userAcceleration => Vector3.zero;
     }
 
     public static class Input
@@ -59,38 +53,16 @@ namespace UnityEngine
         public static bool anyKey => false;
         public static bool anyKeyDown => false;
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool mousePresent => true;
-        public static bool touchSupported => false;
-        public static int touchCount => 0;
         public static Touch[] touches => new Touch[0];
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 acceleration => Vector3.zero;
-        public static Gyroscope gyro { get; } = new Gyroscope();
-        public static DeviceOrientation deviceOrientation => DeviceOrientation.Unknown;
-        public static string inputString => "";
-        public static string compositionString => "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static bool backButtonLeavesApp { get; set; }
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
         public static float GetAxis(string axisName) => 0f;
-        public static float GetAxisRaw(string axisName) => 0f;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
-        public static string[] GetJoystickNames() => new string[0];
-        public static void ResetInputAxes() { }
     }
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
@@ -138,14 +110,7 @@ namespace UnityEngine
         public static bool fullScreen { get; set; } = true;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-        public static Rect safeArea => new Rect(0f, 0f, _width, _height);
-        public static Rect[] cutouts => new Rect[0];
-        public static float brightness { get; set; } = 1f;
 
         public static Resolution currentResolution =>
             new Resolution { width = _width, height = _height, refreshRateRatio = new RefreshRate { numerator = 60, denominator = 1 } };
@@ -154,14 +119,6 @@ namespace UnityEngine
 
         public static DisplayInfo mainWindowDisplayInfo =>
             new DisplayInfo { width = _width, height = _height, name = "Display", refreshRate = currentResolution.refreshRateRatio, workArea = new RectInt(0, 0, _width, _height) };
-
-        public static Vector2Int mainWindowPosition => Vector2Int.zero;
-
-        public static void GetDisplayLayout(List<DisplayInfo> displayLayout)
-        {
-            displayLayout.Clear();
-            displayLayout.Add(mainWindowDisplayInfo);
-        }
 
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
@@ -181,15 +138,11 @@ namespace UnityEngine
         private static readonly Display Main = new Display();
         public static Display main => Main;
         public static Display[] displays => new[] { Main };
-        public static bool RelativeMouseAt(Vector3 inputMouseCoordinates, out Vector3 relative) { relative = inputMouseCoordinates; return true; }
-        public int renderingWidth => Screen.width;
-        public int renderingHeight => Screen.height;
         public int systemWidth => Screen.width;
         public int systemHeight => Screen.height;
         public bool active => true;
         public void Activate() { }
         public void Activate(int width, int height, RefreshRate refreshRate) { }
-        public void SetRenderingResolution(int w, int h) { }
     }
 
     public enum CursorMode { Auto, ForceSoftware }
@@ -198,7 +151,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
@@ -208,7 +160,6 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public const string unsupportedIdentifier = "n/a";
         private static readonly string Id = Environment.GetEnvironmentVariable("UNITY_STANDIN_DEVICE_ID") ?? Guid.NewGuid().ToString("N");
 
         public static string deviceUniqueIdentifier => Id;
@@ -216,36 +167,12 @@ namespace UnityEngine
         public static string deviceModel => "PC";
         public static DeviceType deviceType => DeviceType.Desktop;
         public static string operatingSystem => Environment.OSVersion.ToString();
-        public static OperatingSystemFamily operatingSystemFamily =>
-            OperatingSystem.IsWindows() ? OperatingSystemFamily.Windows : OperatingSystem.IsMacOS() ? OperatingSystemFamily.MacOSX : OperatingSystem.IsLinux() ? OperatingSystemFamily.Linux : OperatingSystemFamily.Other;
         public static string processorType => "CPU";
         public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 0;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVendor => "";
-        public static string graphicsDeviceVersion => "";
         public static int graphicsMemorySize => 0;
-        public static int graphicsShaderLevel => 50;
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
-        public static bool supportsGyroscope => false;
-        public static bool supportsAccelerometer => false;
-        public static bool supportsVibration => false;
-        public static bool supportsAudio => true;
-        public static bool supportsInstancing => true;
-        public static bool supportsComputeShaders => false;
-        public static float batteryLevel => -1f;
-        public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
-        public static int maxTextureSize => 16384;
-        public static bool SupportsTextureFormat(TextureFormat format) => true;
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => true;
-    }
-
-    public static class Handheld
-    {
-        public static void Vibrate() { }
-        public static void StartActivityIndicator() { }
-        public static void StopActivityIndicator() { }
     }
 
     public class TouchScreenKeyboard
@@ -253,7 +180,6 @@ namespace UnityEngine
         public enum Status { Visible, Done, Canceled, LostFocus }
         public static bool visible => false;
         public static bool isSupported => false;
-        public static bool hideInput { get; set; }
         public static Rect area => new Rect();
         public string text { get; set; }
         public bool active { get; set; }
@@ -281,14 +207,11 @@ namespace UnityEngine
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
-        public int clickCount { get; set; }
         public EventModifiers modifiers { get; set; }
         public bool shift => (modifiers & EventModifiers.Shift) != 0;
         public bool control => (modifiers & EventModifiers.Control) != 0;
         public bool alt => (modifiers & EventModifiers.Alt) != 0;
         public bool command => (modifiers & EventModifiers.Command) != 0;
-        public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
-        public bool isMouse => type <= EventType.MouseDrag;
         public void Use() => type = EventType.Used;
     }
 
@@ -315,10 +238,6 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
         public bool richText { get; set; } = true;
-        public bool stretchWidth { get; set; } = true;
-        public bool stretchHeight { get; set; }
-        public float fixedWidth { get; set; }
-        public float fixedHeight { get; set; }
         public TextClipping clipping { get; set; }
         public RectOffset padding { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
@@ -328,8 +247,6 @@ namespace UnityEngine
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState focused { get; set; } = new GUIStyleState();
         public float lineHeight => fontSize > 0 ? fontSize * 1.2f : 16f;
-        public Vector2 CalcSize(GUIContent content) => new Vector2((content?.text?.Length ?? 0) * (fontSize > 0 ? fontSize : 13) * 0.6f, lineHeight);
-        public float CalcHeight(GUIContent content, float width) => lineHeight;
         public static implicit operator GUIStyle(string str) => new GUIStyle { name = str };
     }
 
@@ -351,8 +268,6 @@ namespace UnityEngine
         public GUIStyle label { get; set; } = new GUIStyle();
         public GUIStyle button { get; set; } = new GUIStyle();
         public GUIStyle box { get; set; } = new GUIStyle();
-        public GUIStyle textField { get; set; } = new GUIStyle();
-        public GUIStyle textArea { get; set; } = new GUIStyle();
         public GUIStyle toggle { get; set; } = new GUIStyle();
         public GUIStyle window { get; set; } = new GUIStyle();
         public Font font { get; set; }
@@ -365,7 +280,6 @@ namespace UnityEngine
         public static GUISkin skin { get; set; } = ScriptableObject.CreateInstance<GUISkin>();
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
         public static int depth { get; set; }
@@ -386,19 +300,14 @@ namespace UnityEngine
         public static string TextField(Rect position, string text, GUIStyle style) => text;
         public static string TextArea(Rect position, string text) => text;
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue) => value;
-        public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => value;
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static void EndScrollView() { }
-        public static void BeginGroup(Rect position) { }
-        public static void EndGroup() { }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
         public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
         public delegate void WindowFunction(int id);
     }
 
@@ -417,36 +326,17 @@ namespace UnityEngine
         public static string TextArea(string text, params GUILayoutOption[] options) => text;
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
-        public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
-        public static void EndHorizontal() { }
         public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
-        public static void EndVertical() { }
         public static void BeginArea(Rect screenRect) { }
         public static void BeginArea(Rect screenRect, GUIStyle style) { }
-        public static void EndArea() { }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
-        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption();
-        public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption();
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption();
-        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption();
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
         public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption();
-    }
-
-    public class GUIUtility
-    {
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
-        public static string systemCopyBuffer { get; set; } = "";
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
-        public static void ExitGUI() { }
     }
 
     // Screen/local point conversions for RectTransforms, from the rect transform's world corners (no camera projection).
@@ -466,16 +356,8 @@ namespace UnityEngine
             return rect != null;
         }
 
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = screenPoint;
-            return rect != null;
-        }
-
         public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) => cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
         public static Ray ScreenPointToRay(Camera cam, Vector2 screenPos) => cam == null ? new Ray(new Vector3(screenPos.x, screenPos.y, -100f), Vector3.forward) : cam.ScreenPointToRay(screenPos);
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) => point;
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) => rectTransform.rect;
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
         {
             var corners = new Vector3[4];
@@ -486,6 +368,5 @@ namespace UnityEngine
             return b;
         }
         public static Bounds CalculateRelativeRectTransformBounds(Transform trans) => CalculateRelativeRectTransformBounds(trans, trans);
-        public static void FlipLayoutOnAxis(RectTransform rect, int axis, bool keepPositioning, bool recursive) { }
     }
 }
