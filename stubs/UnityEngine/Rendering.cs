@@ -45,7 +45,6 @@ namespace UnityEngine
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
         public string text => Encoding.UTF8.GetString(_bytes);
         public byte[] bytes => _bytes;
-        public long dataSize => _bytes.Length;
         public override string ToString() => text;
     }
 
@@ -55,12 +54,7 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public int mipmapCount => 1;
         public bool isReadable => true;
-        public Vector2 texelSize => new Vector2(width == 0 ? 0f : 1f / width, height == 0 ? 0f : 1f / height);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     // Pixels are kept (GetPixel/SetPixels/ReadPixels/LoadImage keep or size them); nothing is decoded or drawn.
@@ -77,14 +71,9 @@ namespace UnityEngine
             _pixels = new Color32[Math.Max(0, width * height)];
         }
 
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
-        public static Texture2D grayTexture => Filled(Color.gray);
-        public static Texture2D normalTexture => Filled(new Color(0.5f, 0.5f, 1f));
         private static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); return t; }
 
         public Color GetPixel(int x, int y) => In(x, y) ? _pixels[y * width + x] : Color.clear;
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(Mathf.Repeat(u, 1f) * width), (int)(Mathf.Repeat(v, 1f) * height));
         public void SetPixel(int x, int y, Color color) { if (In(x, y)) _pixels[y * width + x] = color; }
         public Color[] GetPixels() => _pixels.Select(p => (Color)p).ToArray();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -99,18 +88,14 @@ namespace UnityEngine
         {
             for (var j = 0; j < blockHeight; j++) for (var i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
-        public void SetPixels32(Color32[] colors) { for (var i = 0; i < Math.Min(colors.Length, _pixels.Length); i++) _pixels[i] = colors[i]; }
-        public void SetPixelData<T>(T[] data, int mipLevel, int sourceDataStartIndex = 0) { }
         public void LoadRawTextureData(byte[] data) { }
         public void LoadRawTextureData(IntPtr data, int size) { }
-        public byte[] GetRawTextureData() => _pixels.SelectMany(p => new[] { p.r, p.g, p.b, p.a }).ToArray();
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public bool Reinitialize(int width, int height) { this.width = width; this.height = height; _pixels = new Color32[width * height]; return true; }
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height);
         public bool Resize(int width, int height) => Reinitialize(width, height);
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
-        public void Compress(bool highQuality) { }
 
         private bool In(int x, int y) => x >= 0 && y >= 0 && x < width && y < height;
     }
@@ -120,7 +105,6 @@ namespace UnityEngine
     {
         public static bool LoadImage(this Texture2D tex, byte[] data) => LoadImage(tex, data, false);
         public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) => false;
-        public static byte[] EncodeToPNG(this Texture2D tex) => new byte[0];
         public static byte[] EncodeToJPG(this Texture2D tex) => new byte[0];
         public static byte[] EncodeToJPG(this Texture2D tex, int quality) => new byte[0];
     }
@@ -134,14 +118,9 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool enableRandomWrite { get; set; }
-        public bool IsCreated() => true;
         public bool Create() => true;
         public void Release() { }
-        public void DiscardContents() { }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) => new RenderTexture(width, height, depthBuffer);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite) => new RenderTexture(width, height, depthBuffer, format);
@@ -155,9 +134,6 @@ namespace UnityEngine
         public string name { get; internal set; }
         public bool isFrontFacing { get; internal set; }
         public WebCamKind kind { get; internal set; }
-        public string depthCameraName { get; internal set; }
-        public bool isAutoFocusPointSupported => false;
-        public Resolution[] availableResolutions => null;
     }
 
     // No camera is attached to this machine: devices is empty and a texture never plays.
@@ -179,8 +155,6 @@ namespace UnityEngine
         public bool didUpdateThisFrame => false;
         public int videoRotationAngle => 0;
         public bool videoVerticallyMirrored => false;
-        public Vector2? autoFocusPoint { get; set; }
-        public bool isDepth => false;
         public void Play() { }
         public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
@@ -194,7 +168,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
@@ -219,9 +192,6 @@ namespace UnityEngine
         public static int PropertyToID(string name) { if (!Ids.TryGetValue(name, out var id)) Ids[name] = id = Ids.Count + 1; return id; }
         public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalFloat(int nameID, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
-        public static void SetGlobalVector(string name, Vector4 value) { }
-        public static void SetGlobalTexture(string name, Texture value) { }
         public static void EnableKeyword(string keyword) { }
         public static void DisableKeyword(string keyword) { }
         public bool isSupported => true;
@@ -244,12 +214,9 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
-        public bool enableInstancing { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get => _keywords.ToArray(); set { _keywords.Clear(); foreach (var k in value) _keywords.Add(k); } }
 
         private T Get<T>(int id, T fallback) => _props.TryGetValue(id, out var v) && v is T t ? t : fallback;
         public bool HasProperty(string name) => true;
@@ -284,13 +251,9 @@ namespace UnityEngine
         public void SetFloatArray(string name, List<float> values) => _props[Shader.PropertyToID(name)] = values.ToArray();
         public void SetVectorArray(string name, Vector4[] values) => _props[Shader.PropertyToID(name)] = values;
         public void SetVectorArray(string name, List<Vector4> values) => _props[Shader.PropertyToID(name)] = values.ToArray();
-        public void SetBuffer(string name, object buffer) { }
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
         public void DisableKeyword(string keyword) => _keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
         public void SetKeyword(in Rendering.LocalKeyword keyword, bool value) { if (value) EnableKeyword(keyword.name); else DisableKeyword(keyword.name); }
-        public void SetOverrideTag(string tag, string val) { }
-        public void CopyPropertiesFromMaterial(Material mat) { foreach (var p in mat._props) _props[p.Key] = p.Value; }
     }
 
     public class MaterialPropertyBlock
@@ -320,16 +283,13 @@ namespace UnityEngine
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
         public int[] triangles { get; set; } = new int[0];
-        public int vertexCount => vertices.Length;
         public int subMeshCount { get; set; } = 1;
         public Bounds bounds { get; set; }
         public bool isReadable => true;
-        public Rendering.IndexFormat indexFormat { get; set; }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; }
         public void Clear(bool keepVertexLayout) => Clear();
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
         public void SetVertices(Vector3[] inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
         public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else uv2 = uvs.ToArray(); }
@@ -338,9 +298,6 @@ namespace UnityEngine
         public void SetTriangles(int[] tris, int submesh) => triangles = tris.ToArray();
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices.ToArray();
         public void SetIndices(List<int> indices, MeshTopology topology, int submesh) => triangles = indices.ToArray();
-        public int[] GetTriangles(int submesh) => triangles.ToArray();
-        public int[] GetIndices(int submesh) => triangles.ToArray();
-        public void GetVertices(List<Vector3> list) { list.Clear(); list.AddRange(vertices); }
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
 
@@ -374,10 +331,6 @@ namespace UnityEngine
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateTangents() { }
-        public void Optimize() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
     }
 
     public struct CombineInstance
@@ -385,8 +338,6 @@ namespace UnityEngine
         public Mesh mesh { get; set; }
         public int subMeshIndex { get; set; }
         public Matrix4x4 transform { get; set; }
-        public Vector4 lightmapScaleOffset { get; set; }
-        public Vector4 realtimeLightmapScaleOffset { get; set; }
     }
 
     public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
@@ -404,7 +355,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Bounds localBounds { get; set; }
         public Material sharedMaterial { get => _materials.Length > 0 ? _materials[0] : null; set => _materials = value == null ? new Material[0] : new[] { value }; }
         public Material material
         {
@@ -417,39 +367,24 @@ namespace UnityEngine
         }
         public Material[] sharedMaterials { get => _materials.ToArray(); set => _materials = value?.ToArray() ?? new Material[0]; }
         public Material[] materials { get => _materials.ToArray(); set => _materials = value?.ToArray() ?? new Material[0]; }
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int rendererPriority { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public bool forceRenderingOff { get; set; }
         public void GetPropertyBlock(MaterialPropertyBlock properties) { }
         public void GetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { }
         public void SetPropertyBlock(MaterialPropertyBlock properties) { }
         public void SetPropertyBlock(MaterialPropertyBlock properties, int materialIndex) { }
-        public void GetMaterials(List<Material> m) { m.Clear(); m.AddRange(_materials); }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(_materials); }
-        public void SetMaterials(List<Material> m) => _materials = m.ToArray();
-        public void SetSharedMaterials(List<Material> m) => _materials = m.ToArray();
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
     }
 
     public class SkinnedMeshRenderer : Renderer
     {
         private readonly Dictionary<int, float> _weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public bool updateWhenOffscreen { get; set; }
-        public float GetBlendShapeWeight(int index) => _weights.TryGetValue(index, out var w) ? w : 0f;
-        public void SetBlendShapeWeight(int index, float value) => _weights[index] = value;
-        public void BakeMesh(Mesh mesh) { }
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -457,10 +392,7 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; }
-        public SpriteDrawMode drawMode { get; set; }
-        public SpriteMaskInteraction maskInteraction { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -473,21 +405,14 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve();
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
-        public int numCornerVertices { get; set; }
-        public int numCapVertices { get; set; }
-        public LineTextureMode textureMode { get; set; }
         public LineAlignment alignment { get; set; }
         public void SetPosition(int index, Vector3 position) => _positions[index] = position;
         public Vector3 GetPosition(int index) => _positions[index];
-        public void SetPositions(Vector3[] positions) { for (var i = 0; i < Math.Min(positions.Length, _positions.Length); i++) _positions[i] = positions[i]; }
-        public int GetPositions(Vector3[] positions) { var n = Math.Min(positions.Length, _positions.Length); Array.Copy(_positions, positions, n); return n; }
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void Simplify(float tolerance) { }
     }
 
     public sealed class TrailRenderer : Renderer
@@ -499,12 +424,8 @@ namespace UnityEngine
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public Gradient colorGradient { get; set; } = new Gradient();
-        public bool emitting { get; set; } = true;
-        public float minVertexDistance { get; set; } = 0.1f;
-        public bool autodestruct { get; set; }
         public int positionCount => 0;
         public void Clear() { }
-        public void AddPosition(Vector3 position) { }
     }
 
     public sealed class Light : Behaviour
@@ -513,11 +434,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public float bounceIntensity { get; set; } = 1f;
-        public float colorTemperature { get; set; } = 6570f;
         public int cullingMask { get; set; } = -1;
     }
 
@@ -543,35 +460,21 @@ namespace UnityEngine
         public static Camera main => FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.CompareTag("MainCamera"));
         public static Camera current => main;
         public static Camera[] allCameras => FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float aspect { get; set; } = 16f / 9f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
         public int targetDisplay { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public Rect pixelRect { get => new Rect(0f, 0f, pixelWidth, pixelHeight); set { } }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public int scaledPixelWidth => Screen.width;
-        public int scaledPixelHeight => Screen.height;
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public DepthTextureMode depthTextureMode { get; set; }
-        public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
-        public Matrix4x4 worldToCameraMatrix => transform.worldToLocalMatrix;
-        public Matrix4x4 cameraToWorldMatrix => transform.localToWorldMatrix;
-        public float stereoSeparation { get; set; }
         public Vector3 velocity => Vector3.zero;
 
         // Pinhole projection from the camera's transform, field of view and the stand-in screen size.
@@ -617,12 +520,8 @@ namespace UnityEngine
         }
 
         public Ray ScreenPointToRay(Vector3 pos, MonoOrStereoscopicEye eye) => ScreenPointToRay(pos);
-        public Ray ViewportPointToRay(Vector3 pos) => ScreenPointToRay(ViewportToScreenPoint(pos));
         public void Render() { }
-        public void ResetAspect() => aspect = (float)Screen.width / Math.Max(1, Screen.height);
-        public void ResetProjectionMatrix() { }
         public void CopyFrom(Camera other) { }
-        public static Camera[] GetAllCameras() => allCameras;
     }
 
     [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
@@ -632,23 +531,16 @@ namespace UnityEngine
         public static event Action willRenderCanvases;
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) { var p = t.GetComponent<Canvas>(); if (p != null) c = p; } return c; } }
         public Rect pixelRect => new Rect(0f, 0f, Screen.width, Screen.height);
         public int renderOrder => sortingOrder;
         public int targetDisplay { get; set; }
         public static void ForceUpdateCanvases() => willRenderCanvases?.Invoke();
-        public static Material GetDefaultCanvasMaterial() => new Material((Shader)null);
-        public static Material GetETC1SupportedCanvasMaterial() => new Material((Shader)null);
     }
 
     public sealed class CanvasGroup : Behaviour
@@ -656,25 +548,18 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
     {
         private Color _color = Color.white;
         private float _alpha = 1f;
-        public bool cull { get; set; }
-        public int materialCount { get; set; }
-        public int absoluteDepth => 0;
         public void SetColor(Color color) => _color = color;
         public Color GetColor() => _color;
         public void SetAlpha(float alpha) => _alpha = alpha;
         public float GetAlpha() => _alpha;
-        public float GetInheritedAlpha() => _alpha;
         public void Clear() { }
-        public void SetMaterial(Material material, int index) { }
         public void SetTexture(Texture texture) { }
-        public void SetMesh(Mesh mesh) { }
     }
 
     public class Font : Object
@@ -684,15 +569,10 @@ namespace UnityEngine
         public Material material { get; set; }
         public int fontSize => 16;
         public bool dynamic => true;
-        public string[] fontNames { get; set; } = new string[0];
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public bool HasCharacter(char c) => true;
     }
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -703,7 +583,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimationClip this[string name] { get => _overrides.TryGetValue(name, out var c) ? c : null; set => _overrides[name] = value; }
         public AnimationClip this[AnimationClip clip] { get => clip == null ? null : this[clip.name]; set { if (clip != null) this[clip.name] = value; } }
-        public int overridesCount => _overrides.Count;
     }
 
     public class Motion : Object
@@ -718,18 +597,12 @@ namespace UnityEngine
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
-        public void AddEvent(AnimationEvent evt) => events = events.Append(evt).ToArray();
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public sealed class AnimationEvent
     {
         public string functionName { get; set; }
         public float time { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string stringParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -737,15 +610,10 @@ namespace UnityEngine
         internal int Hash;
         internal float Time, Length;
         public bool IsName(string name) => Hash == Animator.StringToHash(name);
-        public bool IsTag(string tag) => false;
-        public int fullPathHash => Hash;
-        public int shortNameHash => Hash;
         public int nameHash => Hash;
-        public int tagHash => 0;
         public float normalizedTime => Length > 0f ? Time / Length : 1f;
         public float length => Length;
         public float speed => 1f;
-        public float speedMultiplier => 1f;
         public bool loop => false;
     }
 
@@ -760,9 +628,6 @@ namespace UnityEngine
         public string name { get; set; }
         public AnimatorControllerParameterType type { get; set; }
         public int nameHash => Animator.StringToHash(name);
-        public float defaultFloat { get; set; }
-        public int defaultInt { get; set; }
-        public bool defaultBool { get; set; }
     }
 
     public struct HumanBone
@@ -777,7 +642,6 @@ namespace UnityEngine
         public Vector3 min { get; set; }
         public Vector3 max { get; set; }
         public Vector3 center { get; set; }
-        public bool useDefaultValues { get; set; }
     }
 
     public struct SkeletonBone
@@ -793,13 +657,11 @@ namespace UnityEngine
         public HumanBone[] human;
         public SkeletonBone[] skeleton;
         public float upperArmTwist, lowerArmTwist, upperLegTwist, lowerLegTwist, armStretch, legStretch, feetSpacing;
-        public bool hasTranslationDoF;
     }
 
     // Its bone mapping is what the host or a test sets (humanDescription); an avatar made in code maps no bones.
     public class Avatar : Object
     {
-        public bool isValid => true;
         public bool isHuman => true;
         public HumanDescription humanDescription { get; set; } = new HumanDescription { human = new HumanBone[0], skeleton = new SkeletonBone[0] };
     }
@@ -824,25 +686,11 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool isInitialized => true;
-        public bool hasBoundPlayables => false;
         public bool isHuman => avatar != null;
-        public bool keepAnimatorStateOnDisable { get; set; }
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
-        public bool fireEvents { get; set; } = true;
-        public int layerCount => 1;
-        public int parameterCount => _params.Count;
         public AnimatorControllerParameter[] parameters => new AnimatorControllerParameter[0];
         public Vector3 deltaPosition => Vector3.zero;
         public Quaternion deltaRotation => Quaternion.identity;
         public Vector3 velocity => Vector3.zero;
-        public Vector3 rootPosition { get; set; }
-        public Quaternion rootRotation { get; set; } = Quaternion.identity;
-        public Vector3 bodyPosition { get; set; }
-        public Quaternion bodyRotation { get; set; } = Quaternion.identity;
 
         private T Get<T>(int id) => _params.TryGetValue(id, out var v) && v is T t ? t : default;
         public void SetFloat(string name, float value) => _params[StringToHash(name)] = value;
@@ -863,7 +711,6 @@ namespace UnityEngine
         public void SetTrigger(int id) => _params[id] = true;
         public void ResetTrigger(string name) => _params[StringToHash(name)] = false;
         public void ResetTrigger(int id) => _params[id] = false;
-        public bool IsParameterControlledByCurve(string name) => false;
 
         public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
         public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
@@ -871,7 +718,6 @@ namespace UnityEngine
         public void Play(int stateNameHash) => Play(stateNameHash, -1, 0f);
         public void Play(int stateNameHash, int layer) => Play(stateNameHash, layer, 0f);
         public void Play(int stateNameHash, int layer, float normalizedTime) => _layerStates[Math.Max(0, layer)] = stateNameHash;
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) => Play(stateName, layer);
         public void CrossFade(string stateName, float normalizedTransitionDuration) => Play(stateName);
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) => Play(stateName, layer);
         public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) => Play(stateName, layer);
@@ -880,39 +726,19 @@ namespace UnityEngine
         public void CrossFadeInFixedTime(int stateHashName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateHashName, layer);
         public void Rebind() { _params.Clear(); _layerStates.Clear(); }
         public void Update(float deltaTime) { }
-        public void StopPlayback() { }
-        public void StartPlayback() { }
-        public void WriteDefaultValues() { }
-        public bool HasState(int layerIndex, int stateID) => true;
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { Hash = _layerStates.TryGetValue(layerIndex, out var h) ? h : 0, Time = 1f, Length = 1f };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) => new AnimatorClipInfo[0];
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) => 0;
-        public bool IsInTransition(int layerIndex) => false;
-        public int GetLayerIndex(string layerName) => layerName == "Base Layer" ? 0 : -1;
-        public string GetLayerName(int layerIndex) => layerIndex == 0 ? "Base Layer" : null;
-        public float GetLayerWeight(int layerIndex) => _layerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f;
         public void SetLayerWeight(int layerIndex, float weight) => _layerWeights[layerIndex] = weight;
-        public AnimatorControllerParameter GetParameter(int index) => null;
 
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
-        public Vector3 GetIKPosition(AvatarIKGoal goal) => Vector3.zero;
-        public Quaternion GetIKRotation(AvatarIKGoal goal) => Quaternion.identity;
-        public float GetIKPositionWeight(AvatarIKGoal goal) => 0f;
         public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) { }
         public void SetIKHintPositionWeight(AvatarIKHint hint, float value) { }
-        public void SetLookAtPosition(Vector3 lookAtPosition) { }
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
-        public void SetBoneLocalRotation(HumanBodyBones humanBoneId, Quaternion rotation) { }
-        public void MatchTarget(Vector3 matchPosition, Quaternion matchRotation, AvatarTarget targetBodyPart, MatchTargetWeightMask weightMask, float startNormalizedTime, float targetNormalizedTime = 1f) { }
     }
 
     public enum AvatarTarget { Root, Body, LeftFoot, RightFoot, LeftHand, RightHand }
@@ -927,7 +753,6 @@ namespace UnityEngine
     public sealed class Animation : Behaviour, System.Collections.IEnumerable
     {
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => false;
         public bool Play() => true;
@@ -936,7 +761,6 @@ namespace UnityEngine
         public void Stop(string name) { }
         public bool IsPlaying(string name) => false;
         public void CrossFade(string animation, float fadeLength = 0.3f) { }
-        public void AddClip(AnimationClip clip, string newName) { }
         public System.Collections.IEnumerator GetEnumerator() => new object[0].GetEnumerator();
     }
 
@@ -947,22 +771,14 @@ namespace UnityEngine
         private readonly MainModule _main = new MainModule();
 
         public bool isPlaying => _playing;
-        public bool isPaused => _paused;
         public bool isStopped => !_playing && !_paused;
-        public bool isEmitting => _playing;
         public int particleCount => 0;
         public float time { get; set; }
-        public bool useAutoRandomSeed { get; set; } = true;
-        public uint randomSeed { get; set; }
         public MainModule main => _main;
         public EmissionModule emission { get; } = new EmissionModule();
         public ShapeModule shape { get; } = new ShapeModule();
         public ColorOverLifetimeModule colorOverLifetime { get; } = new ColorOverLifetimeModule();
-        public SizeOverLifetimeModule sizeOverLifetime { get; } = new SizeOverLifetimeModule();
-        public VelocityOverLifetimeModule velocityOverLifetime { get; } = new VelocityOverLifetimeModule();
         public NoiseModule noise { get; } = new NoiseModule();
-        public TrailModule trails { get; } = new TrailModule();
-        public TextureSheetAnimationModule textureSheetAnimation { get; } = new TextureSheetAnimationModule();
 
         private IEnumerable<ParticleSystem> WithChildren(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
         public void Play() => Play(true);
@@ -988,11 +804,9 @@ namespace UnityEngine
         {
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
-            public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
             public Color32 startColor { get; set; }
             public float startSize { get; set; }
-            public Vector3 startSize3D { get; set; }
             public float rotation { get; set; }
         }
 
@@ -1003,7 +817,6 @@ namespace UnityEngine
             public Color32 startColor { get; set; }
             public float startSize { get; set; }
             public float startLifetime { get; set; }
-            public bool applyShapeToPosition { get; set; }
         }
 
         public struct MinMaxCurve
@@ -1017,8 +830,6 @@ namespace UnityEngine
             public float constantMax { get; set; }
             public float curveMultiplier { get; set; }
             public AnimationCurve curve { get; set; }
-            public AnimationCurve curveMin { get; set; }
-            public AnimationCurve curveMax { get; set; }
             public float Evaluate(float time) => mode == ParticleSystemCurveMode.Curve && curve != null ? curve.Evaluate(time) * curveMultiplier : constant;
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
@@ -1033,8 +844,6 @@ namespace UnityEngine
             public Color colorMin { get; set; }
             public Color colorMax { get; set; }
             public Gradient gradient { get; set; }
-            public Gradient gradientMin { get; set; }
-            public Gradient gradientMax { get; set; }
             public Color Evaluate(float time) => gradient != null ? gradient.Evaluate(time) : color;
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
@@ -1047,7 +856,6 @@ namespace UnityEngine
             public float time { get; set; }
             public MinMaxCurve count { get; set; }
             public int cycleCount { get; set; }
-            public float repeatInterval { get; set; }
             public float probability { get; set; }
         }
 
@@ -1056,25 +864,12 @@ namespace UnityEngine
         {
             public float duration { get; set; } = 5f;
             public bool loop { get; set; } = true;
-            public bool prewarm { get; set; }
             public MinMaxCurve startDelay { get; set; }
             public MinMaxCurve startLifetime { get; set; } = 5f;
-            public float startLifetimeMultiplier { get; set; } = 1f;
             public MinMaxCurve startSpeed { get; set; } = 5f;
-            public float startSpeedMultiplier { get; set; } = 1f;
             public MinMaxCurve startSize { get; set; } = 1f;
-            public float startSizeMultiplier { get; set; } = 1f;
-            public MinMaxCurve startRotation { get; set; }
             public MinMaxGradient startColor { get; set; } = Color.white;
-            public MinMaxCurve gravityModifier { get; set; }
-            public float simulationSpeed { get; set; } = 1f;
-            public ParticleSystemSimulationSpace simulationSpace { get; set; }
-            public ParticleSystemScalingMode scalingMode { get; set; }
             public bool playOnAwake { get; set; } = true;
-            public int maxParticles { get; set; } = 1000;
-            public bool useUnscaledTime { get; set; }
-            public Transform customSimulationSpace { get; set; }
-            public ParticleSystemStopAction stopAction { get; set; }
         }
 
         public sealed class EmissionModule
@@ -1082,20 +877,11 @@ namespace UnityEngine
             private Burst[] _bursts = new Burst[0];
             public bool enabled { get; set; } = true;
             public MinMaxCurve rateOverTime { get; set; } = 10f;
-            public float rateOverTimeMultiplier { get; set; } = 1f;
-            public MinMaxCurve rateOverDistance { get; set; }
-            public float rateOverDistanceMultiplier { get; set; } = 1f;
-            public int burstCount { get => _bursts.Length; set => Array.Resize(ref _bursts, value); }
-            public void SetBursts(Burst[] bursts) => _bursts = bursts.ToArray();
-            public void SetBurst(int index, Burst burst) => _bursts[index] = burst;
-            public Burst GetBurst(int index) => _bursts[index];
-            public int GetBursts(Burst[] bursts) { Array.Copy(_bursts, bursts, Math.Min(bursts.Length, _bursts.Length)); return _bursts.Length; }
         }
 
         public sealed class ShapeModule
         {
             public bool enabled { get; set; } = true;
-            public ParticleSystemShapeType shapeType { get; set; } = ParticleSystemShapeType.Cone;
             public float radius { get; set; } = 1f;
             public float angle { get; set; } = 25f;
             public float arc { get; set; } = 360f;
@@ -1103,8 +889,6 @@ namespace UnityEngine
             public Vector3 rotation { get; set; }
             public Vector3 scale { get; set; } = Vector3.one;
             public Mesh mesh { get; set; }
-            public MeshRenderer meshRenderer { get; set; }
-            public SkinnedMeshRenderer skinnedMeshRenderer { get; set; }
         }
 
         public sealed class ColorOverLifetimeModule { public bool enabled { get; set; } public MinMaxGradient color { get; set; } = Color.white; }
@@ -1120,10 +904,6 @@ namespace UnityEngine
     public sealed class ParticleSystemRenderer : Renderer
     {
         public Mesh mesh { get; set; }
-        public Material trailMaterial { get; set; }
-        public float minParticleSize { get; set; }
-        public float maxParticleSize { get; set; } = 0.5f;
-        public float lengthScale { get; set; } = 2f;
         public Vector3 pivot { get; set; }
     }
 
@@ -1133,17 +913,7 @@ namespace UnityEngine
         public static Color ambientSkyColor { get; set; } = new Color(0.212f, 0.227f, 0.259f);
         public static Color ambientEquatorColor { get; set; } = new Color(0.114f, 0.125f, 0.133f);
         public static Color ambientGroundColor { get; set; } = new Color(0.047f, 0.043f, 0.035f);
-        public static Color ambientLight { get; set; } = new Color(0.212f, 0.227f, 0.259f);
-        public static float ambientIntensity { get; set; } = 1f;
         public static Material skybox { get; set; }
-        public static Light sun { get; set; }
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float reflectionIntensity { get; set; } = 1f;
     }
 
     public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
@@ -1155,25 +925,14 @@ namespace UnityEngine
         private static readonly string[] Levels = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
         private static int _level = 3;
         public static string[] names => Levels.ToArray();
-        public static int GetQualityLevel() => _level;
         public static void SetQualityLevel(int index) => _level = Mathf.Clamp(index, 0, Levels.Length - 1);
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => SetQualityLevel(index);
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(_level + 1);
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(_level - 1);
         public static int vSyncCount { get; set; } // 0: the project's quality settings turn vSync off (TargetFramerateSetter asserts it)
         public static int antiAliasing { get; set; }
         public static float shadowDistance { get; set; } = 150f;
         public static ShadowQuality shadows { get; set; } = ShadowQuality.All;
-        public static float lodBias { get; set; } = 1f;
-        public static int maximumLODLevel { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
         public static float resolutionScalingFixedDPIFactor { get; set; } = 1f;
-        public static AnisotropicFiltering anisotropicFiltering { get; set; }
-        public static int globalTextureMipmapLimit { get; set; }
         public static RenderPipelineAsset renderPipeline { get; set; }
-        public static bool realtimeReflectionProbes { get; set; } = true;
-        public static bool softParticles { get; set; }
-        public static int maxQueuedFrames { get; set; } = 2;
     }
 
     public static class Graphics
@@ -1185,9 +944,7 @@ namespace UnityEngine
         public static void CopyTexture(Texture src, Texture dst) { }
         public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip) { }
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static GraphicsTier activeTier { get; set; }
     }
 
     public enum GraphicsTier { Tier1, Tier2, Tier3 }
@@ -1200,22 +957,16 @@ namespace UnityEngine
         public static void CaptureScreenshot(string filename, int superSize) { }
         public static Texture2D CaptureScreenshotAsTexture() => new Texture2D(Screen.width, Screen.height);
         public static Texture2D CaptureScreenshotAsTexture(int superSize) => new Texture2D(Screen.width, Screen.height);
-        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture) { }
     }
 
     public static class GL
     {
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void LoadOrtho() { }
         public static void Begin(int mode) { }
         public static void End() { }
-        public static void Vertex(Vector3 v) { }
         public static void Color(Color c) { }
         public static void Flush() { }
-        public static void IssuePluginEvent(IntPtr callback, int eventID) { }
-        public const int LINES = 1, TRIANGLES = 4, QUADS = 7;
+        public const int TRIANGLES = 4, QUADS = 7;
     }
 
     public static class Gizmos
@@ -1230,11 +981,9 @@ namespace UnityEngine
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh, Vector3 position = default, Quaternion rotation = default, Vector3 scale = default) { }
-        public static void DrawWireMesh(Mesh mesh, Vector3 position = default, Quaternion rotation = default, Vector3 scale = default) { }
         public static void DrawIcon(Vector3 center, string name) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling, Color tint) { }
-        public static void DrawFrustum(Vector3 center, float fov, float maxRange, float minRange, float aspect) { }
     }
 
     public enum LODFadeMode { None, CrossFade, SpeedTree }
@@ -1251,13 +1000,8 @@ namespace UnityEngine
     {
         private LOD[] _lods = new LOD[0];
         public bool enabled { get; set; } = true;
-        public int lodCount => _lods.Length;
-        public LODFadeMode fadeMode { get; set; }
         public float size { get; set; } = 1f;
-        public LOD[] GetLODs() => _lods.ToArray();
-        public void SetLODs(LOD[] lods) => _lods = lods.ToArray();
         public void RecalculateBounds() { }
-        public void ForceLOD(int index) { }
     }
 
     public sealed class Skybox : Behaviour
@@ -1268,7 +1012,6 @@ namespace UnityEngine
     public class ReflectionProbe : Behaviour
     {
         public float intensity { get; set; } = 1f;
-        public int RenderProbe() => 0;
     }
 
     public sealed class SpriteMask : Renderer
