@@ -346,7 +346,8 @@ namespace UnityEngine
     }
 
     // A prefab asked for (a GameObject or a component type) is a blank game object outside any scene, carrying that
-    // component; a text asset is read from <dataPath>/Resources; other assets are not there (null).
+    // component; a text asset is read from <dataPath>/Resources; a ScriptableObject is <dataPath>/Resources/<path>.json,
+    // its serialized fields (ReadAsset, which Addressables shares); other assets are not there (null).
     public static class Resources
     {
         private static readonly Dictionary<(string, Type), Object> Loaded = new Dictionary<(string, Type), Object>();
@@ -373,6 +374,7 @@ namespace UnityEngine
                 if (file != null) return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
                 if (type == typeof(TextAsset)) return null;
             }
+            if (typeof(ScriptableObject).IsAssignableFrom(type)) return ReadAsset(path, type);
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract) return null;
@@ -386,6 +388,20 @@ namespace UnityEngine
                 finally { GameObject.MakingAsset = false; }
             }
             return null;
+        }
+
+        /// <summary>A new instance of the type with the fields of <dataPath>/Resources/<path>.json, before its Awake and
+        /// OnEnable, as the engine loads an asset; null when there is no such file.</summary>
+        internal static ScriptableObject ReadAsset(string path, Type type)
+        {
+            var file = Path.Combine(Application.dataPath, "Resources", path + ".json");
+            if (type.IsAbstract || !File.Exists(file)) return null;
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
+            asset.name = Path.GetFileName(path);
+            EngineLoop.SendMessage(asset, "Awake");
+            EngineLoop.SendMessage(asset, "OnEnable");
+            return asset;
         }
 
         public static T[] LoadAll<T>(string path) where T : Object => new T[0];

@@ -1,11 +1,9 @@
 // Stand-in for I2 Localization's term lookup (I2.Loc.LocalizationManager, LanguageSourceData, TermData):
-// terms are read from the term tables in Sources, and when none was added, from the small term table
-// that ships beside this assembly (I2Languages.json). A missing term gives null, as the callers expect.
+// terms are read from the term tables that the game adds to Sources (its own I2Languages asset).
+// A missing term gives null, as the callers expect.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
-using Newtonsoft.Json;
 
 namespace I2.Loc
 {
@@ -50,30 +48,14 @@ namespace I2.Loc
 
     public static class LocalizationManager
     {
-        /// <summary>The file name of the term table shipped beside this assembly.</summary>
-        private const string DefaultTermTableFile = "I2Languages.json";
-
         private static readonly List<LanguageSourceData> _sources = new List<LanguageSourceData>();
         private static string _currentLanguageCode = "en";
-        private static bool _defaultLoaded;
 
         internal static readonly List<RegisterGlobalParameters> ParamManagers = new List<RegisterGlobalParameters>();
 
         public static event OnLocalizeCallback OnLocalizeEvent;
 
-        public static List<LanguageSourceData> Sources
-        {
-            get
-            {
-                if (_sources.Count == 0 && !_defaultLoaded)
-                {
-                    _defaultLoaded = true;
-                    var source = LoadTermTable(Path.Combine(AppContext.BaseDirectory, DefaultTermTableFile));
-                    if (source != null) _sources.Add(source);
-                }
-                return _sources;
-            }
-        }
+        public static List<LanguageSourceData> Sources => _sources;
 
         /// <summary>Setting a new code relocalizes: every listener of OnLocalizeEvent is called.</summary>
         public static string CurrentLanguageCode
@@ -85,13 +67,6 @@ namespace I2.Loc
                 _currentLanguageCode = value;
                 LocalizeAll();
             }
-        }
-
-        /// <summary>Reads a term table from a JSON file: {"mLanguages":[{"Name","Code"}], "mTerms":[{"Term","Languages":[…]}]}.</summary>
-        internal static LanguageSourceData LoadTermTable(string path)
-        {
-            if (!File.Exists(path)) return null;
-            return JsonConvert.DeserializeObject<LanguageSourceData>(File.ReadAllText(path));
         }
 
         private static void LocalizeAll()

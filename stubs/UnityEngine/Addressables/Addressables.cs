@@ -1,11 +1,10 @@
 // Stand-in for Unity's Addressables package (UnityEngine.AddressableAssets, UnityEngine.ResourceManagement.*),
 // written from the callers in this repository. The content catalog is plain: a load of a ScriptableObject type by
-// key reads <dataPath>/Resources/Addressables/<key>.json into a new instance (JsonUtility) and finishes at once as
-// Succeeded; any other load or instantiation finishes at once as Failed with an InvalidKeyException, and the handles
+// key reads <dataPath>/Resources/Addressables/<key>.json into a new instance (through Resources' asset reader) and
+// finishes at once as Succeeded; any other load or instantiation finishes at once as Failed with an InvalidKeyException, and the handles
 // report that as the package does.
 using System;
 using System.Collections;
-using System.IO;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
@@ -98,13 +97,10 @@ namespace UnityEngine.AddressableAssets
     {
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
         {
-            var file = Path.Combine(Application.dataPath, "Resources", "Addressables", key + ".json");
-            if (!typeof(ScriptableObject).IsAssignableFrom(typeof(TObject)) || !File.Exists(file))
-                return AsyncOperationHandle<TObject>.Fail(new InvalidKeyException(key, typeof(TObject)));
-            var asset = ScriptableObject.CreateInstance(typeof(TObject));
-            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), asset);
-            asset.name = key.ToString();
-            return AsyncOperationHandle<TObject>.Succeed((TObject)(object)asset);
+            var asset = typeof(ScriptableObject).IsAssignableFrom(typeof(TObject)) ? Resources.ReadAsset("Addressables/" + key, typeof(TObject)) : null;
+            return asset == null
+                ? AsyncOperationHandle<TObject>.Fail(new InvalidKeyException(key, typeof(TObject)))
+                : AsyncOperationHandle<TObject>.Succeed((TObject)(object)asset);
         }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false) =>
