@@ -57,7 +57,8 @@ namespace Example
             return loaded;
         }
 
-        // The build's resources (copied beside this program) go where the engine stand-in's Resources.Load reads them.
+        // The game's resources (005_Activity/Resources, copied beside this program) go into the player's data folder,
+        // where the engine stand-in's Resources.Load reads them; a deployment edits that copy.
         public static void InstallResources()
         {
             var from = Path.Combine(AppContext.BaseDirectory, "Resources");
