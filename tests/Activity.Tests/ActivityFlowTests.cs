@@ -39,7 +39,6 @@ namespace Activity.Tests
             if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
             earlier.SetValue(null, null);
             UIRig.Prefab<GlobalButtonSet>(ResourceList.Prefab.Prefabs_UI_GlobalButtons_GlobalButtonSet);
-            UIRig.AddTerms(("GameGeneral/Ready", "Ready"), ("GameGeneral/Go", "Go"));
             ProgramManager.Instance.LoadData(new global::General.Configuration.Module(ModuleType.BallMaze, "BallMaze", SimpleStance.Standing));
 
             // The scene's prefabs (kept under an inactive shelf, as assets are out of the scene): the position

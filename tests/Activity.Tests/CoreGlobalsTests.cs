@@ -199,5 +199,44 @@ namespace Activity.Tests
                 saved.SetLanguage(Language.English);
             }
         }
+
+        [Fact]
+        public void Choosing_French_in_the_language_field_changes_the_games_texts_and_English_changes_them_back()
+        {
+            // The field as a settings form holds it: the dropdown and its localizer on one object.
+            var go = new GameObject("Language");
+            go.SetActive(false);
+            var dropdown = go.AddComponent<TMPro.TMP_Dropdown>();
+            var field = go.AddComponent<LanguageSelect>();
+            UIRig.Set(field, "_languageDropdown", dropdown);
+            UIRig.Set(field, "_dropdownLocalizer", go.AddComponent<I2.Loc.LocalizeDropdown>());
+            UIRig.Fill(field, 2);
+            go.SetActive(true);
+            var label = new GameObject("Continue").AddComponent<TMPro.TextMeshProUGUI>();
+            label.gameObject.AddComponent<I2.Loc.Localize>().Term = "Common/Continue";
+            EngineLoop.RunFrames(1);
+            Assert.Equal(new[] { "English", "French" }, dropdown.options.Select(o => o.text));
+            try
+            {
+                dropdown.value = (int)Language.French;
+                Assert.Equal((Language.French, "Continuer", "Erreur"), (LanguageSaveData.CurrentLanguage, label.text, I2.Loc.ScriptLocalization.Common.Error));
+
+                dropdown.value = (int)Language.English;
+                Assert.Equal((Language.English, "Continue", "Error"), (LanguageSaveData.CurrentLanguage, label.text, I2.Loc.ScriptLocalization.Common.Error));
+            }
+            finally
+            {
+                new LanguageSaveData().SetLanguage(Language.English);
+            }
+        }
+
+        [Fact]
+        public void The_start_loads_the_sign_in_settings_and_the_agent_configuration_from_the_data_folder()
+        {
+            var wired = UIRig.Get<System.Collections.IList>(_globals.AuthController, "_wiredControllers");
+            Assert.Equal(4, wired.Count);
+            var config = Singleton<AIAgent.AIAgentManager>.Instance.PromptConfigs;
+            Assert.Equal(("AIAgentPromptConfiguration", "gpt-4o-mini"), (config.name, config.OpenAI_Model));
+        }
     }
 }

@@ -31,9 +31,6 @@ namespace Activity.Tests
         public UIAgendaAdminTests()
         {
             UIRig.Reset();
-            UIRig.AddTerms(("Admin/ConnectionErrorTitle", "No connection"), ("Admin/ConnectionErrorMessage", "Check the network"), ("Admin/UnExpectedError", "Unexpected"), ("Common/Error", "Error"),
-                ("Admin/UserList/ActiveSubscription", "Subscribed"), ("ActivitySelect/Home/ReInviteUserSuccessHeader", "Invite sent again"),
-                ("ActivitySelect/Home/InviteClientSuccessHeader", "Invite sent"));
         }
 
         public void Dispose()
@@ -156,8 +153,8 @@ namespace Activity.Tests
         }
 
         [Theory]
-        [InlineData(Status.TransientFailure, "No connection: Check the network")]
-        [InlineData(Status.Failure, "Error: Unexpected")]
+        [InlineData(Status.TransientFailure, "Connection error: The server could not be reached. Check your connection and try again.")]
+        [InlineData(Status.Failure, "Error: An unexpected error occurred")]
         public void A_failed_delete_shows_its_error_and_the_panel_button_sends_it_again(Status status, string shown)
         {
             var scene = OpenClientList();
@@ -194,7 +191,7 @@ namespace Activity.Tests
 
             sent.OnComplete(Status.Success, new WCFPingResponse { ModifiedUser = Client() });
             Assert.False(blocker.gameObject.activeSelf);
-            Assert.Equal((true, "Invite sent again"), (popUp.gameObject.activeSelf, UIRig.Get<TextMeshProUGUI>(popUp, "_headerText").text));
+            Assert.Equal((true, "The invitation was sent again"), (popUp.gameObject.activeSelf, UIRig.Get<TextMeshProUGUI>(popUp, "_headerText").text));
             Assert.Equal(AdminPatientButtonTag.TagState.LoginActive, scene.Row.UserStatus);
         }
 
@@ -325,7 +322,7 @@ namespace Activity.Tests
 
             sent.OnComplete(Status.Success, new WCFEnableIndependentAccessResponse { ModifiedUser = Client(invited: true) });
             var popUp = UIRig.Get<InviteClientSuccessPopUp>(invite, "_successPopUp");
-            Assert.Equal((1, true, "Invite sent"), (invited, popUp.gameObject.activeSelf, UIRig.Get<TextMeshProUGUI>(popUp, "_headerText").text));
+            Assert.Equal((1, true, "The client was invited"), (invited, popUp.gameObject.activeSelf, UIRig.Get<TextMeshProUGUI>(popUp, "_headerText").text));
             Assert.Equal(AdminPatientButtonTag.TagState.Invited, scene.Row.UserStatus);
         }
 
@@ -351,8 +348,8 @@ namespace Activity.Tests
         }
 
         [Theory]
-        [InlineData(WCFResponse.ErrorCodes.PAID_USER_NOT_PERMITTED, "Subscribed: Has a subscription", false)]
-        [InlineData(WCFResponse.ErrorCodes.VAILDATION_ERROR, "Error: Unexpected", true)]
+        [InlineData(WCFResponse.ErrorCodes.PAID_USER_NOT_PERMITTED, "This client has an active subscription: Has a subscription", false)]
+        [InlineData(WCFResponse.ErrorCodes.VAILDATION_ERROR, "Error: An unexpected error occurred", true)]
         public void Home_access_of_a_paying_client_is_not_taken_away_and_other_refusals_offer_a_retry(WCFResponse.ErrorCodes code, string shown, bool retry)
         {
             var scene = OpenClientList();

@@ -194,8 +194,6 @@ namespace Activity.Tests
         [InlineData(-4, "12 squats the week before")]
         public void A_metric_summary_names_the_session_or_week_it_covers(int weekOffset, string expected)
         {
-            UIRig.AddTerms(("Stats/Metric/numSquatsSummary", "squats"), ("Stats/Performance/LastSession", "in your last session"),
-                ("Stats/Performance/LastWeek", "last week"), ("Stats/Performance/PrevWeek", "the week before"));
             var squats = new IntMetric(MetricID.numSquats);
             squats.SetValue(12);
             var container = new PerformanceMetricContainer(new List<IMetric> { squats }, MetricData(MetricID.numSquats, MetricUnit.None, 1));

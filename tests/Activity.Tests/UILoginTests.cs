@@ -30,8 +30,6 @@ namespace Activity.Tests
         public UILoginTests()
         {
             UIRig.Reset();
-            UIRig.AddTerms(("Login/Warnings/FieldRequired", "Required"), ("Login/Warnings/Maintenance", "Down for maintenance"),
-                ("Login/Warnings/NoInternetError", "No connection"));
         }
 
         public void Dispose()
@@ -129,7 +127,7 @@ namespace Activity.Tests
 
             Assert.Null(TakeQueuedLogin());
             Assert.Empty(step.Loading);
-            Assert.Equal("Required", step.PasswordValidator.text);
+            Assert.Equal("This field is required", step.PasswordValidator.text);
             Assert.Equal("", step.EmailValidator.text);
         }
 
@@ -137,10 +135,10 @@ namespace Activity.Tests
         {
             // maintenance wins over any status; its own message, else the maintenance text
             new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.Maintenance, Message = "Back at noon" }, "Back at noon", false },
-            new object[] { Status.Failure, new WCFLoginResponse { ErrorCode = WCFResponse.ErrorCodes.MAINTENANCE }, "Down for maintenance", false },
+            new object[] { Status.Failure, new WCFLoginResponse { ErrorCode = WCFResponse.ErrorCodes.MAINTENANCE }, "The service is down for maintenance. Please try again later.", false },
             // no connection, or no reply at all
-            new object[] { Status.TransientFailure, new WCFLoginResponse { Message = "ignored" }, "No connection", false },
-            new object[] { Status.Failure, null, "No connection", false },
+            new object[] { Status.TransientFailure, new WCFLoginResponse { Message = "ignored" }, "No internet connection. Check your network and try again.", false },
+            new object[] { Status.Failure, null, "No internet connection. Check your network and try again.", false },
             // wrong email or password: both fields marked, the server's words shown once for the form
             new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.InvalidUsernamePassword, Message = "Wrong email or password" }, "Wrong email or password", true },
             new object[] { Status.Success, new WCFLoginResponse { ResponseCode = LoginResponseCodes.UserDeleted, Message = "Account closed" }, "Account closed", false },
@@ -251,30 +249,11 @@ namespace Activity.Tests
                     break;
                 }
             }
-            // The build's settings file, as the player has it in its data folder.
-            var config = Path.Combine(Application.dataPath, "Resources", "buildConfig", "buildConfig.json");
-            if (!File.Exists(config))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                File.WriteAllText(config, "{\"buildTimeStamp\":\"test\",\"buildNumber\":1}");
-            }
-        }
-
-        /// <param name="leaveOut">References left empty (e.g. the screen's owner, which the test does not need).</param>
-        /// <summary>English texts for terms, in a term table of their own (the game's table is not in the tree).</summary>
-        public static void AddTerms(params (string term, string text)[] terms)
-        {
-            var source = I2.Loc.LocalizationManager.Sources.FirstOrDefault(s => s.mLanguages.Count == 1 && s.mLanguages[0].Name == "Tests");
-            if (source == null)
-            {
-                source = new I2.Loc.LanguageSourceData();
-                source.mLanguages.Add(new I2.Loc.LanguageData { Name = "Tests", Code = "en" });
-                I2.Loc.LocalizationManager.Sources.Add(source);
-            }
-
-            foreach (var (term, text) in terms)
-                if (source.mTerms.All(t => t.Term != term))
-                    source.mTerms.Add(new I2.Loc.TermData { Term = term, Languages = new[] { text } });
+            // The game's resources in the player's data folder, and its term table loaded as the game's start loads it.
+            Example.GameStart.InstallResources();
+            I2.Loc.LocalizationManager.Sources.Clear();
+            typeof(global::General.Localization.LanguageSaveData).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            global::General.Localization.LanguageSaveData.InitializeLocalization();
         }
 
         /// <summary>

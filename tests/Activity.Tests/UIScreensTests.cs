@@ -31,10 +31,6 @@ namespace Activity.Tests
         public UIScreensTests()
         {
             UIRig.Reset();
-            UIRig.AddTerms(("Login/PasswordLogin/PasswordAndConfirmDontMatch", "Passwords differ"),
-                ("Login/PasswordLogin/PasswordTooShort", "Too short"), ("Login/PasswordLogin/PasswordTooLong", "Too long"),
-                ("Login/Warnings/NoInternetError", "No connection"), ("Login/Warnings/Maintenance", "Down for maintenance"),
-                ("Login/Warnings/InvitationCancelled", "Invitation cancelled"));
         }
 
         public void Dispose()
@@ -113,11 +109,11 @@ namespace Activity.Tests
         }
 
         [Theory]
-        [InlineData("abc", "abc", "Too short", "")]
+        [InlineData("abc", "abc", "The password is too short", "")]
         [InlineData("abcd", "abcd", null, "")]
-        [InlineData("abc", "abd", "Too short", "Passwords differ")]
-        [InlineData("Secret1", "Secret2", "", "Passwords differ")]
-        [InlineData("Secret1", "", "", "Passwords differ")]
+        [InlineData("abc", "abd", "The password is too short", "The passwords don't match")]
+        [InlineData("Secret1", "Secret2", "", "The passwords don't match")]
+        [InlineData("Secret1", "", "", "The passwords don't match")]
         public void Sign_up_checks_the_password_length_and_the_confirmation_before_sending(string password, string confirm, string passwordShown, string confirmShown)
         {
             var form = BuildSignUp();
@@ -137,24 +133,24 @@ namespace Activity.Tests
             form.Submit("a@b.c", password, password);
 
             Assert.Null(TakeQueued<SignUpCommand>());
-            Assert.Equal("Too long", form.Shown(form.Password));
+            Assert.Equal("The password is too long", form.Shown(form.Password));
         }
 
         public static IEnumerable<object[]> FailedSignUps => new[]
         {
             // maintenance, whatever the status: the server's words, else the maintenance text
             new object[] { Status.Success, new WCFFullSignUpResponse { ErrorCode = WCFResponse.ErrorCodes.MAINTENANCE, Message = "Back at noon" }, "", "Back at noon" },
-            new object[] { Status.Failure, new WCFFullSignUpResponse { LoginResponse = new WCFLoginResponse { ResponseCode = LoginResponseCodes.Maintenance } }, "", "Down for maintenance" },
+            new object[] { Status.Failure, new WCFFullSignUpResponse { LoginResponse = new WCFLoginResponse { ResponseCode = LoginResponseCodes.Maintenance } }, "", "The service is down for maintenance. Please try again later." },
             // no reply, or no connection
-            new object[] { Status.Failure, null, "", "No connection" },
-            new object[] { Status.TransientFailure, new WCFFullSignUpResponse(), "", "No connection" },
+            new object[] { Status.Failure, null, "", "No internet connection. Check your network and try again." },
+            new object[] { Status.TransientFailure, new WCFFullSignUpResponse(), "", "No internet connection. Check your network and try again." },
             // each field shows the first of its own server errors
             new object[] { Status.Failure, new WCFFullSignUpResponse { EmailErrors = new[] { FormValidationErrorCodes.EmailInUse, FormValidationErrorCodes.WrongEmailFormat },
                 EmailErrorMessages = new[] { "Email in use", "Bad format" }, ErrorCode = WCFResponse.ErrorCodes.VAILDATION_ERROR, Message = "unused" }, "Email in use", "" },
             new object[] { Status.Failure, new WCFFullSignUpResponse { EmailErrors = new[] { FormValidationErrorCodes.InvalidInput } }, "Error", "" },
             // a validation error with no field errors: the server's words, else the invitation text
             new object[] { Status.Failure, new WCFFullSignUpResponse { ErrorCode = WCFResponse.ErrorCodes.VAILDATION_ERROR, Message = "Invite expired" }, "", "Invite expired" },
-            new object[] { Status.Failure, new WCFFullSignUpResponse { ErrorCode = WCFResponse.ErrorCodes.VAILDATION_ERROR, EmailErrors = new FormValidationErrorCodes[0] }, "", "Invitation cancelled" },
+            new object[] { Status.Failure, new WCFFullSignUpResponse { ErrorCode = WCFResponse.ErrorCodes.VAILDATION_ERROR, EmailErrors = new FormValidationErrorCodes[0] }, "", "This invitation was cancelled" },
         };
 
         [Theory]
@@ -424,12 +420,11 @@ namespace Activity.Tests
         [Fact]
         public void A_client_needs_both_names_and_the_portal_field_errors_are_shown_by_their_fields()
         {
-            UIRig.AddTerms(("Admin/FieldRequired", "Required"), ("Common/Error", "Error"));
             var form = OpenAddClient();
             form.First.Value = "Ann";
             form.Next.onClick.Invoke();
             Assert.Null(TakeQueued<GetCreateUserCommand>());
-            Assert.Equal(("", "Required"), (form.Shown(form.First), form.Shown(form.Last)));
+            Assert.Equal(("", "This field is required"), (form.Shown(form.First), form.Shown(form.Last)));
 
             form.Last.Value = "Lee";
             form.Next.onClick.Invoke();
