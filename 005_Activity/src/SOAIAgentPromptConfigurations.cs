@@ -233,6 +233,18 @@ public class SOAIAgentPromptConfigurations : ScriptableObject
     [SerializeField]
     public string Azure_TTS_Uri = "https://eastus.tts.speech.microsoft.com/cognitiveservices/v1";
 
+    [TextArea(minLines: 1, maxLines: 30)]
+    [SerializeField]
+    public string Azure_Token_Uri = "https://login.microsoftonline.com";
+
+    [TextArea(minLines: 1, maxLines: 30)]
+    [SerializeField]
+    public string OpenAI_Uri = "https://api.openai.com/v1";
+
+    [TextArea(minLines: 1, maxLines: 30)]
+    [SerializeField]
+    public string Gemini_Uri = "https://generativelanguage.googleapis.com/v1beta";
+
     [Header("Speech-to-Text")]
     [SerializeField]
     public STTProvider STTProvider = STTProvider.DeepgramFluxStreaming;

@@ -48,7 +48,7 @@ namespace AIAgent
 
             // Credentials are trimmed here and in BuildUrl, so stray whitespace or line breaks in
             // configured values do not end up in the URL or form body.
-            string tokenUrl = $"https://login.microsoftonline.com/{AISecrets.Azure_TenantId.Trim()}/oauth2/v2.0/token";
+            string tokenUrl = $"{configs.Azure_Token_Uri.Trim().TrimEnd('/')}/{AISecrets.Azure_TenantId.Trim()}/oauth2/v2.0/token";
             var formFields = new Dictionary<string, string>
             {
                 { "grant_type", "client_credentials" },

@@ -221,7 +221,7 @@ namespace AIAgent
             }
 
             // The key travels in the query string, so it appears in the URL.
-            string url = "https://generativelanguage.googleapis.com/v1beta/models/" + DefaultModel + ":generateContent?key=" + API_Key;
+            string url = Globals.Singleton<AIAgentManager>.Instance.PromptConfigs.Gemini_Uri.Trim().TrimEnd('/') + "/models/" + DefaultModel + ":generateContent?key=" + API_Key;
 
             string requestBody = BuildRequestJson(userInput, instructions, temperature, maxTokens);
 
@@ -303,7 +303,7 @@ namespace AIAgent
 
             // alt=sse makes the response a line-based stream of "data: " events, which the read
             // loop below depends on.
-            string url = "https://generativelanguage.googleapis.com/v1beta/models/" + DefaultModel + ":streamGenerateContent?alt=sse&key=" + API_Key;
+            string url = Globals.Singleton<AIAgentManager>.Instance.PromptConfigs.Gemini_Uri.Trim().TrimEnd('/') + "/models/" + DefaultModel + ":streamGenerateContent?alt=sse&key=" + API_Key;
 
             string requestBody = BuildRequestJson(userInput, instructions, temperature, maxTokens, toolsJson);
             var result = new StreamedResponse();
