@@ -44,6 +44,9 @@ namespace PortalServer
 
         public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromDays(1);
 
+        /// <summary>The agent's master prompt, given at start (--master-prompt); without one the portal holds none.</summary>
+        public string MasterPrompt { get; set; }
+
         /// <summary>Reads users from a JSON list of {Email, Password, FirstName, LastName, Type}.</summary>
         public static PortalAccounts FromFile(string path)
         {
@@ -120,7 +123,9 @@ namespace PortalServer
             Open<WCFSSOLoginRequest, WCFLoginResponse>("JSONSSOLogin", r => FailLogin(LoginResponseCodes.Error, AUTHENTICATION, "Single sign-on is not available."));
             Open<WCFSSOLoginRequest, WCFLoginResponse>("JSONGetAsyncSSOLogin", r => FailLogin(LoginResponseCodes.AsyncTokenNotFound, AUTHENTICATION, "No browser sign-in has finished."));
             Open<WCFSSOLoginRequest, WCFLoginResponse>("JSONGetSSOLoginByNonce", r => FailLogin(LoginResponseCodes.AsyncTokenNotFound, AUTHENTICATION, "No browser sign-in has finished."));
-            Open<WCFRequest, WCFTelmeViaMasterPromptResponse>("JSONGetTelmeViaMasterPrompt", r => Fail<WCFTelmeViaMasterPromptResponse>(NOT_FOUND, "No master prompt is held."));
+            Open<WCFRequest, WCFTelmeViaMasterPromptResponse>("JSONGetTelmeViaMasterPrompt", r => MasterPrompt == null
+                ? Fail<WCFTelmeViaMasterPromptResponse>(NOT_FOUND, "No master prompt is held.")
+                : new WCFTelmeViaMasterPromptResponse { Success = true, Id = 1, Prompt = MasterPrompt });
 
             On<WCFRequest, WCFPingResponse>("JSONValidateToken", (r, a, c, t) => { });
             On<WCFRequest, WCFPingResponse>("JSONRCTHeartbeat", (r, a, c, t) => { });
