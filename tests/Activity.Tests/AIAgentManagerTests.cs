@@ -203,6 +203,55 @@ namespace Activity.Tests
             Assert.False(manager.IsListening());
         }
 
+        [Fact]
+        public void A_turn_handed_to_the_default_provider_comes_back_as_the_reply_and_a_named_tool_runs_the_games_handler()
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            using var ai = new AIService.StandInAIService(port).Start();
+            string secrets = System.IO.Path.Combine(Application.dataPath, "Resources", AISecrets.ResourcePath + ".json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(secrets));
+            System.IO.File.WriteAllText(secrets, "{\"Azure_TenantId\":\"t\",\"Azure_ClientId\":\"c\",\"Azure_ClientSecret\":\"s\",\"ElevenLabs_ApiKey\":\"k\"}");
+            FieldInfo keys = typeof(AISecrets).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
+            keys.SetValue(null, null);
+            PortalStandInForTests.Portal.Accounts.MasterPrompt = MasterPrompt;
+            try
+            {
+                var host = new GameObject("AIAgentManager");
+                host.SetActive(false);
+                var manager = host.AddComponent<AIAgentManager>();
+                var configs = ScriptableObject.CreateInstance<SOAIAgentPromptConfigurations>();
+                configs.Azure_Token_Uri = ai.Url;
+                configs.Azure_AgentsEndpoint = ai.Url + "api/projects/aiagent-project";
+                configs.ElevenLabs_TTS_Uri = ai.Url + "v1/text-to-speech";
+                configs.ElevenLabs_FemaleVoice = configs.ElevenLabs_MaleVoice = new ElevenLabsVoiceConfig { VoiceId = "voice" };
+                manager.PromptConfigs = configs;
+                host.SetActive(true);
+                EngineLoop.RunFrames(2);
+                StandInPortalAccount(out _, out WCFLoginResponse login);
+                SignIn(login.User);
+                Assert.True(RunUntil(() => manager.GetCachedMasterPrompt() == MasterPrompt), "the master prompt never came from the portal");
+                MethodInfo answerUser = typeof(AIAgentManager).GetMethod("AnswerUser", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                answerUser.Invoke(manager, new object[] { "my knee feels better" });
+                Assert.True(RunUntil(() => manager.GetChatHistory().LastOrDefault()?.Content == "You said: my knee feels better"), "no reply came back");
+                Assert.True(RunUntil(() => manager.LastTTSDuration > 0), "the reply never went to text to speech");
+                Assert.Equal("my knee feels better", manager.GetChatHistory()[^2].Content);
+
+                answerUser.Invoke(manager, new object[] { "record_pain {\"pain_level\": 6, \"area\":\"Knee\"}" });
+                Assert.True(RunUntil(() => manager.GetChatHistory().Last().Content.StartsWith("record_pain: Action executed successfully.")), "the tool's output was never stated");
+                Assert.Equal((6, "Knee"), (Global.Pain.CurrentPainLevel, Global.Pain.CurrentPainArea));
+            }
+            finally
+            {
+                PortalStandInForTests.Portal.Accounts.MasterPrompt = null;
+                System.IO.File.Delete(secrets);
+                keys.SetValue(null, Activator.CreateInstance(keys.FieldType, true));
+            }
+        }
+
         // ---------------------------------------------------------------- tool dispatch rules
 
         [Fact]
