@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading;
@@ -341,7 +342,7 @@ namespace AIService
             {
                 var e = new JsonObject { ["type"] = type };
                 foreach (var (key, value) in fields) e[key] = value?.DeepClone();
-                events.Append("event: ").Append(type).Append("\ndata: ").Append(e.ToJsonString()).Append("\n\n");
+                events.Append("event: ").Append(type).Append("\ndata: ").Append(e.ToJsonString(Plain)).Append("\n\n");
             }
             var started = (JsonObject)done.DeepClone();
             started["status"] = "in_progress";
@@ -369,7 +370,7 @@ namespace AIService
                         Event("response.output_text.delta", new JsonObject { ["item_id"] = itemId, ["output_index"] = i, ["content_index"] = 0, ["delta"] = (p > 0 ? " " : "") + pieces[p] });
                     Event("response.output_text.done", new JsonObject { ["item_id"] = itemId, ["output_index"] = i, ["content_index"] = 0, ["text"] = text });
                 }
-                Event("response.output_item.done", new JsonObject { ["output_index"] = i, ["item"] = item });
+                Event("response.output_item.done", new JsonObject { ["output_index"] = i, ["item"] = item.DeepClone() });
             }
             Event("response.completed", new JsonObject { ["response"] = done });
             return (200, "text/event-stream", Encoding.UTF8.GetBytes(events.ToString()));
@@ -399,10 +400,13 @@ namespace AIService
 
         // -------------------- answers --------------------
 
+        /// <summary>Quotes escaped as \", as the services write them, not as \u0022.</summary>
+        private static readonly JsonSerializerOptions Plain = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
         private static JsonObject Error(string code, string message) =>
             new JsonObject { ["error"] = new JsonObject { ["message"] = message, ["type"] = code, ["code"] = code } };
 
         private static (int, string, byte[]) Json(int status, JsonNode body) =>
-            (status, "application/json", Encoding.UTF8.GetBytes(body.ToJsonString()));
+            (status, "application/json", Encoding.UTF8.GetBytes(body.ToJsonString(Plain)));
     }
 }
