@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's audio (AudioSource, AudioClip, AudioListener, AudioSettings, Microphone): written
 // from the callers in this repository. Members only: no sound is made. A clip keeps the samples set on it; a source
 // keeps its settings, reports playing from Play until the clip's length has passed (time advancing with the frame
-// clock), and no microphone is attached.
+// clock); the one microphone records silence.
 using System;
 using System.Linq;
 using UnityEngine.Audio;
@@ -154,13 +154,25 @@ namespace UnityEngine
         }
     }
 
-    // No microphone is attached here: devices is empty and Start answers null.
+    // One microphone is attached and it hears silence: Start gives a silent clip of the length and rate asked, and
+    // the recording position moves on with the wall clock (wrapping round a looping clip) until End.
     public sealed class Microphone
     {
-        public static string[] devices => new string[0];
-        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency) => null;
-        public static void End(string deviceName) { }
-        public static bool IsRecording(string deviceName) => false;
-        public static int GetPosition(string deviceName) => 0;
+        private static AudioClip _clip;
+        private static bool _loop;
+        private static double _startedAt;
+
+        public static string[] devices => new[] { "Microphone" };
+        public static AudioClip Start(string deviceName, bool loop, int lengthSec, int frequency)
+        {
+            _clip = AudioClip.Create("Microphone", lengthSec * frequency, 1, frequency, false);
+            _loop = loop;
+            _startedAt = Time.realtimeSinceStartupAsDouble;
+            return _clip;
+        }
+        public static void End(string deviceName) { _clip = null; }
+        public static bool IsRecording(string deviceName) => _clip != null && (_loop || Recorded < _clip.samples);
+        public static int GetPosition(string deviceName) => _clip == null ? 0 : (int)(_loop ? Recorded % _clip.samples : Math.Min(Recorded, _clip.samples));
+        private static long Recorded => (long)((Time.realtimeSinceStartupAsDouble - _startedAt) * _clip.frequency);
     }
 }

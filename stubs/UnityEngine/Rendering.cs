@@ -136,7 +136,8 @@ namespace UnityEngine
         public WebCamKind kind { get; internal set; }
     }
 
-    // No camera is attached to this machine: devices is empty and a texture never plays.
+    // One camera is attached: a playing texture has the requested size (640 x 480 when none is asked) and a new
+    // blank frame every frame.
     public class WebCamTexture : Texture
     {
         public WebCamTexture() { }
@@ -146,16 +147,21 @@ namespace UnityEngine
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(requestedWidth, requestedHeight) { this.deviceName = deviceName; }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(requestedWidth, requestedHeight, requestedFPS) { this.deviceName = deviceName; }
 
-        public static WebCamDevice[] devices => new WebCamDevice[0];
+        public static WebCamDevice[] devices => new[] { new WebCamDevice { name = "Webcam", isFrontFacing = true, kind = WebCamKind.WideAngle } };
         public string deviceName { get; set; }
         public float requestedFPS { get; set; }
         public int requestedWidth { get; set; }
         public int requestedHeight { get; set; }
         public bool isPlaying { get; private set; }
-        public bool didUpdateThisFrame => false;
+        public bool didUpdateThisFrame => isPlaying;
         public int videoRotationAngle => 0;
         public bool videoVerticallyMirrored => false;
-        public void Play() { }
+        public void Play()
+        {
+            width = requestedWidth > 0 ? requestedWidth : 640;
+            height = requestedHeight > 0 ? requestedHeight : 480;
+            isPlaying = true;
+        }
         public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
         public Color GetPixel(int x, int y) => Color.clear;

@@ -142,6 +142,35 @@ namespace Activity.Tests
             Assert.Same(same, AIAgentLiveProtocol.ResamplePcm16(same, 24000, 24000));
         }
 
+        [Fact]
+        public void The_microphone_capture_starts_on_the_attached_microphone_and_delivers_its_silence()
+        {
+            EngineLoop.Reset();
+            MicrophoneCapture capture = MicrophoneCapture.Instance;
+            var chunks = new List<byte[]>();
+            Task start = null;
+            // Started inside a frame, as the agent starts it, so its awaits go on in later frames.
+            new GameObject("Agent").AddComponent<MonoBehaviour>().StartCoroutine(Begin());
+            System.Collections.IEnumerator Begin()
+            {
+                yield return null;
+                start = capture.StartCaptureAsync();
+            }
+            try
+            {
+                Assert.True(EngineLoop.RunUntil(() => start != null && start.IsCompleted, 600), "the capture never started");
+                Assert.True(start.IsCompletedSuccessfully, start.Exception?.InnerException?.Message);
+                Assert.True(capture.IsCapturing);
+                Assert.Equal(16000, capture.ActualSampleRate);
+                capture.Subscribe(chunks.Add, false);
+
+                Assert.True(EngineLoop.RunUntil(() => chunks.Count >= 3, 600), "no audio arrived");
+                Assert.All(chunks, c => Assert.Equal(new byte[3200], c));
+                Assert.False(MicrophoneCapture.StartFailed);
+            }
+            finally { EngineLoop.Reset(); }
+        }
+
         // ---------------------------------------------------------------- memory
 
         private sealed class Slots

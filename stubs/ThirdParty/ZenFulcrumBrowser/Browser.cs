@@ -1,8 +1,10 @@
 // Stand-in for the ZenFulcrum embedded browser (ZenFulcrum.EmbeddedBrowser: Browser, BrowserNative,
-// PointerUIGUI): members only. No page is ever loaded here: the URL is kept, registered functions are
-// kept and never called, scripts are not run, and the page texture is just resized.
+// PointerUIGUI). Nothing is fetched or drawn: each page asked for (by LoadURL or by setting
+// Url) is reported loaded on the browser's next frame (onLoad with its url and status 200); registered
+// functions are kept and never called, scripts are not run, and the page texture is just resized.
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace ZenFulcrum.EmbeddedBrowser
@@ -20,6 +22,8 @@ namespace ZenFulcrum.EmbeddedBrowser
         public const string LocalUrlPrefix = "localGame://";
 
         private readonly Dictionary<string, JSFunction> _functions = new Dictionary<string, JSFunction>();
+        private string _url = "about:blank";
+        private string _pending;
 
         public event Action<JSONNode> onLoad;
         public event Action<JSONNode> onCertError;
@@ -27,13 +31,21 @@ namespace ZenFulcrum.EmbeddedBrowser
         public event Action onSadTab;
         public event Action onNavStateChange;
 
-        public string Url { get; set; } = "about:blank";
+        public string Url { get => _url; set => LoadURL(value, false); }
 
         public Texture2D Texture { get; private set; }
 
         public void LoadURL(string url, bool force)
         {
-            Url = url;
+            _url = _pending = url;
+        }
+
+        private void Update()
+        {
+            if (_pending == null) return;
+            var url = _pending;
+            _pending = null;
+            onLoad?.Invoke(new JSONNode(new JObject { ["url"] = url, ["status"] = 200 }));
         }
 
         public void Reload(bool force = false)
