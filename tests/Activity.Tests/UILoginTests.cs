@@ -249,6 +249,8 @@ namespace Activity.Tests
                     break;
                 }
             }
+            // A first start: no sign-in kept by an earlier test.
+            global::General.Save.SaveData.GetSystemSaveData().DeleteFileForKeyGroup("AppSettings");
             // The game's resources in the player's data folder, and its term table loaded as the game's start loads it.
             Example.GameStart.InstallResources();
             I2.Loc.LocalizationManager.Sources.Clear();
