@@ -8,6 +8,8 @@ using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using TMPro;
 using UI.Form;
+using UI.General;
+using UI.General.Modal;
 using UI.Login;
 using UI.Login.Views;
 using UnityEngine;
@@ -217,6 +219,38 @@ namespace Activity.Tests
             Assert.Equal(term, UIRig.Get<I2.Loc.Localize>(status, "_textLocalizer").Term);
             step.View.HideLoginStatusMessage();
             Assert.False(status.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void A_failed_google_or_partner_sign_in_shows_its_error_and_leaves_the_button_ready_again()
+        {
+            UIRig.StartGlobals();
+            var warnings = new List<string>();
+            Application.LogCallback keep = (message, _, type) => { if (type == LogType.Warning) warnings.Add(message); };
+            Application.logMessageReceived += keep;
+            try
+            {
+                var main = UIRig.Build<MainView>(null, "_loginFlow");
+                var google = UIRig.Get<TelmeViaButton>(main, "_signInWithGoogleButton");
+                var googleError = UIRig.Get<Modal>(UIRig.Get<SignInErrorModal>(main, "_signInWithGoogleError"), "_modal");
+                googleError.gameObject.SetActive(false);
+                google.onClick.Invoke();
+                Assert.True(google.Loading);
+                EngineLoop.RunFrames(2);
+                Assert.True(googleError.gameObject.activeSelf);
+                Assert.Contains("Google sign in failed: Google sign-in is not available here", warnings);
+                Assert.True(!google.Loading && google.interactable);
+
+                var partner = UIRig.Build<LoginFlowSyrivio>();
+                var login = UIRig.Get<SimpleLoadingButton>(partner, "_loginButton");
+                var partnerError = UIRig.Get<SignInErrorModal>(partner, "_signInWithSyrivioError");
+                UIRig.Get<Button>(login, "_button").onClick.Invoke();
+                Assert.True(login.Loading);
+                EngineLoop.RunFrames(2);
+                Assert.Equal("Partner sign-in is not available here", UIRig.Get<TMP_Text>(partnerError, "_description").text);
+                Assert.False(login.Loading);
+            }
+            finally { Application.logMessageReceived -= keep; }
         }
     }
 
