@@ -68,6 +68,7 @@ namespace Activity.Tests
             configs.TextGenProvider = TextGenerationProvider.OpenAI;
             configs.SystemPromptOverride = MasterPrompt;
             configs.ElevenLabs_TTS_Uri = configs.Azure_TTS_Uri = configs.Azure_Uri = configs.Azure_AgentsEndpoint = "http://127.0.0.1:9";
+            configs.Azure_Token_Uri = configs.OpenAI_Uri = configs.Gemini_Uri = "http://127.0.0.1:9";
             manager.PromptConfigs = configs;
             host.SetActive(true);
             EngineLoop.RunFrames(2);
@@ -229,6 +230,8 @@ namespace Activity.Tests
                 configs.ElevenLabs_FemaleVoice = configs.ElevenLabs_MaleVoice = new ElevenLabsVoiceConfig { VoiceId = "voice" };
                 manager.PromptConfigs = configs;
                 host.SetActive(true);
+                // No user from an earlier test is playing when the agent starts.
+                Global.UserSettings.ClearLoggedInUser();
                 EngineLoop.RunFrames(2);
                 StandInPortalAccount(out _, out WCFLoginResponse login);
                 SignIn(login.User);
