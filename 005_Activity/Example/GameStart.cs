@@ -58,7 +58,8 @@ namespace Example
         }
 
         // The game's resources (005_Activity/Resources, copied beside this program) go into the player's data folder,
-        // where the engine stand-in's Resources.Load reads them; a deployment edits that copy.
+        // where the engine stand-in's Resources.Load reads them: a file that is missing there or older than the shipped
+        // one, as the build copies, so that a deployment's edit of the copy in the data folder stays.
         public static void InstallResources()
         {
             var from = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -66,6 +67,7 @@ namespace Example
             foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
                 var to = Path.Combine(Application.dataPath, "Resources", Path.GetRelativePath(from, file));
+                if (File.Exists(to) && File.GetLastWriteTimeUtc(to) >= File.GetLastWriteTimeUtc(file)) continue;
                 Directory.CreateDirectory(Path.GetDirectoryName(to));
                 File.Copy(file, to, true);
             }
