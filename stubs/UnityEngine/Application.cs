@@ -24,7 +24,6 @@ namespace UnityEngine
     public enum LogType { Error, Assert, Warning, Log, Exception }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum UserAuthorization { WebCam = 1, Microphone = 2 }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
 
     public enum SystemLanguage
     {

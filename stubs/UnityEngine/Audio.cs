@@ -10,12 +10,9 @@ namespace UnityEngine
 {
     public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
     public enum AudioSpeakerMode { Mono = 1, Stereo = 2, Quad = 3, Surround = 4, Mode5point1 = 5, Mode7point1 = 6, Prologic = 7 }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
     public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
     public enum AudioClipLoadType { DecompressOnLoad, CompressedInMemory, Streaming }
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public enum FFTWindow { Rectangular, Triangle, Hamming, Hanning, Blackman, BlackmanHarris }
-    public enum AudioSourceCurveType { CustomRolloff, SpatialBlend, ReverbZoneMix, Spread }
 
     public sealed class AudioClip : Object
     {

@@ -29,8 +29,6 @@ namespace UnityEngine
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public enum TouchType { Direct, Indirect, Stylus }
-    public enum IMECompositionMode { Auto, On, Off }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
 
     public struct Touch
     {
@@ -40,12 +38,6 @@ namespace UnityEngine
         public float deltaTime { get; set; }
         public TouchPhase phase { get; set; }
         public TouchType type { get; set; }
-    }
-
-    public class Gyroscope
-    {
-        public bool enabled { get; set; }
-        public Vector3 gravity => new Vector3(0f, -1f, 0f);
     }
 
     public static class Input
@@ -146,7 +138,6 @@ namespace UnityEngine
     }
 
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class Cursor
     {
@@ -155,8 +146,6 @@ namespace UnityEngine
     }
 
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
-    public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
-    public enum BatteryStatus { Unknown, Charging, Discharging, NotCharging, Full }
 
     public static class SystemInfo
     {

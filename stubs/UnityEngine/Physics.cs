@@ -11,7 +11,6 @@ namespace UnityEngine
     public enum ForceMode2D { Force, Impulse }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 
     [Flags]
@@ -216,8 +215,6 @@ namespace UnityEngine
         public static void SyncTransforms() { }
         public static void Simulate(float step) { }
     }
-
-    public enum SimulationMode { FixedUpdate, Update, Script }
 
     public class TerrainData : Object
     {

@@ -15,27 +15,16 @@ namespace UnityEngine
     public enum FilterMode { Point, Bilinear, Trilinear }
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
     public enum SpriteMeshType { FullRect, Tight }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
-    public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
-    public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment, Static }
     public enum LineAlignment { View, TransformZ, Local = 1 }
     public enum LightType { Spot, Directional, Point, Area, Rectangle = 3, Disc }
     public enum LightShadows { None, Hard, Soft }
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
     public enum AvatarIKHint { LeftKnee, RightKnee, LeftElbow, RightElbow }
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime, Fixed = 1 }
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5, Mesh = 6, Circle = 10, Edge = 12 }
-    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand, LeftToes, RightToes, LeftEye, RightEye, Jaw, UpperChest = 54, LastBone = 55 }
 
     public class TextAsset : Object
     {
@@ -530,8 +519,6 @@ namespace UnityEngine
         public void CopyFrom(Camera other) { }
     }
 
-    [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-
     public sealed class Canvas : Behaviour
     {
         public static event Action willRenderCanvases;
@@ -621,12 +608,6 @@ namespace UnityEngine
         public float length => Length;
         public float speed => 1f;
         public bool loop => false;
-    }
-
-    public struct AnimatorClipInfo
-    {
-        public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public class AnimatorControllerParameter
@@ -746,8 +727,6 @@ namespace UnityEngine
         public void SetLookAtWeight(float weight) { }
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight = 1f, float eyesWeight = 0f, float clampWeight = 0.5f) { }
     }
-
-    public enum AvatarTarget { Root, Body, LeftFoot, RightFoot, LeftHand, RightHand }
 
     public struct MatchTargetWeightMask
     {
@@ -898,14 +877,8 @@ namespace UnityEngine
         }
 
         public sealed class ColorOverLifetimeModule { public bool enabled { get; set; } public MinMaxGradient color { get; set; } = Color.white; }
-        public sealed class SizeOverLifetimeModule { public bool enabled { get; set; } public MinMaxCurve size { get; set; } = 1f; public float sizeMultiplier { get; set; } = 1f; }
-        public sealed class VelocityOverLifetimeModule { public bool enabled { get; set; } public MinMaxCurve x { get; set; } public MinMaxCurve y { get; set; } public MinMaxCurve z { get; set; } public ParticleSystemSimulationSpace space { get; set; } public MinMaxCurve speedModifier { get; set; } = 1f; }
         public sealed class NoiseModule { public bool enabled { get; set; } public MinMaxCurve strength { get; set; } = 1f; public float frequency { get; set; } = 0.5f; }
-        public sealed class TrailModule { public bool enabled { get; set; } public MinMaxCurve lifetime { get; set; } = 1f; public MinMaxGradient colorOverLifetime { get; set; } = Color.white; }
-        public sealed class TextureSheetAnimationModule { public bool enabled { get; set; } public int numTilesX { get; set; } = 1; public int numTilesY { get; set; } = 1; public MinMaxCurve frameOverTime { get; set; } public void SetSprite(int index, Sprite sprite) { } public void AddSprite(Sprite sprite) { } }
     }
-
-    public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
@@ -922,9 +895,7 @@ namespace UnityEngine
         public static Material skybox { get; set; }
     }
 
-    public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
     public enum ShadowQuality { Disable, HardOnly, All }
-    public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
 
     public static class QualitySettings
     {
@@ -952,8 +923,6 @@ namespace UnityEngine
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
         public static void DrawTexture(Rect screenRect, Texture texture) { }
     }
-
-    public enum GraphicsTier { Tier1, Tier2, Tier3 }
 
     // Screenshots are not stood in for: nothing is written.
     public static class ScreenCapture
@@ -991,8 +960,6 @@ namespace UnityEngine
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling, Color tint) { }
     }
-
-    public enum LODFadeMode { None, CrossFade, SpeedTree }
 
     public struct LOD
     {
