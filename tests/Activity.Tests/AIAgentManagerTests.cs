@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using AIAgent;
 using General;
 using General.Configuration;
@@ -19,6 +18,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using WCF;
 using Xunit;
+using static Activity.Tests.PortalStandInForTests;
 
 namespace Activity.Tests
 {
@@ -106,17 +106,6 @@ namespace Activity.Tests
             popup.SetActive(true);
             EngineLoop.RunFrames(2);
             return popup;
-        }
-
-        private static bool RunUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed < TimeSpan.FromSeconds(20))
-            {
-                EngineLoop.Tick();
-                Thread.Sleep(2);
-            }
-            return done();
         }
 
         // ---------------------------------------------------------------- jobs

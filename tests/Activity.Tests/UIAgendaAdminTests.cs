@@ -35,6 +35,7 @@ namespace Activity.Tests
 
         public void Dispose()
         {
+            LoadingScreenController.Finished -= OnFinished;
             UIRig.Reset();
         }
 
@@ -395,9 +396,20 @@ namespace Activity.Tests
 
         // ---- agenda: the loading curtain between screens ----
 
-        /// <summary>The loading screen's prefab as the build holds it: its curtain a wipe of one image in each half.</summary>
-        private static void LoadingPrefab()
+        private int _finished;
+        private void OnFinished() => _finished++;
+
+        /// <summary>
+        /// The loading screen's prefab as the build holds it (its curtain a wipe of one image in each half), the given
+        /// scenes, and the game sent home; loads that finish are counted.
+        /// </summary>
+        private void GoHome(params string[] scenes)
         {
+            foreach (var scene in scenes)
+            {
+                EngineLoop.RegisterScene(scene, () => { });
+            }
+
             var prefab = UIRig.Prefab<LoadingScreenController>(ResourceList.Prefab.Prefabs_UI_LoadingController);
             var curtain = UIRig.Get<LoadingBackgroundTransition>(prefab, "_backgroundTransition");
             foreach (var half in new[] { "_firstGroup", "_secondGroup" })
@@ -406,6 +418,9 @@ namespace Activity.Tests
                 image.transform.SetParent(curtain.transform);
                 UIRig.Set(curtain, half, new List<Image> { image });
             }
+
+            LoadingScreenController.Finished += OnFinished;
+            global::General.Globals.Singleton<SceneControllers.SceneFlowManager>.Instance.GoToActivitySelectScreen();
         }
 
         [Theory]
@@ -413,63 +428,38 @@ namespace Activity.Tests
         [InlineData(false)]
         public void Going_home_closes_the_curtain_loads_the_screen_and_opens_once_it_is_ready_or_after_eight_seconds(bool ready)
         {
-            EngineLoop.RegisterScene("ActivitySelect", () => { });
-            LoadingPrefab();
-            var finished = 0;
-            Action onFinished = () => finished++;
-            LoadingScreenController.Finished += onFinished;
-            try
-            {
-                global::General.Globals.Singleton<SceneControllers.SceneFlowManager>.Instance.GoToActivitySelectScreen();
-                var loader = LoadingScreenController.Instance;
-                Assert.True(loader.IsLoading);
-                // A second request while loading is ignored.
-                loader.LoadSceneSimple("Elsewhere");
+            GoHome("ActivitySelect");
+            var loader = LoadingScreenController.Instance;
+            Assert.True(loader.IsLoading);
+            // A second request while loading is ignored.
+            loader.LoadSceneSimple("Elsewhere");
 
-                EngineLoop.RunFrames(60);
-                Assert.Equal("ActivitySelect", SceneManager.GetActiveScene().name);
-                Assert.True(UIRig.Get<LoadingBackgroundTransition>(loader, "_backgroundTransition").IsFullyClosed);
-                Assert.Equal((0, true), (finished, (bool)LoadingScreenController.Instance));
-                if (ready)
-                {
-                    LoadingScreenController.Instance.SetAdditionalLoadStatus(1f, true);
-                }
-                else
-                {
-                    EngineLoop.RunFrames(400);
-                    Assert.Equal((0, true), (finished, (bool)LoadingScreenController.Instance));
-                }
-
-                EngineLoop.RunFrames(ready ? 60 : 200);
-                Assert.Equal((1, false), (finished, (bool)LoadingScreenController.Instance));
-            }
-            finally
+            EngineLoop.RunFrames(60);
+            Assert.Equal("ActivitySelect", SceneManager.GetActiveScene().name);
+            Assert.True(UIRig.Get<LoadingBackgroundTransition>(loader, "_backgroundTransition").IsFullyClosed);
+            Assert.Equal((0, true), (_finished, (bool)LoadingScreenController.Instance));
+            if (ready)
             {
-                LoadingScreenController.Finished -= onFinished;
+                LoadingScreenController.Instance.SetAdditionalLoadStatus(1f, true);
             }
+            else
+            {
+                EngineLoop.RunFrames(400);
+                Assert.Equal((0, true), (_finished, (bool)LoadingScreenController.Instance));
+            }
+
+            EngineLoop.RunFrames(ready ? 60 : 200);
+            Assert.Equal((1, false), (_finished, (bool)LoadingScreenController.Instance));
         }
 
         [Fact]
         public void Another_scene_taking_over_ends_the_load_without_opening()
         {
-            EngineLoop.RegisterScene("ActivitySelect", () => { });
-            EngineLoop.RegisterScene("AdminScene", () => { });
-            LoadingPrefab();
-            var finished = 0;
-            Action onFinished = () => finished++;
-            LoadingScreenController.Finished += onFinished;
-            try
-            {
-                global::General.Globals.Singleton<SceneControllers.SceneFlowManager>.Instance.GoToActivitySelectScreen();
-                EngineLoop.RunFrames(5);
-                global::General.Globals.Singleton<SceneControllers.SceneFlowManager>.Instance.GoToAdminScreen(saveData: false);
-                EngineLoop.RunFrames(120);
-                Assert.Equal(("AdminScene", 0, false), (SceneManager.GetActiveScene().name, finished, (bool)LoadingScreenController.Instance));
-            }
-            finally
-            {
-                LoadingScreenController.Finished -= onFinished;
-            }
+            GoHome("ActivitySelect", "AdminScene");
+            EngineLoop.RunFrames(5);
+            global::General.Globals.Singleton<SceneControllers.SceneFlowManager>.Instance.GoToAdminScreen(saveData: false);
+            EngineLoop.RunFrames(120);
+            Assert.Equal(("AdminScene", 0, false), (SceneManager.GetActiveScene().name, _finished, (bool)LoadingScreenController.Instance));
         }
     }
 }
