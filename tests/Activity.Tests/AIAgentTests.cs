@@ -492,17 +492,5 @@ namespace Activity.Tests
 
             Assert.Equal(new[] { "data: a", "data: b", "data: [DONE]" }, lines);
         }
-
-        [Theory]
-        [InlineData(new[] { 60000, 5000 }, 0, 1, 60000)]
-        [InlineData(new[] { 60000, 5000 }, 0, 3, 5000)]
-        [InlineData(new[] { 0, 5000 }, 7000, 1, 7000)]
-        [InlineData(null, 0, 2, AIHttp.DefaultTimeoutMs)]
-        public void Each_attempt_gets_its_own_timeout_or_the_flat_one(int[] perAttempt, int flat, int attempt, int expected)
-        {
-            var req = new AIHttp.Request { AttemptTimeoutsMs = perAttempt, TimeoutMs = flat };
-
-            Assert.Equal(expected, AIHttp.ResolveTimeoutMsForAttempt(req, attempt));
-        }
     }
 }

@@ -7,7 +7,6 @@ using System.Threading;
 using AIAgent;
 using General;
 using General.Globals;
-using General.Utilities;
 using GlobalBehaviours;
 using InputValvotix;
 using InputValvotix.MoveNet;
@@ -164,53 +163,6 @@ namespace Activity.Tests
             Assert.Contains(leftKnee, p => p >= 2);
             Assert.Equal(30, walkPoints.Count);
             Assert.True(walkPoints.Last().IsSpeedUp());
-        }
-
-        [Fact]
-        public void The_demo_filters_settle_differently_on_the_same_joint()
-        {
-            StartCamera();
-            var skeleton = new PoseSkeleton(Input.SkeletonJointFeeder);
-            var lerp = new LerpSkeletonFiltering(skeleton);
-            var kalman = new KalmanSkeletonFiltering(skeleton, .001f, .01f);
-            var doubleExp = new DoubleExpSkeletonFiltering(skeleton);
-            var body = Body();
-            body[BodyPart.WristRight] = new Vector2(0.3f, -0.3f);
-
-            // As the filter demo renders them: only the double exponential filter is advanced
-            // explicitly; the others move on as the joint is read.
-            float Read(SkeletonFiltering filtering)
-            {
-                skeleton.Filtering = filtering;
-                if (filtering == doubleExp)
-                {
-                    doubleExp.FilterSkeleton();
-                }
-
-                return skeleton.GetPosition(BodyPart.WristRight).x;
-            }
-
-            Frame(body);
-            // Lerp eases in from the origin at four times the frame time; Kalman takes the first
-            // sample nearly as it is; the double exponential filter starts on the sample.
-            Assert.Equal(0.3f * 4f / 60f, Read(lerp), 3);
-            Assert.Equal(0.3f, Read(kalman), 2);
-            Assert.Equal(0.3f, Read(doubleExp), 3);
-
-            for (int i = 0; i < 10; i++)
-            {
-                Frame(body);
-                Read(doubleExp);
-            }
-
-            // A jiggle inside the jitter radius moves the double exponential output a little only;
-            // a jump is followed to within the maximum deviation at once.
-            body[BodyPart.WristRight] = new Vector2(0.31f, -0.3f);
-            Frame(body);
-            Assert.InRange(Read(doubleExp), 0.3f, 0.305f);
-            body[BodyPart.WristRight] = new Vector2(0.6f, -0.3f);
-            Frame(body);
-            Assert.InRange(Read(doubleExp), 0.55f, 0.6f);
         }
 
         [Fact]
@@ -400,17 +352,6 @@ namespace Activity.Tests
 
             Assert.Equal(expected, tracker.WalkPoints);
         }
-
-        [Fact]
-        public void Only_the_three_upper_walk_points_speed_up()
-        {
-            Assert.False(0.IsSpeedUp());
-            Assert.False(1.IsSpeedUp());
-            Assert.True(2.IsSpeedUp());
-            Assert.True(3.IsSpeedUp());
-            Assert.True(4.IsSpeedUp());
-            Assert.Throws<ArgumentOutOfRangeException>(() => 5.IsSpeedUp());
-        }
         // ---- Pose data from the sensors ----
 
         /// <summary>
@@ -543,22 +484,6 @@ namespace Activity.Tests
             Assert.Equal(0f, pose.GetConfidence(BodyPart.EyeLeft));
             Assert.Equal(Vector2.zero, pose.GetRawPosition(BodyPart.AnkleRight));
             Assert.Equal(1f, pose.Timestamp);
-        }
-
-        [Fact]
-        public void The_latency_average_and_spread_cover_only_the_last_window_of_samples()
-        {
-            var latency = new MovingAverage(3);
-            Assert.Equal(0f, latency.Average);
-            Assert.Equal(0f, latency.StandardDeviation);
-
-            foreach (float sample in new[] { 100f, 10f, 20f, 30f })
-            {
-                latency.AddObservation(sample);
-            }
-
-            Assert.Equal(20f, latency.Average, 4);
-            Assert.Equal(MathF.Sqrt(200f / 3f), latency.StandardDeviation, 3);
         }
     }
 

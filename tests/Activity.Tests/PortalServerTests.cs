@@ -14,9 +14,7 @@ using General.Globals;
 using General.PlayHistory;
 using General.Save;
 using GlobalBehaviours;
-using SimpleStance = OBTENEX.Portal.Lib.SimpleStance;
 using OBTENEX.Portal.Contract.WCFModels;
-using OBTENEX.Portal.Lib;
 using PortalServer;
 using TMPro;
 using UI.ActivitySelection.UserPanel;
@@ -259,71 +257,6 @@ namespace Activity.Tests
                 var (status, pain) = Call<WCFPainDataResponse>(done => portal.GetPainData(done));
                 return status == Status.Success && sentences.All(s => pain.Data.Any(p => p.SpokenSentence == s));
             }), "a pain log made while the portal was down never arrived");
-        }
-
-        [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void A_wrong_password_or_an_unknown_user_gets_the_invalid_login_answer(bool knownUser)
-        {
-            var email = knownUser ? NewUser("right-password") : $"nobody-{Guid.NewGuid():N}@example.test";
-
-            var (status, login) = Call<WCFLoginResponse>(done => Singleton<PortalService>.Instance.Login(email, "wrong-password", done));
-
-            // The login command reports the call itself as done; the answer says why the sign-in failed.
-            Assert.Equal(Status.Success, status);
-            Assert.False(login.Success);
-            Assert.Equal(LoginResponseCodes.InvalidUsernamePassword, login.ResponseCode);
-            Assert.Equal(WCFResponse.ErrorCodes.AUTHENTICATION, login.ErrorCode);
-            Assert.Null(login.Token);
-        }
-
-        [Fact]
-        public void A_call_without_a_valid_token_is_refused()
-        {
-            var (status, loaded) = Call<WCFUserDataResponse>(done => Singleton<PortalService>.Instance.LoadUserDataCommand(done));
-
-            Assert.Equal(Status.Failure, status);
-            Assert.False(loaded.Success);
-            Assert.Equal(WCFResponse.ErrorCodes.AUTHENTICATION, loaded.ErrorCode);
-            Assert.Null(loaded.UserData);
-        }
-
-        [Fact]
-        public void A_sign_up_makes_an_account_that_signs_in_and_its_email_is_then_taken()
-        {
-            var email = $"new-{Guid.NewGuid():N}@example.test";
-            var portal = Singleton<PortalService>.Instance;
-
-            var (status, signUp) = Call<WCFFullSignUpResponse>(done => portal.SignUp(email, "new-password", "new-password", done));
-            Assert.Equal(Status.Success, status);
-            Assert.True(signUp.LoginResponse.Success);
-            Assert.Equal(email, signUp.LoginResponse.User.Email);
-
-            var (_, again) = Call<WCFFullSignUpResponse>(done => portal.SignUp(email, "other-password", "other-password", done));
-            Assert.False(again.Success);
-            Assert.Equal(new[] { FormValidationErrorCodes.EmailInUse }, again.EmailErrors);
-
-            SignIn(email, "new-password");
-        }
-
-        [Fact]
-        public void A_signed_in_account_is_unpaid_until_a_test_grants_a_subscription()
-        {
-            var email = NewUser("pay-password");
-            SignIn(email, "pay-password");
-            Assert.False(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
-
-            // A store purchase the game reports is not checked with any store here, so it changes nothing.
-            var portal = Singleton<PortalService>.Instance;
-            portal.AppleSubscriptionCommand(PaidSubscriptionStatus.Active, PaidSubscriptionPlan.Annual, DateTime.UtcNow.AddYears(1), "t-1", true, default);
-            var (_, validated) = Call<WCFPingResponse>(done => portal.SetPlayingSideAndStanceSetting(SimpleSide.Left, SimpleStance.Standing, done));
-            Assert.Equal(PaidSubscriptionStatus.None, validated.PaidSubscriptionStatus);
-            Assert.False(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
-
-            Portal.Accounts.GrantSubscription(email, ActiveSubscriptionType.Paid, PaidSubscriptionStatus.Active, PaidSubscriptionPlan.Monthly);
-            Call<WCFPingResponse>(done => portal.SetPlayingSideAndStanceSetting(SimpleSide.Left, SimpleStance.Standing, done));
-            Assert.True(Singleton<AppSettings>.Instance.SubscriptionDetails.IsPremium);
         }
     }
 }

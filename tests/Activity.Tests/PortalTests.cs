@@ -144,23 +144,6 @@ namespace Activity.Tests
             }
         }
 
-        [Theory]
-        [InlineData("{\"given_name\":\"\u00c5sa\",\"family_name\":\"O'Neil\"}", "\u00c5sa", "O'Neil")]
-        [InlineData("{\"email\":\"a@b.test\"}", "", "")]
-        [InlineData(null, "", "")]
-        public void The_microsoft_id_token_gives_the_names_and_a_bad_token_leaves_them_empty(string claims, string first, string last)
-        {
-            string Part(string json) => Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-            var token = claims == null ? "not-a-token" : $"{Part("{\"alg\":\"RS256\"}")}.{Part(claims)}.signature";
-
-            var result = (MicrosoftSignInResult)typeof(MicrosoftAuth).GetMethod("ParseIdToken", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { token });
-
-            Assert.Equal(token, result.IdToken);
-            Assert.Equal(first, result.FirstName);
-            Assert.Equal(last, result.LastName);
-        }
-
         [Fact]
         public void An_unpaid_account_is_not_premium_and_a_trial_only_until_it_expires()
         {

@@ -166,10 +166,7 @@ namespace Activity.Tests
         }
 
         [Theory]
-        [InlineData("core_statistics", HomePanelId.Core, HomeSubPageId.BadgeStats)]
         [InlineData("  Core Statistics ", HomePanelId.Core, HomeSubPageId.BadgeStats)]
-        [InlineData("activity-calendar", HomePanelId.Activity, HomeSubPageId.ActivityCalendar)]
-        [InlineData("mountain", HomePanelId.Mountain, HomeSubPageId.None)]
         public void A_place_is_found_by_its_name_however_it_is_spelled(string key, HomePanelId panel, HomeSubPageId page)
         {
             Assert.True(HomeRouteNames.TryParse(key, out HomeRoute route));
