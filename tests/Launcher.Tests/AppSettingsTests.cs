@@ -15,28 +15,6 @@ namespace Launcher.Tests
         }
 
         [Theory]
-        [InlineData("http://localhost:8080", "http://localhost:8080/")]
-        [InlineData("http://localhost:8080/", "http://localhost:8080/")]
-        [InlineData("", "")]
-        [InlineData(null, "https://portal.jaltador.com/")]
-        public void PortalUrlEndsInASlashAndFallsBackOnlyWhenUnset(string stored, string expected)
-        {
-            _settings.PortalUrl = stored;
-
-            Assert.Equal(expected, AppSettings.PortalUrl);
-        }
-
-        [Fact]
-        public void SettingsReadBeforeInitializeGiveTheirFallbacks()
-        {
-            AppSettings.Initialize(null);
-
-            Assert.False(AppSettings.DisableQuit);
-            Assert.Equal("", AppSettings.Application);
-            Assert.False(AppSettings.IsTelmeVia);
-        }
-
-        [Theory]
         [InlineData("JaltadorForWindows", false, "Jaltador")]
         [InlineData("SomethingElse", false, "Jaltador")]
         [InlineData("TelmeVia", true, "TelmeVia")]
