@@ -130,10 +130,11 @@ namespace UI.ActivitySelection.ActivityProgram
 
             foreach (var activity in activities)
             {
-                // Only a seated plan filters by posture: with Sitting a tile must also be marked
-                // available in sitting; any other stance takes every playable tile.
+                // With stance Standing every playable tile qualifies; with Sitting a tile must also be
+                // marked available in sitting. Any other stance value matches nothing, giving
+                // None.
                 var hasActivity = _dataList.TileDataList.Any(d => d.Type == activity && d.IsPlayable(_isSubscribed) &&
-                                                         (_stance != SimpleStance.Sitting ||
+                                                         (_stance == SimpleStance.Standing ||
                                                           (_stance == SimpleStance.Sitting && d.AvailableInSitting)));
 
                 // Only keep activities that are playable and available in the current stance.
