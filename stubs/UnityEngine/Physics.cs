@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's physics (colliders, rigidbodies, Physics queries, layers, terrain): written from
-// the callers in this repository. Members only: nothing moves or collides; queries find nothing (Raycast answers
-// false, overlaps answer empty arrays). LayerMask names are kept for NameToLayer/GetMask.
+// the callers in this repository. Velocities are kept and forces change them; an object moves only by
+// CharacterController.Move and Rigidbody.MovePosition/MoveRotation. Nothing falls or collides; queries find nothing
+// (Raycast answers false, overlaps answer empty arrays). LayerMask names are kept for NameToLayer/GetMask.
 using System;
 using System.Collections.Generic;
 using System.Linq;
