@@ -1,0 +1,204 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Activity.BallMaze;
+using Activity.General.EndOfGameUI;
+using General;
+using General.Attributes;
+using General.ChallengeLevel;
+using General.Configuration;
+using General.Globals;
+using General.ProgramLoader;
+using General.PlayHistory;
+using General.Badges;
+using Activity.Configs;
+using Jaltador.Serializable;
+using Metrics;
+using GlobalBehaviours;
+using InputValvotix;
+using InputValvotix.MoveNet;
+using UI;
+using UI.Activity;
+using UI.GestureIndicator;
+using UI.PositionHelperUI;
+using UI.SkeletonDisplay;
+using UnityEngine;
+using Xunit;
+
+namespace Activity.Tests
+{
+    /// <summary>
+    /// Each game's round, from its controller as its scene starts it, fed webcam poses, to its saved result.
+    /// </summary>
+    [Collection("Engine")]
+    public class ActivityPlayTests : IDisposable
+    {
+        private PoseCamera _camera;
+
+        public ActivityPlayTests()
+        {
+            PoseCamera.ResetWorld();
+            UIRig.Reset();
+        }
+
+        public void Dispose()
+        {
+            UIRig.Reset();
+        }
+
+        /// <summary>
+        /// The game's scene as the loading screen hands it over: the globals, the chosen module at challenge level 3,
+        /// every object that the controller (and what it finds) looks up in the scene, then the controller.
+        /// </summary>
+        private T Scene<T>(string name, ModuleType module, SimpleStance stance = SimpleStance.Standing, params Type[] more) where T : BaseActivityController
+        {
+            UIRig.StartGlobals();
+            Global.UserSettings.SetLoggedInUser(new User { ID = 7, Type = UserType.Patient });
+            Global.UserSettings.SetPlayingUserToBeSameAsLoggedInUser();
+            var earlier = typeof(Singleton<GlobalButtonSet>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
+            earlier.SetValue(null, null);
+            UIRig.Prefab<GlobalButtonSet>(ResourceList.Prefab.Prefabs_UI_GlobalButtons_GlobalButtonSet);
+            UIRig.AddTerms(("GameGeneral/Ready", "Ready"), ("GameGeneral/Go", "Go"));
+            SingletonC<ChallengeLevelManager>.Instance.SetLevelAndMax(module, 3, Global.UserSettings.LoggedInUser.Type);
+            ProgramManager.Instance.LoadData(new global::General.Configuration.Module(module, module.ToString(), stance), TimeSpan.FromMinutes(1));
+            _camera = new PoseCamera();
+
+            var built = new Dictionary<Type, Component>();
+            EngineLoop.RegisterScene(name, () =>
+            {
+                var shelf = new GameObject("Prefabs");
+                shelf.SetActive(false);
+                var helper = new GameObject("PositionHelper", typeof(RectTransform));
+                helper.transform.SetParent(shelf.transform);
+                var next = new GameObject("Continue", typeof(RectTransform)).AddComponent<ContinueButton>();
+                next.transform.SetParent(helper.transform);
+                UIRig.Fill(next, 3);
+                next.onButtonPressedAction = new UnityEngine.Events.UnityEvent();
+                UIRig.Fill(helper.AddComponent<PositionHelper>(), 3);
+                var item = new GameObject("CountdownItem", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(AudioSource),
+                    typeof(UnityEngine.UI.Image), typeof(CountdownItemController));
+                item.transform.SetParent(shelf.transform);
+                var scene = new GameObject("Scene", typeof(RectTransform), typeof(Canvas));
+                scene.SetActive(false);
+                foreach (var type in new[] { typeof(T), typeof(EndOfGameUI), typeof(RPEQuiz) }.Concat(more)) Add(type, scene.transform, built);
+                UIRig.Set(built[typeof(SkeletonOverlayPosHelperOwner)], "_positionHelperPrefab", helper.GetComponent<PositionHelper>());
+                ((CountdownManager)built[typeof(CountdownManager)]).CountdownItemPrefab = item;
+                scene.SetActive(true);
+            });
+            UnityEngine.SceneManagement.SceneManager.LoadScene(name);
+            EngineLoop.Tick();
+            return (T)built[typeof(T)];
+        }
+
+        /// <summary>What a scene object carries beside its behaviour.</summary>
+        private static readonly Dictionary<Type, Type[]> Carries = new Dictionary<Type, Type[]>
+        {
+            { typeof(BallMazeEnvironmentSoundManager), new[] { typeof(AudioSource) } },
+            { typeof(BallMazeSphere), new[] { typeof(Rigidbody), typeof(SphereCollider) } },
+        };
+
+        private static void Add(Type type, Transform scene, Dictionary<Type, Component> built)
+        {
+            if (built.ContainsKey(type) || type.IsAbstract || !typeof(Component).IsAssignableFrom(type)) return;
+            var go = new GameObject(type.Name, typeof(RectTransform));
+            go.transform.SetParent(scene);
+            if (type == typeof(SkeletonOverlayPosHelperOwner))
+            {
+                go.AddComponent<SkeletonOverlay>();
+                new GameObject("Mask").AddComponent<UnityEngine.UI.Mask>().transform.SetParent(go.transform);
+            }
+            foreach (var carried in Carries.GetValueOrDefault(type, Type.EmptyTypes)) go.AddComponent(carried);
+            var component = go.AddComponent(type);
+            built[type] = component;
+            for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                {
+                    var find = field.GetCustomAttribute<FindInSceneAttribute>();
+                    var element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
+                    if (find != null && find.Mode == FindInSceneAttributeMode.Required) Add(element, scene, built);
+                    if (field.GetCustomAttribute<GetComponentAttribute>() != null && !element.IsAbstract && go.GetComponent(element) == null)
+                        go.AddComponent(element);
+                    if (field.GetCustomAttribute<GetComponentAttribute>() != null && element == typeof(Collider) && go.GetComponent<Collider>() == null)
+                        go.AddComponent<SphereCollider>();
+                }
+            UIRig.Fill(component, 3);
+        }
+
+        private object State(BaseActivityController game) => game.StateMachine?.CurrentState;
+
+        private void Hold(Dictionary<BodyPart, Vector2> pose, int frames)
+        {
+            for (int i = 0; i < frames; i++) _camera.Frame(pose);
+        }
+
+        private bool HoldUntil(Func<bool> done, int frames, Dictionary<BodyPart, Vector2> pose = null)
+        {
+            for (int i = 0; i < frames && !done(); i++) _camera.Frame(pose ?? PoseCamera.Body());
+            return done();
+        }
+
+        /// <summary>The player in view: the tutorial and the position helper closed with their buttons, then the countdown.</summary>
+        private void Begin(BaseActivityController game)
+        {
+            Assert.True(HoldUntil(() => State(game) == game.StateMachine.IntroState, 300), $"still in {State(game)}");
+            Assert.True(game.ParametersLoaded);
+            Assert.Equal(3, game.ActivityLevel.GetDifficultyLevel());
+            game.TutorialVideoDisplay.ContinueButton.onClick.Invoke();
+            Hold(PoseCamera.Body(), 30);
+            UIRig.Get<ContinueButton>(game.SkeletonOverlayPosHelper, "_continueButton").onButtonPressedAction.Invoke();
+            Assert.True(HoldUntil(() => game.IsInGame, 600), $"still in {State(game)}");
+        }
+
+        /// <summary>The end of a round: the score screens (a finished round), the effort rating, and the saved result.</summary>
+        private HomeResult End(BaseActivityController game, ResultType result)
+        {
+            var history = Singleton<PlayHistoryManager>.Instance.NumResults;
+            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RPEQuizState, 1200), $"still in {State(game)}");
+            Assert.Equal(result, game.ResultType);
+            game.RPEQuiz.SelectRPE(RPEValue.JustRight);
+            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 600), $"still in {State(game)}");
+            // The result, the badge time, the challenge level (kept at "just right") and the climb, as the game reads them back.
+            Assert.Equal(history + 1, Singleton<PlayHistoryManager>.Instance.NumResults);
+            var saved = Singleton<PlayHistoryManager>.Instance.GetResults().Last();
+            Assert.Equal((result == ResultType.IsFinished, RPEValue.JustRight), (saved.IsFinished, saved.RPE));
+            Assert.Equal(game.MetricManager.TimeElapsed.TotalSeconds, BadgeManager.Instance.GetSnapshotOfAllBadges().Max(b => b.TotalTime.TotalSeconds), 1);
+            var module = ProgramManager.Instance.CurrentModule.Type;
+            Assert.Equal(3, SingletonC<ChallengeLevelManager>.Instance.GetChallengeLevelForModule(module).GetSelectedDifficulty(UserType.Patient));
+            Assert.True(Global.SyncedUserSaveData.Data.Mountains.CurrentState.FractionComplete > 0);
+            return saved;
+        }
+
+        private static Dictionary<BodyPart, Vector2> Lean(float by)
+        {
+            var body = PoseCamera.Body();
+            foreach (var part in new[] { BodyPart.Nose, BodyPart.EyeLeft, BodyPart.EyeRight, BodyPart.EarLeft, BodyPart.EarRight })
+                body[part] += new Vector2(by, -Math.Abs(by) / 2);
+            body[BodyPart.ShoulderLeft] += new Vector2(by / 2, -by / 2);
+            body[BodyPart.ShoulderRight] += new Vector2(by / 2, by / 2);
+            return body;
+        }
+
+        [Fact]
+        public void BallMaze_counts_each_trunk_bend_and_saves_a_round_ended_with_the_exit_button()
+        {
+            var game = Scene<BallMazeActivityController>(SceneList.BallMazeScene, ModuleType.BallMaze);
+            Begin(game);
+
+            for (int i = 0; i < 3; i++)
+            {
+                Hold(Lean(0.3f), 20);
+                Hold(PoseCamera.Body(), 20);
+                Hold(Lean(-0.3f), 20);
+                Hold(PoseCamera.Body(), 20);
+            }
+            Hold(PoseCamera.Body(), 1600);
+            Assert.Equal(6, game.BallMazeMetricManager.GetAllMetrics().Single(m => m.Name == MetricID.numTrunkFlexions).GetValueAsInt());
+
+            Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            var result = End(game, ResultType.IsPartial);
+            Assert.Equal("6", result.Metrics.Single(m => m.Name == MetricID.numTrunkFlexions).Value);
+        }
+    }
+}
