@@ -20,6 +20,7 @@ using InputValvotix;
 using InputValvotix.MoveNet;
 using UI;
 using UI.Activity;
+using UI.PerformanceScreen;
 using UI.GestureIndicator;
 using UI.PositionHelperUI;
 using UI.SkeletonDisplay;
@@ -85,6 +86,8 @@ namespace Activity.Tests
                 foreach (var type in new[] { typeof(T), typeof(EndOfGameUI), typeof(RPEQuiz) }.Concat(more)) Add(type, scene.transform, built);
                 UIRig.Set(built[typeof(SkeletonOverlayPosHelperOwner)], "_positionHelperPrefab", helper.GetComponent<PositionHelper>());
                 ((CountdownManager)built[typeof(CountdownManager)]).CountdownItemPrefab = item;
+                // The summary's list of metrics to show is an asset of its own: an empty one shows none.
+                UIRig.Set(UIRig.Get<ExerciseSummary>(built[typeof(EndOfGameUI)], "_summary"), "_metricData", ScriptableObject.CreateInstance<PerformanceMetricDataList>());
                 scene.SetActive(true);
             });
             UnityEngine.SceneManagement.SceneManager.LoadScene(name);
@@ -119,7 +122,7 @@ namespace Activity.Tests
                     var element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
                     if (find != null && find.Mode == FindInSceneAttributeMode.Required) Add(element, scene, built);
                     if (field.GetCustomAttribute<GetComponentAttribute>() != null && !element.IsAbstract && go.GetComponent(element) == null)
-                        go.AddComponent(element);
+                        UIRig.Fill(go.AddComponent(element), 3);
                     if (field.GetCustomAttribute<GetComponentAttribute>() != null && element == typeof(Collider) && go.GetComponent<Collider>() == null)
                         go.AddComponent<SphereCollider>();
                 }
@@ -155,7 +158,15 @@ namespace Activity.Tests
         private HomeResult End(BaseActivityController game, ResultType result)
         {
             var history = Singleton<PlayHistoryManager>.Instance.NumResults;
-            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RPEQuizState, 1200), $"still in {State(game)}");
+            EngineLoop.RunUntil(() => State(game) == game.StateMachine.RPEQuizState, 1200);
+            if (State(game) == game.StateMachine.FinalScoreState)
+            {
+                // After the score and the summary, the climb's screen shows the mountain's model, engine content
+                // that is not here: the exit button moves on to the effort rating, as it does from any score screen.
+                Assert.True(UIRig.Get<ExerciseSummary>(game.EndOfGameScreen, "_summary").enabled);
+                Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            }
+            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RPEQuizState, 60), $"still in {State(game)}");
             Assert.Equal(result, game.ResultType);
             game.RPEQuiz.SelectRPE(RPEValue.JustRight);
             Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 600), $"still in {State(game)}");
@@ -199,6 +210,39 @@ namespace Activity.Tests
             Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
             var result = End(game, ResultType.IsPartial);
             Assert.Equal("6", result.Metrics.Single(m => m.Name == MetricID.numTrunkFlexions).Value);
+        }
+    
+        [Theory]
+        [InlineData(typeof(Rafting.RaftingActivityController), ModuleType.Rafting, "RaftingScene")]
+        [InlineData(typeof(Temple.TempleActivityController), ModuleType.Temple, "TempleScene")]
+        [InlineData(typeof(SlalomNew.SlalomGameControl), ModuleType.Slalom, "SlalomEasyScene")]
+        [InlineData(typeof(SlalomEasy.SlalomEasyGameControl), ModuleType.Slalom, "SlalomEasyScene")]
+        [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball, "PickleballScene")]
+        [InlineData(typeof(RockClimbing.Controllers.RockClimbActivityController), ModuleType.RockClimb, "RockClimbingScene")]
+        public void Try(Type controller, ModuleType module, string name)
+        {
+            var game = (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), BindingFlags.NonPublic | BindingFlags.Instance)
+                .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
+            Begin(game);
+            Hold(PoseCamera.Body(), 1900);
+            Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            End(game, game.Finished ? ResultType.IsFinished : ResultType.IsPartial);
+        }
+
+        [Fact]
+        public void Cycling_ends_by_its_time_goal_through_the_score_and_effort_steps_and_saves_the_round()
+        {
+            var game = Scene<Cycling.Controllers.CyclingActivityController>(SceneList.CyclingScene, ModuleType.Cycling);
+            Begin(game);
+            for (int i = 0; i < 10; i++)
+            {
+                var up = PoseCamera.Body();
+                up[BodyPart.KneeLeft] = new Vector2(-0.15f, -0.34f);
+                Hold(up, 15);
+                Hold(PoseCamera.Body(), 15);
+            }
+            Assert.True(HoldUntil(() => game.Finished, 4000));
+            End(game, ResultType.IsFinished);
         }
     }
 }
