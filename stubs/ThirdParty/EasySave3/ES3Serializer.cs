@@ -78,6 +78,15 @@ namespace ES3Internal
             return members;
         }
 
+        // As Easy Save does, a type with no parameterless constructor is made blank and then filled.
+        protected override JsonObjectContract CreateObjectContract(Type objectType)
+        {
+            var contract = base.CreateObjectContract(objectType);
+            if (contract.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface && contract.CreatorParameters.Count == 0)
+                contract.DefaultCreator = () => System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
+            return contract;
+        }
+
         protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
         {
             var property = base.CreateProperty(member, memberSerialization);
