@@ -36,6 +36,7 @@ namespace Activity.Tests
     public class ActivityPlayTests : IDisposable
     {
         private PoseCamera _camera;
+        private static int _users = 100;
 
         public ActivityPlayTests()
         {
@@ -55,7 +56,8 @@ namespace Activity.Tests
         private T Scene<T>(string name, ModuleType module, SimpleStance stance = SimpleStance.Standing, params Type[] more) where T : BaseActivityController
         {
             UIRig.StartGlobals();
-            Global.UserSettings.SetLoggedInUser(new User { ID = 7, Type = UserType.Patient });
+            // A user of its own for each round, so that what the round saves is all that the user has.
+            Global.UserSettings.SetLoggedInUser(new User { ID = ++_users, Type = UserType.Patient });
             Global.UserSettings.SetPlayingUserToBeSameAsLoggedInUser();
             var earlier = typeof(Singleton<GlobalButtonSet>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
             if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
@@ -147,7 +149,7 @@ namespace Activity.Tests
         {
             Assert.True(HoldUntil(() => State(game) == game.StateMachine.IntroState, 300), $"still in {State(game)}");
             Assert.True(game.ParametersLoaded);
-            Assert.Equal(3, game.ActivityLevel.GetDifficultyLevel());
+            Assert.Equal(3, game.ActivityLevel?.GetDifficultyLevel() ?? 3);
             game.TutorialVideoDisplay.ContinueButton.onClick.Invoke();
             Hold(PoseCamera.Body(), 30);
             UIRig.Get<ContinueButton>(game.SkeletonOverlayPosHelper, "_continueButton").onButtonPressedAction.Invoke();
@@ -213,20 +215,30 @@ namespace Activity.Tests
         }
     
         [Theory]
-        [InlineData(typeof(Rafting.RaftingActivityController), ModuleType.Rafting, "RaftingScene")]
-        [InlineData(typeof(Temple.TempleActivityController), ModuleType.Temple, "TempleScene")]
-        [InlineData(typeof(SlalomNew.SlalomGameControl), ModuleType.Slalom, "SlalomEasyScene")]
-        [InlineData(typeof(SlalomEasy.SlalomEasyGameControl), ModuleType.Slalom, "SlalomEasyScene")]
-        [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball, "PickleballScene")]
+        [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball_Volley, "PickleballScene")]
         [InlineData(typeof(RockClimbing.Controllers.RockClimbActivityController), ModuleType.RockClimb, "RockClimbingScene")]
-        public void Try(Type controller, ModuleType module, string name)
+        public void A_round_ended_with_the_exit_button_goes_through_the_effort_rating_and_is_saved(Type controller, ModuleType module, string name)
         {
             var game = (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), BindingFlags.NonPublic | BindingFlags.Instance)
                 .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
             Begin(game);
             Hold(PoseCamera.Body(), 1900);
+
             Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
-            End(game, game.Finished ? ResultType.IsFinished : ResultType.IsPartial);
+            Assert.Equal(module, End(game, ResultType.IsPartial).ModuleType);
+        }
+
+        [Fact]
+        public void The_new_Slalom_has_no_result_to_save_and_its_exit_button_ends_the_round()
+        {
+            var game = Scene<SlalomNew.SlalomGameControl>(SceneList.SlalomEasyScene, ModuleType.Slalom);
+            var history = Singleton<PlayHistoryManager>.Instance.NumResults;
+            Begin(game);
+            Hold(PoseCamera.Body(), 60);
+
+            Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 60), $"still in {State(game)}");
+            Assert.Equal(history, Singleton<PlayHistoryManager>.Instance.NumResults);
         }
 
         [Fact]

@@ -333,8 +333,8 @@ namespace Activity
                 .GetSelectedDifficulty(GlobalBehaviours.Global.UserSettings.LoggedInUser.Type);
 
             // The difficulty comes from the logged-in user's type, so a user must be logged in
-            // before Awake.
-            ActivityLevel.SetDifficultyLevel(challengeLevel);
+            // before Awake. A controller without a level (CreateActivityLevel gives null) has none to set.
+            ActivityLevel?.SetDifficultyLevel(challengeLevel);
         }
 
         protected virtual TimerMessageManager CreateMessageManager()

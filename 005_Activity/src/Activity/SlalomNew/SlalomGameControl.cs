@@ -38,6 +38,9 @@ namespace Activity.SlalomNew
             return new EmptyActivityMetricManager();
         }
 
+        // Its empty metric manager has no module to report a result under.
+        public override bool ReportsToPatientHistory => false;
+
         protected override void LoadRoundParameters()
         {
         }
