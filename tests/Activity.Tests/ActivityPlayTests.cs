@@ -63,7 +63,6 @@ namespace Activity.Tests
             if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
             earlier.SetValue(null, null);
             UIRig.Prefab<GlobalButtonSet>(ResourceList.Prefab.Prefabs_UI_GlobalButtons_GlobalButtonSet);
-            UIRig.AddTerms(("GameGeneral/Ready", "Ready"), ("GameGeneral/Go", "Go"));
             SingletonC<ChallengeLevelManager>.Instance.SetLevelAndMax(module, 3, Global.UserSettings.LoggedInUser.Type);
             ProgramManager.Instance.LoadData(new global::General.Configuration.Module(module, module.ToString(), stance), TimeSpan.FromMinutes(1));
             _camera = new PoseCamera();
@@ -228,17 +227,20 @@ namespace Activity.Tests
             Assert.Equal(module, End(game, ResultType.IsPartial).ModuleType);
         }
 
-        [Fact]
-        public void The_new_Slalom_has_no_result_to_save_and_its_exit_button_ends_the_round()
+        [Theory]
+        [InlineData(typeof(SlalomNew.SlalomGameControl), ModuleType.Slalom, "SlalomEasyScene")]
+        [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball_Leaderboard, "PickleballScene")]
+        public void A_round_with_no_history_to_report_ends_with_the_exit_button_and_saves_none(Type controller, ModuleType module, string name)
         {
-            var game = Scene<SlalomNew.SlalomGameControl>(SceneList.SlalomEasyScene, ModuleType.Slalom);
-            var history = Singleton<PlayHistoryManager>.Instance.NumResults;
+            // The new Slalom has no metrics; the Pickleball leaderboard records its plays to the competition instead.
+            var game = (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), BindingFlags.NonPublic | BindingFlags.Instance)
+                .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
             Begin(game);
             Hold(PoseCamera.Body(), 60);
 
             Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
             Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 60), $"still in {State(game)}");
-            Assert.Equal(history, Singleton<PlayHistoryManager>.Instance.NumResults);
+            Assert.Equal(0, Singleton<PlayHistoryManager>.Instance.NumResults);
         }
 
         [Fact]
