@@ -137,7 +137,7 @@ namespace Activity.Tests
             // A write client of an earlier test's game, stopped while it waited for the launcher, connects and leaves
             // without a word; the launcher then listens again.
             string line = null;
-            for (int attempt = 0; line == null && attempt < 5; attempt++)
+            for (int attempt = 0; line == null && attempt < 20; attempt++)
             {
                 using var launcher = new NamedPipeServerStream("TelmeViaCommunicatorIncomingPipe", PipeDirection.In);
                 var connected = launcher.WaitForConnectionAsync();
