@@ -75,7 +75,8 @@ namespace Activity.SlalomEasy
         {
             base.Awake();
 
-            _activityLevel = new SlalomActivityLevel();
+            // The level base.Awake made and set to the selected challenge level.
+            _activityLevel = SlalomActivityLevel;
             DebugHelper = Singleton<GlobalBehaviour>.Instance.DebugHelper;
             // The round starts only once the establishing shot completes; this throws if no
             // SlalomInitialCamera is in the scene.
@@ -115,8 +116,7 @@ namespace Activity.SlalomEasy
 
         protected override void LoadRoundParameters()
         {
-            // Reads configs from the level built in Awake, not from the SlalomActivityLevel built
-            // by CreateActivityLevel.
+            // Reads configs from the level that CreateActivityLevel built and Awake keeps.
             var configs = this._activityLevel.Configs;
             var mapper = new SlalomConfigMapper(configs);
 
