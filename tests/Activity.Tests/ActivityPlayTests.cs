@@ -171,7 +171,10 @@ namespace Activity.Tests
             Assert.Equal(result, game.ResultType);
             game.RPEQuiz.SelectRPE(RPEValue.JustRight);
             Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 600), $"still in {State(game)}");
-            // The result, the badge time, the challenge level (kept at "just right") and the climb, as the game reads them back.
+            // The result, the badge time, the challenge level (kept at "just right") and the climb, as the game reads them
+            // back, the user's data loaded again from what the round's end saved.
+            EngineLoop.Tick();
+            Global.SyncedUserSaveData.LoadLocalUserSaveData(false, Global.UserSettings.PlayingUser);
             Assert.Equal(history + 1, Singleton<PlayHistoryManager>.Instance.NumResults);
             var saved = Singleton<PlayHistoryManager>.Instance.GetResults().Last();
             Assert.Equal((result == ResultType.IsFinished, RPEValue.JustRight), (saved.IsFinished, saved.RPE));
