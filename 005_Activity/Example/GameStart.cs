@@ -6,9 +6,23 @@
 // code and the engine stand-in.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using Activity.BallMaze;
+using Activity.Cycling.Controllers;
+using Activity.Pickleball;
+using Activity.Rafting;
+using Activity.RockClimbing.Controllers;
+using Activity.SlalomEasy;
+using Activity.Temple;
+using Assessment.FirstTimeAssessment;
 using SceneControllers;
 using SceneControllers.Startup;
+using Test.WalkInputTest;
+using UI.ActivitySelection;
+using UI.Admin;
+using UI.DebugUI;
 using UI.Login;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,26 +31,46 @@ namespace Example
 {
     public static class GameStart
     {
-        // The scenes the start can reach, each with the scene controller the scene holds.
+        // The scenes the game loads, each with the scene controller the scene holds.
         private static readonly (string scene, Type controller)[] Scenes =
         {
             (SceneList.EntryPoint, typeof(EntryPoint)),
             (SceneList.StartupScene, typeof(StartupScript)),
             (SceneList.LoginScene, typeof(LoginSceneController)),
             (SceneList.LoginScene_SYRIVIO, typeof(LoginSceneController)),
+            (SceneList.ActivitySelect, typeof(ActivitySelectController)),
+            (SceneList.AdminScene, typeof(AdminActivityController)),
+            (SceneList.FirstTimeAssessment, typeof(FirstTimeAssessmentController)),
+            (SceneList.DebugSelect, typeof(DebugSelectSceneController)),
+            (SceneList.MoveNetPerformanceDebug, typeof(MoveNetDebugSceneController)),
+            (SceneList.WalkInputTestScene, typeof(WalkInputTestController)),
+            (SceneList.BallMazeScene, typeof(BallMazeActivityController)),
+            (SceneList.CyclingScene, typeof(CyclingActivityController)),
+            (SceneList.PickleballScene, typeof(PickleballController)),
+            (SceneList.RaftingScene, typeof(RaftingActivityController)),
+            (SceneList.RockClimbingScene, typeof(RockClimbActivityController)),
+            (SceneList.SlalomEasyScene, typeof(SlalomEasyGameControl)),
+            (SceneList.TempleScene, typeof(TempleActivityController)),
         };
 
         // Where the start ends: the login step.
         private static bool AtLogin(string scene) => scene == SceneList.LoginScene || scene == SceneList.LoginScene_SYRIVIO;
 
-        /// <summary>Loads the first scene and runs frames until the login step has run a frame, the game quits,
+        /// <summary>Loads the first scene and runs frames until the login step has run for a second, the game quits,
         /// or maxFrames pass. Returns the scenes loaded, in order.</summary>
         public static List<string> Run(int maxFrames = 600)
         {
             var loaded = new List<string>();
             InstallResources();
             foreach (var (scene, controller) in Scenes)
-                EngineLoop.RegisterScene(scene, () => new GameObject(controller.Name).AddComponent(controller));
+                EngineLoop.RegisterScene(scene, () =>
+                {
+                    // The scene's content is a placeholder: its controller's object, and a blank object for each reference.
+                    var go = new GameObject(controller.Name);
+                    go.SetActive(false);
+                    Placeholder.Fill(go.AddComponent(controller));
+                    go.SetActive(true);
+                });
 
             void OnLoaded(Scene scene, LoadSceneMode mode)
             {
@@ -49,12 +83,26 @@ namespace Example
             {
                 SceneManager.LoadScene(SceneList.EntryPoint);
                 var framesAtLogin = 0;
-                EngineLoop.RunUntil(() => Application.QuitRequested
-                                          || (AtLogin(SceneManager.GetActiveScene().name) && framesAtLogin++ > 0), maxFrames);
+                RunFrames(() => Application.QuitRequested || (AtLogin(SceneManager.GetActiveScene().name) && framesAtLogin++ >= 60), maxFrames);
             }
             finally { SceneManager.sceneLoaded -= OnLoaded; }
             Console.WriteLine($"[host] Stopped in scene: {SceneManager.GetActiveScene().name}");
             return loaded;
+        }
+
+        /// <summary>Runs frames at the player's rate (60 a second, so that replies from servers come in between them)
+        /// until the condition holds or maxFrames pass; true when it holds.</summary>
+        public static bool RunFrames(Func<bool> condition, int maxFrames)
+        {
+            var clock = Stopwatch.StartNew();
+            for (var frame = 0; frame < maxFrames; frame++)
+            {
+                if (condition()) return true;
+                EngineLoop.Tick();
+                var wait = TimeSpan.FromSeconds((frame + 1) / 60.0) - clock.Elapsed;
+                if (wait > TimeSpan.Zero) Thread.Sleep(wait);
+            }
+            return condition();
         }
 
         // The game's resources (005_Activity/Resources, copied beside this program) go into the player's data folder,

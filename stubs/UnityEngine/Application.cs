@@ -322,9 +322,10 @@ namespace UnityEngine
         public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, Settings);
     }
 
-    // A prefab asked for (a GameObject or a component type) is a blank game object outside any scene, carrying that
-    // component; a text asset is read from <dataPath>/Resources; a ScriptableObject is <dataPath>/Resources/<path>.json,
-    // its serialized fields (ReadAsset, which Addressables shares); other assets are not there (null).
+    // A prefab asked for (a GameObject or a component type, or any object under a Prefabs folder) is a placeholder
+    // outside any scene (see Placeholder.cs); a text asset is read from <dataPath>/Resources; a ScriptableObject is
+    // <dataPath>/Resources/<path>.json, its serialized fields (ReadAsset, which Addressables shares); other assets are
+    // not there (null).
     public static class Resources
     {
         private static readonly Dictionary<(string, Type), Object> Loaded = new Dictionary<(string, Type), Object>();
@@ -352,18 +353,9 @@ namespace UnityEngine
                 if (type == typeof(TextAsset)) return null;
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type)) return ReadAsset(path, type);
-            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-            {
-                if (type.IsAbstract) return null;
-                GameObject.MakingAsset = true;
-                try
-                {
-                    var go = new GameObject(Path.GetFileName(path));
-                    if (typeof(Component).IsAssignableFrom(type)) return go.AddComponent(type);
-                    return go;
-                }
-                finally { GameObject.MakingAsset = false; }
-            }
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)
+                || type == typeof(Object) && path.Replace('\\', '/').Split('/').Contains("Prefabs"))
+                return Placeholder.Prefab(path, type);
             return null;
         }
 

@@ -6,7 +6,8 @@
 //   EngineLoop.RegisterScene(name, build)  what SceneManager.LoadScene(name) creates: build runs inside the new
 //                                     scene (objects it makes belong to it); build index = registration order
 //   EngineLoop.SetFocus(bool), SetPause(bool)  the window gaining/losing focus, the app paused/resumed
-//                                     (OnApplicationFocus/OnApplicationPause to every behaviour)
+//                                     (OnApplicationFocus/OnApplicationPause to every behaviour); both run in the
+//                                     loop's context (below), as on the engine's main thread
 //   Application.Quit()                OnApplicationQuit, then every object destroyed; Application.QuitRequested
 //                                     (and ExitCode) tell the host to stop
 //   EngineLoop.Reset()                destroys every object and forgets scenes, timers and coroutines
@@ -51,7 +52,7 @@ namespace UnityEngine
 
             public override void Send(SendOrPostCallback d, object state)
             {
-                if (InFrame && Current == this) { d(state); return; }
+                if (Current == this) { d(state); return; }
                 using var done = new ManualResetEventSlim();
                 Post(s => { try { d(s); } finally { done.Set(); } }, state);
                 done.Wait();
@@ -127,13 +128,23 @@ namespace UnityEngine
 
         public static void RegisterScene(string sceneName, Action build) => SceneManager.Register(sceneName, build);
 
-        public static void SetFocus(bool focused)
+        public static void SetFocus(bool focused) => InLoopContext(() =>
         {
             Application.SetFocus(focused);
             Broadcast("OnApplicationFocus", focused);
-        }
+        });
 
-        public static void SetPause(bool paused) => Broadcast("OnApplicationPause", paused);
+        public static void SetPause(bool paused) => InLoopContext(() => Broadcast("OnApplicationPause", paused));
+
+        // A host hook between frames runs as on the engine's main thread: an `await` begun in it continues in a later
+        // frame, and a throw from an `async void` continuation is logged there, as one from a message is.
+        internal static void InLoopContext(Action hook)
+        {
+            var previousContext = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(Context);
+            try { Guard(hook); }
+            finally { SynchronizationContext.SetSynchronizationContext(previousContext); }
+        }
 
         public static void Reset()
         {

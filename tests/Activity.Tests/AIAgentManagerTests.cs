@@ -46,7 +46,6 @@ namespace Activity.Tests
             Singleton<PortalService>.OneTimeSetupForTest();
             Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
             Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-            PortalStandInForTests.FillPortalIndicator();
         }
 
         public void Dispose()

@@ -59,10 +59,6 @@ namespace Activity.Tests
             // A user of its own for each round, so that what the round saves is all that the user has.
             Global.UserSettings.SetLoggedInUser(new User { ID = ++_users, Type = UserType.Patient });
             Global.UserSettings.SetPlayingUserToBeSameAsLoggedInUser();
-            var earlier = typeof(Singleton<GlobalButtonSet>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
-            earlier.SetValue(null, null);
-            UIRig.Prefab<GlobalButtonSet>(ResourceList.Prefab.Prefabs_UI_GlobalButtons_GlobalButtonSet);
             SingletonC<ChallengeLevelManager>.Instance.SetLevelAndMax(module, 3, Global.UserSettings.LoggedInUser.Type);
             ProgramManager.Instance.LoadData(new global::General.Configuration.Module(module, module.ToString(), stance), TimeSpan.FromMinutes(1));
             _camera = new PoseCamera();
@@ -76,9 +72,9 @@ namespace Activity.Tests
                 helper.transform.SetParent(shelf.transform);
                 var next = new GameObject("Continue", typeof(RectTransform)).AddComponent<ContinueButton>();
                 next.transform.SetParent(helper.transform);
-                UIRig.Fill(next, 3);
+                Placeholder.Fill(next);
                 next.onButtonPressedAction = new UnityEngine.Events.UnityEvent();
-                UIRig.Fill(helper.AddComponent<PositionHelper>(), 3);
+                Placeholder.Fill(helper.AddComponent<PositionHelper>());
                 var item = new GameObject("CountdownItem", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI), typeof(AudioSource),
                     typeof(UnityEngine.UI.Image), typeof(CountdownItemController));
                 item.transform.SetParent(shelf.transform);
@@ -123,11 +119,11 @@ namespace Activity.Tests
                     var element = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
                     if (find != null && find.Mode == FindInSceneAttributeMode.Required) Add(element, scene, built);
                     if (field.GetCustomAttribute<GetComponentAttribute>() != null && !element.IsAbstract && go.GetComponent(element) == null)
-                        UIRig.Fill(go.AddComponent(element), 3);
+                        Placeholder.Fill(go.AddComponent(element));
                     if (field.GetCustomAttribute<GetComponentAttribute>() != null && element == typeof(Collider) && go.GetComponent<Collider>() == null)
                         go.AddComponent<SphereCollider>();
                 }
-            UIRig.Fill(component, 3);
+            Placeholder.Fill(component);
         }
 
         private object State(BaseActivityController game) => game.StateMachine?.CurrentState;

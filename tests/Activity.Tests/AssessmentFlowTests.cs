@@ -30,11 +30,6 @@ namespace Activity.Tests
         {
             UIRig.Reset();
             UIRig.StartGlobals();
-            // A button set an earlier test made from the blank prefab outlives the reset: it is made again from the filled one.
-            var earlier = typeof(Singleton<GlobalButtonSet>).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            if (earlier.GetValue(null) is GlobalButtonSet stale && stale) UnityEngine.Object.DestroyImmediate(stale.gameObject);
-            earlier.SetValue(null, null);
-            UIRig.Prefab<GlobalButtonSet>(ResourceList.Prefab.Prefabs_UI_GlobalButtons_GlobalButtonSet);
             FirstTimeAssessmentController.AssessmentMode = AssessmentMode.FirstTime;
 
             // The scene as authored: the controller with its screens, the timer it finds in the scene, the

@@ -32,9 +32,7 @@ namespace Activity.Tests
         public CoreGlobalsTests()
         {
             UIRig.Reset();
-            UIRig.Prefab<BrowserUI>(ResourceList.Prefab.Prefabs_UI_InAppPurchase_BrowserUI);
             _globals = UIRig.StartGlobals();
-            PortalStandInForTests.FillPortalIndicator();
         }
 
         public void Dispose() => UIRig.Reset();
@@ -216,7 +214,7 @@ namespace Activity.Tests
             var field = go.AddComponent<LanguageSelect>();
             UIRig.Set(field, "_languageDropdown", dropdown);
             UIRig.Set(field, "_dropdownLocalizer", go.AddComponent<I2.Loc.LocalizeDropdown>());
-            UIRig.Fill(field, 2);
+            Placeholder.Fill(field);
             go.SetActive(true);
             var label = new GameObject("Continue").AddComponent<TMPro.TextMeshProUGUI>();
             label.gameObject.AddComponent<I2.Loc.Localize>().Term = "Common/Continue";

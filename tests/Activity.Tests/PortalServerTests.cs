@@ -60,7 +60,7 @@ namespace Activity.Tests
 
         /// <summary>
         /// The game starts again with its portal service: every object goes, the singletons the portal calls use are
-        /// made anew, and the status indicator's prefab holds what the scene gives it.
+        /// made anew.
         /// </summary>
         internal static void StartGame()
         {
@@ -69,16 +69,6 @@ namespace Activity.Tests
             Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
             Singleton<AppSettings>.OneTimeSetupForTest();
             Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-            FillPortalIndicator();
-        }
-
-        /// <summary>What the portal status indicator's prefab holds: its icon and its text.</summary>
-        internal static void FillPortalIndicator()
-        {
-            var indicator = ResourceList.Load<PortalServiceIndicator>(ResourceList.Prefab.Prefabs_UI_PortalServiceIndicator);
-            foreach (var (name, type) in new[] { ("_indicatorIcon", typeof(Image)), ("_statusText", typeof(TextMeshProUGUI)) })
-                typeof(PortalServiceIndicator).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
-                    .SetValue(indicator, new GameObject(name, typeof(RectTransform)).AddComponent(type));
         }
 
         /// <summary>Runs frames until the command's answer comes back on the main thread.</summary>

@@ -31,6 +31,7 @@ namespace Activity.Tests
         public UIAgendaAdminTests()
         {
             UIRig.Reset();
+            UIRig.HoldPortalQueues();
         }
 
         public void Dispose()
@@ -56,7 +57,7 @@ namespace Activity.Tests
             public void PressErrorButton() => UIRig.Get<TelmeViaButton>(UIRig.Get<DialogBox>(Errors, "_dialogBox"), "_yesButton").onClick.Invoke();
 
             /// <summary>A screen of the admin scene, its references to the list, the menu and the error panel those of the scene.</summary>
-            public T Screen<T>(Action<GameObject> before = null) where T : Component => Built<T>(4, before, Controller, List, Menu, Errors);
+            public T Screen<T>(Action<GameObject> before = null) where T : Component => Built<T>(before, Controller, List, Menu, Errors);
 
             /// <summary>The list as the portal returns it after a reload, rows built once the list has settled.</summary>
             public void Reload(params WCFUser[] clients)
@@ -68,7 +69,7 @@ namespace Activity.Tests
         }
 
         /// <summary>A screen with every reference set, as its prefab holds them; references of the given types are the scene's own.</summary>
-        private static T Built<T>(int depth, Action<GameObject> before, params object[] shared) where T : Component
+        private static T Built<T>(Action<GameObject> before, params object[] shared) where T : Component
         {
             var go = new GameObject(typeof(T).Name);
             go.SetActive(false);
@@ -80,7 +81,7 @@ namespace Activity.Tests
                 if (same != null) field.SetValue(screen, same);
             }
 
-            UIRig.Fill(screen, depth);
+            Placeholder.Fill(screen);
             go.SetActive(true);
             return screen;
         }
@@ -92,9 +93,9 @@ namespace Activity.Tests
         private static ClientList OpenClientList(bool invited = false)
         {
             global::GlobalBehaviours.Global.UserSettings.SetLoggedInAndPlayingUser(new User(new WCFUser { Id = 7 }));
-            var scene = new ClientList { Controller = Built<AdminController>(5, null) };
+            var scene = new ClientList { Controller = Built<AdminController>(null) };
             scene.List = UIRig.Get<AdminPatientList>(scene.Controller, "_patientList");
-            UIRig.Fill(UIRig.Get<AdminPatientButton>(scene.List, "_patientButtonPrefab"), 2);
+            Placeholder.Fill(UIRig.Get<AdminPatientButton>(scene.List, "_patientButtonPrefab"));
             scene.Errors = UIRig.Get<AdminErrorPanel>(scene.Controller, "_errorPanel");
             UIRig.Get<UI.General.Modal.Modal>(scene.Errors, "_modal").gameObject.SetActive(false);
             // The success panel's fade group and message text, as in the scene.
@@ -400,23 +401,13 @@ namespace Activity.Tests
         private void OnFinished() => _finished++;
 
         /// <summary>
-        /// The loading screen's prefab as the build holds it (its curtain a wipe of one image in each half), the given
-        /// scenes, and the game sent home; loads that finish are counted.
+        /// The given scenes, and the game sent home; loads that finish are counted.
         /// </summary>
         private void GoHome(params string[] scenes)
         {
             foreach (var scene in scenes)
             {
                 EngineLoop.RegisterScene(scene, () => { });
-            }
-
-            var prefab = UIRig.Prefab<LoadingScreenController>(ResourceList.Prefab.Prefabs_UI_LoadingController);
-            var curtain = UIRig.Get<LoadingBackgroundTransition>(prefab, "_backgroundTransition");
-            foreach (var half in new[] { "_firstGroup", "_secondGroup" })
-            {
-                var image = new GameObject(half).AddComponent<Image>();
-                image.transform.SetParent(curtain.transform);
-                UIRig.Set(curtain, half, new List<Image> { image });
             }
 
             LoadingScreenController.Finished += OnFinished;

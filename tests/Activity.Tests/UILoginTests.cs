@@ -32,6 +32,7 @@ namespace Activity.Tests
         public UILoginTests()
         {
             UIRig.Reset();
+            UIRig.HoldPortalQueues();
         }
 
         public void Dispose()
@@ -255,19 +256,11 @@ namespace Activity.Tests
     }
 
     /// <summary>
-    /// Builds a screen component the way a scene would hand it over: every serialized reference it holds is filled with
-    /// a fresh object of that type (a few levels deep), then the object is switched on so Awake/OnEnable run.
+    /// Builds a screen component the way a scene would hand it over: the engine stand-in's placeholder fills every
+    /// serialized reference it holds, then the object is switched on so Awake/OnEnable run.
     /// </summary>
     internal static class UIRig
     {
-        private static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
-        {
-            { typeof(TMP_Text), typeof(TextMeshProUGUI) },
-            { typeof(Graphic), typeof(Image) },
-            { typeof(MaskableGraphic), typeof(Image) },
-            { typeof(Selectable), typeof(Button) },
-        };
-
         public static void Reset()
         {
             EngineLoop.Reset();
@@ -292,24 +285,12 @@ namespace Activity.Tests
             global::General.Localization.LanguageSaveData.InitializeLocalization();
         }
 
-        /// <summary>
-        /// Starts the game's global object as the first scene does, its prefabs holding what the build's prefabs hold:
-        /// a reference of every serialized field set.
-        /// </summary>
-        public static GlobalBehaviours.GlobalBehaviour StartGlobals()
-        {
-            Prefab<global::General.Debugging.ExceptionManager>(ResourceList.Prefab.Prefabs_Globals_ExceptionManager);
-            Prefab<GlobalBehaviours.Debugging.DebugErrorAlerter>(ResourceList.Prefab.Prefabs_Globals_DebugErrorAlerter);
-            Prefab<GlobalBehaviours.Debugging.DebugDisplay>(ResourceList.Prefab.Prefabs_Globals_GlobalDebugDisplay);
-            return global::General.Globals.Singleton<GlobalBehaviours.GlobalBehaviour>.Instance;
-        }
+        /// <summary>The portal service's queues hold what the screens queue: their threads never start (the service's Start
+        /// is not run), so the test answers each command itself and nothing leaves the machine.</summary>
+        public static void HoldPortalQueues() => global::General.Globals.Singleton<WCF.PortalService>.Instance.enabled = false;
 
-        public static T Prefab<T>(ResourceList.Prefab prefab) where T : Component
-        {
-            var asset = ResourceList.Load<T>(prefab);
-            Fill(asset, 3);
-            return asset;
-        }
+        /// <summary>Starts the game's global object as the first scene does.</summary>
+        public static GlobalBehaviours.GlobalBehaviour StartGlobals() => global::General.Globals.Singleton<GlobalBehaviours.GlobalBehaviour>.Instance;
 
         public static T Build<T>(Action<GameObject> before = null, params string[] leaveOut) where T : Component
         {
@@ -317,56 +298,8 @@ namespace Activity.Tests
             go.SetActive(false);
             before?.Invoke(go);
             var component = go.AddComponent<T>();
-            Fill(component, 3, leaveOut);
+            Placeholder.Fill(component, leaveOut);
             go.SetActive(true);
-            return component;
-        }
-
-        internal static void Fill(Component owner, int depth, string[] leaveOut = null)
-        {
-            if (depth <= 0) return;
-            for (var type = owner.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
-            {
-                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-                {
-                    if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
-                    if (leaveOut != null && leaveOut.Contains(field.Name)) continue;
-                    if (field.GetValue(owner) is UnityEngine.Object set && set) continue;
-                    var made = Make(field.FieldType, field.Name, owner.transform, depth);
-                    if (made != null) field.SetValue(owner, made);
-                }
-            }
-        }
-
-        private static object Make(Type type, string name, Transform parent, int depth)
-        {
-            if (type == typeof(GameObject))
-            {
-                var plain = new GameObject(name);
-                plain.transform.SetParent(parent);
-                return plain;
-            }
-
-            if (type == typeof(RectTransform) || type == typeof(Transform))
-            {
-                var rect = new GameObject(name, type);
-                rect.transform.SetParent(parent);
-                return rect.transform;
-            }
-
-            if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
-            var make = Concrete.TryGetValue(type, out var concrete) ? concrete : type;
-            if (make.IsAbstract) return null;
-            var go = new GameObject(name);
-            go.transform.SetParent(parent);
-            var component = go.AddComponent(make);
-            if (component is TMP_InputField input)
-            {
-                input.targetGraphic = go.AddComponent<Image>();
-                input.textComponent = go.AddComponent<TextMeshProUGUI>();
-            }
-
-            Fill(component, depth - 1);
             return component;
         }
 

@@ -31,6 +31,7 @@ namespace Activity.Tests
         public UIScreensTests()
         {
             UIRig.Reset();
+            UIRig.HoldPortalQueues();
         }
 
         public void Dispose()
