@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Activity.BallMaze;
 using Activity.Cycling.Controllers;
@@ -25,19 +26,22 @@ using UI.Admin;
 using UI.DebugUI;
 using UI.Login;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace Example
 {
     public static class GameStart
     {
-        // The scenes the game loads, each with the scene controller the scene holds.
-        private static readonly (string scene, Type controller)[] Scenes =
+        // The scenes the game loads, each with the scene controller the scene holds (and the login scenes their panel).
+        private static readonly (string scene, Type script)[] Scenes =
         {
             (SceneList.EntryPoint, typeof(EntryPoint)),
             (SceneList.StartupScene, typeof(StartupScript)),
             (SceneList.LoginScene, typeof(LoginSceneController)),
+            (SceneList.LoginScene, typeof(LoginFlow)),
             (SceneList.LoginScene_SYRIVIO, typeof(LoginSceneController)),
+            (SceneList.LoginScene_SYRIVIO, typeof(LoginFlowSyrivio)),
             (SceneList.ActivitySelect, typeof(ActivitySelectController)),
             (SceneList.AdminScene, typeof(AdminActivityController)),
             (SceneList.FirstTimeAssessment, typeof(FirstTimeAssessmentController)),
@@ -62,14 +66,20 @@ namespace Example
         {
             var loaded = new List<string>();
             InstallResources();
-            foreach (var (scene, controller) in Scenes)
+            foreach (var scene in Scenes.Select(s => s.scene).Distinct())
                 EngineLoop.RegisterScene(scene, () =>
                 {
-                    // The scene's content is a placeholder: its controller's object, and a blank object for each reference.
-                    var go = new GameObject(controller.Name);
-                    go.SetActive(false);
-                    Placeholder.Fill(go.AddComponent(controller));
-                    go.SetActive(true);
+                    // The scene's content is a placeholder: its UI's event system, an object for each script it holds,
+                    // and a blank object for each reference.
+                    new GameObject("EventSystem", typeof(EventSystem));
+                    var objects = Scenes.Where(s => s.scene == scene).Select(s =>
+                    {
+                        var go = new GameObject(s.script.Name);
+                        go.SetActive(false);
+                        Placeholder.Fill(go.AddComponent(s.script));
+                        return go;
+                    }).ToList();
+                    foreach (var go in objects) go.SetActive(true);
                 });
 
             void OnLoaded(Scene scene, LoadSceneMode mode)

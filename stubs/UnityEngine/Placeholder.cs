@@ -1,8 +1,9 @@
 // Stand-in for engine content that is not in this repository (prefabs and scenes): a blank placeholder, as missing art
 // is. A placeholder is an object with its component, and for each reference that the component serializes (public or
 // [SerializeField]; a component, GameObject or Transform) a blank child object of that type, filled the same way a few
-// levels deep; a list of the engine's own parts holds one. Resources gives a prefab that has no file as such a placeholder; a
-// host builds a scene's objects with Fill. Nothing is drawn; assets and values keep what the class gives them.
+// levels deep (a reference to a script that the object sits under is that script); a list of the engine's own parts
+// holds one. Resources gives a prefab that has no file as such a placeholder; a host builds a scene's objects with
+// Fill. Nothing is drawn; assets and values keep what the class gives them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace UnityEngine
 {
     public static class Placeholder
     {
-        private const int Depth = 4;
+        private const int Depth = 8;
 
         // A reference of an abstract or general type gets the plain kind that a prefab would hold there.
         private static readonly Dictionary<Type, Type> Concrete = new Dictionary<Type, Type>
@@ -77,6 +78,9 @@ namespace UnityEngine
             }
 
             if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
+            // A script that the object sits under is the one it refers to (a panel's owner), not a new blank.
+            var above = type.Assembly == typeof(Component).Assembly ? null : parent.gameObject.GetComponentInParent(type, true);
+            if (above != null) return above;
             var make = Concrete.TryGetValue(type, out var concrete) ? concrete : type;
             if (make.IsAbstract) return null;
             var go = new GameObject(name, typeof(RectTransform));
@@ -86,6 +90,11 @@ namespace UnityEngine
             {
                 input.targetGraphic = go.AddComponent<Image>();
                 input.textComponent = go.AddComponent<TextMeshProUGUI>();
+            }
+            else if (component is ScrollRect scroll)
+            {
+                scroll.content = (RectTransform)new GameObject("Content", typeof(RectTransform)).transform;
+                scroll.content.SetParent(go.transform);
             }
             else if (component is Button || component is Toggle)
             {

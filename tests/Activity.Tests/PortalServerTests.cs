@@ -56,20 +56,12 @@ namespace Activity.Tests
             // The parser reads "-portalurl=" from the process's own command line, which a test host can't be given.
             typeof(StartupArgsParser).GetProperty(nameof(StartupArgsParser.PortalEnvironmentURL))
                 .SetValue(BrowserAppCommunicator.StartupArgsParser, Portal.Url);
+            typeof(StartupArgsParser).GetProperty(nameof(StartupArgsParser.MissingPortalUrl))
+                .SetValue(BrowserAppCommunicator.StartupArgsParser, false);
         }
 
-        /// <summary>
-        /// The game starts again with its portal service: every object goes, the singletons the portal calls use are
-        /// made anew.
-        /// </summary>
-        internal static void StartGame()
-        {
-            EngineLoop.Reset();
-            Singleton<PortalService>.OneTimeSetupForTest();
-            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
-            Singleton<AppSettings>.OneTimeSetupForTest();
-            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
-        }
+        /// <summary>The game starts again with its portal service: every object goes, and every singleton may be made anew.</summary>
+        internal static void StartGame() => UIRig.Reset();
 
         /// <summary>Runs frames until the command's answer comes back on the main thread.</summary>
         internal static (Status status, T response) Call<T>(Action<Action<Status, T>> send)

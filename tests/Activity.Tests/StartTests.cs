@@ -1,10 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Example;
+using GlobalBehaviours;
+using Newtonsoft.Json;
+using Assessment.FirstTimeAssessment.Screens;
+using UI.ActivitySelection;
+using UI.Form;
+using UI.Login;
+using UI.Login.Views;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Activity.Tests
@@ -13,8 +23,10 @@ namespace Activity.Tests
     /// The game's start as the README runs it (the host example): the first scene, the startup scene, the login step.
     /// </summary>
     [Collection("Engine")]
-    public class StartTests
+    public class StartTests : IDisposable
     {
+        public void Dispose() => UIRig.Reset();
+
         [Fact]
         public void The_start_with_the_launcher_arguments_reaches_the_login_step()
         {
@@ -23,6 +35,52 @@ namespace Activity.Tests
             var loaded = output.Where(l => l.StartsWith("[host] Scene loaded: ")).Select(l => l.Substring(21)).ToArray();
             Assert.Equal(new[] { SceneList.EntryPoint, SceneList.StartupScene, SceneList.LoginScene }, loaded);
             Assert.Contains("[host] Stopped in scene: " + SceneList.LoginScene, output);
+        }
+
+        [Fact]
+        public void A_user_signing_in_on_the_login_panel_reaches_the_home_scene_and_its_controller_runs()
+        {
+            // A patient of the portal stand-in's own user list, known to the portal this test process runs.
+            var user = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "users.json")))
+                .First(u => u["Type"] == "Patient");
+            PortalStandInForTests.Portal.Accounts.Add(user["Email"], user["Password"], user["Type"], user["FirstName"], user["LastName"]);
+            UIRig.Reset();
+
+            Assert.Equal(new[] { SceneList.EntryPoint, SceneList.StartupScene, SceneList.LoginScene }, GameStart.Run());
+
+            // The e-mail step, then the password step, typed and clicked as a user does.
+            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = user["Email"];
+            Click(Shown<MainView>(), "_continueButton");
+            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
+            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = user["Password"];
+            Click(password, "_continueButton");
+
+            // A new patient then chooses how to exercise, accepts the terms and skips the camera tutorial.
+            Click(Shown<ExercisePreferencePrompt>(p => UIRig.Get<LoginInfo>(p, "_info") != null), "_continueButton");
+            var terms = Shown<TermsOfService>(t => UIRig.Get<LoginInfo>(t, "_info") != null);
+            UIRig.Get<Toggle>(UIRig.Get<TermsOfServiceScrollView>(terms, "_scrollView"), "_acceptCheckbox").isOn = true;
+            Click(terms, "_continueButton");
+            var camera = Shown<CameraTutorialScreen>(c => c.gameObject.activeInHierarchy);
+            camera.SkipButton.onClick.Invoke();
+
+            Assert.True(GameStart.RunFrames(() => SceneManager.GetActiveScene().name == SceneList.ActivitySelect, 600), "still in " + SceneManager.GetActiveScene().name);
+            Assert.True(GameStart.RunFrames(() => HomeAndExitButton.SceneGoHome != null, 60), "the home scene's controller never ran");
+        }
+
+        // The login scene's screen once it is shown.
+        private static T Shown<T>(Func<T, bool> shown = null) where T : UnityEngine.Object
+        {
+            T screen = null;
+            Assert.True(GameStart.RunFrames(() => (screen = UnityEngine.Object.FindObjectOfType<T>()) != null && (shown == null || shown(screen)), 600),
+                typeof(T).Name + " never shown");
+            return screen;
+        }
+
+        private static void Click(object screen, string button)
+        {
+            var press = UIRig.Get<Button>(screen, button);
+            Assert.True(GameStart.RunFrames(() => press.interactable, 60), button + " never enabled");
+            press.onClick.Invoke();
         }
 
         private static int FreePort()

@@ -272,6 +272,9 @@ namespace Activity.Tests
                 for (var b = type.BaseType; b != null; b = b.BaseType)
                 {
                     if (!b.IsGenericType || b.GetGenericTypeDefinition() != typeof(global::General.Globals.Singleton<>)) continue;
+                    // One made off the main thread while the objects went (by a queue thread of the last session) is
+                    // not kept either.
+                    b.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                     b.GetMethod("OneTimeSetupForTest").Invoke(null, null);
                     break;
                 }

@@ -73,7 +73,11 @@ namespace Activity.Tests
 
         private static SignUpForm BuildSignUp()
         {
-            var form = new SignUpForm { View = UIRig.Build<SignUpView>() };
+            // The form as the login scene shows it: the sign-up view of the login panel.
+            var flow = UIRig.Build<LoginFlow>(go => go.AddComponent<UnityEngine.EventSystems.EventSystem>());
+            EngineLoop.RunFrames(2);
+            flow.SwitchToSignUpView("");
+            var form = new SignUpForm { View = UIRig.Get<SignUpView>(flow, "_signUpView") };
             form.Email = UIRig.Get<TextFormField>(form.View, "_emailField");
             form.Password = UIRig.Get<TextFormField>(form.View, "_passwordField");
             form.Confirm = UIRig.Get<TextFormField>(form.View, "_passwordConfirmField");
@@ -389,6 +393,8 @@ namespace Activity.Tests
             form.SuccessText.transform.SetParent(success.transform);
             form.Panel.NewUserAddedEvent += (user, autoLogin) => form.Added.Add((user, autoLogin));
             EngineLoop.RunFrames(2);
+            // Its controller (a blank one, under the panel here) hides the panel as the scene starts; the scene shows it.
+            form.Panel.gameObject.SetActive(true);
             form.Panel.Open();
             return form;
         }
