@@ -44,9 +44,10 @@ namespace Activity.Tests
         {
             // The game's files go in the test run's own folder before anything reads the folder.
             CoreSaveTests.UseFreshStandInFolder();
-            // The game's pipe clients hold pool threads for good; replies must not wait behind them.
+            // The game's pipe clients hold pool threads for good (more with each start of its global object); replies must
+            // not wait behind them.
             ThreadPool.GetMinThreads(out var workers, out var ports);
-            ThreadPool.SetMinThreads(Math.Max(workers, 64), ports);
+            ThreadPool.SetMinThreads(Math.Max(workers, 512), ports);
             var free = new TcpListener(IPAddress.Loopback, 0);
             free.Start();
             var port = ((IPEndPoint)free.LocalEndpoint).Port;
@@ -60,8 +61,19 @@ namespace Activity.Tests
                 .SetValue(BrowserAppCommunicator.StartupArgsParser, false);
         }
 
-        /// <summary>The game starts again with its portal service: every object goes, and every singleton may be made anew.</summary>
-        internal static void StartGame() => UIRig.Reset();
+        /// <summary>
+        /// The game starts again with its portal service: every object goes, the singletons the portal calls use are
+        /// made anew.
+        /// </summary>
+        internal static void StartGame()
+        {
+            EngineLoop.Reset();
+            Singleton<PortalService>.OneTimeSetupForTest();
+            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
+            Singleton<AppSettings>.OneTimeSetupForTest();
+            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
+            Singleton<BrowserAppCommunicator>.OneTimeSetupForTest();
+        }
 
         /// <summary>Runs frames until the command's answer comes back on the main thread.</summary>
         internal static (Status status, T response) Call<T>(Action<Action<Status, T>> send)
@@ -199,7 +211,15 @@ namespace Activity.Tests
             Assert.True(RunUntil(() => UIRig.Get<TMP_Text>(confirm, "Validator").text == "The passwords do not match."), "the refusal's message is not shown");
 
             // A new user signs up with an e-mail that is taken; the login screen follows the form's loading state.
-            var signUp = UIRig.Build<SignUpView>();
+            // The form alone: the login panel that owns it stays switched off.
+            var owner = new GameObject("LoginFlow");
+            owner.SetActive(false);
+            var form = new GameObject("SignUp");
+            form.SetActive(false);
+            var signUp = form.AddComponent<SignUpView>();
+            UIRig.Set(signUp, "_loginFlow", owner.AddComponent<UI.Login.LoginFlow>());
+            Placeholder.Fill(signUp);
+            form.SetActive(true);
             signUp.OnLoading += loading => { };
             EngineLoop.RunFrames(2);
             var emailField = UIRig.Get<TextFormField>(signUp, "_emailField");
