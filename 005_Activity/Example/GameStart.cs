@@ -1,9 +1,9 @@
 // The host's part: a stand-in for the engine's player loop at launch, not part of the game. It does what the engine
 // does when the player starts: the build's resources are put in the player's data folder; each scene the game loads
-// creates its scene controller on a new object; the first scene (SceneList.EntryPoint) is loaded, and frames run
+// creates its scene controller on a placeholder (the engine stand-in's Placeholder: a blank object for each reference
+// the scene would have set); the first scene (SceneList.EntryPoint) is loaded, and frames run at the player's rate
 // (Awake, OnEnable, Start, Update, coroutines) while the game's own code moves from scene to scene through
-// SceneManager. Everything else (singletons, prefabs, the references a scene would have set) is left to the game's
-// code and the engine stand-in.
+// SceneManager. Everything else (singletons, prefabs) is left to the game's code and the engine stand-in.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
