@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using General.Attributes;
 using System.Threading;
 using Activity.BallMaze;
 using Activity.Cycling.Controllers;
@@ -69,14 +71,15 @@ namespace Example
             foreach (var scene in Scenes.Select(s => s.scene).Distinct())
                 EngineLoop.RegisterScene(scene, () =>
                 {
-                    // The scene's content is a placeholder: its UI's event system, an object for each script it holds,
-                    // and a blank object for each reference.
+                    // The scene's content is a placeholder: its UI's event system, an object for each script it holds
+                    // (first those that its scripts find in the scene, [FindInScene]), and a blank object for each reference.
                     new GameObject("EventSystem", typeof(EventSystem));
-                    var objects = Scenes.Where(s => s.scene == scene).Select(s =>
+                    var scripts = Scenes.Where(s => s.scene == scene).Select(s => s.script).ToList();
+                    var objects = scripts.SelectMany(FoundInScene).Except(scripts).Concat(scripts).Select(script =>
                     {
-                        var go = new GameObject(s.script.Name);
+                        var go = new GameObject(script.Name);
                         go.SetActive(false);
-                        Placeholder.Fill(go.AddComponent(s.script));
+                        Placeholder.Fill(go.AddComponent(script));
                         return go;
                     }).ToList();
                     foreach (var go in objects) go.SetActive(true);
@@ -113,6 +116,15 @@ namespace Example
                 if (wait > TimeSpan.Zero) Thread.Sleep(wait);
             }
             return condition();
+        }
+
+        // The scripts that a script finds in its scene: its required [FindInScene] references.
+        private static IEnumerable<Type> FoundInScene(Type script)
+        {
+            for (var type = script; type != null; type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (field.GetCustomAttribute<FindInSceneAttribute>() is { Mode: FindInSceneAttributeMode.Required } && typeof(Component).IsAssignableFrom(field.FieldType))
+                        yield return field.FieldType;
         }
 
         // The game's resources (005_Activity/Resources, copied beside this program) go into the player's data folder,

@@ -15,12 +15,23 @@ using UI.Login;
 using UI.Login.Views;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Activity.BallMaze;
+using Activity.BaseActivityControllerStates;
+using Assessment.FirstTimeAssessment;
+using General;
+using General.Configuration;
+using General.Globals;
+using General.ProgramLoader;
+using InputValvotix;
+using UI.PreActivity;
+using UnityEngine;
 using Xunit;
 
 namespace Activity.Tests
 {
     /// <summary>
-    /// The game's start as the README runs it (the host example): the first scene, the startup scene, the login step.
+    /// The game's start as the README runs it (the host example): the first scene, the startup scene, the login step,
+    /// and on from sign-in to the home scene and an activity.
     /// </summary>
     [Collection("Engine")]
     public class StartTests : IDisposable
@@ -66,6 +77,46 @@ namespace Activity.Tests
             Assert.True(GameStart.RunFrames(() => SceneManager.GetActiveScene().name == SceneList.ActivitySelect, 600), "still in " + SceneManager.GetActiveScene().name);
             Assert.True(GameStart.RunFrames(() => HomeAndExitButton.SceneGoHome != null, 60), "the home scene's controller never ran");
         }
+
+        [Fact]
+        public void A_standing_user_who_did_the_assessment_starts_an_activity_through_the_loading_screen_to_where_it_waits_for_a_player()
+        {
+            // A returning patient of the portal: registered, terms agreed, exercising standing.
+            var email = $"stan-{Guid.NewGuid():N}@example.test";
+            var user = PortalStandInForTests.Portal.Accounts.Add(email, "s3cret-pass", "Patient", "Stan", "Ding").User;
+            (user.AgreedToTermsOfService, user.Stance) = (true, OBTENEX.Portal.Lib.SimpleStance.Standing);
+            UIRig.Reset();
+            GameStart.Run();
+            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = email;
+            Click(Shown<MainView>(), "_continueButton");
+            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
+            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = "s3cret-pass";
+            Click(password, "_continueButton");
+            Assert.True(GameStart.RunFrames(() => Scene == SceneList.ActivitySelect, 600), "still in " + Scene);
+            // The assessment, done before, as its end saves it.
+            new AssessmentSaveData().SetAssessmentComplete(10);
+
+            // BallMaze's tile (as the home screen's activity list holds it) opened, and its start pressed.
+            var tile = ScriptableObject.CreateInstance<ActivityTileData>();
+            UIRig.Set(tile, "_type", ModuleType.BallMaze);
+            UIRig.Set(tile, "_activityScene", SceneList.BallMazeScene);
+            var popup = Shown<PreActivityPopup>();
+            popup.ShowPopupForActivity(tile, false);
+            Assert.True(GameStart.RunFrames(() => UIRig.Get<ActivityTileData>(popup, "_selectedActivity") == tile, 60));
+            Click(popup, "_startButton");
+
+            // The loading screen waits for the camera, then loads the scene: the round's intro, its tutorial open, the
+            // camera on and no player in view.
+            Assert.True(GameStart.RunFrames(() => Scene == SceneList.BallMazeScene, 600), "still in " + Scene);
+            Assert.Equal(SimpleStance.Standing, ProgramManager.Instance.CurrentModule.Stance);
+            var game = Shown<BallMazeActivityController>(g => g.StateMachine.CurrentState is IntroState);
+            Assert.True(game.TutorialVideoDisplay.gameObject.activeInHierarchy);
+            var sensor = Singleton<InputManager>.Instance.Sensor;
+            Assert.True(sensor.IsConnected);
+            Assert.False(sensor.HasActivePose);
+        }
+
+        private static string Scene => SceneManager.GetActiveScene().name;
 
         // The login scene's screen once it is shown.
         private static T Shown<T>(Func<T, bool> shown = null) where T : UnityEngine.Object
