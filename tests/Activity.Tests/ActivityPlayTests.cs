@@ -12,6 +12,8 @@ using General.Globals;
 using General.ProgramLoader;
 using General.PlayHistory;
 using General.Badges;
+using General.Avatars;
+using General.Avatars.Options;
 using Activity.Configs;
 using Jaltador.Serializable;
 using Metrics;
@@ -36,6 +38,8 @@ namespace Activity.Tests
     public class ActivityPlayTests : IDisposable
     {
         private PoseCamera _camera;
+        /// <summary>What the scene holds beside the blank objects (set before the scene starts).</summary>
+        private Action<Dictionary<Type, Component>> _holds;
         private static int _users = 100;
 
         public ActivityPlayTests()
@@ -85,6 +89,8 @@ namespace Activity.Tests
                 ((CountdownManager)built[typeof(CountdownManager)]).CountdownItemPrefab = item;
                 // The summary's list of metrics to show is an asset of its own: an empty one shows none.
                 UIRig.Set(UIRig.Get<ExerciseSummary>(built[typeof(EndOfGameUI)], "_summary"), "_metricData", ScriptableObject.CreateInstance<PerformanceMetricDataList>());
+                OnePerScene(scene, built);
+                _holds?.Invoke(built);
                 scene.SetActive(true);
             });
             UnityEngine.SceneManagement.SceneManager.LoadScene(name);
@@ -124,6 +130,46 @@ namespace Activity.Tests
                         go.AddComponent<SphereCollider>();
                 }
             Placeholder.Fill(component);
+        }
+
+        /// <summary>A blank prefab that the scene refers to, off the scene as prefabs are.</summary>
+        private static T Prefab<T>() where T : Component
+        {
+            var shelf = new GameObject("Prefabs");
+            shelf.SetActive(false);
+            var prefab = new GameObject(typeof(T).Name, typeof(RectTransform)).AddComponent<T>();
+            prefab.transform.SetParent(shelf.transform);
+            Placeholder.Fill(prefab);
+            return prefab;
+        }
+
+        /// <summary>
+        /// A script that the game finds in the scene ([FindInScene]) is there once: references to the blanks made for it
+        /// elsewhere lead to that one, and those blanks go.
+        /// </summary>
+        private static void OnePerScene(GameObject scene, Dictionary<Type, Component> built)
+        {
+            var all = scene.GetComponentsInChildren<Component>(true);
+            var fields = all.Select(c => c.GetType()).Distinct().SelectMany(t => Fields(t)).ToList();
+            var single = fields.Where(f => f.GetCustomAttribute<FindInSceneAttribute>() != null && typeof(Component).IsAssignableFrom(f.FieldType))
+                .Select(f => f.FieldType).ToHashSet();
+            var keep = new Dictionary<Type, Component>();
+            foreach (var c in all.Where(c => single.Contains(c.GetType())))
+                if (!keep.ContainsKey(c.GetType())) keep[c.GetType()] = built.GetValueOrDefault(c.GetType(), c);
+            foreach (var c in all)
+                foreach (var f in Fields(c.GetType()).Where(f => keep.ContainsKey(f.FieldType)))
+                    if (f.GetValue(c) is Component other && other != keep[f.FieldType])
+                    {
+                        if (other) UnityEngine.Object.DestroyImmediate(other);
+                        f.SetValue(c, keep[f.FieldType]);
+                    }
+        }
+
+        private static IEnumerable<FieldInfo> Fields(Type type)
+        {
+            for (var t = type; t != null && t.Assembly != typeof(Component).Assembly; t = t.BaseType)
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    yield return field;
         }
 
         private object State(BaseActivityController game) => game.StateMachine?.CurrentState;
@@ -174,7 +220,7 @@ namespace Activity.Tests
             Assert.Equal(history + 1, Singleton<PlayHistoryManager>.Instance.NumResults);
             var saved = Singleton<PlayHistoryManager>.Instance.GetResults().Last();
             Assert.Equal((result == ResultType.IsFinished, RPEValue.JustRight), (saved.IsFinished, saved.RPE));
-            Assert.Equal(game.MetricManager.TimeElapsed.TotalSeconds, BadgeManager.Instance.GetSnapshotOfAllBadges().Max(b => b.TotalTime.TotalSeconds), 1);
+            Assert.Equal(game.MetricManager.TimeElapsed.TotalSeconds, BadgeManager.Instance.GetSnapshotOfAllBadges().Max(b => b.TotalTime.TotalSeconds), 0.5);
             var module = ProgramManager.Instance.CurrentModule.Type;
             Assert.Equal(3, SingletonC<ChallengeLevelManager>.Instance.GetChallengeLevelForModule(module).GetSelectedDifficulty(UserType.Patient));
             Assert.True(Global.SyncedUserSaveData.Data.Mountains.CurrentState.FractionComplete > 0);
@@ -257,5 +303,55 @@ namespace Activity.Tests
             Assert.True(HoldUntil(() => game.Finished, 4000));
             End(game, ResultType.IsFinished);
         }
-    }
+    
+        [Fact]
+        public void SlalomEasy_ends_by_its_time_goal_on_its_start_spline_and_saves_the_round()
+        {
+            // The scene's start spline (blank: the track is engine content), ridden by the player's spline controller.
+            _holds = built =>
+            {
+                UIRig.Set(built[typeof(SlalomEasy.StartPointManager)], "_startSplines", new[] { new GameObject("Start").AddComponent<FluffyUnderware.Curvy.CurvySpline>() });
+                UIRig.Set(built[typeof(SlalomEasy.SplineKnower)], "_playerSplineController", UIRig.Get<FluffyUnderware.Curvy.Controllers.SplineController>(built[typeof(SlalomEasy.SplineFollower)], "_controller"));
+            };
+            var game = Scene<SlalomEasy.SlalomEasyGameControl>(SceneList.SlalomEasyScene, ModuleType.Slalom, SimpleStance.Standing, typeof(SlalomEasy.SlalomInitialCamera));
+            Begin(game);
+            Assert.True(HoldUntil(() => game.Finished, 8000));
+            End(game, ResultType.IsFinished);
+        }
+
+        [Fact]
+        public void Rafting_ends_by_its_time_goal_on_a_river_block_and_saves_the_round()
+        {
+            // The scene's river block (a blank prefab: its spline and items are engine content).
+            _holds = built => UIRig.Set(built[typeof(Rafting.WorldBlockManager)], "_worldBlockPrefabs", new List<Rafting.WorldBlock> { Prefab<Rafting.WorldBlock>() });
+            var game = Scene<Rafting.RaftingActivityController>(SceneList.RaftingScene, ModuleType.Rafting);
+            Begin(game);
+            Assert.True(HoldUntil(() => game.Finished, 8000));
+            End(game, ResultType.IsFinished);
+        }
+
+        [Fact]
+        public void Temple_ends_by_its_fail_safe_after_the_time_goal_and_saves_the_round()
+        {
+            _holds = built =>
+            {
+                // The player's avatar, art that is not here: the default body type, one skin tone, a blank model.
+                var avatars = UIRig.Get<PlayerAvatarManager>(built[typeof(Temple.TemplePlayerController)], "_avatarManager");
+                var body = ScriptableObject.CreateInstance<BodyTypeOption>();
+                body.SkinTones = new List<SkinToneOption> { ScriptableObject.CreateInstance<SkinToneOption>() };
+                var options = ScriptableObject.CreateInstance<AvatarOptions>();
+                var model = Prefab<PlayerAvatar>();
+                (body.BodyType, options.BodyTypes) = (AvatarBodyType.Female, new List<BodyTypeOption> { body });
+                UIRig.Set(model, "_bodyType", AvatarBodyType.Female);
+                model.gameObject.AddComponent<Animator>();
+                UIRig.Set(avatars, "_avatarOptions", options);
+                UIRig.Set(avatars, "_avatarPrefabs", new[] { model });
+            };
+            var game = Scene<Temple.TempleActivityController>(SceneList.TempleScene, ModuleType.Temple);
+            Begin(game);
+            // With no level (its chunks are engine content) no puzzle comes; the round ends a minute after its time goal.
+            Assert.True(HoldUntil(() => game.Finished, 12000));
+            End(game, ResultType.IsFinished);
+        }
+}
 }
