@@ -289,18 +289,31 @@ namespace Activity.Tests
         }
 
         [Fact]
-        public void Cycling_ends_by_its_time_goal_through_the_score_and_effort_steps_and_saves_the_round()
+        public void Cycling_counts_knee_raises_and_lane_changes_ends_by_its_time_goal_and_saves_the_round()
         {
+            // The scene's starter chunk (a blank prefab: its road and terrain are engine content) gives the rider lanes.
+            _holds = built => UIRig.Set(built[typeof(Cycling.CyclingLevelGenerator)], "_starterChunks", new List<Cycling.CyclingLevelChunk> { Prefab<Cycling.CyclingLevelChunk>() });
             var game = Scene<Cycling.Controllers.CyclingActivityController>(SceneList.CyclingScene, ModuleType.Cycling);
             Begin(game);
+            var up = PoseCamera.Body();
+            up[BodyPart.KneeLeft] = new Vector2(-0.15f, -0.34f);
+            var armOut = PoseCamera.Body();
+            (armOut[BodyPart.ElbowLeft], armOut[BodyPart.WristLeft]) = (new Vector2(-0.45f, 0.3f), new Vector2(-0.7f, 0.3f));
             for (int i = 0; i < 10; i++)
             {
-                var up = PoseCamera.Body();
-                up[BodyPart.KneeLeft] = new Vector2(-0.15f, -0.34f);
                 Hold(up, 15);
                 Hold(PoseCamera.Body(), 15);
             }
+            for (int i = 0; i < 3; i++)
+            {
+                Hold(armOut, 30);
+                Hold(PoseCamera.Body(), 30);
+            }
             Assert.True(HoldUntil(() => game.Finished, 4000));
+            // Pedalling counts a quarter knee raise a second when still, more as the knees rise.
+            var metrics = game.MetricManager.GetAllMetrics();
+            Assert.True(metrics.Single(m => m.Name == MetricID.numKneeRaises).GetValueAsInt() > Math.Ceiling(game.MetricManager.TimeElapsed.TotalSeconds / 4));
+            Assert.Equal(3, metrics.Single(m => m.Name == MetricID.numArmLateralExtensions).GetValueAsInt());
             End(game, ResultType.IsFinished);
         }
     
