@@ -366,5 +366,5 @@ namespace Activity.Tests
             Assert.True(HoldUntil(() => game.Finished, 12000));
             End(game, ResultType.IsFinished);
         }
-}
+    }
 }
