@@ -71,14 +71,17 @@ namespace Example
             foreach (var scene in Scenes.Select(s => s.scene).Distinct())
                 EngineLoop.RegisterScene(scene, () =>
                 {
-                    // The scene's content is a placeholder: its UI's event system, an object for each script it holds
-                    // (first those that its scripts find in the scene, [FindInScene]), and a blank object for each reference.
+                    // The scene's content is a placeholder: its UI's event system and canvas, an object on the canvas for
+                    // each script it holds (first those that its scripts find in the scene, [FindInScene]), and a blank
+                    // object for each reference.
                     new GameObject("EventSystem", typeof(EventSystem));
+                    var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
                     var scripts = Scenes.Where(s => s.scene == scene).Select(s => s.script).ToList();
                     var objects = scripts.SelectMany(FoundInScene).Except(scripts).Concat(scripts).Select(script =>
                     {
                         var go = new GameObject(script.Name);
                         go.SetActive(false);
+                        go.transform.SetParent(canvas.transform);
                         Placeholder.Fill(go.AddComponent(script));
                         return go;
                     }).ToList();
