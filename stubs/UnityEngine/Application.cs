@@ -102,6 +102,14 @@ namespace UnityEngine
             finally { _raisingLog = false; }
         }
 
+        // Host hook: the app opened by a link, as the engine hands it on: absoluteURL set and deepLinkActivated raised,
+        // in the loop's context (as EngineLoop.SetFocus).
+        public static void OpenDeepLink(string url) => EngineLoop.InLoopContext(() =>
+        {
+            absoluteURL = url;
+            deepLinkActivated?.Invoke(url);
+        });
+
         public static bool QuitRequested { get; private set; }
 
         public static void Quit() => Quit(0);

@@ -8,6 +8,7 @@
 //   EngineLoop.SetFocus(bool), SetPause(bool)  the window gaining/losing focus, the app paused/resumed
 //                                     (OnApplicationFocus/OnApplicationPause to every behaviour); both run in the
 //                                     loop's context (below), as on the engine's main thread
+//   Application.OpenDeepLink(url)     the app opened by a link (absoluteURL, deepLinkActivated), in the loop's context
 //   Application.Quit()                OnApplicationQuit, then every object destroyed; Application.QuitRequested
 //                                     (and ExitCode) tell the host to stop
 //   EngineLoop.Reset()                destroys every object and forgets scenes, timers and coroutines

@@ -254,13 +254,15 @@ namespace UnityEngine
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(ComponentList.OfType<T>()); }
         public Component[] GetComponents(Type type) => ComponentList.Where(type.IsInstanceOfType).ToArray();
 
+        // As the engine searches: the object asked is searched whether it is active or not (a copy of an inactive
+        // template finds its label); below it, an object switched off (and all under it) only with includeInactive.
         private IEnumerable<GameObject> Down(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             yield return this;
             foreach (var child in transform.ChildList.ToArray())
-                foreach (var go in child.gameObject.Down(includeInactive))
-                    yield return go;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var go in child.gameObject.Down(includeInactive))
+                        yield return go;
         }
 
         private IEnumerable<GameObject> Up(bool includeInactive)
@@ -314,6 +316,7 @@ namespace UnityEngine
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
+            if (!activeInHierarchy) return;
             foreach (var go in Down(false).ToArray()) go.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
         }
 

@@ -2,8 +2,9 @@
 // is. A placeholder is an object with its component, and for each reference that the component serializes (public or
 // [SerializeField]; a component, GameObject or Transform) a blank child object of that type, filled the same way a few
 // levels deep (a reference to a script that the object sits under is that script); a list of the engine's own parts
-// holds one. Resources gives a prefab that has no file as such a placeholder; a host builds a scene's objects with
-// Fill. Nothing is drawn; assets and values keep what the class gives them.
+// holds one; a component the script fetches for itself ([GetComponent]) is on its object, or on a child where it
+// looks in its children. Resources gives a prefab that has no file as such a placeholder; a host builds a scene's
+// objects with Fill. Nothing is drawn; assets and values keep what the class gives them.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,11 +43,18 @@ namespace UnityEngine
                     if (field.GetValue(owner) is Object set && set) continue;
                     if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
                     {
-                        // A component that the script fetches for itself ([GetComponent]) is on its own object.
-                        if (field.GetCustomAttributes().Any(a => a.GetType().Name == "GetComponentAttribute")
-                            && typeof(Component).IsAssignableFrom(field.FieldType) && owner.GetComponent(field.FieldType) == null
+                        // A component that the script fetches for itself ([GetComponent]) is on its own object, or on a
+                        // blank child where the script looks in its children.
+                        var fetch = field.GetCustomAttributes().FirstOrDefault(a => a.GetType().Name == "GetComponentAttribute");
+                        var inChildren = fetch?.GetType().GetProperty("Mode")?.GetValue(fetch)?.ToString() == "IncludeChildren";
+                        if (fetch != null && typeof(Component).IsAssignableFrom(field.FieldType)
+                            && (inChildren ? owner.GetComponentInChildren(field.FieldType, true) : owner.GetComponent(field.FieldType)) == null
                             && !(Concrete.TryGetValue(field.FieldType, out var kind) ? kind : field.FieldType).IsAbstract)
-                            owner.gameObject.AddComponent(Concrete.TryGetValue(field.FieldType, out kind) ? kind : field.FieldType);
+                        {
+                            var holder = owner.gameObject;
+                            if (inChildren) (holder = new GameObject(field.Name, typeof(RectTransform))).transform.SetParent(owner.transform);
+                            holder.AddComponent(Concrete.TryGetValue(field.FieldType, out kind) ? kind : field.FieldType);
+                        }
                         continue;
                     }
                     if (field.FieldType.IsArray || field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
