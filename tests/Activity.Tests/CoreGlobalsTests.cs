@@ -132,17 +132,11 @@ namespace Activity.Tests
         [Fact]
         public void The_launcher_hears_the_game_is_running_a_second_after_startup()
         {
-            // A write client of an earlier test's game, stopped while it waited for the launcher, connects and leaves
-            // without a word; the launcher then listens again.
-            string line = null;
-            for (int attempt = 0; line == null && attempt < 20; attempt++)
-            {
-                using var launcher = new NamedPipeServerStream("TelmeViaCommunicatorIncomingPipe", PipeDirection.In);
-                var connected = launcher.WaitForConnectionAsync();
-                if (attempt == 0) EngineLoop.RunFrames(70);
-                Assert.True(connected.Wait(TimeSpan.FromSeconds(10)), "the game never connected");
-                line = new StreamReader(launcher).ReadLine();
-            }
+            using var launcher = new NamedPipeServerStream("TelmeViaCommunicatorIncomingPipe", PipeDirection.In);
+            var connected = launcher.WaitForConnectionAsync();
+            EngineLoop.RunFrames(70);
+            Assert.True(connected.Wait(TimeSpan.FromSeconds(10)), "the game never connected");
+            string line = new StreamReader(launcher).ReadLine();
 
             Assert.Contains("UnityIsActive", line);
         }

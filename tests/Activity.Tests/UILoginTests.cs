@@ -261,9 +261,23 @@ namespace Activity.Tests
     /// </summary>
     internal static class UIRig
     {
+        /// <summary>
+        /// A stopped game's launcher pipe clients go on trying to connect (their connect can't be called off) until a
+        /// launcher listens, where a player's process would have ended them: each connects here, finds its game gone
+        /// and ends, so it holds no thread and takes no later launcher's connection.
+        /// </summary>
+        internal static void EndStoppedPipeClients()
+        {
+            foreach (var (name, direction) in new[] { ("TelmeViaCommunicatorIncomingPipe", System.IO.Pipes.PipeDirection.In), ("TelmeViaCommunicatorOutgoingPipe", System.IO.Pipes.PipeDirection.Out) })
+                while (true)
+                    using (var launcher = new System.IO.Pipes.NamedPipeServerStream(name, direction, 1, System.IO.Pipes.PipeTransmissionMode.Byte, System.IO.Pipes.PipeOptions.Asynchronous))
+                        if (!launcher.WaitForConnectionAsync().Wait(20)) break;
+        }
+
         public static void Reset()
         {
             EngineLoop.Reset();
+            EndStoppedPipeClients();
             Time.timeScale = 1f;
             // Singletons destroyed by the reset may be made again, as in a new play session.
             foreach (var type in typeof(WCF.PortalService).Assembly.GetTypes())
