@@ -40,12 +40,8 @@ namespace Activity.Tests
 
         public AIAgentManagerTests()
         {
-            EngineLoop.Reset();
+            StartGame();
             Singleton<AIAgentManager>.OneTimeSetupForTest();
-            Singleton<AppSettings>.OneTimeSetupForTest();
-            Singleton<PortalService>.OneTimeSetupForTest();
-            Singleton<MainThreadTaskQueue>.OneTimeSetupForTest();
-            Singleton<PlayHistoryManager>.OneTimeSetupForTest();
         }
 
         public void Dispose()
