@@ -167,7 +167,7 @@ namespace Activity.Tests
 
             _globals.IAPManager.StartPurchaseFlow();
 
-            Assert.True(EngineLoop.RunUntil(() => browser.Url.Contains("/subscription?installationId="), 600), browser.Url);
+            Assert.True(Example.GameStart.RunFrames(() => browser.Url.Contains("/subscription?installationId="), 600), browser.Url);
             Assert.StartsWith(DebugUtils.PortalUrl, browser.Url);
             Assert.False(panel.gameObject.activeSelf);
 
@@ -218,9 +218,11 @@ namespace Activity.Tests
             {
                 dropdown.value = (int)Language.French;
                 Assert.Equal((Language.French, "Continuer", "Erreur"), (LanguageSaveData.CurrentLanguage, label.text, I2.Loc.ScriptLocalization.Common.Error));
+                Assert.Equal(new[] { "Anglais", "Français" }, dropdown.options.Select(o => o.text));
 
                 dropdown.value = (int)Language.English;
                 Assert.Equal((Language.English, "Continue", "Error"), (LanguageSaveData.CurrentLanguage, label.text, I2.Loc.ScriptLocalization.Common.Error));
+                Assert.Equal(new[] { "English", "French" }, dropdown.options.Select(o => o.text));
             }
             finally
             {
@@ -233,8 +235,8 @@ namespace Activity.Tests
         {
             var wired = UIRig.Get<System.Collections.IList>(_globals.AuthController, "_wiredControllers");
             Assert.Equal(4, wired.Count);
-            var config = Singleton<AIAgent.AIAgentManager>.Instance.PromptConfigs;
-            Assert.Equal(("AIAgentPromptConfiguration", "gpt-4o-mini"), (config.name, config.OpenAI_Model));
+            // The class leaves its voices empty outside the editor: this one comes from the data folder's file.
+            Assert.Equal("21m00Tcm4TlvDq8ikWAM", Singleton<AIAgent.AIAgentManager>.Instance.PromptConfigs?.ElevenLabs_FemaleVoice?.VoiceId);
         }
     }
 }

@@ -113,10 +113,15 @@ namespace I2.Loc
         public virtual string GetParameterValue(string ParamName) => null;
     }
 
-    /// <summary>Shows each of its terms, translated, as the options of the dropdown on its object.</summary>
+    /// <summary>Shows each of its terms, translated, as the options of the dropdown on its object, again at each
+    /// language change from its start until it is destroyed.</summary>
     public class LocalizeDropdown : MonoBehaviour
     {
         public List<string> _Terms = new List<string>();
+
+        private void Start() => LocalizationManager.OnLocalizeEvent += UpdateLocalizationTMPro;
+
+        private void OnDestroy() => LocalizationManager.OnLocalizeEvent -= UpdateLocalizationTMPro;
 
         public void UpdateLocalizationTMPro()
         {
