@@ -233,8 +233,11 @@ namespace Activity.Tests
         [Fact]
         public void The_start_loads_the_sign_in_settings_and_the_agent_configuration_from_the_data_folder()
         {
-            var wired = UIRig.Get<System.Collections.IList>(_globals.AuthController, "_wiredControllers");
-            Assert.Equal(4, wired.Count);
+            // The Microsoft sign-in is made from the settings file; without it the controller is never made or wired.
+            var loading = new System.Collections.Generic.List<Auth.AuthType>();
+            _globals.AuthController.OnLoading += (type, isLoading) => loading.Add(type);
+            _globals.AuthController.SignInWithMicrosoft();
+            Assert.Equal(new[] { Auth.AuthType.Microsoft }, loading);
             // The class leaves its voices empty outside the editor: this one comes from the data folder's file.
             Assert.Equal("21m00Tcm4TlvDq8ikWAM", Singleton<AIAgent.AIAgentManager>.Instance.PromptConfigs?.ElevenLabs_FemaleVoice?.VoiceId);
         }
