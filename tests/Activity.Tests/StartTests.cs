@@ -10,6 +10,7 @@ using GlobalBehaviours;
 using Newtonsoft.Json;
 using Assessment.FirstTimeAssessment.Screens;
 using UI.ActivitySelection;
+using UI.ActivitySelection.PlayScreen;
 using UI.Form;
 using UI.Login;
 using UI.Login.Views;
@@ -96,12 +97,17 @@ namespace Activity.Tests
             // The assessment, done before, as its end saves it.
             new AssessmentSaveData().SetAssessmentComplete(10);
 
-            // BallMaze's tile (as the home screen's activity list holds it) opened, and its start pressed.
+            // BallMaze's tile, free to play (the user is unpaid), shown on the play screen's info panel once the home
+            // scene's controller has started; its play button, which opens only an unlocked tile, and the start pressed.
             var tile = ScriptableObject.CreateInstance<ActivityTileData>();
             UIRig.Set(tile, "_type", ModuleType.BallMaze);
             UIRig.Set(tile, "_activityScene", SceneList.BallMazeScene);
+            tile.IsFreeToPlay = true;
             var popup = Shown<PreActivityPopup>();
-            popup.ShowPopupForActivity(tile, false);
+            Shown<ActivitySelectController>(c => UIRig.Get<AssessmentSaveData>(c, "_assessmentSaveData") != null);
+            var info = UIRig.Build<GameInfoDisplay>();
+            info.SetContent(tile);
+            Click(UIRig.Get<PlayScreenPlayButton>(info, "_playButton"), "_button");
             Assert.True(GameStart.RunFrames(() => UIRig.Get<ActivityTileData>(popup, "_selectedActivity") == tile, 60));
             Click(popup, "_startButton");
 

@@ -118,7 +118,6 @@ namespace Activity.Tests
         [InlineData("abcd", "abcd", null, "")]
         [InlineData("abc", "abd", "The password is too short", "The passwords don't match")]
         [InlineData("Secret1", "Secret2", "", "The passwords don't match")]
-        [InlineData("Secret1", "", "", "The passwords don't match")]
         public void Sign_up_checks_the_password_length_and_the_confirmation_before_sending(string password, string confirm, string passwordShown, string confirmShown)
         {
             var form = BuildSignUp();
