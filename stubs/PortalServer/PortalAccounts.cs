@@ -1,8 +1,7 @@
 // Stand-in for the game's portal server: the accounts it keeps and its answer to each operation the game's commands
 // call (see StandInPortal.cs). Everything is held in memory; users come from the game's own sign-up call or from the
 // data file read at start (users.json). Sign-in checks the name and password and hands out a token that every later
-// call must carry. A purchase or subscription is never taken as paid: only a test's own call to GrantSubscription
-// sets one.
+// call must carry. A purchase or subscription is never taken as paid: every account is unpaid.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,9 +22,6 @@ namespace PortalServer
             public int OwnerId;
             public bool Deactivated;
             public bool Deleted;
-            public ActiveSubscriptionType SubscriptionType = ActiveSubscriptionType.Default;
-            public PaidSubscriptionStatus SubscriptionStatus = PaidSubscriptionStatus.None;
-            public PaidSubscriptionPlan SubscriptionPlan = PaidSubscriptionPlan.None;
             public string UserData;
             public readonly List<WCFHomeResult> PlayData = new List<WCFHomeResult>();
             public readonly List<WCFTimeSession> TimeSessions = new List<WCFTimeSession>();
@@ -47,12 +43,12 @@ namespace PortalServer
         /// <summary>The agent's master prompt, given at start (--master-prompt); without one the portal holds none.</summary>
         public string MasterPrompt { get; set; }
 
-        /// <summary>Reads users from a JSON list of {Email, Password, FirstName, LastName, Type}.</summary>
+        /// <summary>Reads users from a JSON list of {Email, Password, FirstName, LastName, Type, AIFeaturesEnabled}.</summary>
         public static PortalAccounts FromFile(string path)
         {
             var accounts = new PortalAccounts();
             foreach (var u in JsonSerializer.Deserialize<List<UserEntry>>(File.ReadAllText(path)) ?? new List<UserEntry>())
-                accounts.Add(u.Email, u.Password, u.Type ?? "Patient", u.FirstName, u.LastName);
+                accounts.Add(u.Email, u.Password, u.Type ?? "Patient", u.FirstName, u.LastName, u.AIFeaturesEnabled);
             return accounts;
         }
 
@@ -63,9 +59,10 @@ namespace PortalServer
             public string FirstName { get; set; }
             public string LastName { get; set; }
             public string Type { get; set; }
+            public bool AIFeaturesEnabled { get; set; }
         }
 
-        public Account Add(string email, string password, string type = "Patient", string firstName = null, string lastName = null)
+        public Account Add(string email, string password, string type = "Patient", string firstName = null, string lastName = null, bool aiFeaturesEnabled = false)
         {
             lock (this)
             {
@@ -77,21 +74,13 @@ namespace PortalServer
                         Id = _accounts.Count + 1, Email = email, Type = type, FirstName = firstName, LastName = lastName,
                         Language = "EN", LoginMode = LoginMode.EmailUsernamePassword, HasCredentials = true,
                         IsRegistrationComplete = firstName != null, StartDate = DateTime.UtcNow,
-                        AssessmentFrequency = AssessmentFrequency.None,
+                        AssessmentFrequency = AssessmentFrequency.None, AIFeaturesEnabled = aiFeaturesEnabled,
+                        // The game's own default for a user's agent (User's), which the user can turn off.
+                        AIFeaturePreference = AIFeaturePreference.TextAndVoice,
                     },
                 };
                 _accounts.Add(account);
                 return account;
-            }
-        }
-
-        /// <summary>FOR TESTS ONLY: the one way an account becomes paid here. The game's own calls never set it.</summary>
-        public void GrantSubscription(string email, ActiveSubscriptionType type, PaidSubscriptionStatus status, PaidSubscriptionPlan plan)
-        {
-            lock (this)
-            {
-                var account = ByEmail(email) ?? throw new ArgumentException("No account " + email);
-                (account.SubscriptionType, account.SubscriptionStatus, account.SubscriptionPlan) = (type, status, plan);
             }
         }
 
@@ -196,6 +185,7 @@ namespace PortalServer
             On<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONCreateUserAdvancedV3", (r, a, c, t) =>
             {
                 if (!c.IsClinician) { Refuse(a, FORBIDDEN, "Only a clinician adds patients."); return; }
+                if (RefuseTakenEmail(a, r.Email, null)) return;
                 var patient = Add(r.Email, null, "Patient", r.FirstName, r.LastName);
                 patient.OwnerId = c.User.Id;
                 patient.User.HasCredentials = false;
@@ -204,6 +194,7 @@ namespace PortalServer
             });
             Change<WCFCreateEditUserRequestV3, WCFCreateEditUserResponse>("JSONEditUserV3", "The details were saved.", (r, a, c, t) =>
             {
+                if (RefuseTakenEmail(a, r.Email, t)) return;
                 Edit(t, r);
                 (t.User.FirstName, t.User.LastName, t.User.Email) = (r.FirstName, r.LastName, r.Email);
                 a.EditedUser = t.User;
@@ -266,9 +257,9 @@ namespace PortalServer
             response.PlayingUser = playing.User;
             response.UserDisabled = caller.Deactivated;
             response.ProductVersionStatus = ProductVersionStatus.Valid;
-            response.ActiveSubscriptionType = caller.SubscriptionType;
-            response.PaidSubscriptionStatus = caller.SubscriptionStatus;
-            response.PaidSubscriptionPlan = caller.SubscriptionPlan;
+            response.ActiveSubscriptionType = ActiveSubscriptionType.Default;
+            response.PaidSubscriptionStatus = PaidSubscriptionStatus.None;
+            response.PaidSubscriptionPlan = PaidSubscriptionPlan.None;
         }
 
         private WCFLoginResponse Login(WCFLoginRequest request)
@@ -294,7 +285,7 @@ namespace PortalServer
             {
                 EmailErrors = string.IsNullOrWhiteSpace(request.Email) ? new[] { FormValidationErrorCodes.FieldRequired }
                     : !request.Email.Contains('@') ? new[] { FormValidationErrorCodes.WrongEmailFormat }
-                    : ByEmail(request.Email) != null ? new[] { FormValidationErrorCodes.EmailInUse } : new FormValidationErrorCodes[0],
+                    : EmailInUse(request.Email, null),
                 PasswordErrors = string.IsNullOrEmpty(request.Password) ? new[] { FormValidationErrorCodes.FieldRequired } : new FormValidationErrorCodes[0],
                 ConfirmationPasswordErrors = request.Password != request.ConfirmationPassword
                     ? new[] { FormValidationErrorCodes.ConfirmationDoesntMatch } : new FormValidationErrorCodes[0],
@@ -328,6 +319,24 @@ namespace PortalServer
                 Success = true,
                 LoginModes = account == null || account.Deleted ? new LoginMode[0] : new[] { account.User.LoginMode },
             };
+        }
+
+        /// <summary>An e-mail that an account other than the given one holds is in use.</summary>
+        private FormValidationErrorCodes[] EmailInUse(string email, Account self) =>
+            !string.IsNullOrWhiteSpace(email) && ByEmail(email) is { } other && other != self
+                ? new[] { FormValidationErrorCodes.EmailInUse } : new FormValidationErrorCodes[0];
+
+        /// <summary>Adding or editing a user refuses an e-mail in use as sign-up does. The add and edit forms read
+        /// the messages of every field, so each is sent.</summary>
+        private bool RefuseTakenEmail(WCFCreateEditUserResponse response, string email, Account self)
+        {
+            response.EmailErrors = EmailInUse(email, self);
+            if (response.EmailErrors.Length == 0) return false;
+            response.EmailErrorMessages = Messages(response.EmailErrors);
+            response.FirstNameErrorMessages = response.LastNameErrorMessages = response.InternalIdErrorMessages = new string[0];
+            response.AssessmentFrequencyErrorMessages = response.TimeZoneErrorMessages = response.UserLanguageErrorMessages = new string[0];
+            (response.Success, response.ErrorCode) = (false, VAILDATION_ERROR);
+            return true;
         }
 
         private static void Edit(Account account, WCFCreateEditUserRequestV3 request)

@@ -70,18 +70,14 @@ namespace Activity.Tests
             return manager;
         }
 
-        private static User SignIn(WCFUser wcf)
+        private static User SignIn(string firstName = "Ana")
         {
-            wcf.AIFeaturesEnabled = true;
-            wcf.AIFeaturePreference = AIFeaturePreference.TextAndVoice;
-            var user = new User(wcf);
+            var user = new User(new WCFUser { Id = 7000 + new System.Random().Next(1000), FirstName = firstName, Type = "Patient",
+                AIFeaturesEnabled = true, AIFeaturePreference = AIFeaturePreference.TextAndVoice });
             Global.UserSettings.SetLoggedInAndPlayingUser(user);
             EngineLoop.RunFrames(2);
             return user;
         }
-
-        private static User SignIn(string firstName = "Ana") =>
-            SignIn(new WCFUser { Id = 7000 + new System.Random().Next(1000), FirstName = firstName, Type = "Patient" });
 
         /// <summary>The exit confirmation as its prefab holds it, opened.</summary>
         private static GameObject OpenConfirmExit()
@@ -217,8 +213,7 @@ namespace Activity.Tests
                 // No user from an earlier test is playing when the agent starts.
                 Global.UserSettings.ClearLoggedInUser();
                 EngineLoop.RunFrames(2);
-                StandInPortalAccount(out _, out WCFLoginResponse login);
-                SignIn(login.User);
+                StandInPortalAccount(out _, out _);
                 Assert.True(RunUntil(() => manager.GetCachedMasterPrompt() == MasterPrompt), "the master prompt never came from the portal");
                 MethodInfo answerUser = typeof(AIAgentManager).GetMethod("AnswerUser", BindingFlags.NonPublic | BindingFlags.Instance);
 
@@ -314,7 +309,6 @@ namespace Activity.Tests
         {
             AIAgentManager manager = StartAgent();
             StandInPortalAccount(out PortalServer.PortalAccounts.Account account, out WCFLoginResponse login);
-            SignIn(login.User);
             // Consent lives in the user's save data: it is given once the first upload of that data has come back,
             // and counts once the portal's copy holds it.
             Assert.True(RunUntil(() => account.UserData != null), "the user's save data never reached the portal");
@@ -348,9 +342,7 @@ namespace Activity.Tests
         private static void StandInPortalAccount(out PortalServer.PortalAccounts.Account account, out WCFLoginResponse login)
         {
             string email = $"agent-{Guid.NewGuid():N}@example.test";
-            account = PortalStandInForTests.Portal.Accounts.Add(email, "agent-pass", firstName: "Ana");
-            account.User.AIFeaturesEnabled = true;
-            account.User.AIFeaturePreference = AIFeaturePreference.TextAndVoice;
+            account = PortalStandInForTests.Portal.Accounts.Add(email, "agent-pass", firstName: "Ana", aiFeaturesEnabled: true);
             WCFLoginResponse answer = null;
             Singleton<PortalService>.Instance.Login(email, "agent-pass", (_, r) => answer = r);
             Assert.True(RunUntil(() => answer != null) && answer.Success, "no sign-in at the portal stand-in");

@@ -370,7 +370,7 @@ namespace Activity.Tests
         // ---- admin: editing a client ----
 
         [Fact]
-        public void Editing_a_client_opens_with_its_details_sends_the_changes_and_renames_the_row()
+        public void Editing_a_client_opens_with_its_details_sends_the_changes_and_renames_the_row_and_the_portal_refuses_an_email_in_use()
         {
             var scene = OpenClientList();
             var edit = scene.Screen<EditUserPanel>(go => go.SetActive(false));
@@ -393,6 +393,29 @@ namespace Activity.Tests
 
             sent.OnComplete(Status.Success, new WCFCreateEditUserResponse { Message = "Saved", ModifiedUser = Client(first: "Anna") });
             Assert.Equal(("Saved", "Anna", ""), (scene.SuccessText.text, scene.Row.User.FirstName, first.Value));
+
+            // A clinician of the portal stand-in gives its client an email that another account holds. Portal calls wait
+            // on the main thread's queue, so they are made from another thread, as the portal's queue makes them.
+            T OffMainThread<T>(Func<T> call)
+            {
+                var task = System.Threading.Tasks.Task.Run(call);
+                Assert.True(PortalStandInForTests.RunUntil(() => task.IsCompleted), "no answer from the portal");
+                return task.Result;
+            }
+            var accounts = PortalStandInForTests.Portal.Accounts;
+            var clinician = accounts.Add($"clinic-{Guid.NewGuid():N}@example.test", "pass", "Clinician");
+            var client = accounts.Add(null, null);
+            client.OwnerId = clinician.User.Id;
+            global::General.Globals.Singleton<global::General.AppSettings>.Instance.ApiToken =
+                OffMainThread(() => new WCFLoginRequest { UsernameOrEmail = clinician.User.Email, Password = "pass" }.Login()).Token;
+            var email = UIRig.Get<TextFormField>(edit, "_emailField");
+            (UIRig.Get<TextFormField>(edit, "_clientIdField").Value, first.Value, email.Value) = (client.User.Id.ToString(), "Anna", clinician.User.Email);
+            UIRig.Get<Button>(edit, "_saveButton").onClick.Invoke();
+            sent = TakeQueued<GetEditUserCommand>();
+            sent.HandleComplete(OffMainThread(sent.Execute));
+            Assert.True(PortalStandInForTests.RunUntil(() => UIRig.Get<TMP_Text>(email, "Validator").text == "Error: An account with this email already exists."),
+                UIRig.Get<TMP_Text>(email, "Validator").text);
+            Assert.Null(client.User.Email);
         }
 
         // ---- agenda: the loading curtain between screens ----
