@@ -63,6 +63,9 @@ namespace Activity.Tests
             // A user of its own for each round, so that what the round saves is all that the user has.
             Global.UserSettings.SetLoggedInUser(new User { ID = ++_users, Type = UserType.Patient });
             Global.UserSettings.SetPlayingUserToBeSameAsLoggedInUser();
+            // A subscriber, for whom every activity's tile is open: the round starts behind the tiles' lock.
+            AppSettings.Instance.SubscriptionDetails = new InAppPurchase.SubscriptionDetails
+                { Type = OBTENEX.Portal.Lib.ActiveSubscriptionType.Paid, Store = OBTENEX.Portal.Lib.PaidSubscriptionStore.Stripe };
             SingletonC<ChallengeLevelManager>.Instance.SetLevelAndMax(module, 3, Global.UserSettings.LoggedInUser.Type);
             ProgramManager.Instance.LoadData(new global::General.Configuration.Module(module, module.ToString(), stance), TimeSpan.FromMinutes(1));
             _camera = new PoseCamera();
