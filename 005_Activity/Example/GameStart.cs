@@ -35,7 +35,7 @@ namespace Example
 {
     public static class GameStart
     {
-        // The scenes the game loads, each with the scene controller the scene holds (and the login scenes their panel).
+        // The scenes the game loads, each with the scene controller the scene holds (and the login and admin scenes their panel).
         private static readonly (string scene, Type script)[] Scenes =
         {
             (SceneList.EntryPoint, typeof(EntryPoint)),
@@ -46,6 +46,7 @@ namespace Example
             (SceneList.LoginScene_SYRIVIO, typeof(LoginFlowSyrivio)),
             (SceneList.ActivitySelect, typeof(ActivitySelectController)),
             (SceneList.AdminScene, typeof(AdminActivityController)),
+            (SceneList.AdminScene, typeof(AdminController)),
             (SceneList.FirstTimeAssessment, typeof(FirstTimeAssessmentController)),
             (SceneList.DebugSelect, typeof(DebugSelectSceneController)),
             (SceneList.MoveNetPerformanceDebug, typeof(MoveNetDebugSceneController)),

@@ -10,6 +10,7 @@ using GlobalBehaviours;
 using Newtonsoft.Json;
 using Assessment.FirstTimeAssessment.Screens;
 using UI.ActivitySelection;
+using UI.Admin;
 using UI.ActivitySelection.PlayScreen;
 using UI.Form;
 using UI.Login;
@@ -77,6 +78,32 @@ namespace Activity.Tests
 
             Assert.True(GameStart.RunFrames(() => SceneManager.GetActiveScene().name == SceneList.ActivitySelect, 600), "still in " + SceneManager.GetActiveScene().name);
             Assert.True(GameStart.RunFrames(() => HomeAndExitButton.SceneGoHome != null, 60), "the home scene's controller never ran");
+        }
+
+        [Fact]
+        public void A_clinician_signing_in_reaches_the_admin_scene_whose_client_list_shows_their_patient_from_the_portal()
+        {
+            // A returning clinician of the portal (terms agreed), and a patient of theirs.
+            var email = $"cli-{Guid.NewGuid():N}@example.test";
+            var clinician = PortalStandInForTests.Portal.Accounts.Add(email, "clinician-password", "Clinician", "Cli", "Nic").User;
+            clinician.AgreedToTermsOfService = true;
+            var patient = PortalStandInForTests.Portal.Accounts.Add($"pat-{Guid.NewGuid():N}@example.test", null, "Patient", "Pat", "Client");
+            patient.OwnerId = clinician.Id;
+            UIRig.Reset();
+            GameStart.Run();
+            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = email;
+            Click(Shown<MainView>(), "_continueButton");
+            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
+            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = "clinician-password";
+            Click(password, "_continueButton");
+            Assert.True(GameStart.RunFrames(() => Scene == SceneList.AdminScene, 600), "still in " + Scene);
+
+            // The admin panel asks the portal for the clinician's clients and lists each, its name partly hidden.
+            var list = Shown<AdminPatientList>();
+            AdminPatientButton row = null;
+            Assert.True(GameStart.RunFrames(() => (row = UIRig.Get<RectTransform>(list, "_content").GetComponentInChildren<AdminPatientButton>()) != null, 600), "no client listed");
+            Assert.Equal(patient.User.Email, row.User.Email);
+            Assert.Equal("Cl****, Pat ", UIRig.Get<TMPro.TextMeshProUGUI>(row, "_patientText").text);
         }
 
         [Fact]
