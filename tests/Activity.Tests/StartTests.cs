@@ -61,12 +61,7 @@ namespace Activity.Tests
 
             Assert.Equal(new[] { SceneList.EntryPoint, SceneList.StartupScene, SceneList.LoginScene }, GameStart.Run());
 
-            // The e-mail step, then the password step, typed and clicked as a user does.
-            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = user["Email"];
-            Click(Shown<MainView>(), "_continueButton");
-            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
-            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = user["Password"];
-            Click(password, "_continueButton");
+            SignIn(user["Email"], user["Password"]);
 
             // A new patient then chooses how to exercise, accepts the terms and skips the camera tutorial.
             Click(Shown<ExercisePreferencePrompt>(p => UIRig.Get<LoginInfo>(p, "_info") != null), "_continueButton");
@@ -91,11 +86,7 @@ namespace Activity.Tests
             patient.OwnerId = clinician.Id;
             UIRig.Reset();
             GameStart.Run();
-            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = email;
-            Click(Shown<MainView>(), "_continueButton");
-            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
-            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = "clinician-password";
-            Click(password, "_continueButton");
+            SignIn(email, "clinician-password");
             Assert.True(GameStart.RunFrames(() => Scene == SceneList.AdminScene, 600), "still in " + Scene);
 
             // The admin panel asks the portal for the clinician's clients and lists each, its name partly hidden.
@@ -115,11 +106,7 @@ namespace Activity.Tests
             (user.AgreedToTermsOfService, user.Stance) = (true, OBTENEX.Portal.Lib.SimpleStance.Standing);
             UIRig.Reset();
             GameStart.Run();
-            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = email;
-            Click(Shown<MainView>(), "_continueButton");
-            var password = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
-            UIRig.Get<TextFormField>(password, "_passwordField").Input.text = "s3cret-pass";
-            Click(password, "_continueButton");
+            SignIn(email, "s3cret-pass");
             Assert.True(GameStart.RunFrames(() => Scene == SceneList.ActivitySelect, 600), "still in " + Scene);
             // The assessment, done before, as its end saves it.
             new AssessmentSaveData().SetAssessmentComplete(10);
@@ -150,6 +137,16 @@ namespace Activity.Tests
         }
 
         private static string Scene => SceneManager.GetActiveScene().name;
+
+        // The e-mail step, then the password step, typed and clicked as a user does.
+        private static void SignIn(string email, string password)
+        {
+            UIRig.Get<TextFormField>(Shown<MainView>(), "_emailField").Input.text = email;
+            Click(Shown<MainView>(), "_continueButton");
+            var step = Shown<PasswordLogin>(p => p.gameObject.activeInHierarchy);
+            UIRig.Get<TextFormField>(step, "_passwordField").Input.text = password;
+            Click(step, "_continueButton");
+        }
 
         // The login scene's screen once it is shown.
         private static T Shown<T>(Func<T, bool> shown = null) where T : UnityEngine.Object
