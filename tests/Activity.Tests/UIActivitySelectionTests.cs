@@ -155,8 +155,8 @@ namespace Activity.Tests
             List<ModuleType> seated = new DailyProgramManager(data, SimpleStance.Sitting).GetAllActivitiesForToday();
             Assert.Equal(3, seated.Count);
             Assert.Equal(SimpleStance.Sitting, Global.SyncedUserSaveData.Data.DailyProgram.Stance);
-            // What was played today drops out of what remains.
-            Played(seated[0], DateTime.Now.AddMinutes(-6));
+            // What was played today (a round that ended at midnight, so today whatever the hour) drops out of what remains.
+            Played(seated[0], DateTime.Today.AddMinutes(-5));
             Assert.Equal(seated.Skip(1), new DailyProgramManager(data, SimpleStance.Sitting).GetRemainingActivitiesForToday());
         }
     }
