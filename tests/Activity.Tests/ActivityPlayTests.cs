@@ -53,6 +53,12 @@ namespace Activity.Tests
             UIRig.Reset();
         }
 
+        /// <summary>The scene of a controller named by its type, as <see cref="Scene{T}"/> makes it.</summary>
+        private BaseActivityController Scene(Type controller, string name, ModuleType module) =>
+            (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), 1, BindingFlags.NonPublic | BindingFlags.Instance,
+                    null, new[] { typeof(string), typeof(ModuleType), typeof(SimpleStance), typeof(Type[]) }, null)
+                .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
+
         /// <summary>
         /// The game's scene as the loading screen hands it over: the globals, the chosen module at challenge level 3,
         /// every object that the controller (and what it finds) looks up in the scene, then the controller.
@@ -266,8 +272,7 @@ namespace Activity.Tests
         [InlineData(typeof(RockClimbing.Controllers.RockClimbActivityController), ModuleType.RockClimb, "RockClimbingScene")]
         public void A_round_ended_with_the_exit_button_goes_through_the_effort_rating_and_is_saved(Type controller, ModuleType module, string name)
         {
-            var game = (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), BindingFlags.NonPublic | BindingFlags.Instance)
-                .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
+            var game = Scene(controller, name, module);
             Begin(game);
             Hold(PoseCamera.Body(), 1900);
 
@@ -281,8 +286,7 @@ namespace Activity.Tests
         public void A_round_with_no_history_to_report_ends_with_the_exit_button_and_saves_none(Type controller, ModuleType module, string name)
         {
             // The new Slalom has no metrics; the Pickleball leaderboard records its plays to the competition instead.
-            var game = (BaseActivityController)typeof(ActivityPlayTests).GetMethod(nameof(Scene), BindingFlags.NonPublic | BindingFlags.Instance)
-                .MakeGenericMethod(controller).Invoke(this, new object[] { name, module, SimpleStance.Standing, new Type[0] });
+            var game = Scene(controller, name, module);
             Begin(game);
             Hold(PoseCamera.Body(), 60);
 
