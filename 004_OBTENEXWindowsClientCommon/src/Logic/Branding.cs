@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Media.Imaging;
 
@@ -122,7 +123,15 @@ namespace OBTENEX.Windows.ClientCommon.Logic
                         {
                             // The bitmap is copied into a WPF BitmapSource here, so the stream and
                             // GDI bitmap can be disposed once this returns.
-                            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            IntPtr hBitmap = bitmap.GetHbitmap();
+                            try
+                            {
+                                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            }
+                            finally
+                            {
+                                DeleteObject(hBitmap);
+                            }
                         }
                     }
                 }
@@ -133,6 +142,9 @@ namespace OBTENEX.Windows.ClientCommon.Logic
             }
             return null;
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
     }
 }
