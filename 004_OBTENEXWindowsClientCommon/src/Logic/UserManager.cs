@@ -86,7 +86,7 @@ namespace OBTENEX.Windows.ClientCommon.Logic
                     }
                     catch(Exception)
                     {
-                        AppSettings.SavedUsers = users.Select(EncryptV1).ToArray();
+                        AppSettings.SavedUsers = users.Where(u => { try { DecryptV1(u); return true; } catch (Exception) { return false; } }).ToArray();
                         try
                         {
                             users = AppSettings.SavedUsers;
@@ -116,7 +116,7 @@ namespace OBTENEX.Windows.ClientCommon.Logic
                 }
                 catch (Exception)
                 {
-                    AppSettings.SavedUsersV2 = usersV2.Select(EncryptV2).ToArray();
+                    AppSettings.SavedUsersV2 = usersV2.Where(u => { try { DecryptV2(u); return true; } catch (Exception) { return false; } }).ToArray();
                     try
                     {
                         usersV2 = AppSettings.SavedUsersV2;
