@@ -225,9 +225,9 @@ namespace AIAgent
             runBody.Append('{');
             runBody.Append($"\"assistant_id\":\"{EscapeJson(configs.Azure_AssistantId.Trim())}\"");
             runBody.Append($",\"additional_instructions\":\"{EscapeJson(additionalInstructions)}\"");
-            // F1 formatting rounds to one decimal, so 0.65 would be sent as 0.7. It also follows
-            // the current culture, and a comma decimal separator would produce invalid JSON.
-            runBody.Append($",\"temperature\":{temperature:F1}");
+            // F1 formatting rounds to one decimal, so 0.65 would be sent as 0.7. It uses the
+            // invariant culture so the decimal separator is always a dot.
+            runBody.Append($",\"temperature\":{temperature.ToString("F1", System.Globalization.CultureInfo.InvariantCulture)}");
             runBody.Append($",\"max_completion_tokens\":{maxTokens}");
             if (!string.IsNullOrEmpty(toolsJson))
             {
