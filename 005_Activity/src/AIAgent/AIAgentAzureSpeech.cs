@@ -290,7 +290,7 @@ namespace AIAgent
 
         /// <summary>
         /// Posts SSML to the configured endpoint and decodes the 24 kHz 16-bit mono PCM reply. The
-        /// text is placed into the XML unescaped.
+        /// text is XML-escaped before it is placed into the document.
         /// </summary>
         public static async Task GetTextToSpeech(string text, Action<AudioClip> onSuccess = null, Action<string> onError = null)
         {
@@ -299,7 +299,7 @@ namespace AIAgent
             string ssml =
             $@"<speak version='1.0' xmlns='http://www.w3.org/2001/10/synthesis' xml:lang='en-US'>
               <voice name='{aiAgentManager.AIVoiceKey}'>
-                  {text}
+                  {System.Security.SecurityElement.Escape(text)}
               </voice>
             </speak>";
 
