@@ -335,6 +335,9 @@ namespace AIAgent
 
                 string transcription = await TranscribeAudioBytes(audioBytes, _language, isInterim: false);
 
+                // Capture has ended, so the pending speech timeout and interim loop stop here.
+                _cts?.Cancel();
+
                 // An empty or missing transcript is treated as no speech, not as an error.
                 if (!string.IsNullOrEmpty(transcription))
                 {
