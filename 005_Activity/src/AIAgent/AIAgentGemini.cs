@@ -148,9 +148,8 @@ namespace AIAgent
             // generationConfig
             sb.Append("\"generationConfig\":{");
             // F1 rounds the temperature to one decimal, so 0.65 is sent as a single-decimal value.
-            // The format uses the current culture, and a comma decimal separator would produce
-            // invalid JSON.
-            sb.Append(string.Format("\"temperature\":{0:F1}", temperature));
+            // The format uses the invariant culture, so the decimal separator is always a dot.
+            sb.Append(string.Format(System.Globalization.CultureInfo.InvariantCulture, "\"temperature\":{0:F1}", temperature));
             sb.Append(string.Format(",\"maxOutputTokens\":{0}", maxTokens));
             sb.Append('}');
 
@@ -386,12 +385,17 @@ namespace AIAgent
                             }
 
                             // Extract function call from streaming chunk
-                            var functionCall = ExtractGeminiFunctionCallFromChunk(eventJson);
-                            // A single event can carry both text and a function call, so both
-                            // extractors run on every event.
-                            if (functionCall != null)
+                            int callIdx = eventJson.IndexOf("\"functionCall\"", StringComparison.Ordinal);
+                            while (callIdx >= 0)
                             {
-                                result.ToolCalls.Add(functionCall);
+                                var functionCall = ExtractGeminiFunctionCallFromChunk(eventJson.Substring(callIdx));
+                                // A single event can carry both text and a function call, so both
+                                // extractors run on every event.
+                                if (functionCall != null)
+                                {
+                                    result.ToolCalls.Add(functionCall);
+                                }
+                                callIdx = eventJson.IndexOf("\"functionCall\"", callIdx + 1, StringComparison.Ordinal);
                             }
                         }
                     }
