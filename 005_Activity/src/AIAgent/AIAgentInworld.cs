@@ -748,9 +748,9 @@ namespace AIAgent
                             return true;
                         }, cancellationToken);
 
-                        // If no sentence has produced audio yet, the method returns here without
-                        // invoking any callback.
-                        if (clip == null) return;
+                        // If no sentence has produced audio yet, the loop moves on to the next
+                        // sentence.
+                        if (clip == null) continue;
                     }
                     catch (System.OperationCanceledException) { throw; }
                     catch (System.Exception e)
@@ -781,6 +781,11 @@ namespace AIAgent
                     float finalDuration = (float)sampleOffset / SAMPLE_RATE;
                     Debug.Log($"[Inworld TTS Sentence] Pipeline complete: {finalDuration:F2}s audio");
                     onComplete?.Invoke(finalDuration);
+                }
+                else
+                {
+                    // No sentence produced audio, so the caller is told rather than left waiting.
+                    onError?.Invoke("Inworld TTS Stream returned no audio data");
                 }
             }
             catch (System.OperationCanceledException)
