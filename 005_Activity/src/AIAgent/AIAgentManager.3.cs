@@ -473,7 +473,9 @@ namespace AIAgent
             if (_activityPlanDataRef == null)
                 return;
 
-            // Reads PlayingUser without a null check, so this needs a playing user.
+            // Without a playing user there is no stance to build the plan from.
+            if (!HasUserSettings || UserSettings.PlayingUser == null)
+                return;
             SimpleStance stance = UserSettings.PlayingUser.SavedStance;
             // Records the stance used for this build so RefreshExercisePlanContextIfStanceChanged
             // can detect a change.
