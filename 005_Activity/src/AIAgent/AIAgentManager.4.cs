@@ -20,6 +20,9 @@ namespace AIAgent
     {
         // ==================== TTS Concurrent Request Handling ====================
 
+        // The task of the newest prefetch, resolved by the next prefetch that replaces it.
+        private TaskCompletionSource<bool> _prefetchTtsTcs;
+
         /// <summary>
         /// Pre-synthesizes TTS audio for response text and stores it so a later response
         /// request can reuse it instead of making a redundant TTS call.
@@ -58,16 +61,21 @@ namespace AIAgent
             _ttsStartTime = UnityEngine.Time.realtimeSinceStartup;
 
             var tcs = new TaskCompletionSource<bool>();
+            // A newer prefetch cancels the streaming request of the one it replaces, whose
+            // callbacks then never fire, so the replaced prefetch's task is resolved here.
+            _prefetchTtsTcs?.TrySetResult(false);
+            _prefetchTtsTcs = tcs;
 
             if (ShouldUseStreamingTTS())
             {
                 RequestStreamingTTS(providerSafeText,
                     onFirstChunkReady: () =>
                     {
-                        // A superseded streaming request leaves its task unresolved, so a caller
-                        // awaiting it keeps waiting.
+                        // A superseded streaming request still resolves its own task, so a caller
+                        // awaiting it returns.
                         if (localTtsTracker != _activeTtsTask)
                         {
+                            tcs.TrySetResult(false);
                             return; // Superseded by a subsequent request
                         }
 
