@@ -560,7 +560,7 @@ namespace AIAgent
 
         private IEnumerator IdleTimerCoroutine(float minutes)
         {
-            yield return new WaitForSecondsRealtime(minutes * LiveFallbackCooldownSeconds);
+            yield return new WaitForSecondsRealtime(minutes * 60f);
             _idleTimerCoroutine = null;
 
             if (_currentAIContext == AIAgentContext.None)
