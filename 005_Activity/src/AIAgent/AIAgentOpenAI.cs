@@ -780,6 +780,8 @@ namespace AIAgent
                 // The chain point is saved before sending, so a prompt change can discard the
                 // reply and resend from the same point.
                 string savedResponseId = _lastResponseId;
+                var savedInFlightOutputs = _inFlightFunctionOutputs;
+                var savedPendingOutputs = _pendingFunctionOutputs;
 
                 var streamContext = BeginStreamContext(aiAgentManager);
                 StreamedResponse streamed;
@@ -807,6 +809,8 @@ namespace AIAgent
                 {
                     Debug.LogWarning("[AIAgentOpenAI] System prompt CHANGED mid-request (GetChatResult) — restarting with new prompt");
                     _lastResponseId = savedResponseId;
+                    _inFlightFunctionOutputs = savedInFlightOutputs;
+                    _pendingFunctionOutputs = savedPendingOutputs;
                     instructions = BuildInstructions(additionalInstructions);
                     streamContext.InterruptOnError(aiAgentManager);
                     streamContext = BeginStreamContext(aiAgentManager);
@@ -934,6 +938,8 @@ namespace AIAgent
             // screen-change regeneration branch from it, dropping this turn's reply from the
             // thread.
             string savedResponseId = _lastResponseId;
+            var savedInFlightOutputs = _inFlightFunctionOutputs;
+            var savedPendingOutputs = _pendingFunctionOutputs;
 
             var capabilities = manager.GetEnabledCapabilities();
             var toolsJson = withTools ? BuildToolDefinitionsJson(capabilities, manager.ToolActionDescriptions) : null;
@@ -1002,6 +1008,8 @@ namespace AIAgent
             {
                 Debug.LogWarning("[AIAgentOpenAI] System prompt CHANGED mid-request (tool calling) — restarting");
                 _lastResponseId = savedResponseId;
+                _inFlightFunctionOutputs = savedInFlightOutputs;
+                _pendingFunctionOutputs = savedPendingOutputs;
                 instructions = BuildInstructions(additionalInstructions);
                 if (withTools)
                     toolsJson = BuildToolDefinitionsJson(capabilities, manager.ToolActionDescriptions);
