@@ -221,6 +221,8 @@ namespace AIAgent
                 // StopRecognition clears _isRecognizing and completes the task with false. In that
                 // case no callback is invoked here.
                 if (!_isRecognizing) return; // cancelled externally (StopRecognition was called)
+                // Ends this session's timeout and interim tasks so none of them outlive the capture.
+                _cts?.Cancel();
 
                 Debug.Log(
                     $"[AIAgentWhisper] STT capture ended — capturedRate={_captureSampleRate} Hz, " +
@@ -239,9 +241,9 @@ namespace AIAgent
                     return;
                 }
 
-                // If a chunk already delivered a real transcription, use the last valid
-                // interim as the authoritative final result.
-                if (!string.IsNullOrEmpty(_lastInterimText))
+                // If the newest dispatched chunk already delivered a real transcription, use
+                // that interim as the authoritative final result.
+                if (!string.IsNullOrEmpty(_lastInterimText) && _lastDisplayedInterimId == _interimCallCounter)
                 {
                     onFinalResult?.Invoke(_lastInterimText);
                     return;
@@ -414,13 +416,14 @@ namespace AIAgent
 
         private void StartSpeechTimeout()
         {
+            var token = _cts.Token;
             _ = Task.Run(async () =>
             {
                 try
                 {
                     // Cancelled through _cts by StopRecognition. The resulting
                     // OperationCanceledException is swallowed so no timeout is reported.
-                    await Task.Delay((int)(_speechTimeoutSeconds * 1000), _cts.Token);
+                    await Task.Delay((int)(_speechTimeoutSeconds * 1000), token);
                     // This runs on a thread-pool thread and reads flags set by the capture
                     // coroutine. TrySetResult makes a race with speech-end completion harmless,
                     // because only the first result counts.
@@ -438,6 +441,7 @@ namespace AIAgent
         {
             _interimCallCounter = 0;
             _lastDisplayedInterimId = 0;
+            var token = _cts.Token;
 
             _ = Task.Run(async () =>
             {
@@ -456,7 +460,7 @@ namespace AIAgent
                     // the recognizer real words to transcribe.
                     await Task.Delay((int)(INTERIM_FIRST_DELAY_SECONDS * 1000), _cts.Token);
 
-                    while (_isRecognizing && !_cts.Token.IsCancellationRequested)
+                    while (_isRecognizing && !token.IsCancellationRequested)
                     {
                         byte[] chunkToTranscribe = null;
 
@@ -483,7 +487,7 @@ namespace AIAgent
                                     // awaited in sequence. A response is shown only if its
                                     // dispatch id is newer than the last one shown, so an older,
                                     // shorter transcript never overwrites a newer one.
-                                    if (!string.IsNullOrEmpty(c) && callId > _lastDisplayedInterimId)
+                                    if (!string.IsNullOrEmpty(c) && callId > _lastDisplayedInterimId && !token.IsCancellationRequested)
                                     {
                                         Interlocked.Exchange(ref _lastDisplayedInterimId, callId);
                                         // The last displayed interim text is what the session
