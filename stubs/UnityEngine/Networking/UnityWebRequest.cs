@@ -252,7 +252,7 @@ namespace UnityEngine.Networking
         public byte[] data => _data;
         public string text => _data == null ? null : Encoding.UTF8.GetString(_data);
 
-        internal void Receive(byte[] body)
+        internal virtual void Receive(byte[] body)
         {
             _data = body;
             isDone = true;
@@ -262,6 +262,21 @@ namespace UnityEngine.Networking
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    public sealed class DownloadHandlerFile : DownloadHandler
+    {
+        private readonly string _path;
+
+        public DownloadHandlerFile(string path) { _path = path; }
+
+        public bool removeFileOnAbort { get; set; }
+
+        internal override void Receive(byte[] body)
+        {
+            System.IO.File.WriteAllBytes(_path, body);
+            base.Receive(body);
+        }
+    }
 
     public abstract class UploadHandler : IDisposable
     {

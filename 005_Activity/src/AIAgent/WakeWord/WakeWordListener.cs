@@ -10,6 +10,7 @@ using General;
 using General.Globals;
 using Plugins.AudioSessionSetter;
 using UnityEngine;
+using UnityEngine.Networking;
 
 namespace AIAgent.WakeWord
 {
@@ -578,7 +579,23 @@ namespace AIAgent.WakeWord
             string zipPath = Path.Combine(Application.streamingAssetsPath, ModelZipName);
             string localZip = zipPath;
             bool localZipIsTemp = false;
-            if (!File.Exists(localZip)) return null;
+            if (Application.platform == RuntimePlatform.Android)
+            {
+                // On Android StreamingAssets sit inside the package, so the zip is copied out first.
+                localZip = Path.Combine(Application.temporaryCachePath, ModelZipName);
+                localZipIsTemp = true;
+                using var request = new UnityWebRequest(zipPath, UnityWebRequest.kHttpVerbGET,
+                    new DownloadHandlerFile(localZip) { removeFileOnAbort = true }, null);
+                var op = request.SendWebRequest();
+                while (!op.isDone) await Task.Yield();
+                if (request.result != UnityWebRequest.Result.Success)
+                {
+                    Debug.LogWarning($"[WakeWord] Could not copy '{ModelZipName}' out of StreamingAssets: {request.error}");
+                    try { File.Delete(localZip); } catch (Exception) { }
+                    return null;
+                }
+            }
+            else if (!File.Exists(localZip)) return null;
 
             try
             {
