@@ -82,7 +82,7 @@ namespace Activity.BallMaze
             _audioSource = GetComponent<AudioSource>();
         }
         
-        private void LateUpdate()
+        private void FixedUpdate()
         {
             if (_activityController.Finished) return;
             ControlAngle();
