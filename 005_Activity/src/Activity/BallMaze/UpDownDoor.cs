@@ -70,7 +70,7 @@ namespace Activity.BallMaze
         {
             _sfx.PlayOneShot(_sfx.clip);
             // Open doors move back up to 0 and closed ones drop to just above -3.
-            float yPos = _open ? DownYPos : 0;
+            float yPos = _open ? 0f : DownYPos;
             Vector3 newPos =
                 new Vector3(_doorSectionParent.localPosition.x, yPos, _doorSectionParent.localPosition.z);
             _doorSectionParent.DOLocalMove(newPos, SwapTime).SetEase(Ease.InSine).OnComplete(() => _sfx.Stop());
