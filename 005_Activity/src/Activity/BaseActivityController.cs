@@ -509,15 +509,16 @@ namespace Activity
                         var (result2, _) = MountainManager.Instance.ProgressToNextMountain();
                         if (result2 == MountainManager.GetMountainResult.NoValidMountainsRemaining)
                         {
-                            // This assumes an end-of-game screen exists. _endOfGameScreen is
-                            // optional in the scene, so it can be null here.
-                            _endOfGameScreen.MountainUI.SetIsFinalAvailableMountain();
+                            // _endOfGameScreen is optional in the scene, so it can be null here.
+                            if (_endOfGameScreen != null)
+                                _endOfGameScreen.MountainUI.SetIsFinalAvailableMountain();
                             break;
                         }
                     }
                 }
                 
-                _endOfGameScreen.MountainUI.SetEndOfGameMountainContent(endOfGameMountains);
+                if (_endOfGameScreen != null)
+                    _endOfGameScreen.MountainUI.SetEndOfGameMountainContent(endOfGameMountains);
             }
         }
 
