@@ -101,8 +101,8 @@ namespace Activity.Configs
 
         protected virtual void ChangeConfigLevelsBy(int deltaLevel)
         {
-            // This iterates the provider's names directly, without removing TimeOfPlay.
-            foreach(ConfigName configName in ConfigProvider.GetActivityConfigNames())
+            // This iterates the activity's names with TimeOfPlay removed.
+            foreach(ConfigName configName in GetActivityConfigNames())
             {
                 ChangeConfigLevelBy(configName, deltaLevel);
             }
