@@ -24,7 +24,9 @@ namespace Activity.Configs {
 
         public override string GetConfigValueDisplayString(ConfigName configName, int level) {
             // GetConfigValue throws for TimeOfPlay, so that branch of the switch is never reached.
-            string configValue = GetConfigValue(configName);
+            string configValue = configName == ConfigName.ExertionDifficulty
+                ? level.ToString(CultureInfo.InvariantCulture)
+                : GetConfigValue(configName);
             return configName switch {
                 ConfigName.TimeOfPlay => $"{configValue:F0} min",
                 _ => configValue
