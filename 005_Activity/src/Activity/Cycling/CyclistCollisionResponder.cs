@@ -16,6 +16,7 @@ namespace Activity.Cycling
 
         private Vector3 _lastPosition = Vector3.zero;
         private Vector3 _lastVelocity = Vector3.zero;
+        private bool _hasLastPosition = false;
 
         [SerializeField] private SoundEffectController _hitEffects;
 
@@ -52,10 +53,16 @@ namespace Activity.Cycling
             Vector3 currentPosition = velocityReferenceTransform == null ?
                         transform.position : velocityReferenceTransform.position;
 
+            if (!_hasLastPosition)
+            {
+                _lastPosition = currentPosition;
+                _hasLastPosition = true;
+            }
+
             Vector3 currentOffset = currentPosition - _lastPosition;
 
-            // On the first frame the last position is the origin, so the first velocity measures
-            // the jump from the origin and is large.
+            // On the first frame the last position is the current position, so the first velocity
+            // is zero.
             _lastVelocity = currentOffset / Time.deltaTime;
 
             _lastPosition = currentPosition;
