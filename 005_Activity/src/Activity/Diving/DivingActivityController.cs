@@ -74,7 +74,7 @@ namespace Activity.Diving
 
         private void SetupLandmarkPhotography()
         {
-            _objectivePad.AddObjective("Photograph the Crashed Plane");
+            var planeNote = _objectivePad.AddObjective("Photograph the Crashed Plane");
             _diverController.ShowCameraHints = true;
             
 
@@ -83,6 +83,7 @@ namespace Activity.Diving
             {
                 Photographable.AllPhotographables["Airplane"].PhotographedEvent += (p) =>
                 {
+                    planeNote.CompleteObjective();
                     SetupNavigationSection();
                 };
             }
@@ -94,11 +95,15 @@ namespace Activity.Diving
             _compassTrans.DOSizeDelta(new Vector2(_compassMaxSize, _compassMaxSize), 1).SetEase(Ease.InBack).OnComplete(()=>
             {
                 _diverController.ShowCameraHints = false;
-                _objectivePad.AddObjective("Photograph the Angelfish NORTH of here.", 0, _angelFishPic);
+                var angelFishNote = _objectivePad.AddObjective("Photograph the Angelfish NORTH of here.", 0, _angelFishPic);
+                var angelFishPhotographed = false;
                 if (Photographable.AllPhotographables.ContainsKey("Angelfish"))
                 {
                     Photographable.AllPhotographables["Angelfish"].PhotographedEvent += (p) =>
                     {
+                        if (angelFishPhotographed) return;
+                        angelFishPhotographed = true;
+                        angelFishNote.CompleteObjective();
                         SetupReturnToBase();
                     };
                 }
