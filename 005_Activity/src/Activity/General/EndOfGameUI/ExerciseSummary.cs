@@ -28,6 +28,7 @@ namespace Activity.General.EndOfGameUI
         [SerializeField] private PerformanceMetricDataList _metricData;
 
         private Coroutine _summaryCoroutine;
+        private readonly List<GameObject> _clonedObjects = new List<GameObject>();
 
         [SerializeField] private MetricDisplayContainer _metricContainer;
         [SerializeField] private PersonalBestAnimation _personalBest;
@@ -50,6 +51,12 @@ namespace Activity.General.EndOfGameUI
 
         private IEnumerator ShowSummary()
         {
+            foreach (GameObject clone in _clonedObjects)
+            {
+                if (clone != null) Destroy(clone);
+            }
+            _clonedObjects.Clear();
+
             // History is read before any row is built so every personal-best check compares
             // against the same stored results.
             PlayHistoryData historyData = new PlayHistoryData(Globals.Singleton<PlayHistoryManager>.Instance);
@@ -106,6 +113,10 @@ namespace Activity.General.EndOfGameUI
                     icon = Instantiate(icon, _metricIconsParent);
                     scoreText = Instantiate(scoreText, _scoreTextParent);
                     personalBest = Instantiate(personalBest, _personalBestsParent);
+                    _clonedObjects.Add(container.gameObject);
+                    _clonedObjects.Add(icon.gameObject);
+                    _clonedObjects.Add(scoreText.gameObject);
+                    _clonedObjects.Add(personalBest.gameObject);
                 }
             }
 
