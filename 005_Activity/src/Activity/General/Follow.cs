@@ -29,13 +29,12 @@ public class Follow : MonoBehaviour
     private void Update()
     {
         var offset = _offset;
-        offset.x = _offsetX ? offset.x : 0;
-        offset.y = _offsetY ? offset.y : 0;
-        offset.z = _offsetZ ? offset.z : 0;
+        offset.x = _offsetX && _followX ? offset.x : 0;
+        offset.y = _offsetY && _followY ? offset.y : 0;
+        offset.z = _offsetZ && _followZ ? offset.z : 0;
 
         var newPos = FollowTarget.transform.position;
-        // Unfollowed axes keep this object's own position, yet the offset is still added to them
-        // unless that offset axis is off.
+        // Unfollowed axes keep this object's own position, and no offset is added to them.
         newPos.x = _followX ? newPos.x : transform.position.x;
         newPos.y = _followY ? newPos.y : transform.position.y;
         newPos.z = _followZ ? newPos.z : transform.position.z;
