@@ -124,11 +124,12 @@ namespace Activity.General
             Vector3 hitPoint = position;
             if (_colliderType == ColliderType.Box)
             {
-                // Bounds is axis aligned, so the rotated local scale is used as its size; with
-                // rotation, a component can come out negative.
-                Vector3 realSize = transform.rotation * transform.localScale;
-                Bounds bounds = new Bounds(transform.position, realSize);
-                hitPoint = bounds.ClosestPoint(position);
+                // The point is clamped to the unit cube in local space, so rotation and the full
+                // world scale of the box are taken into account.
+                Vector3 local = transform.InverseTransformPoint(position);
+                local = new Vector3(Mathf.Clamp(local.x, -0.5f, 0.5f), Mathf.Clamp(local.y, -0.5f, 0.5f),
+                    Mathf.Clamp(local.z, -0.5f, 0.5f));
+                hitPoint = transform.TransformPoint(local);
             }
             else if (_colliderType == ColliderType.Sphere)
             {
