@@ -35,13 +35,13 @@ namespace Activity.General
             {
                 var vpPos = Camera.main.WorldToViewportPoint(trackedNotification.Value.Target.position);
                 // Viewport coordinates outside 0 to 1 or behind the camera count as off screen
-                // here; the test uses an absolute value against 1.
-                if (Mathf.Abs(vpPos.x) > 1f || Mathf.Abs(vpPos.y) > 1f || vpPos.z < 0f)
+                // here.
+                if (vpPos.x < 0f || vpPos.x > 1f || vpPos.y < 0f || vpPos.y > 1f || vpPos.z < 0f)
                 {
                     trackedNotification.Value.gameObject.SetActive(true);
                     vpPos.x = Mathf.Clamp(vpPos.x, -1f, 1f);
                     vpPos.y = Mathf.Clamp(vpPos.y, -1f, 1f);
-                    vpPos.y = Mathf.Clamp(vpPos.z, -1f, 1f);
+                    vpPos.z = Mathf.Clamp(vpPos.z, -1f, 1f);
                     // Positions are scaled by half the screen size relative to the tracking space
                     // origin.
                     var localPos = new Vector3(vpPos.x * Screen.width / 2f, vpPos.y * Screen.height / 2f);
