@@ -104,7 +104,7 @@ namespace Activity.Pickleball {
 
       // posRatio is how far the origin lies from the inside target across the full width; Lerp
       // clamps it to 0..1, so it picks between the inside and outside limits.
-      var posRatio = (originPoint.x - targetXInside) / (maxTargetX * 2); // If shooting long then position on ourself
+      var posRatio = (originPoint.x - targetXInside) / (targetXInside * -2); // If shooting long then position on ourself
 
       targetXInside = Mathf.Lerp(maxTargetX, maxOutsideTargetX, posRatio);
 
