@@ -67,8 +67,8 @@ namespace Activity.Rafting
 
         private void OnGUI()
         {
-            // Throws if OnGUI runs before Initialize has created the input object.
-            avatarInput.OnGUI_Debug();
+            // Skipped if OnGUI runs before Initialize has created the input object.
+            avatarInput?.OnGUI_Debug();
         }
 
         /// <summary>
