@@ -30,7 +30,7 @@ namespace Activity.Rafting
 		{
 			// The generator's mesh is looked up here, so the highlight and visibility calls depend
 			// on Start having run first.
-			_predictorMesh = _predictorGenerator.GetComponentInChildren<MeshRenderer>();
+			_predictorMesh = _predictorGenerator.GetComponentInChildren<MeshRenderer>(true);
 			UpdateHighlightState(false);
 		}
 
