@@ -40,9 +40,9 @@ namespace Activity.RockClimb
                 }
                 return;
             }
-            // Squared displacement per second, divided by MoveRate and clamped to 0..1. For
+            // Displacement per second, divided by MoveRate and clamped to 0..1. For
             // example, 0.02 in 0.02 s with MoveRate 2 gives 0.5.
-            var magnitude = (_elevatorPlatform.transform.position - _lastPos).sqrMagnitude / Time.deltaTime / _elevatorPlatform.MoveRate;
+            var magnitude = (_elevatorPlatform.transform.position - _lastPos).magnitude / Time.deltaTime / _elevatorPlatform.MoveRate;
             var newVolume = Mathf.Lerp(_minVolume, _maxVolume, Mathf.Clamp(magnitude, 0f, 1f));
             
             _audio.volume = newVolume;
