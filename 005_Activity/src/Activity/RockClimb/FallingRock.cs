@@ -36,10 +36,14 @@ namespace Activity.RockClimb
             if (withEffect)
             {
                 // The trail is stopped and destroyed after its duration, so particles already
-                // emitted can fade out. Without the effect the trail object is left alone.
+                // emitted can fade out. Without the effect the trail object is destroyed at once.
                 Instantiate(_destructionParticles).transform.position = transform.position;
                 _trailParticles.Stop();
                 Destroy(_trailParticles.gameObject, _trailParticles.main.duration);
+            }
+            else
+            {
+                Destroy(_trailParticles.gameObject);
             }
 
             Destroy(gameObject);
