@@ -40,6 +40,10 @@ namespace Activity.RockClimb
             bool isOnScreen = false;
             while (!isOnScreen)
             {
+                if (hazard == null)
+                {
+                    break;
+                }
                 Vector3 hazardPosWorld = hazard.transform.position;
                 Vector3 hazardPosViewport = cam.WorldToViewportPoint(hazardPosWorld);
                 
@@ -55,8 +59,8 @@ namespace Activity.RockClimb
                 yield return null;
             }
             
-            // If the hazard is destroyed before reaching the mark, reading its transform throws
-            // and the indicator is never returned.
+            // If the hazard is destroyed before reaching the mark, the loop stops early
+            // and the indicator is still returned.
             newIndicator.gameObject.DestroyPooled();
         }
 
