@@ -37,9 +37,9 @@ namespace Activity.SlalomEasy
             {
                 case 2:
                 {
-                    // Negative ratio selects Right and zero or positive selects Left, so a ratio
+                    // Positive ratio selects Right and zero or negative selects Left, so a ratio
                     // of exactly 0 goes Left.
-                    dir = weighshiftRatio < 0f ? SplineConnectionDirection.Right : SplineConnectionDirection.Left;
+                    dir = weighshiftRatio > 0f ? SplineConnectionDirection.Right : SplineConnectionDirection.Left;
                     break;
                 }
                 case 3:
