@@ -12,7 +12,7 @@ namespace Activity.SlalomEasy
         }
         private void OnTriggerEnter(Collider coll)
         {
-            // Once a dodge succeeds, later enters are ignored until Reset.
+            // Once a dodge result is reported, later enters are ignored until Reset.
             if (_hasTriggered)
             {
                 return;
@@ -21,16 +21,16 @@ namespace Activity.SlalomEasy
             {
                 return;
             }
-            // If the obstacle was already hit, any collider entering, not only the player, reports
-            // a failed dodge, and this can repeat because _hasTriggered stays false.
+            // Only the player counts for a dodge result.
+            if (!coll.GetComponentInParent<PlayerControl>())
+            {
+                return;
+            }
+            // If the obstacle was already hit, the player's entry reports a failed dodge once.
             if (!_attachedObstacle.CanBeHit)
             {
                 FindAnyObjectByType<RoundController>().ReportDodgeResult(false);
-                return;
-            }
-            // Only the player counts as a successful dodge.
-            if (!coll.GetComponentInParent<PlayerControl>())
-            {
+                _hasTriggered = true;
                 return;
             }
             FindAnyObjectByType<RoundController>().ReportDodgeResult(true);
