@@ -107,6 +107,7 @@ namespace Activity.SlalomEasy
             }
             if (_gameControl.ActivityTimer.RemainingTime > TimeSpan.Zero)
             {
+                _failsafeTimer = 0f;
                 return;
             }
             // Counts time only after the timer reaches zero; after 15 more seconds the round is
