@@ -263,9 +263,8 @@ namespace Activity.SlalomEasy
 				obstacle.Reset();
 			}
 
-			// Only active DodgeSuccessTriggers are reset, unlike the other types, which include
-			// inactive objects.
-			foreach (DodgeSuccessTrigger dodge in FindObjectsByType<DodgeSuccessTrigger>(FindObjectsSortMode.None))
+			// DodgeSuccessTriggers are reset like the other types, including inactive objects.
+			foreach (DodgeSuccessTrigger dodge in FindObjectsByType<DodgeSuccessTrigger>(FindObjectsInactive.Include, FindObjectsSortMode.None))
 			{
 				dodge.Reset();
 			}
