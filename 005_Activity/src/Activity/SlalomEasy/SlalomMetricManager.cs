@@ -33,7 +33,10 @@ namespace Activity.SlalomEasy
             base.CalculateFinalMetrics();
 
             // Weight Shift Success
-            _weightShiftSuccess.ValueTyped = ((float)_numWeightShifts.ValueTyped / _totalPossibleShifts);
+            if (_totalPossibleShifts > 0)
+            {
+                _weightShiftSuccess.ValueTyped = ((float)_numWeightShifts.ValueTyped / _totalPossibleShifts);
+            }
             
             // Squat Success
             if (_totalPossibleSquats > 0)
