@@ -223,9 +223,10 @@ namespace Activity.SlalomNew
             }
 
             // Rewinds the clock so new recordings continue the trimmed timeline.
-            _inGameTime = _savedPositions[Mathf.Max(i, 0)].TimeStamp;
+            if (_savedPositions.Count > 0)
+                _inGameTime = _savedPositions[Mathf.Max(i, 0)].TimeStamp;
             // At least one entry is kept, since entry 0 supplies speed and velocity on resume.
-            int keepCount = Mathf.Max(lastUsedPos, 1);
+            int keepCount = Mathf.Min(Mathf.Max(lastUsedPos, 1), _savedPositions.Count);
             _savedPositions.RemoveRange(keepCount, _savedPositions.Count - keepCount);
             _rewindDisplay.EndRewind();
             _rewindDisplay.SetPlayVisible(true);
@@ -236,8 +237,11 @@ namespace Activity.SlalomNew
             _rewindDisplay.SetPlayVisible(false);
             _myRigidbody.isKinematic = false;
             // Resumes from the oldest kept entry rather than the last position shown.
-            CurrentSpeed = _savedPositions[0].Speed;
-            _myRigidbody.linearVelocity = _savedPositions[0].Velocity;
+            if (_savedPositions.Count > 0)
+            {
+                CurrentSpeed = _savedPositions[0].Speed;
+                _myRigidbody.linearVelocity = _savedPositions[0].Velocity;
+            }
             _rewindCoroutine = null;
         }
     }
