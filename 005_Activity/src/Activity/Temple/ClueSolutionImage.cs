@@ -105,6 +105,7 @@ namespace Activity.Temple
         public void SetClue(Clue clue, Action<ClueSolutionImage> onAnswer)
         {
             Clue = clue;
+            _correctlySelected = false;
             _decal.material = clue.Material;
             // Clears earlier handlers so a reused image reports only to the latest callback.
             OnSelect = null;
