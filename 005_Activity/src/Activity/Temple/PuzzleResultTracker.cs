@@ -27,7 +27,8 @@ namespace Activity.Temple
 
 		public int ResultsToDifficultyChange()
 		{
-			List<float> diffPerPuzzle = _puzzleResults.Select(PuzzleDifficultyChange)
+			List<float> diffPerPuzzle = _puzzleResults.Where(results => results.Count > 0)
+			                                          .Select(PuzzleDifficultyChange)
 			                                          .ToList();
 			
 			// With no puzzles started, the result is 0. Example: averages of 2.5 and -2.5 give 0;
@@ -38,7 +39,7 @@ namespace Activity.Temple
 		private float PuzzleDifficultyChange(List<bool> results)
 		{
 			int answerAttempts = results.Count;
-			// A puzzle that started but got no answers divides 0 by 0, which gives NaN.
+			// Puzzles that started but got no answers are left out by the caller, so this is never 0.
 			float accuracy = (float)results.Count(result => result) / answerAttempts;
 			
 			// All correct gives 2.5, none correct gives -2.5, and half correct gives 0.
