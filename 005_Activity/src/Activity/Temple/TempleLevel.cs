@@ -357,7 +357,7 @@ namespace Activity.Temple
 
                     // Only chunks with puzzle objects switch to the next puzzle, matching where
                     // CreateChunks began a new one.
-                    if (!clues.Any() && chunk.PuzzleObjects.Any() && puzzles.Any())
+                    if (!clues.Any() && chunk.PuzzleObjects.Any() && puzzles.Any() && !Equals(puzzles.Peek().Item2, puzzle))
                     {
                         puzzle = puzzles.Dequeue().Item2;
                         clues = new Queue<Clue>(puzzle.Clues);
