@@ -230,7 +230,10 @@ namespace Activity.Temple
         {
             // Distance is measured from the start of the player's current spline, so the player's
             // position on it is added.
-            remainingDistance += _splineFollower.PlayerPositionOnSpline;
+            if (!_finishLinePending)
+            {
+                remainingDistance += _splineFollower.PlayerPositionOnSpline;
+            }
 
             var addDist = false;
             foreach (var level in _spawnedLevels)
@@ -253,6 +256,7 @@ namespace Activity.Temple
                             if (remainingDistance < splineLength)
                             {
                                 StartCoroutine(PlaceFinishLineOnSpline(chunk, remainingDistance));
+                                _finishLinePending = false;
                                 return;
                             }
 
