@@ -72,6 +72,7 @@ namespace Activity.Temple
             _trigger.Reset();
             SetInstructionsVisible(false);
             _isPlayerSquattingEnough = false;
+            _completed = false;
             _checkMark.enabled = false;
             _arrowFill.enabled = true;
             _arrowBack.enabled = true;
