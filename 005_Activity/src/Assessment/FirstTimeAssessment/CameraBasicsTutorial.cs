@@ -358,6 +358,18 @@ namespace Assessment.FirstTimeAssessment
 
             _handingOff = true;
 
+            _screen.SkipButton.onClick.RemoveListener(SkipTutorial);
+            if (_screen.StartCameraButton != null)
+            {
+                _screen.StartCameraButton.onClick.RemoveListener(TurnOnCameraFromButton);
+            }
+
+            if (_screen.CameraRenderer != null)
+            {
+                _screen.CameraRenderer.OnCameraFailed -= HandleCameraFailed;
+                _screen.CameraRenderer.OnCameraOn -= HandleCameraOn;
+            }
+
             StopIntroActivation();
             // Stops narration played on the tutorial's own source; agent-delivered lines are
             // closed through EndCascade.
