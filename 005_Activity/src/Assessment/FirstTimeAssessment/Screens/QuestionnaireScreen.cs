@@ -142,6 +142,7 @@ namespace Assessment.FirstTimeAssessment.Screens
 
         public void HideImmediate()
         {
+            Cache();
             StopAllCoroutines();
             gameObject.SetActive(false);
             ResetToRest();
