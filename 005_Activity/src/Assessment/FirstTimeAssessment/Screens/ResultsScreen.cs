@@ -65,6 +65,7 @@ namespace Assessment.FirstTimeAssessment.Screens
         public void Show()
         {
             Cache();
+            StopAllCoroutines();
             gameObject.SetActive(true);
             // Runs after SetActive(true) so the continue button is hidden and the content sits at
             // rest before the first animated frame.
@@ -74,6 +75,7 @@ namespace Assessment.FirstTimeAssessment.Screens
 
         public void HideImmediate()
         {
+            Cache();
             StopAllCoroutines();
             gameObject.SetActive(false);
             // Restores the rest pose even while inactive, so an interrupted slide or fade is not
