@@ -232,6 +232,7 @@ namespace Assessment.FirstTimeAssessment.Screens
 
         private Coroutine _imageFadeRoutine;
         private Coroutine _clockCountdownRoutine;
+        private Coroutine _clockHideRoutine;
         private Action _skipConfirmAction;
         private Action _skipCancelAction;
 
@@ -281,9 +282,11 @@ namespace Assessment.FirstTimeAssessment.Screens
         /// </summary>
         public void HideImmediate()
         {
+            CacheStartState();
             StopAllCoroutines();
             _imageFadeRoutine = null;
             _clockCountdownRoutine = null;
+            _clockHideRoutine = null;
 
             if (_cameraRenderer != null)
             {
@@ -500,6 +503,12 @@ namespace Assessment.FirstTimeAssessment.Screens
                 return;
             }
 
+            if (_clockHideRoutine != null)
+            {
+                StopCoroutine(_clockHideRoutine);
+                _clockHideRoutine = null;
+            }
+
             _clockGroup.gameObject.SetActive(true);
             _clockGroup.transform.localScale = Vector3.zero;
             StartCoroutine(ScaleRoutine(_clockGroup.transform, Vector3.zero, Vector3.one, _imageFadeDuration));
@@ -511,7 +520,7 @@ namespace Assessment.FirstTimeAssessment.Screens
             // object.
             if (_clockGroup != null && _clockGroup.gameObject.activeSelf)
             {
-                StartCoroutine(HideClockRoutine());
+                _clockHideRoutine = StartCoroutine(HideClockRoutine());
             }
         }
 
@@ -722,6 +731,7 @@ namespace Assessment.FirstTimeAssessment.Screens
             if (_repsPanel != null)
             {
                 _repsPanel.SetActive(true);
+                SetGroupAlpha(_repsPanel.GetComponent<CanvasGroup>(), 1f);
             }
 
             SetReps(0, target);
@@ -759,6 +769,7 @@ namespace Assessment.FirstTimeAssessment.Screens
             if (_repsPanel != null)
             {
                 _repsPanel.SetActive(true);
+                SetGroupAlpha(_repsPanel.GetComponent<CanvasGroup>(), 1f);
             }
 
             SetTestReps(0);
