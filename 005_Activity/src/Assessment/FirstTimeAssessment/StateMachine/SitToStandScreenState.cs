@@ -588,9 +588,10 @@ namespace Assessment.FirstTimeAssessment.StateMachine
             Context.InputOn = true;
 
             PlayCoachWidgetLine(TestBeginNarratorKey, TestBeginDisplayKey, interrupt: true);
-            // The countdown does not run until the first test rep lands, so time spent listening
-            // to the announcement never eats into the 30 seconds.
-            yield return new WaitUntil(() => _testStarted);
+            // The countdown does not run until the first test rep lands (or starts at once when the
+            // camera never came on), so time spent listening to the announcement never eats into
+            // the 30 seconds.
+            yield return new WaitUntil(() => _testStarted || !_cameraOn);
 
             // Time is taken off per frame, so the last frame can take the remainder below zero;
             // the clock fill is forced to 0 after the loop so the HUD never shows a sliver left.
