@@ -100,10 +100,11 @@ namespace Assets.Scenes.Test.StandingUp
 
                 Lowest = shouldCenter.y;
                 Highest = shouldCenter.y;
+                LastStanceY = shouldCenter.y;
             }
 
             var changeY = shouldCenter.y - previousY;
-            // LastStanceY starts at 0, so before any change the distance is measured from 0.
+            // LastStanceY starts at the first tracked height, so before any change the distance is measured from there.
             var distanceFromStartingPoint = Mathf.Abs(shouldCenter.y - LastStanceY);
 
             
