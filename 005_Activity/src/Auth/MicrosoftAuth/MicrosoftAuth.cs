@@ -225,6 +225,8 @@ namespace Auth.MicrosoftAuth
             // attempt even when it carries no state.
             if (parameters.Get(errorKey) is string error)
             {
+                // Ends the attempt, so the focus hook and later links do not act on it.
+                _codeVerifier = null;
                 string errorDescription = parameters.Get("error_description");
                 string message = string.IsNullOrEmpty(errorDescription) ? error : error + ": " + errorDescription;
                 // Queued, not invoked directly, so the failure reaches the callback through the
