@@ -118,6 +118,8 @@ public class BallMazeTrunkFlexDetector : ValvotixMonoBehaviour
                 }
                 break;
         }
+
+        _currentFlexDir = newDir;
     }
 
     void RegisterTrunkFlexion(FlexDirection dir)
