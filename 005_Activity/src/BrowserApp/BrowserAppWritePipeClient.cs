@@ -170,6 +170,7 @@ namespace BrowserApp
                     // A failed connect or write waits one second before the next attempt, so a
                     // broken pipe does not cause a busy loop.
                     Thread.Sleep(TimeSpan.FromSeconds(1)); // Delay before trying again
+                    _waitHandle.Set();
                 }
             }
             
