@@ -82,10 +82,11 @@ namespace General
 
                     if (OnTimeElapsed != null)
                     {
-                        OnTimeElapsed.Invoke();
-                        // The handler is cleared after firing, so subscribers must re-register for
+                        Action handler = OnTimeElapsed;
+                        // The handler is cleared before firing, so subscribers must re-register for
                         // each countdown.
                         OnTimeElapsed = null;
+                        handler.Invoke();
                     }
                 }
             }
