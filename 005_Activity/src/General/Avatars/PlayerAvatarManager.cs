@@ -76,7 +76,11 @@ namespace General.Avatars
         /// </summary>
         public void ForceInitialize()
         {
-            // Always respawns. In instantiate mode, earlier spawned avatars are not removed here.
+            // Always respawns. In instantiate mode, the earlier spawned avatar is destroyed first.
+            if (!_activateAvatarsDontSpawn && Avatar != null)
+            {
+                Destroy(Avatar.gameObject);
+            }
             SpawnAvatar(AvatarSaveData.GetAvatarSettings(_avatarOptions));
             _initialized = true;
         }
