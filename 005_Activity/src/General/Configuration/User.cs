@@ -405,7 +405,7 @@ namespace General.Configuration
 		
 		public override string ToString()
 		{
-			return $"{FirstName} {LastName} {Email} {ID} {InternalID} {Type} {InitialAuthCookie} TOS: {AgreedToTermsOfService}";
+			return $"{FirstName} {LastName} {Email} {ID} {InternalID} {Type} TOS: {AgreedToTermsOfService}";
 		}
 
 		/// <summary>
