@@ -90,7 +90,7 @@ namespace General.Globals
                                 }
                             case 1:
                                 _instance = (T)objects[0];
-                                if (HasInstantiated == false)
+                                if (HasInstantiated == false && Application.isPlaying)
                                 {
                                     // An object already in the scene is kept across scene loads
                                     // only the first time it is picked up.
