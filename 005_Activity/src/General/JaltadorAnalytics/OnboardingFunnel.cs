@@ -133,13 +133,14 @@ namespace General.JaltadorAnalytics
             if (_run != null)
             {
                 //Welcome back: send one event with how long it has been since the run started.
-                if (_run.PassedSteps.Contains((int)OnboardingStep.Returned))
+                if (!_run.PassedSteps.Contains((int)OnboardingStep.Returned))
                 {
                     var step = NewStepEvent(OnboardingStep.Returned, OnboardingOutcome.Completed, 0);
                     step.SetDaysSinceStart((int)(DateTime.UtcNow - _run.StartedUtc).TotalDays);
                     Send(step);
-                    // The welcome-back event closes the run, so it is sent at most once.
-                    EndRun();
+                    // The welcome-back event is recorded on the run, so it is sent at most once.
+                    _run.PassedSteps.Add((int)OnboardingStep.Returned);
+                    SaveRun();
                 }
 
                 return;
