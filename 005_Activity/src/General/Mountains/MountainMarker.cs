@@ -123,6 +123,7 @@ namespace General.Mountains
         
         public void SetMinAway(int minAway)
         {
+            _detailLocalize.Term = MinAwayKey;
             var paramManager = _detailLocalize.GetComponent<LocalizationParamsManager>();
             paramManager.SetParameterValue(MinAwayParam, minAway.ToString(CultureInfo.InvariantCulture));
             paramManager.GetComponent<TMP_Text>().fontSize = MinAwaySize;
