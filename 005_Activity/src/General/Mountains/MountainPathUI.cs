@@ -60,8 +60,8 @@ namespace General.Mountains
             var endPoint = _progressBar.PathEndPoint;
             var markers = _progressBar.PathMarkers;
 
-            // The base camp and summit are not added to _campMarkers, so ClearExistingMarkers
-            // never destroys them.
+            // The base camp and summit are not added to _campMarkers; ClearExistingMarkers
+            // destroys them separately.
             _baseCamp = SpawnMarker(startPoint, MountainMarker.MarkerType.BaseCamp, mainColor, borderColor);
             _baseCamp.SetStartDate(mountain.CurrentState.StartTime);
             
@@ -167,6 +167,11 @@ namespace General.Mountains
             }
 
             _campMarkers = new List<MountainMarker>();
+
+            if (_baseCamp != null)
+                Destroy(_baseCamp.gameObject);
+            if (_summit != null)
+                Destroy(_summit.gameObject);
         }
 
         public void SetVisible(bool visible, float duration = 0)
