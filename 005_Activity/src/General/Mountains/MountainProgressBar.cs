@@ -93,6 +93,8 @@ namespace General.Mountains
                 }
             }
             
+            _pathMarkers = new List<PathMarker>();
+            
             if (_mountain == null)
             {
                 return;
