@@ -115,7 +115,13 @@ namespace General.Pain
 
             // Runs even when the cache settled the data, so the portal can still replace the
             // cached log.
-            bool fetchStarted = _fetch(OnPainDataFetched);
+            int requestUserId = _currentUserId;
+            bool fetchStarted = _fetch((status, response) =>
+            {
+                // A reply for a user who is no longer current is dropped.
+                if (requestUserId != _currentUserId) return;
+                OnPainDataFetched(status, response);
+            });
 
             if (!fetchStarted)
             {
