@@ -314,6 +314,7 @@ namespace General.Save
             // When PlayerPrefs.DeleteAll() is used, KeyNotFoundException takes priority over FileNotFoundException
             try {
                 var loggedInUser = _systemSaveDataManager.Load<User>(SettingsGroupName, LoggedInUserKey);
+                loggedInUser.UserInfoChangedEvent += LoggedInUserDataChanged;
                 LoggedInUser = loggedInUser;
                 PlayingUser = loggedInUser;
             } catch (Exception exception) {
