@@ -43,7 +43,7 @@ namespace General.Utilities
         {
             try
             {
-                // Overflow and null arguments are not caught here and still reach the caller.
+                // Null arguments are not caught here and still reach the caller.
                 return Convert.ToInt32(value);
             }
             catch (FormatException e)
@@ -51,6 +51,10 @@ namespace General.Utilities
                 Debug.LogError(e);
             }
             catch (InvalidCastException e)
+            {
+                Debug.LogError(e);
+            }
+            catch (OverflowException e)
             {
                 Debug.LogError(e);
             }
