@@ -10,7 +10,7 @@ namespace General.Utilities {
 
 
         /// <summary>
-        /// Projects point onto the line through A and B. Example: A=(0,0,0), B=(2,0,0),
+        /// Projects point onto the segment from A to B. Example: A=(0,0,0), B=(2,0,0),
         /// point=(1,1,0) gives projScale 2, doubleMag 4, factor 0.5, result (1,0,0).
         /// </summary>
         public static Vector3 GetClosestPointOnLineSegment(Vector3 point, Vector3 linePtA, Vector3 linePtB)
@@ -21,7 +21,7 @@ namespace General.Utilities {
             // When A and B coincide there is no direction, so A is returned to avoid dividing by
             // zero.
             if (Mathf.Approximately(doubleMag, 0.0f)) return linePtA;
-            float dist = projScale / doubleMag;
+            float dist = Mathf.Clamp01(projScale / doubleMag);
             return linePtA + (dist * AB);
         }
 
