@@ -98,14 +98,14 @@ namespace General
         {
             do
             {
-                // The null check only protects a type outside this hierarchy; there the loop would
-                // not end, since null never equals the stop type.
+                // The null checks cover a walk that passes the stop type or starts outside this
+                // hierarchy; such a walk ends once the base chain runs out.
                 if (target != null)
                 {
                     yield return target;
                     target = target.BaseType;
                 }
-            } while (target != typeof(ValvotixMonoBehaviour));
+            } while (target != null && target != typeof(ValvotixMonoBehaviour));
         }
     }
 }
