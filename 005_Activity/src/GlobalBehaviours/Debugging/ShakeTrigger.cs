@@ -24,14 +24,22 @@ namespace GlobalBehaviours.Debugging
         
         /// <summary>
         /// Corner zones are a sixth of the screen on each axis, e.g. 180x320 px on a 1080x1920
-        /// screen. Screen size is read once, when the object is built.
+        /// screen. Screen size is read once, when the component awakes.
         /// </summary>
-        private readonly Vector2 bottomLeftCorner = new Vector2(Screen.width / numScreenDivision, Screen.height / numScreenDivision);
-        private readonly Vector2 bottomRightCorner = new Vector2(Screen.width - Screen.width / numScreenDivision, Screen.height / numScreenDivision);
-        private readonly Vector2 topRightCorner = new Vector2(Screen.width-Screen.width / numScreenDivision, Screen.height - Screen.height / numScreenDivision);
-        private readonly Vector2 topLeftCorner = new Vector2(Screen.width / numScreenDivision, Screen.height-Screen.height / numScreenDivision);
+        private Vector2 bottomLeftCorner;
+        private Vector2 bottomRightCorner;
+        private Vector2 topRightCorner;
+        private Vector2 topLeftCorner;
         
         private float lastToggleTime;
+        
+        private void Awake()
+        {
+            bottomLeftCorner = new Vector2(Screen.width / numScreenDivision, Screen.height / numScreenDivision);
+            bottomRightCorner = new Vector2(Screen.width - Screen.width / numScreenDivision, Screen.height / numScreenDivision);
+            topRightCorner = new Vector2(Screen.width-Screen.width / numScreenDivision, Screen.height - Screen.height / numScreenDivision);
+            topLeftCorner = new Vector2(Screen.width / numScreenDivision, Screen.height-Screen.height / numScreenDivision);
+        }
         
         private void Update()
         {
