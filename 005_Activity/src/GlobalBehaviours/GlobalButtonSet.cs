@@ -306,9 +306,8 @@ namespace GlobalBehaviours
 				SystemVolumeControl.SetVolume(0.0f, SystemVolumeControl.VolumeUnit.Scalar);
 			}
 
-			float scaledVolume = GameMath.ScaleRange(SystemVolumeControl.GetVolume(SystemVolumeControl.VolumeUnit.Scalar),
-				_computerVolumeSlider.minValue, _computerVolumeSlider.maxValue,
-				0f, 1f);
+			// The scalar system volume is already in the 0..1 range that normalizedValue expects
+			float scaledVolume = SystemVolumeControl.GetVolume(SystemVolumeControl.VolumeUnit.Scalar);
 
 			//This will update the slider, but will trigger an OnComputerVolumeSliderChange callback, but that
 			//callback just sets the system volume to the current value (so it wouldn't change)
