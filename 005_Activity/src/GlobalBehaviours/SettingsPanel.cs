@@ -237,8 +237,11 @@ namespace GlobalBehaviours
             _cameraDropdown.AddOptions(webcams);
 
             // force clear of highlited item
-            _cameraDropdown.Hide();
-            _cameraDropdown.Show();
+            if (_cameraDropdown.IsExpanded)
+            {
+                _cameraDropdown.Hide();
+                _cameraDropdown.Show();
+            }
         }
 
         private void DropdownValueChanged(int value)
