@@ -68,12 +68,14 @@ namespace GlobalBehaviours
                     _userSwitched = false;
 
                     // wait until either the user switches or the timer elapses, which ever comes first
-                    var userSwitchedTask = UniTask.WaitUntil(() => _userSwitched, cancellationToken: token);
-                    var timerTask = UniTask.Delay(TimeSpan.FromSeconds(HeartbeatTimer), cancellationToken: token);
+                    using var cycleCancellation = CancellationTokenSource.CreateLinkedTokenSource(token);
+                    var userSwitchedTask = UniTask.WaitUntil(() => _userSwitched, cancellationToken: cycleCancellation.Token);
+                    var timerTask = UniTask.Delay(TimeSpan.FromSeconds(HeartbeatTimer), cancellationToken: cycleCancellation.Token);
 
-                    // Whichever task finishes first ends the wait; the other still holds the
-                    // token, so cancelling in OnDestroy stops it.
+                    // Whichever task finishes first ends the wait; the other is then cancelled
+                    // through the per-cycle token, which is also linked to OnDestroy's cancellation.
                     await UniTask.WhenAny(userSwitchedTask, timerTask);
+                    cycleCancellation.Cancel();
 
                     // Cleared again so a switch that arrives while the timer wins doesn't carry
                     // into the next cycle twice.
