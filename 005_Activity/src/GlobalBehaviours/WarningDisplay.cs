@@ -27,11 +27,15 @@ namespace GlobalBehaviours
         }
 
         /// <summary>
-        /// Clicking invokes the cancel event but does not stop the countdown, so complete can still
-        /// fire later.
+        /// Clicking stops the countdown and invokes the cancel event.
         /// </summary>
         private void OnButtonClicked()
         {
+            if (_countdownCoroutine != null)
+            {
+                StopCoroutine(_countdownCoroutine);
+                _countdownCoroutine = null;
+            }
             OnCountdownCancel();
         }
 
