@@ -214,7 +214,10 @@ namespace InAppPurchase
             CheckForDelayedCloseFlag();
 
             if ((string)obj["url"] == "about:blank")
+            {
+                Loading = false;
                 return;
+            }
 
             RegisterJS(obj);
 
