@@ -199,6 +199,7 @@ namespace InputValvotix.MoveNet
                     {
                         Debug.LogError("Timed out waiting for page to be ready to start MoveNet capture. Resetting...");
                         ResetSensor();
+                        _shouldStartCaptureTimeTracker = 0f;
                     }
 
                     _shouldStartCaptureTimeTracker += Time.deltaTime;
@@ -218,10 +219,10 @@ namespace InputValvotix.MoveNet
                     {
                         Debug.LogError("Timed out waiting for MoveNet to load. Resetting...");
                         ResetSensor();
+                        _shouldLoadMoveNetTimeTracker = 0f;
                     }
 
                     _shouldLoadMoveNetTimeTracker += Time.deltaTime;
-                    _shouldLoadMoveNet = false;
                 }
             }
         }
@@ -355,6 +356,10 @@ namespace InputValvotix.MoveNet
             // Lowercased so the boolean is valid JavaScript.
             string command = "changeMirrorSetting(" + mirror.ToString().ToLower() + ");";
             Debug.Log("Running js: " + command);
+            if (_browser == null)
+            {
+                _browser = Globals.Singleton<InputManager>.Instance.BrowserSensorManager.BrowserPanel.Browser;
+            }
             _browser.EvalJS(command, "scripted command");
         }
 
