@@ -52,10 +52,10 @@ namespace InputValvotix.MoveNet
                 {
                     invokeThreadAutoResetEvent.WaitOne();
 
+                    interpreter.SetInputTensorData(0, input0);
+
                     // Release the Unity thread before running inference on the new input.
                     unityThreadAutoResetEvent.Set();
-
-                    interpreter.SetInputTensorData(0, input0);
                     interpreter.Invoke();
                     interpreter.GetOutputTensorData(0, output0);
                     // Records which shift the finished output was made with, so GetResults can
@@ -67,6 +67,7 @@ namespace InputValvotix.MoveNet
             {
                 // Frees the Unity thread so it is not left waiting forever once this thread has
                 // died.
+                _runThread = false;
                 unityThreadAutoResetEvent.Set();
                 Debug.LogException(exception);
             }
@@ -79,7 +80,7 @@ namespace InputValvotix.MoveNet
             invokeThreadAutoResetEvent.Set();
             // Blocks until the inference thread has woken; the results read next come from the
             // previous completed run, not from this frame's input.
-            unityThreadAutoResetEvent.WaitOne();
+            if (_runThread) unityThreadAutoResetEvent.WaitOne();
 
             hasNewData = true;
             return GetResults();
