@@ -80,12 +80,16 @@ namespace InputValvotix.MoveNet
             TrackingFractionSettings trackingImprovements, out bool hasNewData)
         {
             // The worker is still busy, so this frame is dropped rather than overwriting input0
-            // while it is being read. The previous results are returned.
+            // while it is being read. The previous results are returned, as read while the worker
+            // was idle, since output0 may be being written now.
             if (_hasUnprocessedData)
             {
                 hasNewData = false;
-                return GetResults();
+                return _result;
             }
+
+            // Read the finished output while the worker is idle, before it is woken again.
+            _result = GetResults();
 
             // Sets input0, copy from inputTexture
             ShiftFractionInInput = ToTensor(inputTexture, input0, trackingImprovements);
@@ -96,7 +100,7 @@ namespace InputValvotix.MoveNet
             interpreterThreadAutoResetEvent.Set();
 
             hasNewData = true;
-            return GetResults();
+            return _result;
         }
     }
 }
