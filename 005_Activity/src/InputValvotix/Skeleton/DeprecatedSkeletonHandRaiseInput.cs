@@ -156,8 +156,8 @@ namespace InputValvotix.Skeleton
         }
 
         /// <summary>
-        /// Only the hand flags are cleared here. The elbow flags are reset by their own release
-        /// check, after ResetReachingThresholds has set their trigger heights to negative infinity.
+        /// Clears the hand and elbow flags, since their trigger heights are also cleared by
+        /// ResetReachingThresholds.
         /// </summary>
         private void ResetReachingStates()
         {
@@ -166,6 +166,9 @@ namespace InputValvotix.Skeleton
 
             _rightHandRaised = false;
             _leftHandRaised = false;
+
+            _rightElbowRaised = false;
+            _leftElbowRaised = false;
         }
 
         private void ResetReachingThresholds()
