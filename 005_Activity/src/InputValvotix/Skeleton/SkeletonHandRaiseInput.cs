@@ -83,6 +83,8 @@ namespace InputValvotix.Skeleton
         {
             _leftInput.Reset();
             _rightInput.Reset();
+            LeftHandRaised = false;
+            RightHandRaised = false;
         }
         
         private void OnHandRaised(Side side)
