@@ -322,7 +322,8 @@ namespace Jaltador.Serializable
 						_playerSelectedDifficulty = difficulty;
 					break;
 				case General.Configuration.UserType.Patient:
-					_playerSelectedDifficulty = difficulty;
+					if (difficulty <= _maxUnlockedDifficulty)
+						_playerSelectedDifficulty = difficulty;
 					break;
 				default:
 					DebugUtils.LogErrorUnlessEditor($"No settable difficulty for {userType}");
