@@ -131,7 +131,7 @@ namespace Jaltador.Serializable
             IsFinished = WcfHomeResultIsFinished(wcfResult);
             // Every server metric comes back as a Metric<string>, whatever type it had when it was
             // sent.
-            Metrics = wcfResult.Metrics.Select(WcfToStringMetric).ToList();
+            Metrics = wcfResult.Metrics?.Select(WcfToStringMetric).ToList();
             ModuleType = ModuleTypeHelper.FromWcf(wcfResult.ModuleType);
             StartTime = wcfResult.StartTime;
             ScoreVersion = wcfResult.ScoreVersion;
@@ -225,7 +225,7 @@ namespace Jaltador.Serializable
         /// </summary>
         private static bool WcfHomeResultIsFinished(WCFHomeResult wcfResult)
         {
-            WCFMetric isFinishedMetric = wcfResult.Metrics.FirstOrDefault((WCFMetric metric) => metric.Name == MetricID.isFinished.ToString());
+            WCFMetric isFinishedMetric = wcfResult.Metrics?.FirstOrDefault((WCFMetric metric) => metric.Name == MetricID.isFinished.ToString());
             if (isFinishedMetric != null)
                 return isFinishedMetric.Value == true.ToString();
             return false;
@@ -237,7 +237,7 @@ namespace Jaltador.Serializable
         /// </summary>
         private static RPEValue WcfHomeResultRpe(WCFHomeResult wcfResult)
         {
-            WCFMetric rpeMetric = wcfResult.Metrics.FirstOrDefault(metric => metric.Name == MetricID.ratePerceivedExertionV2.ToString());
+            WCFMetric rpeMetric = wcfResult.Metrics?.FirstOrDefault(metric => metric.Name == MetricID.ratePerceivedExertionV2.ToString());
             if (rpeMetric != null && System.Enum.TryParse(rpeMetric.Value, true, out RPEValue rpeValue))
                 return rpeValue;
             return RPEValue.InvalidRPE;
@@ -310,10 +310,15 @@ namespace Jaltador.Serializable
         {
             get
             {
-                // A missing fiveStarScore metric is not guarded against here, unlike Score.
+                // A missing fiveStarScore metric gives 0, as with Score.
                 if (_fiveStarScore <= 0)
                 {
                     var m = _metrics.FirstOrDefault(m => m.Name == MetricID.fiveStarScore);
+                    if (m == null)
+                    {
+                        Debug.LogWarning($"No fiveStarScore for {ModuleType}");
+                        return 0;
+                    }
                     _fiveStarScore = m.GetValueAsFloat();
                 }
                 return _fiveStarScore;
