@@ -39,12 +39,12 @@ public class NameGenerator : MonoBehaviour
         textContent  = _lastNameSyllableDatabase.text.Trim();
         
         //Filter the last names database
-        _lastNameSyllables = textContent.Split('\n').ToList().Distinct().ToList();
+        _lastNameSyllables = textContent.Split('\n').Select(s => s.Trim()).Distinct().ToList();
 
-        textContent = _affixDatabase.text;
+        textContent = _affixDatabase.text.TrimEnd('\r', '\n');
 
         //Filter the last name affixes
-        _affixes = textContent.Split('\n').ToList().Distinct().ToList();
+        _affixes = textContent.Split('\n').Select(s => s.TrimEnd('\r')).Distinct().ToList();
     }
 
 
