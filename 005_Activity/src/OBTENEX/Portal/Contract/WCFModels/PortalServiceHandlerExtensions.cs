@@ -420,9 +420,11 @@ namespace OBTENEX.Portal.Contract.WCFModels
                 
                     var jsonString = Encoding.UTF8.GetString(data, 0, data.Length);
 
-                    // This replaces every "root", not just the wrapper name, so any field name or
-                    // value that contains "root" is rewritten as well.
-                    jsonString = jsonString.Replace("root", "request");
+                    // Only the leading wrapper key is renamed from "root" to "request"; field names
+                    // and values are left as they are.
+                    const string wrapperKey = "{\"root\":";
+                    if (jsonString.StartsWith(wrapperKey, StringComparison.Ordinal))
+                        jsonString = "{\"request\":" + jsonString.Substring(wrapperKey.Length);
                     
                     if (DebugEnabled)
                         Debug.LogWarning("DEBUG JSON: " + jsonString);
