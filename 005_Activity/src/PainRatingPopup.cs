@@ -134,6 +134,10 @@ public class PainRatingPopup : MonoBehaviour
     {
         _confirmButton.onClick.RemoveListener(Confirm);
         if (_modal != null) _modal.OnClose -= HandleModalClosed;
+
+        // Hands back the close tool, drops the screen context and disables the other tools.
+        if (_painCloseCapability != null) EnablePopupTools(false);
+        if (_openPainPopupCapability != null) _openPainPopupCapability.Enabled = false;
     }
 
     private void PopulateDropdown()
