@@ -23,7 +23,7 @@ public class StandaloneThankYouScreen : MonoBehaviour
         _continueButton.onClick.AddListener(HideScreen);
         // Starts hidden unless SetScreenActive ran first. Since that activates the object, Awake
         // may run inside that call.
-        if (!_openedManually) HideScreen();
+        if (!_openedManually) gameObject.SetActive(false);
     }
 
     public void SetScreenActive()
@@ -53,8 +53,7 @@ public class StandaloneThankYouScreen : MonoBehaviour
     private void HideScreen()
     {
         gameObject.SetActive(false);
-        // This also runs when Awake hides the screen at start, so that click event is sent without
-        // a click.
+        // This runs on a continue click, so the click event is sent here.
         Singleton<AnalyticsManager>.Instance.SendButtonClickedEvent("Thank You Subscription Continue");
     }
 }
