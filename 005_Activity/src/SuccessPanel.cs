@@ -51,7 +51,6 @@ public class SuccessPanel : MonoBehaviour
         {
             successGif.sprite = frames[0];
             _spriteAnimStartTime = Time.time;
-            _showSequence = null;
 
             successGif.enabled = true;
         });
@@ -60,7 +59,7 @@ public class SuccessPanel : MonoBehaviour
         
         _showSequence.Insert(messageDuration + showHideDuration, gameObject.GetComponent<CanvasGroup>().DOFade(0, showHideDuration).SetUpdate(true));
         
-        _showSequence.AppendCallback(() => { successGif.enabled = false; });
+        _showSequence.AppendCallback(() => { successGif.enabled = false; _showSequence = null; });
     }
 
     private void Update()
