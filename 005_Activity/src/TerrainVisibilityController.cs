@@ -26,7 +26,7 @@ public class TerrainVisibilityController : MonoBehaviour
     /// Picks the first enabled camera from those found in Awake; cameras created later are never
     /// considered.
     /// </summary>
-    private Camera ActiveCamera => _cameras.FirstOrDefault(c => c.enabled);
+    private Camera ActiveCamera => _cameras.FirstOrDefault(c => c.isActiveAndEnabled);
 
     private void LateUpdate()
     {
