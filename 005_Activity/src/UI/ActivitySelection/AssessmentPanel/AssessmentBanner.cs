@@ -14,9 +14,9 @@ namespace UI.ActivitySelection.AssessmentPanel
 
         protected override void Start()
         {
-            // Subscribes whatever handlers OnGoToAssessment has at Start. Handlers added to it
-            // later are not passed on.
-            startAssessmentButton.OnClick += OnGoToAssessment;
+            // Forwards clicks to OnGoToAssessment, including handlers added to it
+            // later.
+            startAssessmentButton.OnClick += () => OnGoToAssessment();
         }
     }
 }
