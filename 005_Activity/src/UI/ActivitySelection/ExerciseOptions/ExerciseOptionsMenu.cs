@@ -434,7 +434,7 @@ namespace UI.ActivitySelection.ExerciseOptions
         {
             _selectedStance = GlobalBehaviours.Global.UserSettings.PlayingUser.SavedStance;
             _selectedArms = GlobalBehaviours.Global.UserSettings.PlayingUser.SavedPlayingSide;
-            _selectedRoM = GlobalBehaviours.Global.UserSettings.PlayingUser.SavedRoM;
+            _selectedRoM = new RangeOfMotionContainer(GlobalBehaviours.Global.UserSettings.PlayingUser.SavedRoM);
 
             Debug.LogFormat("ROM Left: {0} | Right {1}", _selectedRoM.Left, _selectedRoM.Right);
 
