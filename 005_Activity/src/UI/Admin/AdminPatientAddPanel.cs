@@ -62,6 +62,7 @@ namespace UI.Admin
                 FirstName = _firstNameField.Value,
                 Language = (Culture)_languagePreferenceDropdown.Dropdown.value,
                 LastName = _lastNameField.Value,
+                InternalId = _internalIDField.Value,
                 Stance = _stanceToggle.GetValue(),
                 PlayingSide = _armToggleGroup.GetValue(),
                 RangeOfMotion = new RangeOfMotionContainer()
