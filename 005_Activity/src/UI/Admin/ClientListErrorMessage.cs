@@ -38,8 +38,8 @@ namespace UI.Admin
 
         private void OnDisable()
         {
-            // Clears link actions on disable. Each Show call adds a listener, and without this one
-            // click would fire every action added so far.
+            // Clears link actions on disable. Each Show call also clears them before adding its own
+            // listener, so one click fires only the current action.
             _linkButton.onClick.RemoveAllListeners();
         }
 
@@ -54,6 +54,7 @@ namespace UI.Admin
 
             _message.text = "Admin/UserList/NoClients".GetLocalizedText();
             _link.text = "Admin/UserList/AddClientHyperlink".GetLocalizedText();
+            _linkButton.onClick.RemoveAllListeners();
             _linkButton.onClick.AddListener(AddClientPopUp.Open);
         }
         
@@ -68,6 +69,7 @@ namespace UI.Admin
 
             _message.text = "Admin/UserList/RetryConnection".GetLocalizedText();
             _link.text = "Admin/UserList/RetryConnectionLink".GetLocalizedText();
+            _linkButton.onClick.RemoveAllListeners();
             if (followUpAction != null)
             {
                 // With no follow-up action, the retry link shows but does nothing.
