@@ -52,6 +52,7 @@ namespace UI.Admin
             if (status == Status.TransientFailure)
             {
                 _errorPanel.ShowConnectionErrorScreen(OnPatientMenuOptionSelected);
+                loadingBlocker.Show(false);
                 return;
             }
             if (status == Status.Failure)
@@ -69,6 +70,7 @@ namespace UI.Admin
 
                 string errorMessage = "Admin/UnExpectedError".GetLocalizedText();
                 _errorPanel.ShowGenericErrorScreen("Common/Error".GetLocalizedText(), errorMessage, OnPatientMenuOptionSelected, "Common/TryAgain");
+                loadingBlocker.Show(false);
             }
         }
     }
