@@ -263,7 +263,10 @@ namespace UI.Agenda.SimpleVideoPlayer
 
         public void Stop()
         {
+            var loop = m_Loop;
+            m_Loop = false;
             VideoComplete(m_VideoPlayer);
+            m_Loop = loop;
         }
 
         /// <summary>
@@ -279,8 +282,8 @@ namespace UI.Agenda.SimpleVideoPlayer
 
             lines.Clear();
             // Cleared before loading so lines from the previous clip never show for the new one; a
-            // null key with subtitles on reaches LoadSubtitles unchanged.
-            if (subtitles) LoadSubtitles(subtitleKey);
+            // null key loads no subtitle lines.
+            if (subtitles && subtitleKey != null) LoadSubtitles(subtitleKey);
 
             _videoComplete = false;
             m_CurrentTimeSlider.value = 0;
