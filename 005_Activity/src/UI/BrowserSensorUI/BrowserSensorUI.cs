@@ -367,7 +367,7 @@ namespace UI.BrowserSensorUI
             if (!string.IsNullOrEmpty(deviceId))
             {
                 Singleton<AppSettings>.Instance.SelectedWebcam = deviceId;
-                Singleton<InputManager>.Instance.Sensor.NotifyCameraChanged(name);
+                Singleton<InputManager>.Instance.Sensor.NotifyCameraChanged(deviceId);
             }
             Debug.Log("Got device change message: " + deviceId);
         }
