@@ -59,9 +59,11 @@ namespace UI
         /// </summary>
         private void SetFade(float from, float to, float time, float delay, Action onComplete)
         {
+            _canvasGroup.DOKill();
             _canvasGroup.alpha = from;
             // Callbacks pile up until a fade completes. They then all run once and are cleared
             // together.
+            OnFadeCompleteAction -= HideCanvasAfterTween;
             OnFadeCompleteAction += onComplete;
             _canvasGroup.DOFade(to, time).SetDelay(delay).OnComplete(OnFadeComplete);
         }
@@ -80,8 +82,12 @@ namespace UI
         {
             if (time <= 0)
             {
+                Group.DOKill();
                 Group.alpha = alpha;
                 HideCanvasInScene(alpha <= 0);
+                OnFadeCompleteAction -= HideCanvasAfterTween;
+                OnFadeCompleteAction += onComplete;
+                OnFadeComplete();
                 return;
             }
 
