@@ -83,14 +83,14 @@ namespace UI.CustomizeConfig
     }
 
     /// <summary>
-    /// This sets the difficulty on every row, the combined one included, but does not refresh the
-    /// value text that UpdateConfigRow writes.
+    /// This sets the difficulty on every row, the combined one included, and refreshes the value
+    /// text that UpdateConfigRow writes.
     /// </summary>
     private void UpdateAllConfigRows(ConfigRow allRow, int configLevel)
     {
       foreach (var row in _rows)
       {
-        row.SetDifficulty(configLevel);
+        UpdateConfigRow(row, configLevel);
       }
     }
 
