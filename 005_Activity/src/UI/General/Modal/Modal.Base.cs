@@ -24,6 +24,8 @@ namespace UI.General.Modal
 
         private System.Action _pendingReopen;
 
+        private bool _isClosing;
+
         /// <summary>
         /// Negative quarter of the content height: 400 tall starts and ends 100 below the resting
         /// Y.
@@ -89,15 +91,17 @@ namespace UI.General.Modal
 
         public void Close()
         {
-            if (!gameObject.activeSelf)
+            if (!gameObject.activeSelf || _isClosing)
             {
                 return;
             }
 
+			_isClosing = true;
 			// The object deactivates only after the fade, so activeSelf stays true until then and
-			// a second Close still starts another fade.
+			// _isClosing keeps a second Close from starting another fade.
 			_canvasGroup.DOFade(0f, TransitionDuration).SetUpdate(true).OnComplete(() =>
 			{
+				_isClosing = false;
 				gameObject.SetActive(false);
 				// Cleared after invoking so an action queued by CloseAndThen runs only once.
 				_pendingReopen?.Invoke();
