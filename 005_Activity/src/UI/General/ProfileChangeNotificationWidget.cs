@@ -28,6 +28,7 @@ namespace UI.General
         private bool _isShowing;
         private float _showStartTime;
         private ProfileChangeNotification _currentNotification;
+        private static ProfileChangeNotificationWidget _activeWidget;
 
         private void Awake()
         {
@@ -40,7 +41,7 @@ namespace UI.General
         private void Update()
         {
             // The _isShowing flag keeps a second coroutine from starting while one is running.
-            if (!_isShowing && ProfileChangeNotificationQueue.Count > 0)
+            if (!_isShowing && _activeWidget == null && ProfileChangeNotificationQueue.Count > 0)
             {
                 StartCoroutine(ShowNotification());
             }
@@ -49,6 +50,7 @@ namespace UI.General
         private IEnumerator ShowNotification()
         {
             _isShowing = true;
+            _activeWidget = this;
             // Peek, not dequeue: the item stays queued so an interrupted display can be retried by
             // another widget.
             _currentNotification = ProfileChangeNotificationQueue.Peek();
@@ -101,6 +103,7 @@ namespace UI.General
             ProfileChangeNotificationQueue.Dequeue();
             _currentNotification = null;
             _isShowing = false;
+            _activeWidget = null;
         }
 
         /// <summary>
@@ -137,6 +140,7 @@ namespace UI.General
             _canvasGroup.DOKill();
             _currentNotification = null;
             _isShowing = false;
+            _activeWidget = null;
         }
     }
 }
