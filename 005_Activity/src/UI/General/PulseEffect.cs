@@ -28,6 +28,7 @@ namespace UI.General
         {
             // Zero or a negative count makes Pulse start no tween.
             _remainingPulses = numberOfPulses;
+            _isPulsingToTarget = false;
             // One pulse is out and back, so each leg takes half; 1s gives two 0.5s legs.
             _halfPulseDuration = pulseDuration / 2f;
 
