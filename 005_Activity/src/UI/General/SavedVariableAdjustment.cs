@@ -133,7 +133,7 @@ namespace UI.General
                 throw new Exception("Trying to change the speed before setting the range!");
 
             // Clamps at the ends; no wraparound, and no event when nothing changed.
-            if (_currentIndex < _potentialValues.Count - 1)
+            if (HasIndex && _currentIndex < _potentialValues.Count - 1)
             {
                 SetIndex(_currentIndex + 1);
                 OnVariableChanged(CurrentValue);
@@ -160,8 +160,8 @@ namespace UI.General
 
         private void SetIndex(int i)
         {
-            // Only the upper bound and emptiness are checked; callers keep i non-negative.
-            if (_potentialValues.Count == 0 || i >= _potentialValues.Count)
+            // Both bounds and emptiness are checked.
+            if (_potentialValues.Count == 0 || i < 0 || i >= _potentialValues.Count)
             {
                 Debug.LogErrorFormat("Invalid index: {0} for {1}, potential values: {2}", i, _type,
                     _potentialValues.Count);
