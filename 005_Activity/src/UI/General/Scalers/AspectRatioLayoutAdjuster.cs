@@ -23,18 +23,23 @@ namespace UI.General.Scalers
         public float FlexWidthChange => _flexWidthChange;
         public float FlexHeightChange => _flexHeightChange;
         
+        private bool _changeApplied;
+        
         /// <summary>
-        /// Additive and ignores overAspectRatio, so every call shifts the sizes again; two calls
-        /// apply twice the change.
+        /// Adds the changes when going over the aspect ratio and removes them when returning;
+        /// repeated calls with the same state change nothing.
         /// </summary>
         protected override void UpdateScaling(bool overAspectRatio)
         {
-            _layoutElement.minWidth += _minWidthChange;
-            _layoutElement.minHeight += _minHeightChange;
-            _layoutElement.preferredWidth += _preferredWidthChange;
-            _layoutElement.preferredHeight += _preferredHeightChange;
-            _layoutElement.flexibleWidth += _flexWidthChange;
-            _layoutElement.flexibleHeight += _flexHeightChange;
+            if (overAspectRatio == _changeApplied) return;
+            _changeApplied = overAspectRatio;
+            float sign = overAspectRatio ? 1f : -1f;
+            _layoutElement.minWidth += sign * _minWidthChange;
+            _layoutElement.minHeight += sign * _minHeightChange;
+            _layoutElement.preferredWidth += sign * _preferredWidthChange;
+            _layoutElement.preferredHeight += sign * _preferredHeightChange;
+            _layoutElement.flexibleWidth += sign * _flexWidthChange;
+            _layoutElement.flexibleHeight += sign * _flexHeightChange;
         }
     }
 }
