@@ -20,9 +20,9 @@ namespace UI.General.Scalers
         {
             base.Awake();
             var currentAspectRatio = (float)Screen.width / Screen.height;
-            // Awake calls UpdateScaling but leaves the mode flag false, so a wide screen at start
-            // runs UpdateScaling(true) again on the first Update.
-            UpdateScaling(currentAspectRatio > MaxAspectRatio);
+            // Awake records the starting mode, so Update only reacts to later changes.
+            _overAspectRatioMode = currentAspectRatio > MaxAspectRatio;
+            UpdateScaling(_overAspectRatioMode);
         }
 
         private void Update()
