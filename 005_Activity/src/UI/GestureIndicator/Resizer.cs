@@ -17,6 +17,7 @@ namespace UI.GestureIndicator
 		{
 			_mainArea.anchorMax = new Vector2 (1, 0);
 			_mainArea.anchorMin = new Vector2 (0, 0);
+			_mainArea.pivot = new Vector2 (0.5f, 0.5f);
 			
 			SetHeight (_mainArea, MainAreaFullHeight);
 			SetPosY (_mainArea, 115f);
