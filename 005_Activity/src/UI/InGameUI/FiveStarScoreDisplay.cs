@@ -66,6 +66,12 @@ namespace UI.InGameUI
             _fillCoroutine = null;
         }
 
+        private void OnDisable()
+        {
+            // Unity stops running coroutines when the object is disabled.
+            _fillCoroutine = null;
+        }
+
         private List<float> GetStarFillAmounts(float totalProgress)
         {
             var fills = new List<float>();
