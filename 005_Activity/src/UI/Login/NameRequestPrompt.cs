@@ -225,8 +225,7 @@ namespace UI.Login
                     _howHeardField.Value,
                     _promoCodeField.Value,
                     OnPortalServiceSetNameComplete);
-            // Stays disabled until the portal replies; each failure branch re-enables it, except a
-            // null failure response.
+            // Stays disabled until the portal replies; each failure branch re-enables it.
             _continueButton.interactable = false;
         }
 
@@ -316,6 +315,7 @@ namespace UI.Login
                     if (response == null)
                     {
                         ShowConnectionError();
+                        _continueButton.interactable = true;
                     }
                     else
                     {
