@@ -166,7 +166,7 @@ namespace UI.Login.Views
 
             // The email is lowercased before it is checked and sent, so the same address with
             // other casing maps to one account.
-            _submittedEmail = _emailField.Value.ToLower();
+            _submittedEmail = _emailField.Value.ToLowerInvariant();
             if (!_emailField.Validate())
             {
                 valid = false;
