@@ -28,6 +28,7 @@ namespace UI.Pause
 
             _button = GetComponent<Button>();
             _canvasGroup = GetComponent<CanvasGroup>();
+            if (_canvasGroup == null) _canvasGroup = gameObject.AddComponent<CanvasGroup>();
 
             // Runs after base.Awake so the button matches whether a pause screen was found.
             DeterminePausibility();
