@@ -527,7 +527,7 @@ namespace UI.PreActivity
         {
             // When the strength test is selected, the chosen difficulty is not saved and the flow
             // goes to the assessment instead.
-            if (_strengthTestToggle.isOn)
+            if (_strengthTestArea.activeSelf && _strengthTestToggle.isOn)
             {
                 SetActivityAndGoToAssessment();
             }
