@@ -15,9 +15,9 @@ namespace UI.PreActivity
 
         public void SetContent(TimeSpan time, int level, RPEValue exertion)
         {
-            // Shows only the Minutes component, so times of an hour or more wrap. For example,
-            // 1:02:05 displays as 2:05.
-            _timeDisplay.text = $"{time.Minutes}:{time.Seconds:00}";
+            // Shows total minutes, so times of an hour or more count on past 59. For example,
+            // 1:02:05 displays as 62:05.
+            _timeDisplay.text = $"{(int)time.TotalMinutes}:{time.Seconds:00}";
             _levelDisplay.text = level.ToString();
 
             // Negative RPE values map to a NotSpecified localization term; other values use the
