@@ -99,8 +99,7 @@ namespace UI.SkeletonDisplay
         }
 
         /// <summary>
-        /// Only the lines are destroyed; joint images remain and are hidden or moved when drawn
-        /// next.
+        /// Only the lines are destroyed; joint images remain but are hidden until drawn next.
         /// </summary>
         public void Clear()
         {
@@ -111,6 +110,12 @@ namespace UI.SkeletonDisplay
             }
 
             _lines.Clear();
+
+            foreach (var circles in _joints.Values)
+            {
+                circles.Outer.enabled = false;
+                circles.Inner.enabled = false;
+            }
         }
     }
 }
