@@ -43,6 +43,7 @@ namespace UI.SkeletonDisplay
         ContinueButton _continueButton;
 
         private PositionHelper _positionHelper;
+        private bool _isHidingPositionHelper;
 
         [SerializeField]
         private PositionHelper _positionHelperPrefab;
@@ -119,13 +120,13 @@ namespace UI.SkeletonDisplay
                 return;
             }
 
-            if (!_positionHelper.Finished)
+            if (!_positionHelper.Finished || _isHidingPositionHelper)
             {
                 return;
             }
 
-            // Called every frame, but once the helper is destroyed the null check stops it being
-            // closed twice.
+            // Called every frame, but the hiding flag stops it being closed twice during the
+            // slide-out.
             HidePositionHelperActions(true);
         }
 
@@ -147,6 +148,7 @@ namespace UI.SkeletonDisplay
                 return;
             }
 
+            _isHidingPositionHelper = false;
             _positionHelper = CreatePositionHelper();
             _continueButton = _positionHelper.GetComponentInChildren<ContinueButton>();
             _continueButton.SetEnabledAndReset(true, true);
@@ -200,6 +202,7 @@ namespace UI.SkeletonDisplay
         /// </summary>
         public void HidePositionHelperActions(bool smoothTransition)
         {
+            _isHidingPositionHelper = true;
             _continueButton.SetEnabledAndReset(false, true);
             // Removing the listeners first stops a press during the slide-out from reopening the
             // helper.
