@@ -30,7 +30,7 @@ public class UserMenu : MonoBehaviour
 
     public void Close()
     {
-        transform.position = originalPosition;
+        GetComponent<RectTransform>().anchoredPosition = originalPosition;
         _userMenuBlocker.SetActive(false);
         
         // Only active options are found here, which are the ones shown on the last open; each is

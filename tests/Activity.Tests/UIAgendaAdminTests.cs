@@ -110,7 +110,7 @@ namespace Activity.Tests
             EngineLoop.RunFrames(2);
             scene.Reload(Client(invited));
 
-            scene.Menu = UIRig.Build<UserMenu>();
+            scene.Menu = UIRig.Build<UserMenu>(go => go.AddComponent<RectTransform>());
             scene.Menu.SetUserForMenu(scene.Row);
             return scene;
         }
