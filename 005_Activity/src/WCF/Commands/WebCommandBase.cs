@@ -138,7 +138,7 @@ namespace WCF.Commands
 
                 if (result.Status == Status.Success)
                 {
-                    Debug.LogFormat(logMessage);
+                    Debug.Log(logMessage);
                 }
                 else if (result.ErrorCode == WCFResponse.ErrorCodes.VAILDATION_ERROR ||
                     result.ErrorCode == WCFResponse.ErrorCodes.TOKEN_EXPIRED ||
