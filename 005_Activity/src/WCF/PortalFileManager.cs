@@ -76,6 +76,11 @@ namespace WCF
                             fileStream.Close();
                         }
                     }
+                    catch (FileNotFoundException)
+                    {
+                        Debug.LogWarningFormat("LoadFromFile - File not found {0}. Was it already processed?", filepath);
+                        return null;
+                    }
                     catch (IOException)
                     {
                         Thread.Sleep(TimeSpan.FromSeconds(1));
