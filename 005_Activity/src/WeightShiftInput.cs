@@ -38,8 +38,12 @@ public class WeightShiftInput : InputValvotix.UserInput.AxisInput
         Vector2 positionHipRight = Singleton<InputManager>.Instance.Skeleton.GetPosition(BodyPart.HipRight);
 
         // The name says width, but this is half the hip distance, and if the hips coincide the
-        // division gives infinity or NaN.
+        // last good value is held.
         float hipWidth = Vector3.Distance(positionHipLeft, positionHipRight) / 2;
+        if (Mathf.Approximately(hipWidth, 0f))
+        {
+            return _prevRawShiftForFilter;
+        }
 
         float positionKneeLeftX = positionHipLeft.x - Singleton<InputManager>.Instance.Skeleton.GetPosition(BodyPart.KneeLeft).x;
         float positionKneeRightX = positionHipRight.x - Singleton<InputManager>.Instance.Skeleton.GetPosition(BodyPart.KneeRight).x;
