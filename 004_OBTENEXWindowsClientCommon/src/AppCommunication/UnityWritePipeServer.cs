@@ -103,6 +103,9 @@ namespace OBTENEX.Windows.ClientCommon.AppCommunication
                 catch (Exception e)
                 {
                     Log.ErrorFormat("UnityWritePipeServer::WriteLoop_Threaded - Error Writing Data Pipe! {0}", e);
+                    // Messages still queued are tried again after a second, not left until another is sent.
+                    Thread.Sleep(TimeSpan.FromSeconds(1));
+                    _waitHandle.Set();
                 }
             }
         }
