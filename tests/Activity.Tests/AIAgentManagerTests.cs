@@ -184,8 +184,11 @@ namespace Activity.Tests
             Assert.False(manager.IsListening());
         }
 
-        [Fact]
-        public void A_turn_handed_to_the_default_provider_comes_back_as_the_reply_and_a_named_tool_runs_the_games_handler()
+        [Theory]
+        [InlineData("en-US")]
+        // A French device writes decimals with a comma; the request must still be valid JSON.
+        [InlineData("fr-FR")]
+        public void A_turn_handed_to_the_default_provider_comes_back_as_the_reply_and_a_named_tool_runs_the_games_handler(string culture)
         {
             var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             free.Start();
@@ -198,6 +201,10 @@ namespace Activity.Tests
             FieldInfo keys = typeof(AISecrets).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
             keys.SetValue(null, null);
             PortalStandInForTests.Portal.Accounts.MasterPrompt = MasterPrompt;
+            // A token cached from an earlier stand-in is unknown to this one.
+            typeof(AIAgentAzureOpenAI).GetField("_cachedAccessToken", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var userCulture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
             try
             {
                 var host = new GameObject("AIAgentManager");
@@ -228,6 +235,7 @@ namespace Activity.Tests
             }
             finally
             {
+                System.Globalization.CultureInfo.CurrentCulture = userCulture;
                 PortalStandInForTests.Portal.Accounts.MasterPrompt = null;
                 System.IO.File.Delete(secrets);
                 keys.SetValue(null, Activator.CreateInstance(keys.FieldType, true));

@@ -265,6 +265,17 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void A_login_sends_the_password_as_typed_where_it_holds_the_word_root()
+        {
+            using var portal = new Intercept("JSONLogin", 200, "{\"d\":{\"ErrorCode\":1,\"Message\":\"Back at noon\",\"Success\":false,\"ResponseCode\":1}}");
+
+            Call<WCFLoginResponse>(done => Singleton<PortalService>.Instance.Login("someone@example.test", "beetroot 42", done));
+
+            Assert.StartsWith("{\"request\":", portal.Bodies.Single());
+            Assert.Contains("\"Password\":\"beetroot 42\"", portal.Bodies.Single());
+        }
+
+        [Fact]
         public void A_token_the_portal_calls_expired_is_dropped_though_the_device_clock_still_trusts_it()
         {
             var accounts = PortalStandInForTests.Portal.Accounts;
