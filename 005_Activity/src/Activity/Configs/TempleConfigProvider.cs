@@ -42,12 +42,14 @@ namespace Activity.Configs
 		}
 
 		/// <summary>
-		/// The level argument is ignored, and the current value is shown instead. TimeOfPlay is not
-		/// among this provider's names, so GetConfigValue throws before that branch is reached.
+		/// The given level is shown, since the Temple values are the levels themselves. TimeOfPlay is
+		/// not among this provider's names, so GetConfigValue throws before that branch is reached.
 		/// </summary>
 		public override string GetConfigValueDisplayString(ConfigName configName, int level)
 		{
-			var configValue = GetConfigValue(configName);
+			var configValue = configName is ConfigName.ExertionDifficulty or ConfigName.PuzzleDifficulty
+				? level.ToString(CultureInfo.InvariantCulture)
+				: GetConfigValue(configName);
 
 			return configName == ConfigName.TimeOfPlay ? $"{configValue:F0} min" : configValue;
 		}
