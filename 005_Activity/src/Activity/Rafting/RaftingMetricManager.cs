@@ -39,10 +39,15 @@ namespace Activity.Rafting
         {
             base.CalculateFinalMetrics();
 
-            // If nothing was reported, the divisor is zero and the float division yields NaN
-            // rather than throwing.
-            _armRaiseSuccess.ValueTyped = (float) _numArmRaises.ValueTyped / _totalPossibleRaises;
-            _lateralReachSuccess.ValueTyped = (float) _numLateralExtensions.ValueTyped / _totalPossibleLateralExtensions;
+            // With nothing reported the divisor is zero, so the share keeps its value of 0.
+            if (_totalPossibleRaises > 0)
+            {
+                _armRaiseSuccess.ValueTyped = (float) _numArmRaises.ValueTyped / _totalPossibleRaises;
+            }
+            if (_totalPossibleLateralExtensions > 0)
+            {
+                _lateralReachSuccess.ValueTyped = (float) _numLateralExtensions.ValueTyped / _totalPossibleLateralExtensions;
+            }
         }
 
         /// <summary>
