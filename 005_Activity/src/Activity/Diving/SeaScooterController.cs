@@ -92,9 +92,10 @@ public class SeaScooterController : global::General.ValvotixMonoBehaviour {
 		} else {
 			_isClamped = false;
 		}
-
-		// Force is applied every frame while below the band, so it is frame-rate dependent.
-		if(EnableBuoyancy && currentY < terrainY + _bouyantHeight) {
+	}
+	private void FixedUpdate() {
+		// Force is applied once per physics step while below the band.
+		if(EnableBuoyancy && transform.position.y < _terrain.SampleHeight(_scooter.transform.position) + _bouyantHeight) {
 			_rigid.AddForce(Vector3.up * _bouyantForce);
 		}
 	}
