@@ -235,6 +235,19 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void A_temple_puzzle_left_unanswered_leaves_the_difficulty_step_to_the_answered_ones()
+        {
+            PuzzleController controller = Controller(5);
+            var tracker = new PuzzleResultTracker(controller);
+
+            controller.OnStarted();
+            controller.OnAnswer(true); // all right: +2.5
+            controller.OnStarted(); // the round ends before this puzzle gets an answer
+
+            Assert.Equal(2, tracker.ResultsToDifficultyChange());
+        }
+
+        [Fact]
         public void BallMaze_spawns_sections_no_harder_than_the_path_and_none_twice_until_all_were_used()
         {
             var database = new GameObject("database").AddComponent<BallMazeSpawnDatabase>();

@@ -120,6 +120,30 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Rafting_reports_no_success_share_as_a_number_when_no_item_came()
+        {
+            var metrics = new RaftingMetricManager(_portal, _history);
+
+            metrics.CalculateFinalMetrics();
+
+            var all = metrics.GetAllMetrics();
+            Assert.Equal(0f, all.Single(m => m.Name == MetricID.armRaiseSuccess).GetValueAsFloat());
+            Assert.Equal(0f, all.Single(m => m.Name == MetricID.lateralReachSuccess).GetValueAsFloat());
+        }
+
+        [Fact]
+        public void Slalom_reports_no_weight_shift_share_as_a_number_when_no_shift_came()
+        {
+            var metrics = (SlalomMetricManager)Activator.CreateInstance(typeof(SlalomMetricManager),
+                System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null,
+                new object[] { _portal, _history }, null);
+
+            metrics.CalculateFinalMetrics();
+
+            Assert.Equal(0f, metrics.GetAllMetrics().Single(m => m.Name == MetricID.weightShiftSuccess).GetValueAsFloat());
+        }
+
+        [Fact]
         public void The_chosen_challenge_level_sets_every_config_the_round_reads()
         {
             // As PrepareActivityLevel joins them: the user's selected challenge level for the
@@ -134,6 +158,19 @@ namespace Activity.Tests
             Assert.All(new TempleConfigProvider(level).GetAllConfigs(TimeSpan.FromMinutes(5)).Where(c => c.Type != "TimeOfPlay"),
                 c => Assert.Equal("7", c.Value));
             Assert.Throws<ArgumentOutOfRangeException>(() => level.SetDifficultyLevel(11));
+        }
+
+        [Fact]
+        public void Each_level_offered_for_a_config_shows_its_own_value()
+        {
+            // As the customize panel lists them: every level of a config beside the saved one.
+            var pickleball = new PickleballActivityLevel();
+            pickleball.SetDifficultyLevel(3);
+            var temple = new TempleActivityLevel();
+            temple.SetDifficultyLevel(3);
+
+            Assert.Equal("8", new PickleballConfigProvider(pickleball).GetConfigValueDisplayString(ConfigName.ExertionDifficulty, 8));
+            Assert.Equal("8", new TempleConfigProvider(temple).GetConfigValueDisplayString(ConfigName.PuzzleDifficulty, 8));
         }
 
         [Theory]
