@@ -40,6 +40,7 @@ namespace Activity.Tests
         private PoseCamera _camera;
         /// <summary>What the scene holds beside the blank objects (set before the scene starts).</summary>
         private Action<Dictionary<Type, Component>> _holds;
+        private bool _noEndOfGameScreen;
         private static int _users = 100;
 
         public ActivityPlayTests()
@@ -93,11 +94,12 @@ namespace Activity.Tests
                 item.transform.SetParent(shelf.transform);
                 var scene = new GameObject("Scene", typeof(RectTransform), typeof(Canvas));
                 scene.SetActive(false);
-                foreach (var type in new[] { typeof(T), typeof(EndOfGameUI), typeof(RPEQuiz) }.Concat(more)) Add(type, scene.transform, built);
+                foreach (var type in new[] { typeof(T), typeof(EndOfGameUI), typeof(RPEQuiz) }.Where(t => !_noEndOfGameScreen || t != typeof(EndOfGameUI)).Concat(more)) Add(type, scene.transform, built);
                 UIRig.Set(built[typeof(SkeletonOverlayPosHelperOwner)], "_positionHelperPrefab", helper.GetComponent<PositionHelper>());
                 ((CountdownManager)built[typeof(CountdownManager)]).CountdownItemPrefab = item;
                 // The summary's list of metrics to show is an asset of its own: an empty one shows none.
-                UIRig.Set(UIRig.Get<ExerciseSummary>(built[typeof(EndOfGameUI)], "_summary"), "_metricData", ScriptableObject.CreateInstance<PerformanceMetricDataList>());
+                if (!_noEndOfGameScreen)
+                    UIRig.Set(UIRig.Get<ExerciseSummary>(built[typeof(EndOfGameUI)], "_summary"), "_metricData", ScriptableObject.CreateInstance<PerformanceMetricDataList>());
                 OnePerScene(scene, built);
                 _holds?.Invoke(built);
                 scene.SetActive(true);
@@ -267,6 +269,25 @@ namespace Activity.Tests
             Assert.Equal("6", result.Metrics.Single(m => m.Name == MetricID.numTrunkFlexions).Value);
         }
     
+        [Fact]
+        public void A_round_in_a_scene_without_the_end_of_game_screen_is_finished_and_saved()
+        {
+            // The end-of-game screen is optional in a scene; the round's finish still climbs and saves.
+            _noEndOfGameScreen = true;
+            var game = Scene<BallMazeActivityController>(SceneList.BallMazeScene, ModuleType.BallMaze);
+            Assert.Null(game.EndOfGameScreen);
+            Begin(game);
+            Hold(PoseCamera.Body(), 400);
+
+            var history = Singleton<PlayHistoryManager>.Instance.NumResults;
+            Singleton<GlobalButtonSet>.Instance.HomeAndExitButton.Button.onClick.Invoke();
+            Assert.True(EngineLoop.RunUntil(() => State(game) == game.StateMachine.RoundCompleteState, 600), $"still in {State(game)}");
+            EngineLoop.Tick();
+            Global.SyncedUserSaveData.LoadLocalUserSaveData(false, Global.UserSettings.PlayingUser);
+            Assert.Equal(history + 1, Singleton<PlayHistoryManager>.Instance.NumResults);
+            Assert.True(Global.SyncedUserSaveData.Data.Mountains.CurrentState.FractionComplete > 0);
+        }
+
         [Theory]
         [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball_Volley, "PickleballScene")]
         [InlineData(typeof(RockClimbing.Controllers.RockClimbActivityController), ModuleType.RockClimb, "RockClimbingScene")]
