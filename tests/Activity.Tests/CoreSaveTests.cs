@@ -175,6 +175,35 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void A_restored_sign_in_keeps_the_players_profile_edits()
+        {
+            User user = LogIn();
+            Restart();
+
+            Global.UserSettings.LoggedInUser.FirstName = "Bea";
+            Restart();
+
+            Assert.Equal((user.ID, "Bea"), (Global.UserSettings.LoggedInUser.ID, Global.UserSettings.LoggedInUser.FirstName));
+        }
+
+        [Fact]
+        public void A_late_pain_log_of_the_previous_player_is_not_taken_for_the_new_ones()
+        {
+            var replies = new System.Collections.Generic.List<Action<WCF.Status, WCFPainDataResponse>>();
+            var saved = 0;
+            var pain = new global::General.Pain.PainManager(reply => { replies.Add(reply); return true; }, () => null, _ => saved++);
+            pain.HandleUserChanged(PortalUser(1001));
+            pain.HandleUserChanged(PortalUser(1002));
+
+            replies[0](WCF.Status.Success, new WCFPainDataResponse
+            {
+                Data = new[] { new WCFPainData { PainLevel = 8, PainArea = "Knee", DateTimeUTC = DateTime.UtcNow } },
+            });
+
+            Assert.Equal((0, 0, 0), (pain.PainLog.Count, pain.CurrentPainLevel, saved));
+        }
+
+        [Fact]
         public void Remembered_logins_are_kept_only_encrypted()
         {
             AppSettings settings = AppSettings.Instance;

@@ -150,5 +150,15 @@ namespace Activity.Tests
         {
             Assert.Equal(expected, ConvertNoThrow.StringToBoolean(text));
         }
+
+        [Fact]
+        public void A_plain_base_behaviour_wakes_without_hanging()
+        {
+            var host = new GameObject("plain");
+
+            var woke = System.Threading.Tasks.Task.Run(() => host.AddComponent<ValvotixMonoBehaviour>());
+
+            Assert.True(woke.Wait(5000), "Awake never returned");
+        }
     }
 }
