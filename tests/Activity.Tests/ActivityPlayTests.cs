@@ -372,6 +372,26 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Previewing_the_avatar_again_replaces_the_one_shown()
+        {
+            var avatars = new GameObject("Avatars").AddComponent<PlayerAvatarManager>();
+            var body = ScriptableObject.CreateInstance<BodyTypeOption>();
+            body.SkinTones = new List<SkinToneOption> { ScriptableObject.CreateInstance<SkinToneOption>() };
+            var options = ScriptableObject.CreateInstance<AvatarOptions>();
+            var model = Prefab<PlayerAvatar>();
+            (body.BodyType, options.BodyTypes) = (AvatarBodyType.Female, new List<BodyTypeOption> { body });
+            UIRig.Set(model, "_bodyType", AvatarBodyType.Female);
+            UIRig.Set(avatars, "_avatarOptions", options);
+            UIRig.Set(avatars, "_avatarPrefabs", new[] { model });
+
+            avatars.ForceInitialize();
+            avatars.ForceInitialize();
+            EngineLoop.RunFrames(1);
+
+            Assert.Same(avatars.Avatar, avatars.GetComponentsInChildren<PlayerAvatar>(true).Single());
+        }
+
+        [Fact]
         public void Temple_ends_by_its_fail_safe_after_the_time_goal_and_saves_the_round()
         {
             _holds = built =>
