@@ -142,6 +142,24 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void The_weight_shift_comes_back_after_a_frame_with_both_hips_at_one_point()
+        {
+            StartCamera();
+            var shift = new GameObject("Weight shift").AddComponent<WeightShiftInput>();
+            var sideOn = Body();
+            sideOn[BodyPart.HipLeft] = sideOn[BodyPart.HipRight] = new Vector2(0f, -0.2f);
+
+            Frame(Body());
+            Frame(sideOn);
+            for (int i = 0; i < 10; i++)
+            {
+                Frame(Body());
+            }
+
+            Assert.InRange(shift.Value, -0.1f, 0.1f);
+        }
+
+        [Fact]
         public void Lifting_the_knees_in_place_raises_knee_and_walk_events()
         {
             StartCamera();
