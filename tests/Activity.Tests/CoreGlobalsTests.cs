@@ -117,6 +117,23 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Cancelling_the_shutdown_warning_stops_its_countdown()
+        {
+            var warning = UIRig.Build<WarningDisplay>(go => go.AddComponent<UnityEngine.UI.Button>());
+            bool completed = false, cancelled = false;
+            warning.OnCountDownComplete += () => completed = true;
+            warning.OnCountdownCancel += () => cancelled = true;
+            warning.StartCountdown(1f);
+            EngineLoop.RunFrames(10);
+
+            warning.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            EngineLoop.RunFrames(120);
+
+            Assert.True(cancelled);
+            Assert.False(completed);
+        }
+
+        [Fact]
         public void Switching_player_closes_the_session_under_the_one_who_played_it()
         {
             User first = LogIn();
