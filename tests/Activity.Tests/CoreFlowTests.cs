@@ -150,5 +150,17 @@ namespace Activity.Tests
             Assert.Equal(local.Id, history.GetResults().Single().Id);
             Assert.Single(System.IO.Directory.GetFiles(history.SaveDir, local.Id + ".es3", System.IO.SearchOption.AllDirectories));
         }
+
+        [Fact]
+        public void A_session_synced_from_the_portal_without_metrics_is_kept()
+        {
+            LogIn();
+            PlayHistoryManager history = Singleton<PlayHistoryManager>.Instance;
+            var session = new HomeResult { ModuleType = ModuleType.Temple, Metrics = null };
+
+            history.OnRemoteData(new[] { session.ToWCF() });
+
+            Assert.Equal(session.Id, history.GetResults().Single().Id);
+        }
     }
 }
