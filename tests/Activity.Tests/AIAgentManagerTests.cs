@@ -300,6 +300,23 @@ namespace Activity.Tests
             Assert.Contains($"\"pain_severity\": \"{level}\"", AIAgentOpenAI.BuildLiveBackendInstructions());
         }
 
+        [Fact]
+        public void The_pain_popup_of_a_closed_scene_can_no_longer_be_opened_by_the_agent()
+        {
+            AIAgentManager manager = StartAgent();
+            SignIn();
+            var popup = UIRig.Build<PainRatingPopup>();
+            EngineLoop.RunFrames(2);
+            Assert.True(manager.HandleAction("open_pain_popup", ""));
+            Assert.True(popup.IsOpen);
+
+            UnityEngine.Object.Destroy(popup.gameObject);
+            EngineLoop.RunFrames(2);
+
+            Assert.False(manager.HandleAction("open_pain_popup", ""));
+            Assert.False(manager.HandleAction("set_pain_level", "3"));
+        }
+
         [Theory]
         [InlineData("{\"value\":\"Male\",\"why\":\"asked\"}", "Male")]
         [InlineData("{\"pain_level\":3,\"area\":\"knee\"}", "{\"pain_level\":3,\"area\":\"knee\"}")]
