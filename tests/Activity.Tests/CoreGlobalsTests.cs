@@ -194,6 +194,20 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Closing_the_store_page_while_it_loads_takes_the_loading_overlay_away_and_resumes_the_game()
+        {
+            var store = _globals.IAPManager.GetComponentInChildren<BrowserUI>(true);
+            store.LoadURL(DebugUtils.PortalUrl + "subscription");
+            Assert.True(Singleton<GameTimeHelper>.Instance.Paused);
+
+            store.Close();
+            EngineLoop.RunFrames(5);
+
+            Assert.False(store.gameObject.activeSelf);
+            Assert.False(Singleton<GameTimeHelper>.Instance.Paused);
+        }
+
+        [Fact]
         public void The_language_saved_on_this_machine_is_chosen_at_startup()
         {
             var saved = new LanguageSaveData();
