@@ -172,6 +172,49 @@ namespace Activity.Tests
             Assert.NotNull(TakeQueued<DeleteAccountCommand>());
         }
 
+        [Theory]
+        [InlineData(Status.TransientFailure, "Connection error: The server could not be reached. Check your connection and try again.")]
+        [InlineData(Status.Failure, "Error: An unexpected error occurred")]
+        public void A_failed_deactivation_takes_the_blocker_away_from_its_error_and_the_panel_button_sends_it_again(Status status, string shown)
+        {
+            var scene = OpenClientList();
+            // The client's menu, a screen object as in the scene.
+            var menu = Built<UserMenu>(go => go.AddComponent<RectTransform>());
+            menu.SetUserForMenu(scene.Row);
+            var option = scene.Screen<DeactivateUserAccountMenuOption>(go => go.AddComponent<Button>());
+            option.transform.SetParent(menu.transform);
+            UIRig.Get<Component>(option, "_highlightImage").gameObject.AddComponent<Canvas>();
+            UIRig.Set(option, "_errorPanel", scene.Errors);
+            EngineLoop.RunFrames(2);
+
+            option.GetComponent<Button>().onClick.Invoke();
+            var blocker = UIRig.Get<LoadingBlocker>(option, "loadingBlocker");
+            Assert.True(blocker.gameObject.activeSelf);
+            TakeQueued<DeactivateAccountCommand>().OnComplete(status, null);
+            Assert.Equal((true, shown, false), (scene.ErrorOpen, scene.Error, blocker.gameObject.activeSelf));
+
+            scene.PressErrorButton();
+            Assert.NotNull(TakeQueued<DeactivateAccountCommand>());
+        }
+
+        [Fact]
+        public void A_client_list_that_fails_twice_is_asked_for_once_per_click_of_its_retry_link()
+        {
+            var scene = OpenClientList();
+            var message = UIRig.Get<ClientListErrorMessage>(scene.Controller, "_clientListErrorMessage");
+            var link = UIRig.Get<UI.General.Buttons.EnlargeOnHoverButton>(message, "_linkButton");
+
+            scene.Controller.FilterPatientList("Loading");
+            TakeQueued<GetUserListCommand>().OnComplete(Status.TransientFailure, null);
+            link.onClick.Invoke();
+            TakeQueued<GetUserListCommand>().OnComplete(Status.TransientFailure, null);
+            Assert.True(message.gameObject.activeSelf);
+
+            link.onClick.Invoke();
+            Assert.NotNull(TakeQueued<GetUserListCommand>());
+            Assert.Null(TakeQueued<GetUserListCommand>());
+        }
+
         [Fact]
         public void Resending_an_invitation_from_the_list_sends_the_clients_id_and_the_row_takes_the_new_status()
         {
