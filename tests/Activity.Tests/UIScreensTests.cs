@@ -424,6 +424,19 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Adding_a_client_sends_the_internal_id_typed_in()
+        {
+            var form = OpenAddClient();
+            form.First.Value = "Ann";
+            form.Last.Value = "Lee";
+            form.InternalId.Value = "C-0042";
+
+            form.Next.onClick.Invoke();
+            var request = UIRig.Get<WCFCreateEditUserRequestV3>(TakeQueued<GetCreateUserCommand>(), "Request");
+            Assert.Equal("C-0042", request.InternalId);
+        }
+
+        [Fact]
         public void A_client_needs_both_names_and_the_portal_field_errors_are_shown_by_their_fields()
         {
             var form = OpenAddClient();
