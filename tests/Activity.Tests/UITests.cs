@@ -160,6 +160,38 @@ namespace Activity.Tests
             Assert.Null(ProfileChangeNotificationQueue.Dequeue());
         }
 
+        [Fact]
+        public void A_panel_faded_back_in_while_fading_out_stays_in_place_and_takes_clicks()
+        {
+            var go = new GameObject("Panel", typeof(RectTransform));
+            var group = go.AddComponent<CanvasGroup>();
+            var panel = go.AddComponent<UI.CanvasGroupController>();
+            var rect = (RectTransform)go.transform;
+            var position = rect.anchoredPosition;
+
+            panel.FadeTo(0f, 0.5f);
+            EngineLoop.RunFrames(6, 0.05f);
+            panel.FadeTo(1f, 0.5f);
+            EngineLoop.RunFrames(30, 0.05f);
+
+            Assert.Equal((1f, true, position), (group.alpha, group.blocksRaycasts, rect.anchoredPosition));
+        }
+
+        [Fact]
+        public void A_speed_stepper_given_a_shorter_list_than_its_saved_choice_takes_a_press_without_failing()
+        {
+            VariableAdjustmentInfo Speed(float value) => new VariableAdjustmentInfo { DisplayName = value.ToString(), Value = value };
+            var first = UIRig.Build<SavedVariableAdjustment>();
+            first.Configure(SavedVariableAdjustment.UniqueVariableType.BikerBarrierSpeed, new List<VariableAdjustmentInfo> { Speed(1), Speed(2), Speed(3), Speed(4) }, 3);
+            UnityEngine.Object.DestroyImmediate(first.gameObject);
+
+            var next = UIRig.Build<SavedVariableAdjustment>();
+            next.Configure(SavedVariableAdjustment.UniqueVariableType.BikerBarrierSpeed, new List<VariableAdjustmentInfo> { Speed(1), Speed(2) }, 0);
+            UIRig.Get<Button>(next, "_increaseButton").onClick.Invoke();
+            UIRig.Get<Button>(next, "_decreaseButton").onClick.Invoke();
+            Assert.False(next.HasIndex);
+        }
+
         // ---- rules the jobs rest on ----
 
         [Fact]
