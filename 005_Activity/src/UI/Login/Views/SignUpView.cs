@@ -158,7 +158,7 @@ namespace UI.Login.Views
             var valid = true;
             // Values are captured at submit time and reused in OnSignUpComplete, so edits made
             // during the request do not change what is reported.
-            _submittedEmail = _emailField.Value.ToLower();
+            _submittedEmail = _emailField.Value.ToLowerInvariant();
             _submittedPassword = _passwordField.Value;
             _submittedPasswordConfirm = _passwordConfirmField.Value;
             
