@@ -151,7 +151,7 @@ namespace UI.Login.Views
             var validEmail = _emailField.Validate();
             var validPassword = _passwordField.Validate();
             // The email is lowercased before sending. The password is sent exactly as typed.
-            var email = _emailField.Value.ToLower();
+            var email = _emailField.Value.ToLowerInvariant();
             var pass = _passwordField.Value;
 
             // If either field fails local validation, nothing is sent and OnLoading is never
