@@ -576,9 +576,9 @@ namespace Activity.General.EndOfGameUI
 
         private void SetDisplayedTime(TimeSpan time)
         {
-            // Only the Minutes component is shown, so hours are dropped. For example, 1:05:09
-            // displays as 5:09.
-            _timeText.text = string.Format("{0}:{1:00}", time.Minutes, time.Seconds);
+            // Shows total minutes, so times of an hour or more count on past 59. For example,
+            // 1:05:09 displays as 65:09.
+            _timeText.text = string.Format("{0}:{1:00}", (int)time.TotalMinutes, time.Seconds);
         }
 
         // M3: trigger the summit celebration as the mountain completes. The emitter is positioned
