@@ -104,6 +104,27 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void An_email_with_a_capital_I_is_checked_and_sent_lowercased_on_a_turkish_device()
+        {
+            UIRig.StartGlobals();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+            try
+            {
+                var main = UIRig.Build<MainView>(null, "_loginFlow");
+                var email = UIRig.Get<TextFormField>(main, "_emailField");
+                email.Value = "IVAN@Example.com";
+
+                main.ContinueClick();
+
+                var sent = UIScreensTests.TakeQueued<CheckEmailCommand>();
+                Assert.NotNull(sent);
+                Assert.Equal("ivan@example.com", UIRig.Get<WCFCheckEmailRequest>(sent, "Request").Email);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void Password_visibility_switches_the_field_between_plain_and_masked_text()
         {
             var visibility = UIRig.Build<PasswordVisiblityToggle>(go =>
@@ -202,6 +223,25 @@ namespace Activity.Tests
             Assert.Equal(("", true, false), (step.Password.Value, step.Password.Interactable, edit.gameObject.activeSelf));
             step.View.LogInToSavedUser(new global::General.SavedUser { Username = "cy@example.com", Password = "" });
             Assert.Null(TakeQueuedLogin());
+        }
+
+        [Fact]
+        public void A_name_form_failing_with_no_reply_can_be_sent_again()
+        {
+            var prompt = UIRig.Build<NameRequestPrompt>();
+            prompt.OnLoading += _ => { };
+            EngineLoop.RunFrames(2);
+            UIRig.Get<TextFormField>(prompt, "_firstNameField").Value = "Ann";
+            UIRig.Get<TextFormField>(prompt, "_lastNameField").Value = "Lee";
+            var proceed = UIRig.Get<Button>(prompt, "_continueButton");
+
+            proceed.onClick.Invoke();
+            Assert.False(proceed.interactable);
+            UIScreensTests.TakeQueued<SetNameCommand>().OnComplete(Status.Failure, null);
+
+            Assert.True(proceed.interactable);
+            proceed.onClick.Invoke();
+            Assert.NotNull(UIScreensTests.TakeQueued<SetNameCommand>());
         }
 
         [Theory]
