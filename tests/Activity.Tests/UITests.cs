@@ -83,6 +83,36 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void A_star_fill_cut_off_by_hiding_the_stars_lets_the_next_timed_fill_run()
+        {
+            var go = new GameObject("Stars");
+            var display = go.AddComponent<UI.InGameUI.FiveStarScoreDisplay>();
+            var stars = new List<UI.InGameUI.SingleStar>();
+            var fills = new List<Image>();
+            for (var i = 0; i < 5; i++)
+            {
+                var star = new GameObject("Star").AddComponent<UI.InGameUI.SingleStar>();
+                var fill = new GameObject("Fill").AddComponent<Image>();
+                SetField(star, "_star", new GameObject("Icon").AddComponent<Image>());
+                SetField(star, "_starFill", fill);
+                SetField(star, "_starBack", new GameObject("Back").AddComponent<Image>());
+                stars.Add(star);
+                fills.Add(fill);
+            }
+            SetField(display, "_stars", stars);
+
+            display.SetStarDisplay(5f, 5f);
+            EngineLoop.RunFrames(2, 0.1f);
+            go.SetActive(false);
+            go.SetActive(true);
+
+            display.SetStarDisplay(5f, 0.5f);
+            Assert.True(EngineLoop.RunUntil(() => !display.FillInProgress, maxFrames: 60, deltaTime: 0.1f));
+            EngineLoop.RunFrames(5, 0.1f);
+            Assert.All(fills, fill => Assert.Equal(1f, fill.fillAmount));
+        }
+
+        [Fact]
         public void A_form_field_shows_the_first_server_message_and_clears_it_on_a_valid_change()
         {
             var go = new GameObject("Field");
