@@ -288,6 +288,27 @@ namespace Activity.Tests
             Assert.True(Global.SyncedUserSaveData.Data.Mountains.CurrentState.FractionComplete > 0);
         }
 
+        [Fact]
+        public void A_position_helper_whose_countdown_ends_slides_out_and_closes_once()
+        {
+            var game = Scene<BallMazeActivityController>(SceneList.BallMazeScene, ModuleType.BallMaze);
+            Assert.True(HoldUntil(() => State(game) == game.StateMachine.IntroState, 300), $"still in {State(game)}");
+            game.TutorialVideoDisplay.ContinueButton.onClick.Invoke();
+            Hold(PoseCamera.Body(), 30);
+            var owner = game.SkeletonOverlayPosHelper;
+            Assert.True(owner.IsPositionHelperVisible());
+            int hiding = 0, closed = 0;
+            owner.OnPosHelperVisibleHasStartedChangingTo += visible => { if (!visible) hiding++; };
+            owner.OnPosHelperVisibleChangeTo += visible => { if (!visible) closed++; };
+
+            // The helper's countdown ends, as when the player has held the position.
+            var helper = UIRig.Get<PositionHelper>(owner, "_positionHelper");
+            typeof(PositionHelper).GetMethod("SetFinished", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(helper, null);
+            Hold(PoseCamera.Body(), 120);
+
+            Assert.Equal((1, 1, false), (hiding, closed, owner.IsPositionHelperVisible()));
+        }
+
         [Theory]
         [InlineData(typeof(Pickleball.PickleballController), ModuleType.Pickleball_Volley, "PickleballScene")]
         [InlineData(typeof(RockClimbing.Controllers.RockClimbActivityController), ModuleType.RockClimb, "RockClimbingScene")]
