@@ -2,7 +2,6 @@ using Activity.BallMaze;
 using DG.Tweening;
 using General;
 using General.Attributes;
-using MyNamespace;
 using UnityEngine;
 using UnityEngine.Assertions;
 

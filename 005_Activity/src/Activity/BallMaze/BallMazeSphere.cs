@@ -18,7 +18,7 @@ namespace Activity.BallMaze
 		[FindInScene]
 		private BallMazeActivityController _activityController;
 		[FindInScene]
-		private MyNamespace.BallMazeObstacleSounds _obstacleSounds;
+		private BallMazeObstacleSounds _obstacleSounds;
 		[FindInScene]
 		private BallMazeTrunkFlexDetector _trunkFlexDetector;
 		

@@ -2,7 +2,7 @@ using General;
 using General.Attributes;
 using UnityEngine;
 
-namespace MyNamespace
+namespace Activity.BallMaze
 {
     /// <summary>
     /// Each method picks a random clip from its array, so an empty array throws on indexing.
