@@ -64,7 +64,7 @@ public class SOAIAgentPromptConfigurations : ScriptableObject
     /// <summary>
     /// When this is off, the mic stays muted while the Guide speaks.
     /// </summary>
-    [Tooltip("Keep the mic open while the Guide speaks so the patient can interrupt. Headphones only: on speakers the model hears itself (no echo cancellation yet, #10002). Off = half-duplex, mic muted while the Guide speaks, as the chained stack does.")]
+    [Tooltip("Keep the mic open while the Guide speaks so the patient can interrupt. Headphones only: on speakers the model hears itself (no echo cancellation yet). Off = half-duplex, mic muted while the Guide speaks, as the chained stack does.")]
     [SerializeField]
     public bool GPTLive_FullDuplex;
 

@@ -43,7 +43,7 @@ public class SOActivityKnowledge : ScriptableObject
         [TextArea(1, 4)]
         public string CameraSetup;
 
-        [Tooltip("What changes across difficulty levels, configs, and whether it is adjustable at all (e.g. Diving has no difficulty system). From the #9861 config schema.")]
+        [Tooltip("What changes across difficulty levels, configs, and whether it is adjustable at all (e.g. Diving has no difficulty system).")]
         [TextArea(2, 8)]
         public string DifficultyAdjustability;
 

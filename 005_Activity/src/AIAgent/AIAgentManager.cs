@@ -764,7 +764,7 @@ namespace AIAgent
                + "to generation starting. NOT time the user spends looking at a silent assistant: most of it is the "
                + "login screen handing over to the home screen and the home story round, both behind the loading "
                + "wipe. Read it as 'how late the greeting starts', not 'how long the user waits' - what the user "
-               + "waits through is req_to_perceived (#9979)")]
+               + "waits through is req_to_perceived")]
         [SerializeField] private float LastGreetingGateWait;
         [Tooltip("Time spent inside the turn waiting for the master prompt. Should be ~0 once the disk "
                + "cache is warm; anything else means the prompt is still on the critical path")]

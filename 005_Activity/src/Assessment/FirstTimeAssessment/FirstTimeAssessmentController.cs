@@ -47,7 +47,7 @@ namespace Assessment.FirstTimeAssessment
         [Header("Results UI (redesign)")]
         public ResultsScreen resultsScreen;
 
-        [Header("Skip Confirm (STS-25)")]
+        [Header("Skip Confirm")]
         public SkipSitToStandConfirmPopup skipConfirmPopup;
 
         public CameraRenderer cameraRenderer;

@@ -172,7 +172,7 @@ namespace UI.AIAgent
         [SerializeField] float _waitingTier2Delay = 10f;
         [SerializeField] float _waitingTier3Delay = 20f;
         [Tooltip("Seconds in Processing with no output before giving up: aborts the slow turn and shows a "
-                 + "connection-degraded message (#9849)")]
+                 + "connection-degraded message")]
         [SerializeField] float _latencyBudgetSeconds = 30f;
         static readonly string[] _waitingTier2Keys = { "AIAgent/Thinking2a", "AIAgent/Thinking2b" };
         static readonly string[] _waitingTier3Keys = { "AIAgent/Thinking3a", "AIAgent/Thinking3b" };
@@ -205,7 +205,7 @@ namespace UI.AIAgent
         bool _typewriterActive;     // true once it's time to reveal characters
 
         // ─────────────────────────────────────────────────────────────────────────
-        // Listening Amplitude Dots (#7717)
+        // Listening Amplitude Dots
         //   Per-dot Y-scales where the centre dot is the tallest; the input level
         //   ripples right-to-left across the dots behind a small wall-clock delay.
         //   Lets the user confirm their mic input is being detected.
@@ -692,7 +692,7 @@ namespace UI.AIAgent
                 }
                 else
                 {
-                    // Animate the dot heights from the microphone input level (#7717)
+                    // Animate the dot heights from the microphone input level
                     UpdateAudioBars();
 
                     // First-ever-listen: if the mic stays silent for a few seconds with nothing
@@ -738,7 +738,7 @@ namespace UI.AIAgent
             }
         }
 
-        // #9849 — timeout + tiered reassurance while a turn is slow. Past _latencyBudgetSeconds the
+        // Timeout + tiered reassurance while a turn is slow. Past _latencyBudgetSeconds the
         // manager handles the latency timeout once; for user-initiated turns the waiting line
         // escalates through two reassurance tiers, each shown once, with varied copy.
         void BeginProcessingWait(bool userInitiated)
@@ -1618,7 +1618,7 @@ namespace UI.AIAgent
         {
             if (_listeningDots == null) return;
 
-            // Normalize the microphone RMS amplitude into a 0-1 level (#7717)
+            // Normalize the microphone RMS amplitude into a 0-1 level
             float normalizedLevel = Mathf.Clamp01(Globals.Singleton<AIAgentManager>.Instance.MicrophoneAmplitude / 0.3f);
 
             // Ease up quickly so the level ripples promptly, settle more softly on the way down
@@ -1656,7 +1656,7 @@ namespace UI.AIAgent
 
         /// <summary>
         /// Records the current smoothed amplitude into the ring-buffer amplitude history
-        /// sampled by <see cref="SampleAmplitude"/> for the wave-ripple effect (#7717).
+        /// sampled by <see cref="SampleAmplitude"/> for the wave-ripple effect.
         /// </summary>
         void PushAmplitude(float amplitude)
         {
@@ -1980,7 +1980,7 @@ namespace UI.AIAgent
         }
 
         // ─────────────────────────────────────────────────────────────────────────
-        // Microphone dead rescue (#9760)
+        // Microphone dead rescue
         //
         // When the capture reports the microphone as dead while listening, swap the
         // prompt to a dead-mic (or permission-denied) message and, once per episode,
