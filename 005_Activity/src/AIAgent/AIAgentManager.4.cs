@@ -1108,7 +1108,7 @@ namespace AIAgent
                     if (owner == null && existing.CurrentOwner != null)
                     {
                         UnityEngine.Debug.LogError(
-                            $"[AIAgent] '{actionKey}' is claimed by {existing.CurrentOwner.GetType().Name} but was re-registered without an owner — pass owner: this to claim it (#9956).");
+                            $"[AIAgent] '{actionKey}' is claimed by {existing.CurrentOwner.GetType().Name} but was re-registered without an owner — pass owner: this to claim it.");
                     }
 
                     existing.AIHint = aiHint;

@@ -258,7 +258,7 @@ namespace AIAgent
                 //    once, unless speech was already forwarded.
                 if (leakFilter.SalvagedToolName != null)
                 {
-                    Debug.LogWarning($"[AIAgentOpenAI] Running {leakFilter.SalvagedToolName}, which the model wrote as text (#10002)");
+                    Debug.LogWarning($"[AIAgentOpenAI] Running {leakFilter.SalvagedToolName}, which the model wrote as text");
                     // A salvaged call has no CallId. StagePendingFunctionOutputs therefore never
                     // owes a function_call_output for it. The arguments are fixed at "{}" because
                     // the leaked text is not parsed.
@@ -280,7 +280,7 @@ namespace AIAgent
                 // from the same arguments on the retry.
                 if (attempt < 2)
                 {
-                    Debug.LogWarning("[AIAgentOpenAI] Retrying the request after a reply that wrote its tool call as text (#10150)");
+                    Debug.LogWarning("[AIAgentOpenAI] Retrying the request after a reply that wrote its tool call as text");
                 }
                 else
                 {
@@ -458,7 +458,7 @@ namespace AIAgent
                 if (result.LeakedToolCall)
                 {
                     // The rest of the reply is dropped and the abandoned response is not chained.
-                    Debug.LogWarning($"[AIAgentOpenAI] Model wrote a tool call as text — reply dropped (#10150): {ConversationText.ForLog(leakFilter.LeakedText)}");
+                    Debug.LogWarning($"[AIAgentOpenAI] Model wrote a tool call as text — reply dropped: {ConversationText.ForLog(leakFilter.LeakedText)}");
                     result.Text = textBuilder.ToString();
                     // Clearing the id makes callers keep their previous chain point. The in-flight
                     // outputs also stay owed, because the check below is never reached.

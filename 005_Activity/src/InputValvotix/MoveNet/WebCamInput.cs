@@ -126,7 +126,7 @@ namespace InputValvotix.MoveNet
                 if (IsActiveDeviceKinect() && timeSinceUpdate > KinectTimeout &&
                     _kinectRetries < KinectMaxRetries)
                 {
-                    Debug.LogWarning($"Known issue #9388: Kinect RGB fails to load. " +
+                    Debug.LogWarning($"Known issue: Kinect RGB fails to load. " +
                                      $"Retry #{_kinectRetries}");
                     _kinectRetries++;
                     if (!RestartActiveCamera())
