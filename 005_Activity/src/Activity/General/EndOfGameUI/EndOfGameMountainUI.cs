@@ -36,10 +36,10 @@ namespace Activity.General.EndOfGameUI
         [SerializeField] private RawImage _renderTexDisplay;
         [SerializeField] private CelebrationParticles _celebrationParticles;
 
-        // M3: celebratory effect at the mountain's summit camp on completion.
+        // Celebratory effect at the mountain's summit camp on completion.
         [SerializeField] private SummitReachedVfx _summitVfx;
 
-        // M2: brief path-building sound while the mountain progress line draws.
+        // Brief path-building sound while the mountain progress line draws.
         [SerializeField] private AudioClip _pathProgressSfx;
         private AudioSource _pathProgressSource;
 
@@ -116,7 +116,7 @@ namespace Activity.General.EndOfGameUI
             _congratsCanvas.interactable = true;
             _congratsAnimator.SetBool(ShouldBeVisible, true);
 
-            // Mountain milestone v2: updated congrats copy,
+            // The congrats copy,
             // "You've reached the SUMMIT of {0} today! You climbed for {1} minutes ({2} - {3})".
             _detailParams.SetParameterValue(MountainParam, mountain.Mountain.NameKey);
             // Climbing time is formatted with the invariant culture so the minutes parameter does
@@ -179,7 +179,7 @@ namespace Activity.General.EndOfGameUI
         /// </summary>
         private void ShowNextMountain()
         {
-            // Mountain milestone v2: if the AI experience leads into another mountain (user
+            // If the AI experience leads into another mountain (user
             // taps "Take On Mountain"), close the agent message — and stop its audio —
             // before the mountain screen is shown.
             if (_summitAIActive)
@@ -224,7 +224,8 @@ namespace Activity.General.EndOfGameUI
         }
 
         // The climb sequence — name plate, drawn path with camps appearing, session time count-up,
-        // M2/M3/M4 moments at camps, and the transition toward the next mountain or the celebration.
+        // the path-building sound, the camp and summit moments, and the transition toward the next
+        // mountain or the celebration.
         private IEnumerator ShowEndOfGameMountain(EndOfGameMountainInfo mountain)
         {
             _hasShownAMountain = true;
@@ -263,7 +264,8 @@ namespace Activity.General.EndOfGameUI
             HideCongratsPanel();
             ShowUI();
 
-            // M4 only applies when the camper is still climbing a mountain they have climbed before.
+            // The camp and encouragement moments only apply when the camper is still climbing a
+            // mountain they have climbed before.
             // The very first progress to the first mountain is an explanation instead.
             bool isFirstMountainProgress = startFill == 0f && SingletonC<MountainManager>.Instance.CompletedMountainCount == 0;
 
@@ -275,7 +277,7 @@ namespace Activity.General.EndOfGameUI
                     "When completing activities, your time spent contributes towards some impressive feat like climbing Mt Washington. Can you reach the summit?");
             }
 
-            // M4 camp milestone (resuming on a climbed mountain): detect whether the session passes a camp
+            // Camp milestone (resuming on a climbed mountain): detect whether the session passes a camp
             int campToReach = -1;
             if (!isFirstMountainProgress && !mountain.Mountain.CurrentState.IsComplete)
             {
@@ -320,7 +322,7 @@ namespace Activity.General.EndOfGameUI
             {
                 _inSceneMountain.CurrentMountain.UpdateMountain(mountain.Mountain, v);
 
-                // M4 camp milestone trigger when the drawn path passes the camp
+                // Camp milestone trigger when the drawn path passes the camp
                 if (campReachedTrigger >= 0 && v >= campPositionsList[campReachedTrigger])
                 {
                     string campKey = $"Audio/Mountain/{mountain.Mountain.Mountain.ID}/Camp{campReachedTrigger + 1}";
@@ -340,7 +342,7 @@ namespace Activity.General.EndOfGameUI
             {
                 if (mountain.Mountain.CurrentState.IsComplete)
                 {
-                    // M3: celebratory effect at the mountain's summit camp
+                    // Celebratory effect at the mountain's summit camp
                     PlaySummitVfx();
                 }
             });
@@ -349,7 +351,7 @@ namespace Activity.General.EndOfGameUI
             // begin before its completion is awaited.
             yield return new WaitForSecondsRealtime(displayTime + 1.5f);
 
-            // M4 camp milestone follow-up audio: wait for the narrator to finish when the agent is
+            // Camp milestone follow-up audio: wait for the narrator to finish when the agent is
             // active, otherwise wait for the fallback player.
             if (_aiMessageActive)
             {
@@ -378,7 +380,7 @@ namespace Activity.General.EndOfGameUI
             {
                 UnityEngine.Debug.Log("[EndOfGame] Mountain summit, await user");
 
-                // Summit reached: show the congrats panel and M3 narration
+                // Summit reached: show the congrats panel and the summit narration
                 ShowCongratsPanel(mountain.Mountain);
 
                 string summitKey = $"Audio/Mountain/{mountain.Mountain.Mountain.ID}/Summit";
@@ -390,7 +392,7 @@ namespace Activity.General.EndOfGameUI
                 // message before it moves on.
                 if (AIAgentManager.IsAgentActive)
                 {
-                    // M3: delivered in the AI "events-focused" experience at the summit screen
+                    // Delivered in the AI "events-focused" experience at the summit screen
                     Singleton<AIAgentManager>.Instance.HandleMountainSummitOpened(summitFallbackText, summitKey, ShowNextMountain);
                     _summitAIActive = true;
                     _aiMessageActive = true;
@@ -405,7 +407,7 @@ namespace Activity.General.EndOfGameUI
             }
             else
             {
-                // M4 closing encouragement: only for mid-mountain, camp-free sessions on a climbed mountain
+                // Closing encouragement: only for mid-mountain, camp-free sessions on a climbed mountain
                 if (!isFirstMountainProgress && campToReach < 0 && endFill > startFill)
                 {
                     yield return PlayM4Encouragement(mountain.Mountain.Mountain, endFill);
@@ -417,7 +419,7 @@ namespace Activity.General.EndOfGameUI
             }
         }
 
-        // M4: plays a random encouragement variant for minutes-until-the-next-milestone and waits
+        // Plays a random encouragement variant for minutes-until-the-next-milestone and waits
         // for it to complete. minutes-until-milestone = climbing time * (milestone - current fill).
         private IEnumerator PlayM4Encouragement(Mountain mountain, float currentFill)
         {
@@ -451,7 +453,7 @@ namespace Activity.General.EndOfGameUI
             }
         }
 
-        // Drives an agent-capable moment (M4 camp, M3 summit) through the AI experience when the
+        // Drives an agent-capable moment (camp, summit) through the AI experience when the
         // agent is active; otherwise plays the matching narrator audio through the fallback player.
         // fallbackDisplayText is the transcript used when the narrator key has none.
         private void PlayMountainNarrator(string narratorKey, string fallbackDisplayText = null)
@@ -499,7 +501,7 @@ namespace Activity.General.EndOfGameUI
             _narratorFallbackActive = true;
         }
 
-        // Next camp the M4 encouragement must encourage toward; the summit when no camp is ahead.
+        // Next camp the closing encouragement must encourage toward; the summit when no camp is ahead.
         private static float GetNextMilestoneFill(Mountain mountain, float currentFill)
         {
             List<float> camps = mountain.CampPositionsFractional;
@@ -536,7 +538,7 @@ namespace Activity.General.EndOfGameUI
             _preloadMountainCoroutine = null;
         }
 
-        // M2: brief path-building sound while the mountain progress line draws.
+        // Brief path-building sound while the mountain progress line draws.
         private void PlayPathProgressSfx()
         {
             if (_pathProgressSfx == null) { return; }
@@ -581,7 +583,7 @@ namespace Activity.General.EndOfGameUI
             _timeText.text = string.Format("{0}:{1:00}", (int)time.TotalMinutes, time.Seconds);
         }
 
-        // M3: trigger the summit celebration as the mountain completes. The emitter is positioned
+        // Trigger the summit celebration as the mountain completes. The emitter is positioned
         // at the summit camp's world position (shared mapping via MountainVisual.SummitWorldPosition),
         // projected through the camera that renders the progressive path.
         private void PlaySummitVfx()
