@@ -410,7 +410,7 @@ namespace Activity.General.EndOfGameUI
                 // Closing encouragement: only for mid-mountain, camp-free sessions on a climbed mountain
                 if (!isFirstMountainProgress && campToReach < 0 && endFill > startFill)
                 {
-                    yield return PlayM4Encouragement(mountain.Mountain.Mountain, endFill);
+                    yield return PlayClosingEncouragement(mountain.Mountain.Mountain, endFill);
                 }
 
                 // On to the next mountain, if any
@@ -421,7 +421,7 @@ namespace Activity.General.EndOfGameUI
 
         // Plays a random encouragement variant for minutes-until-the-next-milestone and waits
         // for it to complete. minutes-until-milestone = climbing time * (milestone - current fill).
-        private IEnumerator PlayM4Encouragement(Mountain mountain, float currentFill)
+        private IEnumerator PlayClosingEncouragement(Mountain mountain, float currentFill)
         {
             float nextMilestone = GetNextMilestoneFill(mountain, currentFill);
             int minutesToGo = Mathf.CeilToInt((nextMilestone - currentFill) * mountain.ClimbingTime);
