@@ -891,7 +891,7 @@ namespace AIAgent
 
         #endregion
 
-        #region Sentence-Level Pipeline TTS (Approach B)
+        #region Sentence-Level Pipeline TTS
 
         /// <summary>
         /// Sets up the sentence-level streaming TTS pipeline.

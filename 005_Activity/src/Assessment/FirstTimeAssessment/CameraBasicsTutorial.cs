@@ -835,9 +835,9 @@ namespace Assessment.FirstTimeAssessment
         }
 
         /// <summary>
-        /// Step 5 of the cascade: with the helper's cues suppressed, plays the position tip, then
-        /// mutes the align cue briefly, allows the countdown and waits until the position helper
-        /// reports it has finished before ending it.
+        /// The cascade's position helper: with the helper's cues suppressed, plays the position
+        /// tip, then mutes the align cue briefly, allows the countdown and waits until the position
+        /// helper reports it has finished before ending it.
         /// </summary>
         private IEnumerator RunPositionHelper()
         {
@@ -846,7 +846,7 @@ namespace Assessment.FirstTimeAssessment
             // "Great job".
             if (!cameraRenderer.HasPositionHelper)
             {
-                Debug.LogWarning("CameraRenderer has no PositionHelperOverlay wired - skipping the step 5 countdown.");
+                Debug.LogWarning("CameraRenderer has no PositionHelperOverlay wired - skipping the countdown.");
                 yield break;
             }
 

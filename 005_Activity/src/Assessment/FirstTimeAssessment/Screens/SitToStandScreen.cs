@@ -22,7 +22,7 @@ namespace Assessment.FirstTimeAssessment.Screens
         [SerializeField] private CanvasGroup _contentCanvasGroup;
         [SerializeField] private RectTransform _contentRect;
 
-        [Header("Step intro (step 1)")]
+        [Header("Step intro")]
         [SerializeField] private CanvasGroup _stepIntroGroup;
         [SerializeField] private RectTransform _stepIntroRect;
         [SerializeField] private CanvasGroup _stepHexGroup;
@@ -46,7 +46,7 @@ namespace Assessment.FirstTimeAssessment.Screens
         [Header("Bullet list")]
         [SerializeField] private BulletRow[] _bulletRows = new BulletRow[4];
 
-        [Header("Practice rep panel (step 8)")]
+        [Header("Practice rep panel")]
         [SerializeField] private GameObject _repsPanel;
         [SerializeField] private TextMeshProUGUI _repsText;
 
@@ -70,7 +70,7 @@ namespace Assessment.FirstTimeAssessment.Screens
         [SerializeField] private Button _backButton;
         [SerializeField] private Button _tutorialButton;
 
-        [Header("Finale (step 9)")]
+        [Header("Finale")]
         [SerializeField] private CanvasGroup _finalRepsRoot;
         [SerializeField] private TextMeshProUGUI _finalRepsLabel;
         [SerializeField] private TextMeshProUGUI _finalRepsText;

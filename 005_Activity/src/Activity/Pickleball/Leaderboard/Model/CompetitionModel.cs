@@ -42,7 +42,7 @@ namespace Activity.Pickleball.Leaderboard.Model
 
         public bool EndedEarly;        // user-reported; counts normally — can downgrade an entry to Partial
 
-        public string OwnerUserId;     // null in phase 1
+        public string OwnerUserId;     // null when recorded with no user signed in
 
         /// <summary>
         /// A copy with both timestamps shifted by offset. The debug clock-skew
