@@ -12,7 +12,7 @@ namespace InputValvotix.MoveNet
         /// Normalized positions indexed by BodyPart, filled only by InitializeFully; entries stay
         /// zero until then.
         /// </summary>
-        protected Vector2[] ail = new Vector2[17];
+        protected Vector2[] _normalizedPartPositions = new Vector2[17];
         /// <summary>
         /// Starts at (1, 1) so the value is never zero before InitializeFully sets the real image
         /// size.
@@ -35,7 +35,7 @@ namespace InputValvotix.MoveNet
             {
                 int index = (int)keyPoint.BodyPart;
                 // Assumes each BodyPart index is below 17; a larger one would throw.
-                ail[index] = GetNormalizedPosition(keyPoint.Position, imageResolution);
+                _normalizedPartPositions[index] = GetNormalizedPosition(keyPoint.Position, imageResolution);
             }
 
             _imageResolution = imageResolution;
@@ -57,12 +57,12 @@ namespace InputValvotix.MoveNet
         public virtual Vector2 GetPosition(BodyPart bodyPart)
         {
             int index = (int)bodyPart;
-            if (index >= ail.Length)
+            if (index >= _normalizedPartPositions.Length)
             {
                 return Vector2.zero;
             }
 
-            return ail[index];
+            return _normalizedPartPositions[index];
         }
 
         public Vector2 GetHeadPosition()
