@@ -50,10 +50,10 @@ public class PoseGardenController : MonoBehaviour
     {
         // The modulo cycles through PosePlants, so after the last prefab the first comes again. An
         // empty array makes this divide by zero.
-        PosePlant tmp = Instantiate(PosePlants[PoseIndex % PosePlants.Length]);
-        tmp.transform.SetParent(TreeGrowthParent);
-        tmp.transform.localPosition = Vector3.zero;
-        CurrentTree = tmp;
+        PosePlant plant = Instantiate(PosePlants[PoseIndex % PosePlants.Length]);
+        plant.transform.SetParent(TreeGrowthParent);
+        plant.transform.localPosition = Vector3.zero;
+        CurrentTree = plant;
         // PoseIndex is incremented after planting, so CompletionRoutine sees the count of plants
         // planted so far, starting at 1.
         PoseIndex++;
@@ -240,16 +240,16 @@ public class PoseGardenController : MonoBehaviour
             float normalizedValue = (Time.time - startTime) / duration;
             foreach(LineRenderer line in BodyLines)
             {
-                Color tmp = line.startColor;
-                tmp.a = Mathf.Lerp(startAlpha, targetAlpha, normalizedValue);
-                line.startColor = tmp;
-                line.endColor = tmp;
+                Color lineColor = line.startColor;
+                lineColor.a = Mathf.Lerp(startAlpha, targetAlpha, normalizedValue);
+                line.startColor = lineColor;
+                line.endColor = lineColor;
 
-                Color tmpMat = coachMeshStartColor;
+                Color coachColor = coachMeshStartColor;
                 // The coach alpha always starts from its original alpha, so here it jumps rather
                 // than carrying on smoothly.
-                tmpMat.a = Mathf.Lerp(coachMeshStartColor.a, targetAlpha * coachMeshStartColor.a, normalizedValue);
-                coachMeshMat.color = tmpMat;
+                coachColor.a = Mathf.Lerp(coachMeshStartColor.a, targetAlpha * coachMeshStartColor.a, normalizedValue);
+                coachMeshMat.color = coachColor;
             }
             // The loop ends before normalizedValue reaches 1, so the last frame stops just short
             // of targetAlpha.

@@ -228,7 +228,7 @@ namespace WCF
 
         public void QueueLogPainData(int painLevel, string painArea, DateTime dateTimeUtc, string spokenSentence)
         {
-            var tmp = new WCFLogPainDataRequest()
+            var request = new WCFLogPainDataRequest()
             {
                 PainData = new WCFPainData
                 {
@@ -238,21 +238,21 @@ namespace WCF
                     SpokenSentence = spokenSentence ?? ""
                 }
             };
-            WebCommandBase.SetUpRequestCommonItemsStatic(tmp);
-            var queueItem = new WCFLogPainDataQueueItem { Request = tmp };
+            WebCommandBase.SetUpRequestCommonItemsStatic(request);
+            var queueItem = new WCFLogPainDataQueueItem { Request = request };
             QueueItem(PortalFileManager.LogPainFileExtension, queueItem);
         }
 
         public void QueueSetAIMemory(int slotId, string memoryId, string data)
         {
-            var tmp = new WCFSetAIMemoryRequest
+            var request = new WCFSetAIMemoryRequest
             {
                 SlotId = slotId,
                 MemoryId = memoryId,
                 Data = data ?? "",
             };
-            WebCommandBase.SetUpRequestCommonItemsStatic(tmp);
-            var queueItem = new WCFSetAIMemoryQueueItem { Request = tmp };
+            WebCommandBase.SetUpRequestCommonItemsStatic(request);
+            var queueItem = new WCFSetAIMemoryQueueItem { Request = request };
             QueueItem(PortalFileManager.SetAIMemoryFileExtension, queueItem);
         }
 
