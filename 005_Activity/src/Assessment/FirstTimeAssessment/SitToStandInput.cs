@@ -139,12 +139,12 @@ namespace Assessment.FirstTimeAssessment
                 if (y > _maxY)
                     _maxY = y;
 
-                bool sattedDownRelatively = y < _maxY - _smoothedThreshold;
-                bool sattedDownAbsolutely = y < MaxSittingYThreshold;
+                bool satDownRelatively = y < _maxY - _smoothedThreshold;
+                bool satDownAbsolutely = y < MaxSittingYThreshold;
 
                 // Both tests are required, so a brief dip near full height never re-arms the
                 // counter.
-                if (sattedDownRelatively && sattedDownAbsolutely)
+                if (satDownRelatively && satDownAbsolutely)
                 {
                     _stanceState = StanceState.Sitting;
                     _minY = y;

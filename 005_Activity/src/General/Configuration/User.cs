@@ -119,17 +119,17 @@ namespace General.Configuration
 			}
 			set
 			{
-				DateTime birthdet;
-				if (DateTime.TryParse(value, out birthdet))
+				DateTime birthdate;
+				if (DateTime.TryParse(value, out birthdate))
 				{
-					_birthdateEncrypted = birthdet;
+					_birthdateEncrypted = birthdate;
 				}
 				try
 				{
-					string decryptedGenderString = EncryptionHelper.Decrypt(value);
-					if (decryptedGenderString == string.Empty || decryptedGenderString.Length == 0) return;
-					if (DateTime.TryParse(decryptedGenderString, out birthdet))
-						_birthdateField= birthdet;
+					string decryptedBirthdateString = EncryptionHelper.Decrypt(value);
+					if (decryptedBirthdateString == string.Empty || decryptedBirthdateString.Length == 0) return;
+					if (DateTime.TryParse(decryptedBirthdateString, out birthdate))
+						_birthdateField= birthdate;
 				}
 				catch (Exception exception) { UnityEngine.Debug.LogError("Could not Decrypt: " + value + "Exception: " + exception); }
 			}
