@@ -912,16 +912,16 @@ namespace AIAgent
             }
 
             // Non-string value — take up to next comma or closing brace
-            var sb2 = new StringBuilder();
+            var valueText = new StringBuilder();
             for (int i = valStart; i < json.Length; i++)
             {
                 char c = json[i];
                 // A nested object or array value is cut at its first comma or closing bracket, so
                 // only a fragment comes back.
                 if (c == ',' || c == '}' || c == ']') break;
-                sb2.Append(c);
+                valueText.Append(c);
             }
-            return sb2.ToString().Trim();
+            return valueText.ToString().Trim();
         }
 
         public class ResponseResult

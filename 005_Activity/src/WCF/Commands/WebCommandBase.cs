@@ -322,9 +322,9 @@ namespace WCF.Commands
                     return responseReader.ReadToEnd();
                 }
             }
-            catch (Exception wre)
+            catch (Exception ex)
             {
-                return wre.ToString();
+                return ex.ToString();
             }
         }
     }
