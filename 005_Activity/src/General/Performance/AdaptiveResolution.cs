@@ -187,7 +187,7 @@ namespace General.Performance
 			bool shouldIncreaseRes = false;
 			
 			// Prevent constant stuttering.
-			if (_resolutionScale < 0.65f)
+			if (_resolutionScale < ResScaleForStricterIncreases)
 			{
 				if (isLowPoseFps)
 				{
@@ -198,7 +198,7 @@ namespace General.Performance
 					shouldIncreaseRes = true;
 				}
 			}
-			else if (Mathf.Approximately(_resolutionScale, 0.65f))
+			else if (Mathf.Approximately(_resolutionScale, ResScaleForStricterIncreases))
 			{
 				if (isLowPoseFps)
 				{
