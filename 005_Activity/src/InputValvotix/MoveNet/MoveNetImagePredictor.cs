@@ -90,7 +90,7 @@ namespace InputValvotix.MoveNet
             // thread updates the output value.
             ShiftFraction = ShiftFractionInOutput;
 
-            var joints = new ResultJoint[17];
+            var joints = new ResultJoint[BodyPartHelper.NumBodyParts];
             var score = 0f;
             for (var i = 0; i < joints.Length; i++)
             {

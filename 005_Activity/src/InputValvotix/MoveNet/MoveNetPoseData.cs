@@ -11,8 +11,8 @@ namespace InputValvotix.MoveNet
     /// </summary>
     public class MoveNetPoseData : PoseData
     {
-        protected readonly Vector2[] _normalizedPositions = new Vector2[17];
-        protected readonly Vector2[] _rawPositions = new Vector2[17];
+        protected readonly Vector2[] _normalizedPositions = new Vector2[BodyPartHelper.NumBodyParts];
+        protected readonly Vector2[] _rawPositions = new Vector2[BodyPartHelper.NumBodyParts];
         /// <summary>
         /// Defaults used for the aspect ratio until a real camera size arrives.
         /// </summary>

@@ -12,7 +12,7 @@ namespace InputValvotix.MoveNet
         /// Normalized positions indexed by BodyPart, filled only by InitializeFully; entries stay
         /// zero until then.
         /// </summary>
-        protected Vector2[] _normalizedPartPositions = new Vector2[17];
+        protected Vector2[] _normalizedPartPositions = new Vector2[BodyPartHelper.NumBodyParts];
         /// <summary>
         /// Starts at (1, 1) so the value is never zero before InitializeFully sets the real image
         /// size.
