@@ -76,7 +76,7 @@ namespace General.PlayHistory
             DateTime day = localDate.Date;
             // DayOfWeek counts Sunday as 0; adding 6 mod 7 gives Monday 0 through Sunday 6.
             // Example: Sunday (0) gives 6, so the week starts six days earlier.
-            int daysFromMonday = ((int)day.DayOfWeek + 6) % 7;
+            int daysFromMonday = ((int)day.DayOfWeek + 6) % DaysInWeek;
             return day.AddDays(-daysFromMonday);
         }
     }
