@@ -118,7 +118,7 @@ public class LaunchRamp : BallReactTerrain
 
         // Maps the 15 to 25 degree range onto 0 to 1: 20 degrees gives 0.5, so the mesh sits at y
         // = -0.5. Steeper ramps sit higher.
-        float ratio = (_launchAngle - 15f) / 10f;
+        float ratio = (_launchAngle - MinLaunchAngle) / 10f;
         
         float newY = Mathf.Lerp(MinYPos, MaxYPos, ratio);
         // Negative x rotation tilts the ramp upward; the check above compares with the same sign,
