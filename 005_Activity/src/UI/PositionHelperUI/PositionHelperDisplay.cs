@@ -35,7 +35,7 @@ namespace UI.PositionHelperUI
         #region Locals
         
         [SerializeField]
-        private float _videoFeedHeight = 810f; // match jaltador video player resolution
+        private float _videoFeedHeight = ReferenceFeedHeight; // match jaltador video player resolution
         
         private const float BufferSize = 0.1f;
         private const float ReferenceFeedHeight = 810f;
