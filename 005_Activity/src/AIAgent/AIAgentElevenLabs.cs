@@ -63,7 +63,7 @@ namespace AIAgent
 
             using (UnityWebRequest request = new UnityWebRequest(voiceApiUrl, "POST"))
             {
-                request.uploadHandler = (UploadHandler)new UploadHandlerRaw(bodyBytes);
+                request.uploadHandler = new UploadHandlerRaw(bodyBytes);
                 request.downloadHandler = new DownloadHandlerBuffer();
 
                 request.SetRequestHeader("Content-Type", "application/json");

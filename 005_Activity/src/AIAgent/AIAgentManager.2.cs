@@ -48,7 +48,7 @@ namespace AIAgent
             // The send-queue depth is only known while a live session object exists; otherwise the
             // field is still written, as null, so every row has the same columns.
             if (_live != null) log.Add("send_q_max", _live.MaxQueueDepth);
-            else log.Add("send_q_max", (string)null);
+            else log.Add("send_q_max", null);
             // A turn is logged as a warning when playback starved for half a second or more, or
             // when it ended in a timeout; otherwise it is a normal log entry.
             log.Log(underrunSeconds >= 0.5f || outcome == "timeout" ? LogType.Warning : LogType.Log);

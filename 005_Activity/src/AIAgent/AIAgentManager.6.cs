@@ -838,8 +838,8 @@ namespace AIAgent
             // who hasn't learned the trigger window yet routinely take longer to start.
             bool isFirstTimeMicUse = !General.Globals.Singleton<AppSettings>.Instance.HasMicrophoneEverWorked
                                    || UseExtendedListenTimeout;
-            float? silenceTimeout = isFirstTimeMicUse ? (float?)FirstTimeMicTimeoutSeconds : null;
-            float? speechTimeout = isFirstTimeMicUse ? (float?)FirstTimeMicTimeoutSeconds : null;
+            float? silenceTimeout = isFirstTimeMicUse ? FirstTimeMicTimeoutSeconds : null;
+            float? speechTimeout = isFirstTimeMicUse ? FirstTimeMicTimeoutSeconds : null;
 
             // LIVE pipeline: audio streams into a persistent model session (see
             // StartLiveListening). The chained providers below are the fallback path.
