@@ -38,7 +38,7 @@ namespace Activity.Configs
 			var currStrength = GetProductSum(clampedSitToStands, walkingDays, walkingHours, howTheyGetUpFromChair);
 			var maxStrength = GetProductSum(SitToStandMax, WalkingDaysMax, WalkingHoursMax, HowTheyGetUpFromChairMax);
 			
-			var levelPercentage = (float)currStrength / (float)maxStrength;
+			var levelPercentage = (float)currStrength / maxStrength;
 			// Example: a score that is 0.64 of the maximum gives RoundToInt(6.4) = 6. Half-way
 			// cases round to even, so 0.45 gives 4.
 			var startingLevel = UnityEngine.Mathf.RoundToInt(levelPercentage * MaxLevel);

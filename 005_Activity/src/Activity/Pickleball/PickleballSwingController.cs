@@ -186,7 +186,7 @@ namespace Activity.Pickleball
 
         float GetAccuracyForSeatedMode(float accuracy)
         {
-            var hitVar = Mathf.Clamp01(_ball.HitsThisVolley / (float)NumHitsForMaxAccuracy);
+            var hitVar = Mathf.Clamp01(_ball.HitsThisVolley / NumHitsForMaxAccuracy);
             var diffVar = Mathf.Lerp(MinAccuracyVariability, MaxAccuracyVariability, hitVar);
             // Subtracts a random penalty and keeps the result in 0..1; e.g. after 7 hits the
             // penalty is up to 0.475.

@@ -51,7 +51,7 @@ namespace Activity.SlalomEasy
         {
             // SquatDifficulty is divided by 9, so 0 maps to MinSquatRatio and 9 to MaxSquatRatio;
             // Lerp clamps values outside that range.
-            var normalizedDifficulty = (float) configs.SquatDifficulty / 9f;
+            var normalizedDifficulty = configs.SquatDifficulty / 9f;
             return Mathf.Lerp(MinSquatRatio, MaxSquatRatio, normalizedDifficulty);
         }
     }

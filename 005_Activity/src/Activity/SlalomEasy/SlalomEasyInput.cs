@@ -38,7 +38,7 @@ namespace Activity.SlalomEasy
 
             // Standing players are scored on real squats; seated players on a forward lean.
             var isStanding = UserSettings.Stance.IsStanding();
-            this.SquatInput = isStanding ? (ISlalomSquatInput) new SlalomSquatInput() : new SlalomLeanForwardSeatedSquatInput();
+            this.SquatInput = isStanding ? new SlalomSquatInput() : new SlalomLeanForwardSeatedSquatInput();
 
             this._skeletonOverlayPosHelperOwner.OnPosHelperVisibleHasStartedChangingTo += OnPosHelperVisibleChangeTo;
         }
