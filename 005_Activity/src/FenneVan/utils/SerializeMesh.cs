@@ -25,7 +25,7 @@ namespace FenneVan.utils
             // Rebuilds from stored data instead of relying on the shared mesh reference surviving
             // the load.
             if( serialized )
-                GetComponent<MeshFilter>().sharedMesh = Rebuild() as Mesh;
+                GetComponent<MeshFilter>().sharedMesh = Rebuild();
         }
 
         // Make sure the "generator" script has already made it's mesh

@@ -50,7 +50,7 @@ namespace General.Mountains
 		public string LocationKey => string.Format(LocationKeyFormat, _mountainID);
 		
 		// What percentage is a camp in the mountain?
-		public float FractionPerCamp => (float)GetTimePerCamp(_climbingTime) / (float)_climbingTime;
+		public float FractionPerCamp => (float)GetTimePerCamp(_climbingTime) / _climbingTime;
 
 		// Determines how far 1 camp is from the next in a mountain
 		public static int GetTimePerCamp(float totalClimbingTime)

@@ -501,7 +501,7 @@ namespace General.Performance
 			// The low-graphics maximum is 1080 lines tall at the display's aspect ratio. Example:
 			// 2560x1600 gives 1.6, so 1728x1080. A systemHeight of 0 makes this division
 			// undefined.
-			float ar = (float)Display.main.systemWidth / (float)Display.main.systemHeight;
+			float ar = (float)Display.main.systemWidth / Display.main.systemHeight;
 
 			Resolution lowResMax = new Resolution
 			{

@@ -23,7 +23,7 @@ namespace InputValvotix.Skeleton
         {
             // Writes both the processed and the raw position, so PoseSkeleton.GetRawPosition
             // returns the sensor's raw value for this feeder.
-            joint.UpdatePosition((Vector2)Singleton<InputManager>.Instance.Sensor.ActivePose.GetPosition(joint.Part));
+            joint.UpdatePosition(Singleton<InputManager>.Instance.Sensor.ActivePose.GetPosition(joint.Part));
             joint.UpdateRawPosition(Singleton<InputManager>.Instance.Sensor.ActivePose.GetRawPosition(joint.Part));
         }
 

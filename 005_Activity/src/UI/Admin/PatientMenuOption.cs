@@ -32,7 +32,7 @@ namespace UI.Admin
         {
             // Hovering highlights the option and turns on canvas sort override so it draws above
             // its siblings. RemoveHighlight reverses both.
-            _highlightImage.color = (Color32)new Color32(236, 99, 31, 255);
+            _highlightImage.color = new Color32(236, 99, 31, 255);
             _highlightImage.GetComponent<Canvas>().overrideSorting = true;
         }
 
@@ -50,7 +50,7 @@ namespace UI.Admin
 
         public void RemoveHighlight()
         {
-            _highlightImage.color = (Color32)new Color32(208, 208, 208, 255);
+            _highlightImage.color = new Color32(208, 208, 208, 255);
             _highlightImage.GetComponent<Canvas>().overrideSorting = false;
         }
     }

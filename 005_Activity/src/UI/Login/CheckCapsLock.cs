@@ -16,7 +16,7 @@ namespace UI.Login
             // The starting caps-lock state is read only on Windows; elsewhere it is assumed off.
             if (ApplicationValvotix.IsWindows)
             {
-                _isCapsLockOn = ((ushort)WindowsDllImport.GetKeyState((Int32)0x14) & 0xffff) != 0;
+                _isCapsLockOn = ((ushort)WindowsDllImport.GetKeyState(0x14) & 0xffff) != 0;
             }
 
             SetCapsIsOn(_isCapsLockOn);

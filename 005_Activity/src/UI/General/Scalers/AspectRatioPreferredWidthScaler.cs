@@ -38,7 +38,7 @@ namespace UI.General.Scalers
             // Ensure in editor not to rely on screen's current aspect ratio, instead use the camera screeen size
             if (Application.isEditor && Camera.main)
             {
-                aspectRatio = (float)Camera.main.pixelWidth / (float)Camera.main.pixelHeight;
+                aspectRatio = (float)Camera.main.pixelWidth / Camera.main.pixelHeight;
             }
 
             // Outside the range the width holds at the ends; below 4:3 it stays at the minimum.
