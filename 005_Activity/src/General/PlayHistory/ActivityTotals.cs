@@ -118,7 +118,7 @@ namespace General.PlayHistory
             int? average = prior.Count > 0 ? (int?)Math.Round(prior.Average(), MidpointRounding.AwayFromZero) : null;
             // A previous period with no minutes gives null rather than zero, so it shows as absent
             // instead of a zero comparison.
-            int? previous = totals.TryGetValue(previousStart, out var before) && before > 0 ? (int?)before : null;
+            int? previous = totals.TryGetValue(previousStart, out var before) && before > 0 ? before : null;
             return new PeriodActivity(current, prior.Count, average, previous);
         }
     }

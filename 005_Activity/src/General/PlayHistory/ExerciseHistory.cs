@@ -78,7 +78,7 @@ namespace General.PlayHistory
                 bool has = play.TryGetValue(module, out ActivityPlay measured);
                 return (index, new ExerciseHistoryEntry(
                             module, has ? measured.Minutes : 0, has ? measured.Sessions : 0,
-                            has ? (DateTime?)measured.LastPlayed : null));
+                            has ? measured.LastPlayed : null));
             });
 
             // Unplayed rows come last under either sort. Any sort other than Recent orders by

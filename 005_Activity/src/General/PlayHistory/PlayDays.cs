@@ -33,7 +33,7 @@ namespace General.PlayHistory
         /// The earliest played local date, or <c>null</c> with no play at all.
         /// </summary>
         public DateTime? FirstPlayedDate =>
-            _playedDates.Count > 0 ? _playedDates[0] : (DateTime?)null;
+            _playedDates.Count > 0 ? _playedDates[0] : null;
 
         private PlayDays(Dictionary<DateTime, DayTotal> byDate)
         {

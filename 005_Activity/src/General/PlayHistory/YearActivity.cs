@@ -59,7 +59,7 @@ namespace General.PlayHistory
             // as before the start.
             DateTime? firstPlayedMonth  = days?.FirstPlayedDate is { } first
                 ? CalendarMonths.MonthOf(first)
-                : (DateTime?)null;
+                : null;
 
             YearMonth[] months = new YearMonth[MonthsInYear];
             // Collects every played day of the year; its Minutes feeds the year's figures.

@@ -79,7 +79,7 @@ namespace UI.HomeScreen.Panels
             var other = streaks.Other;
             string unit = UnitFor(shown.Unit);
             // A run of 0 or 1 shows no figure. A run of 2 or more shows its length.
-            int? running = shown.Running >= MinimumRunShown ? (int?)shown.Running : null;
+            int? running = shown.Running >= MinimumRunShown ? shown.Running : null;
 
             // The test is strictly greater, so with BothWorthNaming at 3 both runs need 4 or more
             // before the other run is named. It comes before the record and best checks, so when

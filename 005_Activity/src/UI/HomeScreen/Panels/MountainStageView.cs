@@ -237,7 +237,7 @@ namespace UI.HomeScreen.Panels
 			_mountainHeight.text = mountain.Elevation.ToString("N0", culture) + " " + LocalizationManager.GetTranslation("HomeScreen/MountainTile/UnitFeet");
 			// Minutes climbed so far. Example: ClimbingTime 240 at fraction 0.4 gives 96. The
 			// clamp caps it at ClimbingTime even if the fraction overshoots 1.
-			int num = Mathf.RoundToInt((float)mountain.ClimbingTime * Mathf.Clamp01(mySaveData.FractionComplete));
+			int num = Mathf.RoundToInt(mountain.ClimbingTime * Mathf.Clamp01(mySaveData.FractionComplete));
 			// First camp beyond the current fraction, or 0 when none remains, since FirstOrDefault
 			// returns 0 for a float.
 			float num2 = mountain.CampPositionsFractional.FirstOrDefault((float fraction) => fraction > mySaveData.FractionComplete);
@@ -247,11 +247,11 @@ namespace UI.HomeScreen.Panels
 			_started.Set(mySaveData.StartTime > DateTime.MinValue, Date(mySaveData.StartTime, culture));
 			_finished.Set(isComplete, Date(mySaveData.EndTime, culture));
 			// Minutes to that camp. Example: camp at 0.5, fraction 0.4, 240 minutes gives 24.
-			_nextCamp.Set(flag, Minutes(Mathf.RoundToInt((num2 - mySaveData.FractionComplete) * (float)mountain.ClimbingTime), translation, culture));
+			_nextCamp.Set(flag, Minutes(Mathf.RoundToInt((num2 - mySaveData.FractionComplete) * mountain.ClimbingTime), translation, culture));
 			// Remaining minutes to the summit. Example: 240 - 96 = 144.
 			_summit.Set(!isComplete, Minutes(mountain.ClimbingTime - num, translation, culture));
 			// Holds the same numbers the rows show, for Describe to read back.
-			_drawnCard = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), SingletonC<MountainManager>.Instance.GetMountainNumber(mountain), SingletonC<MountainManager>.Instance.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - mySaveData.FractionComplete) * (float)mountain.ClimbingTime)) : null, isComplete, _activeMountainIsCurrent);
+			_drawnCard = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), SingletonC<MountainManager>.Instance.GetMountainNumber(mountain), SingletonC<MountainManager>.Instance.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - mySaveData.FractionComplete) * mountain.ClimbingTime)) : null, isComplete, _activeMountainIsCurrent);
 			_climbedOutline.SetActive(isComplete);
 			_climbedIndicator.SetActive(isComplete);
 			_infoBackground.color = (isComplete ? _climbedBackgroundColor : _inProgressBackgroundColor);
@@ -285,10 +285,10 @@ namespace UI.HomeScreen.Panels
 			}
 			Mountain mountain = mountainStateAndData.Mountain;
 			MountainState state = mountainStateAndData.CurrentState;
-			int num = Mathf.RoundToInt((float)mountain.ClimbingTime * Mathf.Clamp01(state.FractionComplete));
+			int num = Mathf.RoundToInt(mountain.ClimbingTime * Mathf.Clamp01(state.FractionComplete));
 			float num2 = mountain.CampPositionsFractional.FirstOrDefault((float fraction) => fraction > state.FractionComplete);
 			bool flag = !state.IsComplete && num2 > 0f;
-			gathering.Climb = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), mountainManager.GetMountainNumber(mountain), mountainManager.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - state.FractionComplete) * (float)mountain.ClimbingTime)) : null, state.IsComplete, isCurrentClimb: true);
+			gathering.Climb = new MountainStageDescription.Card(LocalizationManager.GetTranslation(mountain.NameKey), LocalizationManager.GetTranslation(mountain.LocationKey), mountainManager.GetMountainNumber(mountain), mountainManager.PeakCount, num, Mathf.RoundToInt(mountain.ClimbingTime), flag ? new int?(Mathf.RoundToInt((num2 - state.FractionComplete) * mountain.ClimbingTime)) : null, state.IsComplete, isCurrentClimb: true);
 			gathering.CompletedPeaks = mountainManager.CompletedMountainCount;
 		}
 

@@ -126,7 +126,7 @@ namespace UI.HomeScreen.Panels
 			int num2 = NextCampIndex(num, campPositionsFractional);
 			float num3 = ((num2 >= 0) ? campPositionsFractional[num2] : 1f);
 			// Never less than 1 minute, so a nearly reached milestone never reads "0 minutes".
-			int a = Mathf.Max(1, Mathf.RoundToInt((num3 - num) * (float)mountain.ClimbingTime));
+			int a = Mathf.Max(1, Mathf.RoundToInt((num3 - num) * mountain.ClimbingTime));
 			return new MountainTileStory(MountainStoryType.NextMilestone, a, (num2 >= 0) ? (num2 + 1) : 0, StretchProgress(num, campPositionsFractional));
 		}
 

@@ -35,7 +35,7 @@ namespace UI.HomeScreen.Panels
         /// <see cref="Current"/> as an <see cref="IPanelStory"/>, or <c>null</c> before anything
         /// has been told.
         /// </summary>
-        public IPanelStory CurrentStory => HasCurrent ? (IPanelStory)Current : null;
+        public IPanelStory CurrentStory => HasCurrent ? Current : null;
 
         /// <summary>The story spent before the last one spent.</summary>
         public TStory Previous { get; private set; }

@@ -58,7 +58,7 @@ namespace UI.HomeScreen.Panels
 
             float start = Mathf.Clamp01(from.Value);
 
-            float? destination = to == null ? (float?)null : Mathf.Clamp01(to.Value);
+            float? destination = to == null ? null : Mathf.Clamp01(to.Value);
 
             // With no crossings, a destination at or behind the start gives no movement; backward
             // travel is never planned.
