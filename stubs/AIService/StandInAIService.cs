@@ -181,7 +181,7 @@ namespace AIService
                 {
                     var limit = int.TryParse(request.QueryString["limit"], out var l) ? l : 20;
                     var ordered = request.QueryString["order"] == "asc" ? messages : Enumerable.Reverse(messages);
-                    var data = new JsonArray(ordered.Take(limit).Select(m => (JsonNode)m.DeepClone()).ToArray());
+                    var data = new JsonArray(ordered.Take(limit).Select(m => m.DeepClone()).ToArray());
                     return Json(200, new JsonObject { ["object"] = "list", ["data"] = data, ["has_more"] = messages.Count > limit });
                 }
                 var role = json?["role"]?.GetValue<string>();

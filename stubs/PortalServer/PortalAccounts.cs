@@ -345,7 +345,7 @@ namespace PortalServer
             user.InternalId = request.InternalId;
             user.Language = request.Language.ToString().ToUpperInvariant();
             user.TimeZone = request.TimeZone;
-            user.Gender = request.Gender == GenderV2.None ? (Gender?)null : (Gender)((int)request.Gender - 1);
+            user.Gender = request.Gender == GenderV2.None ? null : (Gender)((int)request.Gender - 1);
             user.Birthdate = request.Birthdate;
             user.AssessmentFrequency = (AssessmentFrequency)request.AssessmentFrequency;
             user.InitialAssessmentRequired = request.InitialAssessmentRequired;

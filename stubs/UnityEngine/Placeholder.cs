@@ -82,7 +82,7 @@ namespace UnityEngine
             {
                 var plain = new GameObject(name, typeof(RectTransform));
                 plain.transform.SetParent(parent);
-                return type == typeof(GameObject) ? plain : (object)plain.transform;
+                return type == typeof(GameObject) ? plain : plain.transform;
             }
 
             if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type)) return null;
