@@ -81,7 +81,7 @@ namespace InputValvotix
                 var prompt = Instantiate(ResourceList.Load<CameraPermissionPrompt>(ResourceList.Prefab.Prefabs_UI_MoveNetSensor_CameraPermissionPrompt), transform);
                 prompt.Initialize(moveNetSensor);
                 
-                var errorPanel = Instantiate(ResourceList.Load<Object>(ResourceList.Prefab.Prefabs_UI_MoveNetSensor_MoveNetErrorPanel), transform);
+                Instantiate(ResourceList.Load<Object>(ResourceList.Prefab.Prefabs_UI_MoveNetSensor_MoveNetErrorPanel), transform);
             }
         }
 

@@ -19,8 +19,6 @@ namespace Activity.RockClimb
         {
             base.TraverseWithinLedge(CurrentLedge, bodyCenter, remapDelegate);
 
-            var currentPosition = transform.position;
-
             // Find the center of the ledge
             var ledgeTransform = CurrentLedge.transform;
             var ledgeScale = CurrentLedge.GetLocalScale();

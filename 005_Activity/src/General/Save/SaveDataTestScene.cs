@@ -18,7 +18,7 @@ namespace General.Save
         private void Awake()
         {
             // Reading Instance forces the global singleton to exist before Update reads Global.
-            var tmp = General.Globals.Singleton<GlobalBehaviours.GlobalBehaviour>.Instance;
+            _ = General.Globals.Singleton<GlobalBehaviours.GlobalBehaviour>.Instance;
         }
 
         private void Update()

@@ -40,7 +40,6 @@ namespace InputValvotix.MoveNet
         {
             for (var i = 0; i < _normalizedPositions.Length; i++)
             {
-                var bodyPart = (MoveNetImagePredictor.Part)i;
                 var pos = _poseResult.Keypoints[i].PosXyc;
 
                 //Mirror position

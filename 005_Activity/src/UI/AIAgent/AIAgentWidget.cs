@@ -939,7 +939,7 @@ namespace UI.AIAgent
         /// </summary>
         public void ForceHide()
         {
-            AIAgentManager am = Globals.Singleton<AIAgentManager>.Instance;
+            _ = Globals.Singleton<AIAgentManager>.Instance;
 
             // ForceHide kills the sequence and clears it first. Otherwise a pending callback such
             // as the one in PlayHideWidgetAnimation could run after the reset.
