@@ -343,9 +343,9 @@ namespace AIAgent
 
         private static async Task<string> SendAsyncCore(Request req, int attempt, CancellationToken ct)
         {
-            HttpWebRequest httpRequest = null;
+            HttpWebRequest httpRequest;
             CancellationTokenRegistration ctReg = default;
-            HttpWebResponse response = null;
+            HttpWebResponse response;
 
             try
             {

@@ -39,7 +39,7 @@ namespace BrowserApp
                 return;
             }
 
-            var valid = false;
+            bool valid;
             // Plain HTTP is accepted only when the URL contains one of these host substrings.
             // Every other URL must use HTTPS.
             if (url.Contains("jtxwebtest") || url.Contains("localhost"))

@@ -494,7 +494,7 @@ namespace AIAgent.WakeWord
             if (_workerCts != null)
             {
                 _workerCts.Cancel();
-                bool stopped = false;
+                bool stopped;
                 // Waits up to 500 ms for the worker to finish before the recognizer it uses is
                 // disposed.
                 try { stopped = _worker == null || _worker.Wait(500); }

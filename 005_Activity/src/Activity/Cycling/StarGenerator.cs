@@ -85,7 +85,7 @@ namespace Activity.Cycling
 			currentStar.transform.SetParent(visualTransform);
 			currentStar.gameObject.SetActive(true);
 
-			Vector3 currentPos = Vector3.zero;
+			Vector3 currentPos;
 			float posMultiplier = 1f;
 			float scaleMultiplier = 1f;
 			

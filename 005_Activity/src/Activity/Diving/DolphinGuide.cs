@@ -69,7 +69,7 @@ public class DolphinGuide : global::General.ValvotixMonoBehaviour {
 	}
 
 	private void Update() {
-        Quaternion tRot = Quaternion.identity;
+        Quaternion tRot;
 		if(_guidePlayer && !_arrived) {
             float ms = _moveSpeed;
             Vector3 diverDir = transform.position - _diver.transform.position;

@@ -40,7 +40,7 @@ public class POIGenerator : global::General.ValvotixMonoBehaviour {
 		return go;
 	}
 	private Vector3 GetRandomPointOnTerrain() {
-		Vector3 randPos = Vector3.zero;
+		Vector3 randPos;
 		// Square area _generationMaxDistance wide, e.g. 200 gives offsets of -100..100.
 		float offX = Random.Range(-_generationMaxDistance / 2f, _generationMaxDistance / 2f);
 		float offY = Random.Range(-_generationMaxDistance / 2f, _generationMaxDistance / 2f);

@@ -72,7 +72,7 @@ namespace Activity.RockClimb
         }
 
         protected Vector3 GetPositionOnLineByPercent(float percent) {
-            Vector3 pointPos = Vector3.zero;
+            Vector3 pointPos;
             percent = Mathf.Clamp(percent, 0, 1);
 
             // Example: 10 points at 0.55 gives 5.5, a lerp halfway between points 5 and 6.

@@ -43,7 +43,7 @@ namespace InputValvotix.UserInput
         private float _prevRawTrunkAngleForFilter;
         protected override float UpdateFilteredValue(float rawValue)
         {
-            var rawTrunkAngle = 0f;
+            float rawTrunkAngle;
             // Without an active pose, the last measured angle is held so the value does not jump
             // to zero.
             if (Singleton<InputManager>.Instance.Sensor.HasActivePose)

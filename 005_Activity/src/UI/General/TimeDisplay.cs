@@ -24,7 +24,7 @@ namespace UI.General
         private void DisplayTime()
         {
             var min = 0;
-            var sec = 0;
+            int sec;
 
             if (_timeController.HasDuration)
             {

@@ -412,7 +412,7 @@ namespace UI.Agenda.SimpleVideoPlayer
 
         private string GetSubtitleText(int key)
         {
-            var line = "";
+            string line;
             if (lines.TryGetValue(key, out line))
             {
                 return line;
