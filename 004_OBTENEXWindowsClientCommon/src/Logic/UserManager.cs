@@ -86,7 +86,7 @@ namespace OBTENEX.Windows.ClientCommon.Logic
                     }
                     catch(Exception)
                     {
-                        AppSettings.SavedUsers = users.Where(u => { try { DecryptV1(u); return true; } catch (Exception) { return false; } }).ToArray();
+                        AppSettings.SavedUsers = users.Select(u => { try { DecryptV1(u); return u; } catch (Exception) { return EncryptV1(u); } }).ToArray();
                         try
                         {
                             users = AppSettings.SavedUsers;
@@ -116,7 +116,7 @@ namespace OBTENEX.Windows.ClientCommon.Logic
                 }
                 catch (Exception)
                 {
-                    AppSettings.SavedUsersV2 = usersV2.Where(u => { try { DecryptV2(u); return true; } catch (Exception) { return false; } }).ToArray();
+                    AppSettings.SavedUsersV2 = usersV2.Select(u => { try { DecryptV2(u); return u; } catch (Exception) { return EncryptV2(u); } }).ToArray();
                     try
                     {
                         usersV2 = AppSettings.SavedUsersV2;
