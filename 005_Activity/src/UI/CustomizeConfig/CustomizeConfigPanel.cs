@@ -83,15 +83,17 @@ namespace UI.CustomizeConfig
     }
 
     /// <summary>
-    /// This sets the difficulty on every row, the combined one included, and refreshes the value
-    /// text that UpdateConfigRow writes.
+    /// This sets the difficulty on every row, the combined one included. Each other row's slider
+    /// change refreshes its value text with its clamped level; the combined row's slider already
+    /// holds the level, so its value text is refreshed here.
     /// </summary>
     private void UpdateAllConfigRows(ConfigRow allRow, int configLevel)
     {
       foreach (var row in _rows)
       {
-        UpdateConfigRow(row, configLevel);
+        row.SetDifficulty(configLevel);
       }
+      UpdateConfigRow(allRow, configLevel);
     }
 
     private void OnConfirmButtonClicked_helper()
