@@ -60,7 +60,9 @@ namespace AIAgent
             int localTtsTracker = _activeTtsTask;
             _ttsStartTime = UnityEngine.Time.realtimeSinceStartup;
 
-            var tcs = new TaskCompletionSource<bool>();
+            // Continuations run asynchronously, so a caller awaiting this task never resumes
+            // inside the Cancel call that resolves it below.
+            var tcs = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             // A newer prefetch cancels the streaming request of the one it replaces, whose
             // callbacks then never fire, so the replaced prefetch's task is resolved here.
             _prefetchTtsTcs?.TrySetResult(false);
@@ -97,6 +99,9 @@ namespace AIAgent
                         _isProcessing = false;
                         tcs.TrySetResult(false);
                     });
+                // Any later stream, interrupt or stop cancels this stream's token, after which the
+                // tracker check drops all its callbacks, so the task is resolved here as well.
+                _streamingTtsCts?.Token.Register(() => tcs.TrySetResult(false));
             }
             else
             {
