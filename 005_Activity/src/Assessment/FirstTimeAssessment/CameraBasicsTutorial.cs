@@ -220,18 +220,7 @@ namespace Assessment.FirstTimeAssessment
             // Null-checked because Abort may run during teardown after the screen is destroyed.
             if (_screen != null)
             {
-                // Remove the listeners so they don't accumulate across runs.
-                _screen.SkipButton.onClick.RemoveListener(SkipTutorial);
-                if (_screen.StartCameraButton != null)
-                {
-                    _screen.StartCameraButton.onClick.RemoveListener(TurnOnCameraFromButton);
-                }
-
-                if (_screen.CameraRenderer != null)
-                {
-                    _screen.CameraRenderer.OnCameraFailed -= HandleCameraFailed;
-                    _screen.CameraRenderer.OnCameraOn -= HandleCameraOn;
-                }
+                RemoveScreenListeners();
             }
 
             // Order: stop the pending intro activation first so it can't activate a prompt after
@@ -345,6 +334,25 @@ namespace Assessment.FirstTimeAssessment
 
 
         /// <summary>
+        /// Removes the button and camera listeners that Begin adds, so they don't accumulate
+        /// across runs.
+        /// </summary>
+        private void RemoveScreenListeners()
+        {
+            _screen.SkipButton.onClick.RemoveListener(SkipTutorial);
+            if (_screen.StartCameraButton != null)
+            {
+                _screen.StartCameraButton.onClick.RemoveListener(TurnOnCameraFromButton);
+            }
+
+            if (_screen.CameraRenderer != null)
+            {
+                _screen.CameraRenderer.OnCameraFailed -= HandleCameraFailed;
+                _screen.CameraRenderer.OnCameraOn -= HandleCameraOn;
+            }
+        }
+
+        /// <summary>
         /// Tears the step down and hands off toward the pose tutorials: the narration stops, the
         /// active prompt and cascade end, and the screen animates out; <see cref="Finished"/>
         /// fires once it has cleared. Ignored while a hand-off is already in progress.
@@ -358,17 +366,7 @@ namespace Assessment.FirstTimeAssessment
 
             _handingOff = true;
 
-            _screen.SkipButton.onClick.RemoveListener(SkipTutorial);
-            if (_screen.StartCameraButton != null)
-            {
-                _screen.StartCameraButton.onClick.RemoveListener(TurnOnCameraFromButton);
-            }
-
-            if (_screen.CameraRenderer != null)
-            {
-                _screen.CameraRenderer.OnCameraFailed -= HandleCameraFailed;
-                _screen.CameraRenderer.OnCameraOn -= HandleCameraOn;
-            }
+            RemoveScreenListeners();
 
             StopIntroActivation();
             // Stops narration played on the tutorial's own source; agent-delivered lines are
