@@ -73,11 +73,10 @@ namespace AIAgent
                 RequestStreamingTTS(providerSafeText,
                     onFirstChunkReady: () =>
                     {
-                        // A superseded streaming request still resolves its own task, so a caller
-                        // awaiting it returns.
+                        // A superseded streaming request's task is resolved when its stream is
+                        // cancelled or a newer prefetch replaces it.
                         if (localTtsTracker != _activeTtsTask)
                         {
-                            tcs.TrySetResult(false);
                             return; // Superseded by a subsequent request
                         }
 
