@@ -396,14 +396,7 @@ namespace Activity.Tests
         public void Previewing_the_avatar_again_replaces_the_one_shown()
         {
             var avatars = new GameObject("Avatars").AddComponent<PlayerAvatarManager>();
-            var body = ScriptableObject.CreateInstance<BodyTypeOption>();
-            body.SkinTones = new List<SkinToneOption> { ScriptableObject.CreateInstance<SkinToneOption>() };
-            var options = ScriptableObject.CreateInstance<AvatarOptions>();
-            var model = Prefab<PlayerAvatar>();
-            (body.BodyType, options.BodyTypes) = (AvatarBodyType.Female, new List<BodyTypeOption> { body });
-            UIRig.Set(model, "_bodyType", AvatarBodyType.Female);
-            UIRig.Set(avatars, "_avatarOptions", options);
-            UIRig.Set(avatars, "_avatarPrefabs", new[] { model });
+            OneAvatar(avatars);
 
             avatars.ForceInitialize();
             avatars.ForceInitialize();
@@ -412,22 +405,27 @@ namespace Activity.Tests
             Assert.Same(avatars.Avatar, avatars.GetComponentsInChildren<PlayerAvatar>(true).Single());
         }
 
+        // The player's avatar, art that is not here: the default body type, one skin tone, a blank model.
+        private static PlayerAvatar OneAvatar(PlayerAvatarManager avatars)
+        {
+            var body = ScriptableObject.CreateInstance<BodyTypeOption>();
+            body.SkinTones = new List<SkinToneOption> { ScriptableObject.CreateInstance<SkinToneOption>() };
+            var options = ScriptableObject.CreateInstance<AvatarOptions>();
+            var model = Prefab<PlayerAvatar>();
+            (body.BodyType, options.BodyTypes) = (AvatarBodyType.Female, new List<BodyTypeOption> { body });
+            UIRig.Set(model, "_bodyType", AvatarBodyType.Female);
+            UIRig.Set(avatars, "_avatarOptions", options);
+            UIRig.Set(avatars, "_avatarPrefabs", new[] { model });
+            return model;
+        }
+
         [Fact]
         public void Temple_ends_by_its_fail_safe_after_the_time_goal_and_saves_the_round()
         {
             _holds = built =>
             {
-                // The player's avatar, art that is not here: the default body type, one skin tone, a blank model.
                 var avatars = UIRig.Get<PlayerAvatarManager>(built[typeof(Temple.TemplePlayerController)], "_avatarManager");
-                var body = ScriptableObject.CreateInstance<BodyTypeOption>();
-                body.SkinTones = new List<SkinToneOption> { ScriptableObject.CreateInstance<SkinToneOption>() };
-                var options = ScriptableObject.CreateInstance<AvatarOptions>();
-                var model = Prefab<PlayerAvatar>();
-                (body.BodyType, options.BodyTypes) = (AvatarBodyType.Female, new List<BodyTypeOption> { body });
-                UIRig.Set(model, "_bodyType", AvatarBodyType.Female);
-                model.gameObject.AddComponent<Animator>();
-                UIRig.Set(avatars, "_avatarOptions", options);
-                UIRig.Set(avatars, "_avatarPrefabs", new[] { model });
+                OneAvatar(avatars).gameObject.AddComponent<Animator>();
             };
             var game = Scene<Temple.TempleActivityController>(SceneList.TempleScene, ModuleType.Temple);
             Begin(game);

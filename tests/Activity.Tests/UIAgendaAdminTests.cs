@@ -178,11 +178,8 @@ namespace Activity.Tests
         public void A_failed_deactivation_takes_the_blocker_away_from_its_error_and_the_panel_button_sends_it_again(Status status, string shown)
         {
             var scene = OpenClientList();
-            // The client's menu, a screen object as in the scene.
-            var menu = Built<UserMenu>(go => go.AddComponent<RectTransform>());
-            menu.SetUserForMenu(scene.Row);
             var option = scene.Screen<DeactivateUserAccountMenuOption>(go => go.AddComponent<Button>());
-            option.transform.SetParent(menu.transform);
+            option.transform.SetParent(scene.Menu.transform);
             UIRig.Get<Component>(option, "_highlightImage").gameObject.AddComponent<Canvas>();
             UIRig.Set(option, "_errorPanel", scene.Errors);
             EngineLoop.RunFrames(2);
