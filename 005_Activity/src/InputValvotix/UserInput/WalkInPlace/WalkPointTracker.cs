@@ -6,7 +6,7 @@ using UnityEngine;
 namespace InputValvotix.UserInput.WalkInPlace
 {
     /// <summary>
-    /// Smooths walk levels over time: rises to Jog at once, rises above Jog one step per half
+    /// Smooths walk levels over time: rises to Two_SpeedUpLow at once, rises above it one step per half
     /// second, and falls only after half a second without the current level.
     /// </summary>
     public class WalkPointTracker
@@ -28,7 +28,7 @@ namespace InputValvotix.UserInput.WalkInPlace
 
             if (point > _lastPointChange.Point)
             {
-                // Above Jog the level climbs one step at a time, e.g. jumping from Jog to 4 takes
+                // Above Two_SpeedUpLow the level climbs one step at a time, e.g. jumping from 2 to 4 takes
                 // two half-second steps.
                 if (point > (int)WalkPoint.Two_SpeedUpLow)
                 {
@@ -55,7 +55,7 @@ namespace InputValvotix.UserInput.WalkInPlace
             if (walkHasStarted && noHigherPointsInThisWindow)
             {
                 // Drops to one below the current frame's point, not one below the held level, so a
-                // sudden stop from Sprint lands on 0.
+                // sudden stop from Four_SpeedUpHigh lands on 0.
                 int nextPoint = Mathf.Max(0, point - 1);
                 _lastPointChange = new TimestampedPoint(nextPoint, timestamp);
             }
@@ -63,7 +63,7 @@ namespace InputValvotix.UserInput.WalkInPlace
         
         private int GetCurrentWalkPoints(int leftKneePoints, int rightKneePoints, int shoulderPoints)
         {
-            // Shoulder sway alone can reach Jog at most.
+            // Shoulder sway alone can reach Two_SpeedUpLow at most.
             int shoulderPointsMax = Math.Min(shoulderPoints, (int)WalkPoint.Two_SpeedUpLow);
             int maxKneePoints = Math.Max(leftKneePoints, rightKneePoints);
             int maxPoints = Math.Max(maxKneePoints, shoulderPointsMax);
