@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using General;
 using General.Configuration;
 using General.Globals;
 using General.PlayHistory;
@@ -158,6 +159,24 @@ namespace Activity.Tests
             // What was played today (a round that ended at midnight, so today whatever the hour) drops out of what remains.
             Played(seated[0], DateTime.Today.AddMinutes(-5));
             Assert.Equal(seated.Skip(1), new DailyProgramManager(data, SimpleStance.Sitting).GetRemainingActivitiesForToday());
+        }
+
+        [Fact]
+        public void An_admin_who_deletes_their_own_account_is_signed_out_on_the_way_to_login()
+        {
+            Global.UserSettings.SetLoggedInAndPlayingUser(new User(new OBTENEX.Portal.Contract.WCFModels.WCFUser { Id = 7 }));
+            AppSettings.Instance.ApiToken = "token";
+            AppSettings.Instance.ApiTokenExpiry = DateTime.UtcNow.AddHours(1);
+            var modal = UIRig.Build<UI.ActivitySelection.UserPanel.DeleteAccountModal>();
+            EngineLoop.RunFrames(1);
+
+            // The portal's reply that the account is gone.
+            typeof(UI.ActivitySelection.UserPanel.DeleteAccountModal).GetMethod("OnDeleteComplete", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(modal, new object[] { WCF.Status.Success, null });
+
+            Assert.False(AppSettings.Instance.HasValidApiToken);
+            Assert.NotEqual(7, Global.UserSettings.LoggedInUser.ID);
+            Assert.NotEqual(7, Global.UserSettings.PlayingUser.ID);
         }
     }
 }

@@ -130,9 +130,10 @@ namespace UI.ActivitySelection.UserPanel
                         GlobalBehaviours.Global.UserSettings.PlayingUserIsLoggedInUser)
                     {
                         // Admin deleted their own account
+                        SignOut.ClearUser();
                         Singleton<SceneControllers.SceneFlowManager>.Instance.GoToLoginScene(false);
-                        // An admin deleting their own account is sent to login without going
-                        // through SignOutUser.
+                        // An admin deleting their own account is cleared and sent to login without
+                        // going through SignOutUser.
                         break;
                     }
 
