@@ -162,6 +162,21 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void A_user_starting_a_game_while_the_optional_assessment_is_due_is_asked_first()
+        {
+            // A standing patient, the assessment not yet done and not required.
+            Global.UserSettings.SetLoggedInAndPlayingUser(new User(new OBTENEX.Portal.Contract.WCFModels.WCFUser { Id = 8, Type = "Patient", Stance = OBTENEX.Portal.Lib.SimpleStance.Standing }));
+            var controller = UIRig.Build<ActivitySelectController>();
+            var prompt = UIRig.Get<AssessmentPrompt>(controller, "_assessmentPrompt");
+            // The menu closes the prompt as it starts.
+            Assert.True(EngineLoop.RunUntil(() => !prompt.gameObject.activeSelf, 60));
+
+            controller.GoToActivityAndCheckForAssessmentPrompt();
+
+            Assert.True(prompt.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void An_admin_who_deletes_their_own_account_is_signed_out_on_the_way_to_login()
         {
             Global.UserSettings.SetLoggedInAndPlayingUser(new User(new OBTENEX.Portal.Contract.WCFModels.WCFUser { Id = 7 }));

@@ -326,6 +326,12 @@ namespace UI.ActivitySelection
             _preActivityPopup.OnGoToAssessment += GoToAssessmentFromPopup;
             _assessmentPromptMandatory.OnGoToAssessment += GoToAssessmentFromPopup;
             _assessmentPromptMandatory.OnDeclineMandatory += HandleMandatoryAssessmentDeclined;
+            _assessmentPrompt.OnGoToAssessmentRequest += () => GoToAssessment(AssessmentMode.FirstTime, CurrentMenuState);
+            _assessmentPrompt.SkipAssessmentClicked += () =>
+            {
+                OnboardingFunnel.Bypass(OnboardingStep.Personalize, OnboardingStep.Questionnaire);
+                Globals.Singleton<SceneFlowManager>.Instance.GoToActivity();
+            };
 
             _assessmentPrompt.Close();
             
@@ -875,9 +881,9 @@ namespace UI.ActivitySelection
             }
             else if (_assessmentPrompt.ShowAssessmentPromptOnActivitySelect())
             {
-                // The optional prompt does not open here; when it asks for an assessment the user
-                // is sent straight to the first-time mode.
-                GoToAssessment(AssessmentMode.FirstTime, CurrentMenuState);
+                // The optional prompt opens here; accepting it sends the user to the first-time
+                // assessment, declining it goes on to the chosen game.
+                _assessmentPrompt.Open();
             }
             else
             {
