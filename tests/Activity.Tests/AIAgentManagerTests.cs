@@ -242,6 +242,29 @@ namespace Activity.Tests
             }
         }
 
+        [Fact]
+        public void A_master_prompt_that_changes_while_a_turn_is_in_flight_is_reported_to_that_turn()
+        {
+            AIAgentManager manager = StartAgent();
+            manager.PromptConfigs.SystemPromptOverride = null;
+            try
+            {
+                PortalStandInForTests.Portal.Accounts.MasterPrompt = "Old coach.";
+                StandInPortalAccount(out _, out _);
+                Assert.True(RunUntil(() => manager.GetCachedMasterPrompt() == "Old coach."), "the first prompt never came");
+
+                PortalStandInForTests.Portal.Accounts.MasterPrompt = "New coach.";
+                StandInPortalAccount(out _, out _);
+                // The turn starts with the new user's fetch still in flight.
+                System.Threading.Tasks.Task<bool> changed = manager.RefreshMasterPrompt();
+
+                Assert.True(RunUntil(() => changed.IsCompleted), "the refresh never ended");
+                Assert.True(changed.Result);
+                Assert.Equal("New coach.", manager.GetCachedMasterPrompt());
+            }
+            finally { PortalStandInForTests.Portal.Accounts.MasterPrompt = null; }
+        }
+
         // ---------------------------------------------------------------- tool dispatch rules
 
         [Fact]

@@ -725,8 +725,9 @@ namespace AIAgent
         }
 
         /// <summary>
-        /// Reports whether a completed master prompt fetch changed the prompt version while
-        /// it was observed. A fetch still in flight is ignored.
+        /// Reports whether the master prompt fetch pending at the call changed the prompt version
+        /// once it completes. A fetch that had already completed reports no change, as the turn is
+        /// built on its prompt.
         /// </summary>
         public async Task<bool> RefreshMasterPrompt()
         {
@@ -735,11 +736,11 @@ namespace AIAgent
                 return false;
             }
 
-            // The version is captured before the await. Only a task that has already completed is
-            // considered, so this never blocks on the network.
+            // The version is captured before the await, so a fetch still in flight is observed
+            // until it completes. The callers await this only after their own request.
             Task<bool> prefetch = _masterPromptPrefetch;
             int versionAtCall = _masterPromptVersion;
-            if (prefetch == null || !prefetch.IsCompleted)
+            if (prefetch == null)
             {
                 return false;
             }
