@@ -265,6 +265,42 @@ namespace Activity.Tests
             finally { PortalStandInForTests.Portal.Accounts.MasterPrompt = null; }
         }
 
+        [Fact]
+        public void A_reply_regenerated_after_a_screen_change_still_hands_over_the_outputs_owed_from_the_turn_before()
+        {
+            string Reply(string id, string text, string callId, string tool) =>
+                $"data: {{\"type\":\"response.output_text.delta\",\"delta\":\"{text}\"}}\n" +
+                (callId == null ? "" : $"data: {{\"type\":\"response.output_item.added\",\"output_index\":1,\"item\":{{\"type\":\"function_call\",\"call_id\":\"{callId}\",\"name\":\"{tool}\"}}}}\n") +
+                $"data: {{\"type\":\"response.completed\",\"response\":{{\"id\":\"{id}\"}}}}\n";
+            using var ai = new AIAgentTests.LoopbackServer(
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_1", "Noted.", "call_1", "note")),
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_2", "Opening.", "call_2", "open_settings")),
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_3", "Here are your settings.", null, null)));
+            FieldInfo keys = typeof(AISecrets).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
+            object key = Activator.CreateInstance(keys.FieldType, true);
+            keys.FieldType.GetField("OpenAI_ApiKey").SetValue(key, "k");
+            keys.SetValue(null, key);
+            try
+            {
+                AIAgentManager manager = StartAgent();
+                manager.PromptConfigs.OpenAI_Uri = ai.Url;
+                SignIn();
+                manager.AddAIFunctionality("note", "Note", _ => { });
+                manager.AddAIFunctionality("open_settings", "Settings panel.", _ => { }).ContextChanging = true;
+
+                var first = AIAgentOpenAI.GetChatResponseToUser("note that");
+                Assert.True(RunUntil(() => first.IsCompleted), "the first turn never ended");
+                var second = AIAgentOpenAI.GetChatResponseToUser("open the settings");
+                Assert.True(RunUntil(() => second.IsCompleted), "the second turn never ended");
+
+                // The regeneration chains onto the first reply, whose call is answered in its input.
+                Assert.Equal(3, ai.Requests.Count);
+                Assert.Contains("\"previous_response_id\":\"resp_1\"", ai.Requests[2].body);
+                Assert.Contains("{\"type\":\"function_call_output\",\"call_id\":\"call_1\"", ai.Requests[2].body);
+            }
+            finally { keys.SetValue(null, Activator.CreateInstance(keys.FieldType, true)); }
+        }
+
         // ---------------------------------------------------------------- tool dispatch rules
 
         [Fact]

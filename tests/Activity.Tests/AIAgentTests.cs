@@ -397,7 +397,7 @@ namespace Activity.Tests
 
         // ---------------------------------------------------------------- HTTP under the service clients
 
-        private sealed class LoopbackServer : IDisposable
+        internal sealed class LoopbackServer : IDisposable
         {
             private readonly HttpListener _listener = new HttpListener();
             private readonly Queue<Action<HttpListenerResponse>> _replies;

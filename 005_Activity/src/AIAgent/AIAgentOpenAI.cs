@@ -1196,8 +1196,12 @@ namespace AIAgent
                         : "A screen transition just occurred and the UI context has changed. Your previous spoken message was discarded because it was generated before the transition. Generate a fresh spoken response appropriate for the current screen. Do not call any tools.";
                     // The calls and outputs are written into the input, and the chain is rolled
                     // back to before this turn. The regeneration then replaces the discarded reply
-                    // in the thread.
+                    // in the thread. Outputs this turn's request handed to the earlier response are
+                    // owed again at that point, so they lead the input as they led the request.
                     string followUpInput = AIAgentRequestHelper.BuildRegenInput(userMessage, _pendingFunctionCalls, _pendingFunctionOutputs, regenInput);
+                    var owedOutputs = savedInFlightOutputs ?? savedPendingOutputs;
+                    if (owedOutputs?.Count > 0)
+                        followUpInput = AIAgentRequestHelper.BuildFunctionOutputsInput(owedOutputs).TrimEnd(']') + "," + followUpInput.Substring(1);
 
                     _lastResponseId = savedResponseId;
                     // The pending lists are cleared because the regeneration input now carries
