@@ -242,6 +242,65 @@ namespace Activity.Tests
             }
         }
 
+        [Fact]
+        public void A_master_prompt_that_changes_while_a_turn_is_in_flight_is_reported_to_that_turn()
+        {
+            AIAgentManager manager = StartAgent();
+            manager.PromptConfigs.SystemPromptOverride = null;
+            try
+            {
+                PortalStandInForTests.Portal.Accounts.MasterPrompt = "Old coach.";
+                StandInPortalAccount(out _, out _);
+                Assert.True(RunUntil(() => manager.GetCachedMasterPrompt() == "Old coach."), "the first prompt never came");
+
+                PortalStandInForTests.Portal.Accounts.MasterPrompt = "New coach.";
+                StandInPortalAccount(out _, out _);
+                // The turn starts with the new user's fetch still in flight.
+                System.Threading.Tasks.Task<bool> changed = manager.RefreshMasterPrompt();
+
+                Assert.True(RunUntil(() => changed.IsCompleted), "the refresh never ended");
+                Assert.True(changed.Result);
+                Assert.Equal("New coach.", manager.GetCachedMasterPrompt());
+            }
+            finally { PortalStandInForTests.Portal.Accounts.MasterPrompt = null; }
+        }
+
+        [Fact]
+        public void A_reply_regenerated_after_a_screen_change_still_hands_over_the_outputs_owed_from_the_turn_before()
+        {
+            string Reply(string id, string text, string callId, string tool) =>
+                $"data: {{\"type\":\"response.output_text.delta\",\"delta\":\"{text}\"}}\n" +
+                (callId == null ? "" : $"data: {{\"type\":\"response.output_item.added\",\"output_index\":1,\"item\":{{\"type\":\"function_call\",\"call_id\":\"{callId}\",\"name\":\"{tool}\"}}}}\n") +
+                $"data: {{\"type\":\"response.completed\",\"response\":{{\"id\":\"{id}\"}}}}\n";
+            using var ai = new AIAgentTests.LoopbackServer(
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_1", "Noted.", "call_1", "note")),
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_2", "Opening.", "call_2", "open_settings")),
+                AIAgentTests.LoopbackServer.Reply(200, Reply("resp_3", "Here are your settings.", null, null)));
+            FieldInfo keys = typeof(AISecrets).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static);
+            object key = Activator.CreateInstance(keys.FieldType, true);
+            keys.FieldType.GetField("OpenAI_ApiKey").SetValue(key, "k");
+            keys.SetValue(null, key);
+            try
+            {
+                AIAgentManager manager = StartAgent();
+                manager.PromptConfigs.OpenAI_Uri = ai.Url;
+                SignIn();
+                manager.AddAIFunctionality("note", "Note", _ => { });
+                manager.AddAIFunctionality("open_settings", "Settings panel.", _ => { }).ContextChanging = true;
+
+                var first = AIAgentOpenAI.GetChatResponseToUser("note that");
+                Assert.True(RunUntil(() => first.IsCompleted), "the first turn never ended");
+                var second = AIAgentOpenAI.GetChatResponseToUser("open the settings");
+                Assert.True(RunUntil(() => second.IsCompleted), "the second turn never ended");
+
+                // The regeneration chains onto the first reply, whose call is answered in its input.
+                Assert.Equal(3, ai.Requests.Count);
+                Assert.Contains("\"previous_response_id\":\"resp_1\"", ai.Requests[2].body);
+                Assert.Contains("{\"type\":\"function_call_output\",\"call_id\":\"call_1\"", ai.Requests[2].body);
+            }
+            finally { keys.SetValue(null, Activator.CreateInstance(keys.FieldType, true)); }
+        }
+
         // ---------------------------------------------------------------- tool dispatch rules
 
         [Fact]
