@@ -279,6 +279,19 @@ namespace Activity.Tests
             Assert.Equal((1, "Invitation cancelled", AdminPatientButtonTag.TagState.None), (cancelled, scene.SuccessText.text, scene.Row.UserStatus));
         }
 
+        [Fact]
+        public void A_tag_first_shown_by_its_state_writes_the_states_term_to_its_texts_localizer()
+        {
+            var go = new GameObject("Tag");
+            go.SetActive(false);
+            var tag = go.AddComponent<AdminPatientButtonTag>();
+            Placeholder.Fill(tag, "_textLocalizer");
+            var localize = UIRig.Get<TextMeshProUGUI>(tag, "_text").gameObject.AddComponent<I2.Loc.Localize>();
+
+            tag.SetTagState(AdminPatientButtonTag.TagState.Invited);
+            Assert.Equal((true, "Admin/UserList/StatusInvited"), (go.activeSelf, localize.Term));
+        }
+
         // ---- admin: access ----
 
         private static (EditUserAccessSettings access, TextFormField password, TextFormField confirm) OpenPasswordChange(ClientList scene)

@@ -36,16 +36,16 @@ namespace UI.Admin
         protected override void Awake()
         {
             base.Awake();
-            // Reapplies the stored state, which is None until set. Because of that, an unset tag
-            // disables its own GameObject on Awake.
-            SetTagState(_state);
-
-            // This fallback runs after SetTagState. So a state other than None, applied before
-            // this point with no Localize assigned, would still use a null _textLocalizer.
+            // This fallback runs before SetTagState, so a state other than None, set while the tag
+            // was inactive with no Localize assigned, writes its term to the text's Localize.
             if (_textLocalizer == null && _text != null)
             {
                 _textLocalizer = _text.GetComponent<Localize>();
             }
+
+            // Reapplies the stored state, which is None until set. Because of that, an unset tag
+            // disables its own GameObject on Awake.
+            SetTagState(_state);
         }
 
         public void SetTagState(TagState state)
