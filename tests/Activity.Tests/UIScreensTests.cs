@@ -263,6 +263,16 @@ namespace Activity.Tests
 
             Assert.Equal((false, 0f, false), (scene.Button.GetComponent<Button>().enabled, group.alpha, group.interactable));
         }
+
+        [Fact]
+        public void A_pause_button_made_after_its_scene_loaded_finds_the_overlay_and_is_shown()
+        {
+            LoadPauseScene(true);
+            var late = UIRig.Build<PauseButtonController>(go => { go.AddComponent<Image>(); go.AddComponent<Button>(); go.AddComponent<CanvasGroup>(); });
+            var group = late.GetComponent<CanvasGroup>();
+
+            Assert.Equal((true, 1f, true), (late.GetComponent<Button>().enabled, group.alpha, group.interactable));
+        }
         // ---- gesture indicator ----
 
         private sealed class GestureButton

@@ -17,6 +17,16 @@ namespace UI.Pause
         /// </summary>
         protected abstract string SourceName { get; }
 
+        /// <summary>
+        /// The pause screen is looked up here too, as a controller made after its scene loaded
+        /// gets no sceneLoaded callback.
+        /// </summary>
+        protected override void Awake()
+        {
+            base.Awake();
+            FindObjectsInScene();
+        }
+
         void FindObjectsInScene()
         {
             PauseScreenController = FindAnyObjectByType<PauseScreenController>();
