@@ -222,6 +222,21 @@ namespace Activity.Tests
             Assert.False(next.HasIndex);
         }
 
+        [Fact]
+        public void A_toggle_filled_with_the_orange_gradient_draws_it_in_orange_off_and_on()
+        {
+            var go = new GameObject("Toggle");
+            go.SetActive(false);
+            var toggle = go.AddComponent<TelmeViaToggle>();
+            SetField(toggle, "_fillColor", UIColors.UIColor.OrangeGradient);
+            Placeholder.Fill(toggle);
+            go.SetActive(true);
+            var border = UIRig.Get<Graphic>(toggle, "_border").color;
+
+            toggle.isOn = true;
+            Assert.Equal((UIColors.DarkOrange, UIColors.DarkOrange), (border, UIRig.Get<Graphic>(toggle, "_background").color));
+        }
+
         // ---- rules the jobs rest on ----
 
         [Fact]

@@ -52,20 +52,29 @@ namespace UI.General
 
         private void UpdateColors(bool toggleOn)
         {
-            _background.color = toggleOn ? UIColors.GetColorForUI(_fillColor) : UIColors.GetColorForUI(_offColor);
+            _background.color = toggleOn ? ColorFor(_fillColor) : ColorFor(_offColor);
             if (_border != null)
             {
                 // The border shows only while off; when on, the filled background takes its place.
                 _border.enabled = !toggleOn;
-                if (_setBorderColor) _border.color = UIColors.GetColorForUI(_fillColor);
+                if (_setBorderColor) _border.color = ColorFor(_fillColor);
             }
 
             if (_checkMarkGroup != null) _checkMarkGroup.alpha = isOn ? 1 : 0;
 
             // Colours invert: graphics go white on the fill when on, and take the fill colour over
             // the off background when off.
-            Color colorToApply = toggleOn ? UIColors.GetColorForUI(UIColors.UIColor.White) : UIColors.GetColorForUI(_fillColor);
+            Color colorToApply = toggleOn ? UIColors.GetColorForUI(UIColors.UIColor.White) : ColorFor(_fillColor);
             foreach (Graphic graphic in _coloredGraphics) graphic.color = colorToApply;
+        }
+
+        /// <summary>
+        /// The palette has no single colour for the orange gradient and the toggle draws no
+        /// gradient, so it is shown in the gradient's dark orange.
+        /// </summary>
+        private static Color ColorFor(UIColors.UIColor color)
+        {
+            return color == UIColors.UIColor.OrangeGradient ? UIColors.DarkOrange : UIColors.GetColorForUI(color);
         }
     }
 }
