@@ -393,6 +393,35 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void Rafting_two_hand_hanging_item_with_one_side_short_of_full_reach_comes_as_a_one_hand_item_on_its_side()
+        {
+            // Both sides in play, the left one at limited range: its reach stays below what a two-hand item needs.
+            _holds = built =>
+            {
+                Global.UserSettings.PlayingUser.SavedPlayingSide = Side.Both;
+                Global.UserSettings.PlayingUser.SavedRoM = new RangeOfMotionContainer { Left = RangeOfMotion.Limited };
+                UIRig.Set(built[typeof(Rafting.CollectibleObjectManager)], "_hangingItem", Prefab<Rafting.Interactable.HangingCollectible>());
+                UIRig.Set(built[typeof(Rafting.CollectibleObjectManager)], "_hangingTwoHandItem", Prefab<Rafting.Interactable.Hanging2HandItem>());
+            };
+            var game = Scene<Rafting.RaftingActivityController>(SceneList.RaftingScene, ModuleType.Rafting);
+            var objects = UIRig.Get<Rafting.CollectibleObjectManager>(game, "_objectManager");
+            var spawner = new GameObject("Hanging").AddComponent<Rafting.Interactable.HangingItemSpawner>();
+            UIRig.Set(spawner, "_isTwoHand", true);
+            EngineLoop.Tick();
+            spawner.SetSpline(new GameObject("River").AddComponent<FluffyUnderware.Curvy.CurvySpline>());
+
+            // As the river block prepares it, and as the object manager spawns it in low-range mode.
+            var info = new Rafting.WorldBlock.SpawnInfo { IsArmRaise = true, Side = spawner.IsTwoHand ? Side.Both : spawner.Side, ArcPos = 1 };
+            spawner.PrepareItems(objects.GetHangingItem(spawner.IsTwoHand ? Rafting.CollectibleObjectType.Double : Rafting.CollectibleObjectType.Standard),
+                new List<Rafting.WorldBlock.SpawnInfo> { info });
+            spawner.SpawnCollectibles(objects);
+
+            var item = spawner.SpawnedItems.Single();
+            Assert.Equal((false, spawner.Side, spawner.Side), (item is Rafting.Interactable.DoubleCollectible, item.Side, item.HandSide));
+            Assert.NotEqual(Side.Both, spawner.Side);
+        }
+
+        [Fact]
         public void Previewing_the_avatar_again_replaces_the_one_shown()
         {
             var avatars = new GameObject("Avatars").AddComponent<PlayerAvatarManager>();

@@ -62,6 +62,8 @@ namespace Activity.Rafting.Interactable
 				if (!isHighRomBothSides) {
 					_isTwoHand = false;
 					Side = Random.Range(0, 1f) > 0.5f ? Globals.Side.Left : Globals.Side.Right;
+					SpawnedObject = objectManager.GetHangingItem(CollectibleObjectType.Standard);
+					SpawnInfo[0].Side = Side;
 				}
 			}
 
