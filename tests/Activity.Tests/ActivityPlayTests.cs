@@ -382,6 +382,32 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void SlalomEasy_a_star_caught_by_the_sweep_at_speed_leaves_the_next_flag_hit_counted()
+        {
+            _holds = built =>
+            {
+                UIRig.Set(built[typeof(SlalomEasy.StartPointManager)], "_startSplines", new[] { new GameObject("Start").AddComponent<FluffyUnderware.Curvy.CurvySpline>() });
+                UIRig.Set(built[typeof(SlalomEasy.SplineKnower)], "_playerSplineController", UIRig.Get<FluffyUnderware.Curvy.Controllers.SplineController>(built[typeof(SlalomEasy.SplineFollower)], "_controller"));
+            };
+            Begin(Scene<SlalomEasy.SlalomEasyGameControl>(SceneList.SlalomEasyScene, ModuleType.Slalom, SimpleStance.Standing, typeof(SlalomEasy.SlalomInitialCamera)));
+            var collisions = UnityEngine.Object.FindAnyObjectByType<SlalomEasy.PlayerCollisionManager>();
+            // The score's stars (art that is not here): none, so a collected star adds to a score shown with none.
+            UIRig.Set(UnityEngine.Object.FindAnyObjectByType<UI.InGameUI.FiveStarScoreDisplay>(), "_stars", new List<UI.InGameUI.SingleStar>());
+            // Hits counted in place of the player's reaction to them (its sounds are art that is not here).
+            int hits = 0;
+            collisions.OnCollidedWithObstacle = () => hits++;
+
+            // The star's trigger is passed between two frames, so no enter or exit comes: the sweep along the path
+            // collects it (the engine stand-in's ray finds nothing, so the sweep's call is made here).
+            var star = new GameObject("Star").AddComponent<SlalomEasy.Reward>();
+            typeof(SlalomEasy.PlayerCollisionManager).GetMethod("CheckReward", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(collisions, new object[] { star });
+            var flag = new GameObject("Flag", typeof(BoxCollider)).AddComponent<SlalomEasy.Obstacle>();
+            typeof(SlalomEasy.PlayerCollisionManager).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(collisions, new object[] { flag.GetComponent<BoxCollider>() });
+
+            Assert.Equal((1, true), (hits, star.HasBeenCollected));
+        }
+
+        [Fact]
         public void Rafting_ends_by_its_time_goal_on_a_river_block_and_saves_the_round()
         {
             // The scene's river block (a blank prefab: its spline and items are engine content).

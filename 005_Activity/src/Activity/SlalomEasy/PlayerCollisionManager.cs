@@ -80,6 +80,7 @@ namespace Activity.SlalomEasy
 			Reward reward = coll.GetComponentInParent<Reward>();
 			if (reward != null && !_touchingObstacle)
 			{
+				_touchingReward = true;
 				CheckReward(reward);
 			}
 		}
@@ -141,7 +142,6 @@ namespace Activity.SlalomEasy
 		{
 			if (reward.HasBeenCollected) return;
 
-			_touchingReward = true;
 			OnCollidedWithReward?.Invoke();
 			reward.ReportRewardCollected();
 			_roundController.ReportWeightShiftResult(success: true);
