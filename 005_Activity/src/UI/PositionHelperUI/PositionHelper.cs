@@ -107,8 +107,6 @@ namespace UI.PositionHelperUI
                 ScaleForAspectRatio();
             }
             
-            UpdateUI();
-            
             float width = _inPosLogic.WidthForSilhouette;
             float y = _inPosLogic.HeadY_ForSilhouette;
             _display.ScaleSilhouetteForTargetPosition(width, y);
@@ -139,6 +137,8 @@ namespace UI.PositionHelperUI
                 var routine = _audioCues.PlayIntroClipAndWait(instruction);
                 StartCoroutine(routine);
             }
+            
+            UpdateUI();
         }
 
         private void Update()
