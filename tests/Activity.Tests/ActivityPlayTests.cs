@@ -382,6 +382,32 @@ namespace Activity.Tests
         }
 
         [Fact]
+        public void SlalomEasy_a_star_caught_by_the_sweep_at_speed_leaves_the_next_flag_hit_counted()
+        {
+            _holds = built =>
+            {
+                UIRig.Set(built[typeof(SlalomEasy.StartPointManager)], "_startSplines", new[] { new GameObject("Start").AddComponent<FluffyUnderware.Curvy.CurvySpline>() });
+                UIRig.Set(built[typeof(SlalomEasy.SplineKnower)], "_playerSplineController", UIRig.Get<FluffyUnderware.Curvy.Controllers.SplineController>(built[typeof(SlalomEasy.SplineFollower)], "_controller"));
+            };
+            Begin(Scene<SlalomEasy.SlalomEasyGameControl>(SceneList.SlalomEasyScene, ModuleType.Slalom, SimpleStance.Standing, typeof(SlalomEasy.SlalomInitialCamera)));
+            var collisions = UnityEngine.Object.FindAnyObjectByType<SlalomEasy.PlayerCollisionManager>();
+            // The score's stars (art that is not here): none, so a collected star adds to a score shown with none.
+            UIRig.Set(UnityEngine.Object.FindAnyObjectByType<UI.InGameUI.FiveStarScoreDisplay>(), "_stars", new List<UI.InGameUI.SingleStar>());
+            // Hits counted in place of the player's reaction to them (its sounds are art that is not here).
+            int hits = 0;
+            collisions.OnCollidedWithObstacle = () => hits++;
+
+            // The star's trigger is passed between two frames, so no enter or exit comes: the sweep along the path
+            // collects it (the engine stand-in's ray finds nothing, so the sweep's call is made here).
+            var star = new GameObject("Star").AddComponent<SlalomEasy.Reward>();
+            typeof(SlalomEasy.PlayerCollisionManager).GetMethod("CheckReward", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(collisions, new object[] { star });
+            var flag = new GameObject("Flag", typeof(BoxCollider)).AddComponent<SlalomEasy.Obstacle>();
+            typeof(SlalomEasy.PlayerCollisionManager).GetMethod("OnTriggerEnter", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(collisions, new object[] { flag.GetComponent<BoxCollider>() });
+
+            Assert.Equal((1, true), (hits, star.HasBeenCollected));
+        }
+
+        [Fact]
         public void Rafting_ends_by_its_time_goal_on_a_river_block_and_saves_the_round()
         {
             // The scene's river block (a blank prefab: its spline and items are engine content).
@@ -390,6 +416,35 @@ namespace Activity.Tests
             Begin(game);
             Assert.True(HoldUntil(() => game.Finished, 8000));
             End(game, ResultType.IsFinished);
+        }
+
+        [Fact]
+        public void Rafting_two_hand_hanging_item_with_one_side_short_of_full_reach_comes_as_a_one_hand_item_on_its_side()
+        {
+            // Both sides in play, the left one at limited range: its reach stays below what a two-hand item needs.
+            _holds = built =>
+            {
+                Global.UserSettings.PlayingUser.SavedPlayingSide = Side.Both;
+                Global.UserSettings.PlayingUser.SavedRoM = new RangeOfMotionContainer { Left = RangeOfMotion.Limited };
+                UIRig.Set(built[typeof(Rafting.CollectibleObjectManager)], "_hangingItem", Prefab<Rafting.Interactable.HangingCollectible>());
+                UIRig.Set(built[typeof(Rafting.CollectibleObjectManager)], "_hangingTwoHandItem", Prefab<Rafting.Interactable.Hanging2HandItem>());
+            };
+            var game = Scene<Rafting.RaftingActivityController>(SceneList.RaftingScene, ModuleType.Rafting);
+            var objects = UIRig.Get<Rafting.CollectibleObjectManager>(game, "_objectManager");
+            var spawner = new GameObject("Hanging").AddComponent<Rafting.Interactable.HangingItemSpawner>();
+            UIRig.Set(spawner, "_isTwoHand", true);
+            EngineLoop.Tick();
+            spawner.SetSpline(new GameObject("River").AddComponent<FluffyUnderware.Curvy.CurvySpline>());
+
+            // As the river block prepares it, and as the object manager spawns it in low-range mode.
+            var info = new Rafting.WorldBlock.SpawnInfo { IsArmRaise = true, Side = spawner.IsTwoHand ? Side.Both : spawner.Side, ArcPos = 1 };
+            spawner.PrepareItems(objects.GetHangingItem(spawner.IsTwoHand ? Rafting.CollectibleObjectType.Double : Rafting.CollectibleObjectType.Standard),
+                new List<Rafting.WorldBlock.SpawnInfo> { info });
+            spawner.SpawnCollectibles(objects);
+
+            var item = spawner.SpawnedItems.Single();
+            Assert.Equal((false, spawner.Side, spawner.Side), (item is Rafting.Interactable.DoubleCollectible, item.Side, item.HandSide));
+            Assert.NotEqual(Side.Both, spawner.Side);
         }
 
         [Fact]
