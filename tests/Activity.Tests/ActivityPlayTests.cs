@@ -438,7 +438,7 @@ namespace Activity.Tests
 
             // As the river block prepares it, and as the object manager spawns it in low-range mode.
             var info = new Rafting.WorldBlock.SpawnInfo { IsArmRaise = true, Side = spawner.IsTwoHand ? Side.Both : spawner.Side, ArcPos = 1 };
-            spawner.PrepareItems(objects.GetHangingItem(spawner.IsTwoHand ? Rafting.CollectibleObjectType.Double : Rafting.CollectibleObjectType.Standard),
+            spawner.PrepareItems(objects.GetHangingItem(spawner.IsTwoHand ? Rafting.CollectibleObjectType.TwoHand : Rafting.CollectibleObjectType.Standard),
                 new List<Rafting.WorldBlock.SpawnInfo> { info });
             spawner.SpawnCollectibles(objects);
 

@@ -138,7 +138,7 @@ namespace Activity.Rafting
                     SpawnPos = _objectManager.GetPositionForItemType(CollectibleObjectType.Standard, 0)
                 };
 
-                var type = hSpawner.IsTwoHand ? CollectibleObjectType.Double : CollectibleObjectType.Standard;
+                var type = hSpawner.IsTwoHand ? CollectibleObjectType.TwoHand : CollectibleObjectType.Standard;
 
                 hSpawner.PrepareItems(_objectManager.GetHangingItem(type), new List<SpawnInfo> {spawnInfo});
                 if (!DebugUtils.LowRomEnabled)
