@@ -114,7 +114,8 @@ namespace PortalServer
             catch (Exception e)
             {
                 Console.Error.WriteLine("StandInPortal: " + e);
-                response.StatusCode = 500;
+                // A stand-in stopped mid-answer has already closed the response.
+                try { response.StatusCode = 500; } catch (ObjectDisposedException) { }
             }
             finally
             {
