@@ -436,10 +436,9 @@ namespace Activity.Tests
             EngineLoop.Tick();
             spawner.SetSpline(new GameObject("River").AddComponent<FluffyUnderware.Curvy.CurvySpline>());
 
-            // As the river block prepares it, and as the object manager spawns it in low-range mode.
-            var info = new Rafting.WorldBlock.SpawnInfo { IsArmRaise = true, Side = spawner.IsTwoHand ? Side.Both : spawner.Side, ArcPos = 1 };
-            spawner.PrepareItems(objects.GetHangingItem(spawner.IsTwoHand ? Rafting.CollectibleObjectType.TwoHand : Rafting.CollectibleObjectType.Standard),
-                new List<Rafting.WorldBlock.SpawnInfo> { info });
+            // As the river block prepares a two-hand spawner, and as the object manager spawns it in low-range mode.
+            var info = new Rafting.WorldBlock.SpawnInfo { IsArmRaise = true, Side = Side.Both, ArcPos = 1 };
+            spawner.PrepareItems(objects.GetHangingItem(Rafting.CollectibleObjectType.TwoHand), new List<Rafting.WorldBlock.SpawnInfo> { info });
             spawner.SpawnCollectibles(objects);
 
             var item = spawner.SpawnedItems.Single();
