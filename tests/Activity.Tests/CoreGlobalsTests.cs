@@ -149,6 +149,7 @@ namespace Activity.Tests
         [Fact]
         public void The_launcher_hears_the_game_is_running_a_second_after_startup()
         {
+            using var paused = LauncherPipes.Pause();
             using var launcher = new NamedPipeServerStream("TelmeViaCommunicatorIncomingPipe", PipeDirection.In);
             var connected = launcher.WaitForConnectionAsync();
             EngineLoop.RunFrames(70);

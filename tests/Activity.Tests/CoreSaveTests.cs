@@ -47,7 +47,6 @@ namespace Activity.Tests
         internal static void Restart()
         {
             EngineLoop.Reset();
-            UIRig.EndStoppedPipeClients();
             foreach (var type in typeof(AppSettings).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
                 for (var b = type.BaseType; b != null; b = b.BaseType)
                     if (b.IsGenericType && b.GetGenericTypeDefinition() == typeof(Singleton<>) && b.GetGenericArguments()[0] == type)

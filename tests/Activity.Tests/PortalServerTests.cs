@@ -44,6 +44,7 @@ namespace Activity.Tests
         {
             // The game's files go in the test run's own folder before anything reads the folder.
             CoreSaveTests.UseFreshStandInFolder();
+            LauncherPipes.Start();
             // The game's pipe clients hold pool threads for good (more with each start of its global object); replies must
             // not wait behind them.
             ThreadPool.GetMinThreads(out var workers, out var ports);

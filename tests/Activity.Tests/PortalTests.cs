@@ -333,7 +333,8 @@ namespace Activity.Tests
                 return false;
             }
 
-            Assert.True(RunUntil(Answered), "the sign-in never answered");
+            using (LauncherPipes.Pause())
+                Assert.True(RunUntil(Answered), "the sign-in never answered");
             Assert.Equal((false, "access_denied: The user said no"), result.Value);
         }
 

@@ -2,8 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using OBTENEX.Portal.Contract.WCFModels;
 using OBTENEX.Portal.Lib;
 using TMPro;
@@ -296,28 +299,60 @@ namespace Activity.Tests
     }
 
     /// <summary>
+    /// The launcher's ends of the game's two pipes, listening for the whole test process as the launcher does for its
+    /// game: a connection is taken, what the game writes is read and dropped, and the game is sent nothing. With no
+    /// pipe to connect to, a pipe client here retries its connect every millisecond, and one whose game has stopped
+    /// (its connect can't be called off) retries for good. A test that plays the launcher itself pauses these first.
+    /// </summary>
+    internal static class LauncherPipes
+    {
+        private static CancellationTokenSource _stop;
+        private static Task[] _ends;
+
+        internal static void Start()
+        {
+            _stop = new CancellationTokenSource();
+            _ends = new[] { Listen("TelmeViaCommunicatorIncomingPipe", PipeDirection.In, _stop.Token), Listen("TelmeViaCommunicatorOutgoingPipe", PipeDirection.Out, _stop.Token) };
+        }
+
+        /// <summary>Both ends close until the returned object is disposed.</summary>
+        internal static IDisposable Pause()
+        {
+            _stop.Cancel();
+            Task.WaitAll(_ends);
+            return new Paused();
+        }
+
+        private sealed class Paused : IDisposable
+        {
+            public void Dispose() => Start();
+        }
+
+        private static async Task Listen(string name, PipeDirection direction, CancellationToken stop)
+        {
+            while (!stop.IsCancellationRequested)
+                using (var pipe = new NamedPipeServerStream(name, direction, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
+                {
+                    try
+                    {
+                        await pipe.WaitForConnectionAsync(stop).ConfigureAwait(false);
+                        if (direction == PipeDirection.In) await pipe.CopyToAsync(Stream.Null, stop).ConfigureAwait(false);
+                    }
+                    catch (OperationCanceledException) { }
+                    catch (IOException) { }
+                }
+        }
+    }
+
+    /// <summary>
     /// Builds a screen component the way a scene would hand it over: the engine stand-in's placeholder fills every
     /// serialized reference it holds, then the object is switched on so Awake/OnEnable run.
     /// </summary>
     internal static class UIRig
     {
-        /// <summary>
-        /// A stopped game's launcher pipe clients go on trying to connect (their connect can't be called off) until a
-        /// launcher listens, where a player's process would have ended them: each connects here, finds its game gone
-        /// and ends, so it holds no thread and takes no later launcher's connection.
-        /// </summary>
-        internal static void EndStoppedPipeClients()
-        {
-            foreach (var (name, direction) in new[] { ("TelmeViaCommunicatorIncomingPipe", System.IO.Pipes.PipeDirection.In), ("TelmeViaCommunicatorOutgoingPipe", System.IO.Pipes.PipeDirection.Out) })
-                while (true)
-                    using (var launcher = new System.IO.Pipes.NamedPipeServerStream(name, direction, 1, System.IO.Pipes.PipeTransmissionMode.Byte, System.IO.Pipes.PipeOptions.Asynchronous))
-                        if (!launcher.WaitForConnectionAsync().Wait(20)) break;
-        }
-
         public static void Reset()
         {
             EngineLoop.Reset();
-            EndStoppedPipeClients();
             Time.timeScale = 1f;
             // Singletons destroyed by the reset may be made again, as in a new play session.
             foreach (var type in typeof(WCF.PortalService).Assembly.GetTypes())
